@@ -1,0 +1,5 @@
+using Core;
+
+public class BerserkEffect : Effect
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ShaderList : MonoBehaviour
+{
+    public Shader[] list;
+}

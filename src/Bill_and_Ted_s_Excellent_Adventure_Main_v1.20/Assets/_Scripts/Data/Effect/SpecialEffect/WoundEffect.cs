@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class WoundEffect : Effect
+{
+
+	
+	public override bool preventsHealing
+	{
+		get {
+			return true;
+		}
+	}
+
+}

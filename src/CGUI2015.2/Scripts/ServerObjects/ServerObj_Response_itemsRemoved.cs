@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class itemsRemovedObj
+	{
+		public int itemID;
+		public int quantity;
+	}
+}

@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class keyObj
+	{
+		public int keyID;
+		public int quantity;
+	}
+}

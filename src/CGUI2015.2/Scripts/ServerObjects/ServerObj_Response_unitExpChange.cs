@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class UnitExp
+	{
+		public int id;
+		public int exp;
+	}
+}

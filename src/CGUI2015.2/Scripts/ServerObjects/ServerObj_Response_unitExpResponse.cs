@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class unitexpResponseObj
+	{
+		public int unitID;
+		public int exp, level;
+	}
+}

@@ -1,0 +1,7 @@
+namespace ServerObjects
+{
+	public class FriendshipObj
+	{
+		public int classID1, classID2, exp;
+	}
+}

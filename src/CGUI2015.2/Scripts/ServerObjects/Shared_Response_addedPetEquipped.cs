@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+    public class PetEquipped
+    {
+    	public int petID;
+    	public int unitID;
+    }
+}

@@ -1,0 +1,9 @@
+namespace ServerObjects
+{
+	public class PetRemovedObj
+	{
+		public int petID;
+		public int unitID;
+		public int sellValue;
+	}
+}

@@ -1,0 +1,9 @@
+namespace ServerObjects
+{
+    public class PetUnequippedObj
+    {
+        public int petID;
+        public int unitID;
+        public int cost;
+    }
+}

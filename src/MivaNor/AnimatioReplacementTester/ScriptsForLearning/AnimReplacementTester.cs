@@ -1,0 +1,9 @@
+using UnityEngine;
+using JalrilorMarathon;
+
+public class AnimReplacementTester : MonoBehaviour 
+{
+	void Start () 
+	{
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class listItem_GetHeroPiece : MonoBehaviour 
+{
+	//------------------------------------
+	void Start () 
+	{
+	
+	}
+	
+	//------------------------------------
+	void Update () 
+	{
+	
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class InitDummyBattle
+{
+	public static void initDummyData()
+	{
+	}
+}

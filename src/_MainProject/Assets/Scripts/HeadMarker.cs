@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class HeadMarker : MonoBehaviour 
+{
+	#region Private Functions
+
+	void Start()
+	{
+
+	}
+
+	#endregion
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class TutorialFocusObject : MonoBehaviour
+{
+    void Awake()
+    {
+        gameObject.SetActive(false);
+    }
+}

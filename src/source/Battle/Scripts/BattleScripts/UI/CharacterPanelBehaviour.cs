@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CharacterPanelBehaviour : MonoBehaviour
+{
+    public Transform mPortrait;
+    public HealthBarBehaviour mHealthBar;
+    public RectTransform mRectTransform;
+    public Image mDeadIndicator;
+    public Image mPanel;
+}
