@@ -1,8 +1,5 @@
 using UnityEngine;
-using JalrilorMarathon;
 using Core;
-using GameDB;
-using Game;
 
 public class AudioTestManager : MonoBehaviour
 {

@@ -2,10 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using JalrilorMarathon;
 using Core;
-using GameDB;
-using Game;
 
 public class BattleTextTester : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UAAL_UI;
 
 public class FindMatchManager : MonoBehaviour {
 

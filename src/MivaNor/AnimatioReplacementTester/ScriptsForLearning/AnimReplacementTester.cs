@@ -1,5 +1,4 @@
 using UnityEngine;
-using JalrilorMarathon;
 
 public class AnimReplacementTester : MonoBehaviour 
 {

@@ -1,3 +1,4 @@
+using UnityEngine;
 public class MainMenuCanvasManager : UnityEngine.MonoBehaviour {
 
     public delegate void FindMatchEvent();

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TALDAVIO.UI;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,0 +1,405 @@
+// Stand-in for what the Unity player does around the scripts: the frame loop (Start, Update, coroutines,
+// LateUpdate, end of frame, Destroy, scene loads), the life-cycle messages, Instantiate's copy and the
+// placeholders that stand in for scenes, prefabs and art. The player and the tests drive it.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class Engine
+    {
+        internal static readonly List<GameObject> s_Roots = new List<GameObject>();
+        static readonly List<KeyValuePair<Object, float>> s_DestroyQueue = new List<KeyValuePair<Object, float>>();
+        static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
+        const BindingFlags k_All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        /// True once Application.Quit was called.
+        public static bool quitRequested { get; internal set; }
+
+        /// Runs one frame.
+        public static void Frame()
+        {
+            Time.Advance();
+            foreach (MonoBehaviour mb in Running())
+                if (!mb.m_Started && mb.isActiveAndEnabled && !mb.m_Destroyed) { mb.m_Started = true; Send(mb, "Start"); }
+            foreach (MonoBehaviour mb in Running()) if (mb.isActiveAndEnabled && !mb.m_Destroyed && mb.m_Started) Send(mb, "Update");
+            foreach (MonoBehaviour mb in Running()) RunInvokes(mb);
+            foreach (MonoBehaviour mb in Running()) StepCoroutines(mb, false);
+            foreach (MonoBehaviour mb in Running()) if (mb.isActiveAndEnabled && !mb.m_Destroyed && mb.m_Started) Send(mb, "LateUpdate");
+            foreach (MonoBehaviour mb in Running()) StepCoroutines(mb, true);
+            EndOfFrame();
+        }
+
+        /// Runs n frames, or fewer if the game quits.
+        public static void RunFrames(int n)
+        {
+            for (int i = 0; i < n && !quitRequested; i++) Frame();
+        }
+
+        /// Runs frames until the condition holds; false if it did not within maxFrames.
+        public static bool RunUntil(Func<bool> condition, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames && !quitRequested; i++)
+            {
+                if (condition()) return true;
+                Frame();
+            }
+            return condition();
+        }
+
+        /// Destroys every object and starts the clock again (for a test that starts a game anew).
+        public static void Reset()
+        {
+            foreach (GameObject go in s_Roots.ToArray()) go.DestroyNow();
+            foreach (Object o in Object.s_Live.ToArray()) o.DestroyNow();
+            s_DestroyQueue.Clear();
+            SceneManagement.SceneManager.ResetState();
+            Time.ResetClock();
+            quitRequested = false;
+        }
+
+        static List<MonoBehaviour> Running()
+        {
+            var list = new List<MonoBehaviour>();
+            foreach (GameObject root in s_Roots.ToArray()) Gather(root, list);
+            return list;
+        }
+        static void Gather(GameObject go, List<MonoBehaviour> list)
+        {
+            if (!go.activeInHierarchy || go.m_IsAsset) return;
+            foreach (Component c in go.m_Components) if (c is MonoBehaviour mb) list.Add(mb);
+            foreach (Transform t in go.transform.m_Children.ToArray()) Gather(t.gameObject, list);
+        }
+
+        static void RunInvokes(MonoBehaviour mb)
+        {
+            foreach (Invocation inv in mb.m_Invokes.ToArray())
+            {
+                if (mb.m_Destroyed || Time.time < inv.due) continue;
+                if (inv.repeat > 0f) inv.due += inv.repeat; else mb.m_Invokes.Remove(inv);
+                Send(mb, inv.method);
+            }
+        }
+
+        static void StepCoroutines(MonoBehaviour mb, bool endOfFrame)
+        {
+            foreach (Coroutine c in mb.m_Coroutines.ToArray())
+                if (!mb.m_Destroyed && mb.gameObject.activeInHierarchy && c.Ready(endOfFrame)) c.Step();
+        }
+
+        static void EndOfFrame()
+        {
+            foreach (var item in s_DestroyQueue.ToArray())
+            {
+                if (item.Value > Time.time) continue;
+                s_DestroyQueue.Remove(item);
+                item.Key.DestroyNow();
+            }
+            SceneManagement.SceneManager.LoadPending();
+        }
+
+        internal static void ScheduleDestroy(Object obj, float t)
+        {
+            s_DestroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
+        }
+
+        internal class Invocation
+        {
+            public string method;
+            public float due;
+            public float repeat;
+        }
+
+        // ---- life-cycle messages ----
+
+        internal static MethodInfo FindMethod(Type type, string name)
+        {
+            string key = type.FullName + "." + name;
+            if (s_Methods.TryGetValue(key, out MethodInfo m)) return m;
+            for (Type t = type; t != null && m == null; t = t.BaseType)
+                m = t.GetMethods(k_All | BindingFlags.DeclaredOnly).Where(x => x.Name == name).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
+            s_Methods[key] = m;
+            return m;
+        }
+
+        internal static void Send(Component c, string message) { Call(c, message, null); }
+
+        internal static void Call(Component c, string message, object value)
+        {
+            MethodInfo m = FindMethod(c.GetType(), message);
+            if (m == null || m.DeclaringType.Assembly == typeof(Engine).Assembly) return;
+            try
+            {
+                object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
+                object result = m.Invoke(c, args);
+                if (result is IEnumerator routine && c is MonoBehaviour mb && !mb.m_Destroyed) mb.StartCoroutine(routine);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException);
+            }
+        }
+
+        static void Wake(Component c)
+        {
+            if (!(c is Behaviour b) || c.m_Destroyed) return;
+            if (!b.m_Awoken)
+            {
+                b.m_Awoken = true;
+                Send(c, "Awake");
+            }
+            if (b.m_Enabled && !c.m_Destroyed && c.gameObject.activeInHierarchy) Send(c, "OnEnable");
+        }
+
+        internal static void ComponentAdded(Component c)
+        {
+            if (c.gameObject.activeInHierarchy && !c.gameObject.m_IsAsset) Wake(c);
+        }
+
+        internal static void ActivationChanged(GameObject go, bool active)
+        {
+            if (go.m_IsAsset) return;
+            foreach (Component c in go.m_Components.ToArray())
+            {
+                if (!(c is Behaviour b)) continue;
+                if (active) Wake(c);
+                else if (b.m_Awoken && b.m_Enabled)
+                {
+                    Send(c, "OnDisable");
+                    if (c is MonoBehaviour mb) mb.StopAllCoroutines();
+                }
+                else if (c is MonoBehaviour mb) mb.StopAllCoroutines();
+            }
+            foreach (Transform t in go.transform.m_Children.ToArray())
+                if (t.gameObject.m_ActiveSelf) ActivationChanged(t.gameObject, active);
+        }
+
+        /// Sends a message (OnApplicationQuit, OnApplicationFocus...) to every running behaviour.
+        public static void Broadcast(string message, object value = null)
+        {
+            foreach (MonoBehaviour mb in Running()) Call(mb, message, value);
+        }
+
+        // ---- Instantiate ----
+
+        internal static Object Clone(Object original, Transform parent, bool worldPositionStays)
+        {
+            if (original is GameObject go) return CloneTree(go, parent, worldPositionStays);
+            if (original is Component c)
+            {
+                GameObject copy = CloneTree(c.gameObject, parent, worldPositionStays);
+                return copy.m_Components[c.gameObject.m_Components.IndexOf(c)];
+            }
+            var asset = (Object)Activator.CreateInstance(original.GetType(), true);
+            for (Type t = original.GetType(); t != typeof(Object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(k_All | BindingFlags.DeclaredOnly)) f.SetValue(asset, f.GetValue(original));
+            asset.name = original.name + "(Clone)";
+            return asset;
+        }
+
+        static GameObject CloneTree(GameObject original, Transform parent, bool worldPositionStays)
+        {
+            var map = new Dictionary<object, object>();
+            var pairs = new List<KeyValuePair<Component, Component>>();
+            GameObject copy = CopyObject(original, map, pairs);
+            copy.name = original.name + "(Clone)";
+            foreach (var p in pairs) CopyFields(p.Key, p.Value, map);
+            if (parent != null)
+            {
+                s_Roots.Remove(copy);
+                copy.transform.m_Parent = parent;
+                parent.m_Children.Add(copy.transform);
+                if (worldPositionStays)
+                {
+                    copy.transform.position = original.transform.position;
+                    copy.transform.rotation = original.transform.rotation;
+                }
+            }
+            WakeTree(copy);
+            return copy;
+        }
+
+        static GameObject CopyObject(GameObject original, Dictionary<object, object> map, List<KeyValuePair<Component, Component>> pairs)
+        {
+            var copy = new GameObject(original.name);
+            if (original.transform is RectTransform) copy.ReplaceTransform(new RectTransform());
+            copy.transform.CopyFrom(original.transform);
+            copy.m_ActiveSelf = original.m_ActiveSelf;
+            copy.m_IsPlaceholder = original.m_IsPlaceholder;
+            copy.layer = original.layer;
+            copy.tag = original.tag;
+            map[original] = copy;
+            map[original.transform] = copy.transform;
+            foreach (Component c in original.m_Components)
+            {
+                if (c is Transform || c.m_Destroyed) continue;
+                var cc = (Component)Activator.CreateInstance(c.GetType(), true);
+                copy.AttachInternal(cc);
+                if (c is Behaviour b) ((Behaviour)cc).m_Enabled = b.m_Enabled;
+                map[c] = cc;
+                pairs.Add(new KeyValuePair<Component, Component>(c, cc));
+            }
+            foreach (Transform child in original.transform.m_Children)
+            {
+                GameObject cc = CopyObject(child.gameObject, map, pairs);
+                s_Roots.Remove(cc);
+                cc.transform.m_Parent = copy.transform;
+                copy.transform.m_Children.Add(cc.transform);
+            }
+            return copy;
+        }
+
+        static void WakeTree(GameObject go)
+        {
+            if (!go.activeInHierarchy) return;
+            foreach (Component c in go.m_Components.ToArray()) Wake(c);
+            foreach (Transform t in go.transform.m_Children.ToArray()) WakeTree(t.gameObject);
+        }
+
+        static bool IsEngineType(Type t) { return t.Assembly == typeof(Engine).Assembly; }
+
+        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(k_All | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
+                    if (IsEngineType(t) && !f.FieldType.IsSubclassOf(typeof(Events.UnityEventBase))) { yield return f; continue; }
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && IsSerializable(f.FieldType)) yield return f;
+                }
+        }
+
+        static bool IsSerializable(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsArray) return IsSerializable(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializable(t.GetGenericArguments()[0]);
+            if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || t.IsGenericType) return false;
+            return IsEngineType(t) || t.IsDefined(typeof(SerializableAttribute), false);
+        }
+
+        static void CopyFields(object from, object to, Dictionary<object, object> map)
+        {
+            foreach (FieldInfo f in SerializedFields(from.GetType())) f.SetValue(to, CloneValue(f.GetValue(from), map, 0));
+        }
+
+        static object CloneValue(object v, Dictionary<object, object> map, int depth)
+        {
+            if (v == null || v is string || v.GetType().IsPrimitive || v.GetType().IsEnum) return v;
+            if (v is Object o) return map.TryGetValue(o, out object m) ? m : o;
+            if (depth > 7) return v;
+            if (v is Array a)
+            {
+                Array copy = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
+                for (int i = 0; i < a.Length; i++) copy.SetValue(CloneValue(a.GetValue(i), map, depth + 1), i);
+                return copy;
+            }
+            if (v is IList list && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var copy = (IList)Activator.CreateInstance(v.GetType());
+                foreach (object item in list) copy.Add(CloneValue(item, map, depth + 1));
+                return copy;
+            }
+            if (v.GetType().IsValueType || !v.GetType().IsDefined(typeof(SerializableAttribute), false)) return v;
+            object clone = typeof(object).GetMethod("MemberwiseClone", k_All).Invoke(v, null);
+            foreach (FieldInfo f in SerializedFields(v.GetType())) f.SetValue(clone, CloneValue(f.GetValue(v), map, depth + 1));
+            return clone;
+        }
+
+        // ---- placeholders for scenes, prefabs and art ----
+
+        /// Makes a root GameObject holding the behaviour, with blank placeholders in its empty
+        /// serialized reference fields, then wakes it, as when a scene is loaded.
+        public static T CreateSceneBehaviour<T>() where T : MonoBehaviour { return (T)CreateSceneBehaviour(typeof(T)); }
+        public static MonoBehaviour CreateSceneBehaviour(Type type)
+        {
+            var go = new GameObject(type.Name);
+            go.m_ActiveSelf = false;
+            var mb = (MonoBehaviour)go.AddComponent(type);
+            FillPlaceholders(mb, 0);
+            go.SetActive(true);
+            return mb;
+        }
+
+        /// A blank GameObject that stands in for a prefab or scene object that is not written.
+        public static GameObject CreatePlaceholder(string name)
+        {
+            var go = new GameObject(name);
+            go.m_IsPlaceholder = true;
+            return go;
+        }
+
+        /// A prefab asset: kept out of the scene, copied by Instantiate.
+        public static GameObject CreatePrefabPlaceholder(string name)
+        {
+            GameObject go = CreatePlaceholder(name);
+            go.m_IsAsset = true;
+            s_Roots.Remove(go);
+            return go;
+        }
+
+        internal static Component AddPlaceholderComponent(GameObject go, Type type)
+        {
+            bool isAsset = go.m_IsAsset;
+            Component c = go.AddComponent(type);
+            if (c is MonoBehaviour mb && IsEngineType(type) == false) FillPlaceholders(mb, 1);
+            return c;
+        }
+
+        internal static GameObject AddPlaceholderChild(GameObject parent, string name)
+        {
+            GameObject child = CreatePlaceholder(name);
+            if (parent.transform is RectTransform) child.ReplaceTransform(new RectTransform());
+            s_Roots.Remove(child);
+            child.transform.m_Parent = parent.transform;
+            parent.transform.m_Children.Add(child.transform);
+            child.m_IsAsset = parent.m_IsAsset;
+            return child;
+        }
+
+        static void FillPlaceholders(object target, int depth)
+        {
+            var owner = target as Component;
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                if (IsEngineType(f.DeclaringType) || f.GetValue(target) != null) continue;
+                object value = Placeholder(f.FieldType, f.Name, owner, depth);
+                if (value != null) f.SetValue(target, value);
+            }
+        }
+
+        static object Placeholder(Type type, string name, Component owner, int depth)
+        {
+            if (type == typeof(string)) return "";
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType) return type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(type) : null;
+            if (type == typeof(GameObject)) return owner != null ? AddPlaceholderChild(owner.gameObject, name) : CreatePrefabPlaceholder(name);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract || owner == null || depth > 3) return null;
+                GameObject child = AddPlaceholderChild(owner.gameObject, name);
+                Component c = child.AddComponent(type);
+                if (c is MonoBehaviour mb && !IsEngineType(type)) FillPlaceholders(mb, depth + 1);
+                return c;
+            }
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract) return null;
+                var asset = (Object)Activator.CreateInstance(type, true);
+                asset.name = name;
+                return asset;
+            }
+            if (type.IsClass && !type.IsAbstract && (type.IsDefined(typeof(SerializableAttribute), false) || IsEngineType(type))
+                && type.GetConstructor(Type.EmptyTypes) != null && depth <= 3)
+            {
+                object value = Activator.CreateInstance(type);
+                FillPlaceholders(value, depth + 1);
+                return value;
+            }
+            return null;
+        }
+    }
+}
