@@ -26,6 +26,40 @@ namespace Core
 			t.rotation = mRotation;
 		}
 
+		public Vector3 GetPosition()
+		{
+			return mPosition;
+		}
+
+		public Quaternion GetRotation()
+		{
+			return mRotation;
+		}
+
+		public void SetRotation(Quaternion rotation)
+		{
+			mRotation = rotation;
+		}
+
+		/// <summary>
+		/// The transform t of the way from a to b (position lerped, rotation slerped).
+		/// </summary>
+		public static SimpleTransform Lerp(SimpleTransform a, SimpleTransform b, float t)
+		{
+			return new SimpleTransform(Vector3.Lerp(a.mPosition, b.mPosition, t), Quaternion.Slerp(a.mRotation, b.mRotation, t));
+		}
+
+		/// <summary>
+		/// Mirrors across the upright plane through the ground-plane (x, z) line of the ray, as
+		/// FudgedReflect3D does.
+		/// </summary>
+		public static SimpleTransform Reflect2D(SimpleTransform st, Ray2D line)
+		{
+			Vector3 point = Util.Vector2To3(line.origin, 0f);
+			Vector3 normal = new Vector3(line.direction.y, 0f, -line.direction.x);
+			return FudgedReflect3D(st, point, normal);
+		}
+
 		/// <summary>
 		/// Mirrors across the plane through point with that normal; the rotation is rebuilt from the
 		/// mirrored forward and up, since a true reflection is no rotation.

@@ -14,10 +14,8 @@ namespace DarkTonic.MasterAudio
         public UnityEngine.Audio.AudioMixerGroup mixerChannel = new UnityEngine.Audio.AudioMixerGroup();
     }
 
-    public class PlaySoundResult
-    {
-        public SoundGroupVariation ActingVariation { get; set; }
-    }
+    /// The result of a play call; src/ names it both here and as MasterAudio.PlaySoundResult.
+    public class PlaySoundResult : MasterAudio.PlaySoundResult { }
 
     /// The variation that plays a group's sound: one per group, on a child of the MasterAudio object.
     public class SoundGroupVariation : MonoBehaviour
@@ -33,6 +31,11 @@ namespace DarkTonic.MasterAudio
 
     public class MasterAudio : MonoBehaviour
     {
+        public class PlaySoundResult
+        {
+            public SoundGroupVariation ActingVariation { get; set; }
+        }
+
         static MasterAudio s_Instance;
         /// The game's MasterAudio prefab holds its buses; the stand-in starts with one blank bus.
         public List<GroupBus> groupBuses = new List<GroupBus> { new GroupBus() };

@@ -107,9 +107,11 @@ namespace UnityEngine
         public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.one); } }
         public bool receiveShadows { get; set; }
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
     }
 
     public class MeshRenderer : Renderer { }
+    public class ParticleSystemRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
@@ -145,6 +147,22 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public RenderTexture targetTexture { get; set; }
+        Matrix4x4? m_Projection;
+        public Matrix4x4 projectionMatrix
+        {
+            get
+            {
+                if (m_Projection.HasValue) return m_Projection.Value;
+                float f = 1f / Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+                var m = new Matrix4x4();
+                m[0, 0] = f / aspect; m[1, 1] = f;
+                m[2, 2] = -(farClipPlane + nearClipPlane) / (farClipPlane - nearClipPlane);
+                m[2, 3] = -2f * farClipPlane * nearClipPlane / (farClipPlane - nearClipPlane);
+                m[3, 2] = -1f;
+                return m;
+            }
+            set { m_Projection = value; }
+        }
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
         public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); } }
@@ -191,6 +209,14 @@ namespace UnityEngine
     }
 
     public class RuntimeAnimatorController : Object { }
+
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+
+    public class AnimatorControllerParameter
+    {
+        public string name { get; set; }
+        public AnimatorControllerParameterType type { get; set; }
+    }
     public class Avatar : Object { }
 
     public struct AnimatorStateInfo
@@ -214,6 +240,7 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public bool isInitialized { get { return true; } }
+        public AnimatorControllerParameter[] parameters { get { return new AnimatorControllerParameter[0]; } }
         public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
         public void SetTrigger(string name) { m_Params[StringToHash(name)] = true; }
         public void SetTrigger(int id) { m_Params[id] = true; }
@@ -262,6 +289,9 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public float startRotation { get; set; }
+        public float startLifetime { get; set; } = 5f;
+        public float startDelay { get; set; }
+        public float duration { get; set; } = 5f;
         public bool isPlaying { get; private set; }
         public bool isStopped { get { return !isPlaying; } }
         public void Play() { isPlaying = true; }
@@ -356,4 +386,9 @@ namespace UnityEngine
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9, A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, UpArrow = 273, DownArrow, RightArrow, LeftArrow, F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, RightShift = 303, LeftShift = 304, Mouse0 = 323 }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }

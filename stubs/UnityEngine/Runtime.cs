@@ -239,6 +239,7 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string deviceModel { get { return "Linux stand-in"; } }
+        public static int graphicsShaderLevel { get { return 30; } }
         public static string graphicsDeviceName { get { return "Stand-in GPU"; } }
         public static string deviceName { get { return Environment.MachineName; } }
         public static string deviceUniqueIdentifier { get { return "stand-in-device"; } }
@@ -274,4 +275,10 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
     [AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
     [AttributeUsage(AttributeTargets.Method)] public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
+}
+
+namespace UnityEngine.Assertions
+{
+    /// Unity's assertions; src/ only names the namespace.
+    public static class Assert { }
 }

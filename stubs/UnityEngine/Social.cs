@@ -47,5 +47,6 @@ namespace UnityEngine
         public static ILocalUser localUser { get { return Active.localUser; } }
         public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { Active.ReportProgress(achievementID, progress, callback); }
         public static void ShowAchievementsUI() { Active.ShowAchievementsUI(); }
+        public static void ReportScore(long score, string board, Action<bool> callback) { callback?.Invoke(false); }
     }
 }

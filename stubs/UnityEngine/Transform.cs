@@ -119,6 +119,10 @@ namespace UnityEngine
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+        public Matrix4x4 localToWorldMatrix
+        {
+            get { Matrix4x4 m = Matrix4x4.TRS(localPosition, localRotation, localScale); return m_Parent != null ? m_Parent.localToWorldMatrix * m : m; }
+        }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
 

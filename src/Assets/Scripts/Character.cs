@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Blitz;
 using DB;
-using Services;
-using Battle;
 using Core;
 using System;
 using ServerObjects;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UAAL_UI;
 using UnityEngine.UI;
 using Facebook.Unity;
 using UnityEngine.SceneManagement;

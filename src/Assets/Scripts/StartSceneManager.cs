@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 
 using Core;
 
-using ECore;
 
 using ServerObjects;
 
@@ -260,7 +259,7 @@ public class StartSceneManager : MonoBehaviour {
 			if (PlayerPrefs.HasKey("devStart_newUser") && PlayerPrefs.GetInt("devStart_newUser") == 1 &&
 				PlayerPrefs.HasKey("devStart_doIntro") && PlayerPrefs.GetInt("devStart_doIntro") == 0)
 			{
-				int LevelFive = DB.AccountLevelDB.ExpToLevel(5);
+				int LevelFive = (int)DB.AccountLevelDB.ExpToLevel(5);
 				ServerManager.Instance.SendMSG_giveUserExp(LevelFive);
 
 				var keys = new List<int>();

@@ -1,5 +1,3 @@
-using Brawlhalla.BrawlBrowser;
-using PlayerPrefsExtensions;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using com.ootii.Messages;
 using Core.UI;
-using Core.Util;
 using DB;
 using I2.Loc;
 using Newtonsoft.Json;

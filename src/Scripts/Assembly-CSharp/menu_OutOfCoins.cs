@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Core.Util;
 using ServerObjects;
 
 public class menu_OutOfCoins : GameMenu

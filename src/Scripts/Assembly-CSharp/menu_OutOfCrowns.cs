@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Core.Util;
 
 public class menu_OutOfCrowns : GameMenu
 {

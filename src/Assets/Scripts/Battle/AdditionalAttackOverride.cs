@@ -34,7 +34,7 @@ public class AdditionalAttackOverride : ACOverride {
 
         float comboActionDelay = 0f;
         float initialActionDelay = 0f;
-        if (actionPrefab.actionSetup.getHitTrigger == ActionController.AttackGetHitTriggerType.OnGetHitStart) {
+        if (actionPrefab.actionSetup.getHitTrigger == getHitTriggerType.getHit) {
             comboActionDelay = Mathf.Max(0f, intialActionLength - comboActionLength + bufferTime);
         } else {
             comboActionDelay = Mathf.Max(0f, intialActionLength - comboActionLength - bufferTime);
@@ -95,7 +95,7 @@ public class AdditionalAttackOverride : ACOverride {
             length += actionController.actionSetup.actionIn.startTime;
             length += actionController.actionSetup.actionIn.movementTime;
             length += actionController.actionSetup.actionIn.endTime;
-        } else if (actionController.actionSetup.movementType == ActionController.IntroType.Walking) {
+        } else if (actionController.actionSetup.movementType == ActionController.IntroType.Walk) {
             length += distance / actionController.actionSetup.walkSpeed;
         }
 

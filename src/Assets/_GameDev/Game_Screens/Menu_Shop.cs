@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using VALBEVIK;
-using Services;
 using Spine.Unity;
 using ServerObjects;
 using UnityEngine;

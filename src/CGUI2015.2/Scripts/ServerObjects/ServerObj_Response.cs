@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DB.PvpDB;
+using static DB.PvpDB;
 
 namespace ServerObjects
 {

@@ -31,7 +31,7 @@ public class SummonItemsCache
     {
         m_GroupedSummonItems = new Dictionary<string, GroupedSummonItem>();
 
-        List<Item> summonKeyItems = DB.ItemDB.GetAllItemsInCategory( ItemCategory.SummonKey );
+        List<Item> summonKeyItems = DB.ItemDB.GetAllItemsInCategory( DB.ItemCategory.SummonKey );
 
         foreach ( Item item in summonKeyItems )
         {
@@ -70,7 +70,7 @@ public class SummonItemsCache
             foreach ( int itemID in BlitzHelper.currentUser.items.Keys )
             {
                 Item item = DB.ItemDB.GetItem( itemID );
-                if ( item.category == ItemCategory.SummonKey )
+                if ( item.category == (int)ItemCategory.SummonKey )
                 {
                     if ( GSSummonKey.ByItemID( itemID ) != null )
                     {

@@ -1,5 +1,4 @@
 using Core;
-using Mivaro;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using Blitz;
 using System;
-using Bribedex.ABM;
-using Constants;
 using Spine.Unity;
 
 public class CharacterRotationBehaviour : MonoBehaviour {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using DB;
-using BattleData;
 using Core;
 using Core.Extensions;
 using System.Linq;

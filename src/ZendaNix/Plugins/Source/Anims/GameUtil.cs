@@ -1,13 +1,10 @@
 using System.Globalization;
-using TALDAVIO.UI;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
-using Isometrix;
 using System.Security.Cryptography;
 using System.Linq;
 using DB;
-using DM;
 
 public static class GameUtil
 {

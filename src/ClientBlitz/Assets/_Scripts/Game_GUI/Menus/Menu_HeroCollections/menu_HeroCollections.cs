@@ -698,7 +698,7 @@ public class menu_HeroCollections : GameMenu
 			return false;
 
 		var levelAtCurrentExp =
-			DB.GSLevelExperience.levelFromExperience(m_SelectedUnit.rarity, m_CurrentUnitExp);
+			GSLevelExperience.levelFromExperience(m_SelectedUnit.rarity, m_CurrentUnitExp);
 		return (levelAtCurrentExp / 10) >= m_SelectedUnit.rank;
 	}
 
@@ -879,7 +879,7 @@ public class menu_HeroCollections : GameMenu
 
 		yield return new WaitForSeconds(0.2f);
 
-		if (DB.GSLevelExperience.levelFromExperience(m_SelectedUnit.rarity, startingTotalExp) < m_SelectedUnit.level)
+		if (GSLevelExperience.levelFromExperience(m_SelectedUnit.rarity, startingTotalExp) < m_SelectedUnit.level)
 		{
 			m_submenuLevelUp.ShowLevelUp(m_SelectedUnit, m_modelObj, startingTotalExp, m_SelectedUnit.exp);
 			yield return new WaitForSeconds(0.5f);

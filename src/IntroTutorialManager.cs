@@ -1,0 +1,150 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The intro tutorial: its state, read by menus and battles, and the prefab that StartScene hands the
+/// game to once the player is logged in. A player whose tutorial is done goes on to the Village.
+/// </summary>
+public class IntroTutorialManager : MonoBehaviour
+{
+	/// <summary>
+	/// The conditional tutorials that play once when the player first reaches a feature.
+	/// </summary>
+	public enum ConditionalTutType
+	{
+		SKILL_GEM,
+		PRE_CAER_PROPERTY,
+		HARDMODE,
+		SLOT4UNLOCK,
+		SUMMONER_REVIEW
+	}
+
+	/// <summary>
+	/// The key that the server holds once the intro tutorial is finished.
+	/// </summary>
+	public const int KEY_TUTORIAL_END_1 = 900;
+
+	/// <summary>
+	/// The keys of the tutorial checkpoints, checkpoint N at index N (index 0 is unused).
+	/// </summary>
+	public static readonly int[] checkpointKeys = { 0, 901, 902, 903, 904, 905, 906, 907, 908, 909, 910 };
+
+	public static IntroTutorialManager Instance;
+
+	public static bool isTutorial = false;
+	public static bool isIntroBattle = false;
+	public static bool isShowingLevelUp = false;
+	public static bool pendingConditionalCheck = false;
+	public static bool missionSelected = false;
+	public static bool freeMapControl = false;
+	public static bool tutorialStepPetUpgraded = false;
+	public static bool tutorialTrueStrike = false;
+	public static bool blockCharacterSelection = false;
+	public static bool hideAutoSkillDescription = false;
+	public static int lockSelectionClassID = 0;
+	public static int checkpointsCleared = 0;
+
+	/// <summary>
+	/// The hero classes that the player may pick while the tutorial runs.
+	/// </summary>
+	public static List<int> availableClasses = new List<int>();
+
+	/// <summary>
+	/// Battle stories that the tutorial queued; each plays once (DB.StoryDB takes them out).
+	/// </summary>
+	public static List<DB.StoryDB.BattleStory> queuedBattleStories = new List<DB.StoryDB.BattleStory>();
+
+	private HashSet<ConditionalTutType> pendingConditionalTutorials = new HashSet<ConditionalTutType>();
+
+	/// <summary>
+	/// How many checkpoints in a row the player has cleared (the dev override TUTORIAL_PROGRESS_KEY when
+	/// nobody is logged in).
+	/// </summary>
+	public static int GetIntroTutorialProgress()
+	{
+		if (BlitzHelper.currentUser == null || BlitzHelper.currentUser.keys == null)
+		{
+			return PlayerPrefs.GetInt("TUTORIAL_PROGRESS_KEY", 0);
+		}
+		int progress = 0;
+		for (int i = 1; i < checkpointKeys.Length; i++)
+		{
+			if (!BlitzHelper.currentUser.keys.ContainsKey(checkpointKeys[i]))
+			{
+				break;
+			}
+			progress = i;
+		}
+		return progress;
+	}
+
+	private void Awake()
+	{
+		if (Instance != null && Instance != this)
+		{
+			Destroy(gameObject);
+			return;
+		}
+		Instance = this;
+		DontDestroyOnLoad(gameObject);
+	}
+
+	private IEnumerator Start()
+	{
+		// StartScene finishes its once-off set-up before the intro takes over.
+		while (!BlitzHelper.startSceneRan)
+		{
+			yield return null;
+		}
+
+		checkpointsCleared = GetIntroTutorialProgress();
+		isTutorial = !BlitzHelper.currentUser.keys.ContainsKey(KEY_TUTORIAL_END_1);
+		Debug.Log("IntroTutorialManager: tutorial " + (isTutorial ? "running, checkpoints cleared: " + checkpointsCleared : "done"));
+
+		ELog.startTimer("villageLoad");
+		SceneManager.LoadScene("Village");
+	}
+
+	/// <summary>
+	/// Asks for the conditional tutorial of the given type; it waits until ConditionalTutorialsCheck
+	/// finds the player free (not in the intro tutorial, no level-up showing).
+	/// </summary>
+	public void ForceConditionalTutorialCheck(ConditionalTutType type)
+	{
+		pendingConditionalTutorials.Add(type);
+		ConditionalTutorialsCheck();
+	}
+
+	/// <summary>
+	/// Starts the conditional tutorials that are waiting, each once per player.
+	/// </summary>
+	public void ConditionalTutorialsCheck()
+	{
+		pendingConditionalCheck = false;
+		if (isTutorial || isShowingLevelUp)
+		{
+			return;
+		}
+		foreach (ConditionalTutType type in pendingConditionalTutorials)
+		{
+			string seenKey = "CONDITIONAL_TUTORIAL_SEEN_" + type;
+			if (BlitzPlayerPrefs.HasKey(seenKey))
+			{
+				continue;
+			}
+			BlitzPlayerPrefs.SetInt(seenKey, 1);
+			Debug.Log("IntroTutorialManager: conditional tutorial " + type + " reached");
+		}
+		pendingConditionalTutorials.Clear();
+	}
+
+	private void OnDestroy()
+	{
+		if (Instance == this)
+		{
+			Instance = null;
+		}
+	}
+}
