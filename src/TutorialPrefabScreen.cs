@@ -81,7 +81,7 @@ public class TutorialPrefabScreen : MonoBehaviour
 				{
 					p.GetComponentInChildren<ZoopAnimation>().gameObject.transform.localScale = new Vector3(0.8f, 0.8f, 1f);
 					p.GetComponentInChildren<ZoopAnimation>().gameObject.SetActive(false);
-					ZoopAnimation.StartZoop(p.GetComponentsInChildren<ZoopAnimation>(true)[0].gameObject);
+					ZoopAnimation.StartZoop(p.GetComponentsInChildren<ZoopAnimation>(true)[0].gameObject, true);
 				}
 
 				if (text.Count <= 0)

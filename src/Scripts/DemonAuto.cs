@@ -83,7 +83,7 @@ public class DMDebugFPSCounter : Core.DebugFPSCounter {
 	private void LateUpdate()
 	{
 		// Once the loading screen has been destroyed you cannot check it.
-		if (LoadingManager.Get != null && LoadingManager.Get.IsLoading())
+		if (LoadingManager.Instance != null && LoadingManager.Instance.IsLoading())
 		{
 			if (!m_CurrentlyLoading)
 			{

@@ -56,11 +56,11 @@ namespace DarkTonic.MasterAudio
         public static bool SoundGroupExists(string sType) { return Instance != null; }
 
         /// Null without a MasterAudio in the scene, as in Master Audio.
-        public static PlaySoundResult PlaySound(string sType)
+        public static DarkTonic.MasterAudio.PlaySoundResult PlaySound(string sType)
         {
             MasterAudio ma = Instance;
             if (ma == null) return null;
-            return new PlaySoundResult { ActingVariation = ma.Variation(sType) };
+            return new DarkTonic.MasterAudio.PlaySoundResult { ActingVariation = ma.Variation(sType) };
         }
         public static bool PlaySoundAndForget(string sType, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f)
         {

@@ -89,6 +89,33 @@ namespace UnityEngine.EventSystems
         public bool IsActive() { return isActiveAndEnabled; }
     }
 
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+    }
+
+    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick }
+
+    /// Calls its entries' callbacks for the pointer events it receives.
+    public class EventTrigger : MonoBehaviour, IPointerClickHandler, IPointerDownHandler, IPointerUpHandler
+    {
+        [Serializable] public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
+        [Serializable]
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+        public List<Entry> triggers = new List<Entry>();
+        void Execute(EventTriggerType id, BaseEventData data)
+        {
+            foreach (Entry e in triggers.ToArray()) if (e.eventID == id) e.callback.Invoke(data);
+        }
+        public void OnPointerClick(PointerEventData eventData) { Execute(EventTriggerType.PointerClick, eventData); }
+        public void OnPointerDown(PointerEventData eventData) { Execute(EventTriggerType.PointerDown, eventData); }
+        public void OnPointerUp(PointerEventData eventData) { Execute(EventTriggerType.PointerUp, eventData); }
+    }
+
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
@@ -98,6 +125,8 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { currentSelectedGameObject = selected; }
         public bool IsPointerOverGameObject() { return false; }
+        /// Nothing is drawn, so a pointer is over nothing.
+        public void RaycastAll(PointerEventData eventDataCurrentPosition, List<RaycastResult> raycastResults) { raycastResults.Clear(); }
         public bool IsPointerOverGameObject(int pointerId) { return false; }
     }
 

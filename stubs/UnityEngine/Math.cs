@@ -127,6 +127,11 @@ namespace UnityEngine
         public float x, y, z, w;
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public static Vector4 zero { get { return new Vector4(); } }
+        public void Normalize()
+        {
+            float m = (float)Math.Sqrt(x * x + y * y + z * z + w * w);
+            if (m > 1E-05f) { x /= m; y /= m; z /= m; w /= m; } else this = zero;
+        }
         public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
         public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
     }

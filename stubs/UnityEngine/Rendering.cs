@@ -36,6 +36,8 @@ namespace UnityEngine
         public Vector2 GetTextureScale(string n) { return Get(n + "_ST_scale", Vector2.one); }
         public void SetTextureScale(string n, Vector2 v) { m_Props[n + "_ST_scale"] = v; }
         public bool HasProperty(string n) { return true; }
+        public bool HasProperty(int id) { return true; }
+        public void SetVector(int id, Vector4 v) { m_Props["#" + id] = v; }
         public void EnableKeyword(string k) { }
         public void DisableKeyword(string k) { }
     }
@@ -61,6 +63,13 @@ namespace UnityEngine
         public void Apply() { }
         public void SetPixel(int x, int y, Color c) { }
         public Color GetPixel(int x, int y) { return Color.white; }
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var block = new Color[blockWidth * blockHeight];
+            for (int i = 0; i < block.Length; i++) block[i] = Color.white;
+            return block;
+        }
+        public void SetPixels(Color[] colors) { }
         public byte[] EncodeToPNG() { return new byte[0]; }
         public static Texture2D whiteTexture { get { return new Texture2D(4, 4); } }
     }
@@ -81,6 +90,7 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
+        public Rect textureRect { get { return rect; } }
         public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width, rect.height, 0f)); } }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
@@ -249,6 +259,9 @@ namespace UnityEngine
         public void SetBool(int id, bool value) { m_Params[id] = value; }
         public bool GetBool(string name) { return m_Params.TryGetValue(StringToHash(name), out object v) && v is bool b && b; }
         public void SetInteger(string name, int value) { m_Params[StringToHash(name)] = value; }
+        public void SetInteger(int id, int value) { m_Params[id] = value; }
+        public bool GetBool(int id) { return m_Params.TryGetValue(id, out object v) && v is bool b && b; }
+        public void ResetTrigger(int id) { m_Params.Remove(id); }
         public int GetInteger(string name) { return m_Params.TryGetValue(StringToHash(name), out object v) && v is int i ? i : 0; }
         public void SetFloat(string name, float value) { m_Params[StringToHash(name)] = value; }
         public void SetFloat(int id, float value) { m_Params[id] = value; }
@@ -296,6 +309,7 @@ namespace UnityEngine
         public bool isStopped { get { return !isPlaying; } }
         public void Play() { isPlaying = true; }
         public void Play(bool withChildren) { isPlaying = true; }
+        public void Pause() { isPlaying = false; }
         public void Stop() { isPlaying = false; }
         public void Stop(bool withChildren) { isPlaying = false; }
         public void Clear() { }

@@ -49,6 +49,10 @@ namespace UnityEngine.UI
         public HorizontalWrapMode horizontalOverflow;
         public VerticalWrapMode verticalOverflow;
         public float preferredWidth { get { return m_Text.Length * fontSize * 0.5f; } }
+        public TextGenerationSettings GetGenerationSettings(Vector2 extents)
+        {
+            return new TextGenerationSettings { generationExtents = extents, fontSize = fontSize };
+        }
         public float preferredHeight { get { return fontSize * 1.2f * (m_Text.Split('\n').Length); } }
     }
 
@@ -248,6 +252,8 @@ namespace UnityEngine.UI
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+        public OnValidateInput onValidateInput;
         public SubmitEvent onEndEdit = new SubmitEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public Text textComponent;
@@ -361,6 +367,18 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
+    public struct TextGenerationSettings
+    {
+        public Vector2 generationExtents;
+        public int fontSize;
+    }
+
+    /// Lays text out as the stand-in's Text measures it: half the font size a character.
+    public class TextGenerator
+    {
+        public float GetPreferredWidth(string str, TextGenerationSettings settings) { return (str ?? "").Length * settings.fontSize * 0.5f; }
+    }
+
     [Serializable]
     public class RectOffset
     {

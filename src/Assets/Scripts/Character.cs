@@ -1001,6 +1001,46 @@ public class Character : GSCharacter
 		}
 	}
 
+	/// <summary>
+	/// Removes the effects that outlived their duration before this character's turn started
+	/// </summary>
+	public void RemoveStartingEffects()
+	{
+		RemoveEffectsWhere(effect => effect.ShouldBeRemoved() && effect.durationRemaining < 0);
+	}
+
+	/// <summary>
+	/// At the start of this character's own turn, what passes with the turn counts down by one:
+	/// the cooldowns of its skills and the duration of its effects (the end of its turn removes those that run out);
+	/// then its skills are locked or freed by the effects that lock skills
+	/// </summary>
+	public System.Collections.IEnumerator PlayNewTurnStartingPassiveEffects(BattleCharacter activeCharacter)
+	{
+		if (activeCharacter != battleCharacter)
+		{
+			yield break;
+		}
+
+		battleCharacter.SetValueUpdateRequired();
+		foreach (Effect effect in effects.Where(x => !x.isPermanent))
+		{
+			effect.durationRemaining--;
+		}
+		foreach (Skill skill in battleCharacter.activeSkills)
+		{
+			skill.currentCooldown--;
+			skill.isLocked = effects.Any(x => x.LocksSkill(skill));
+		}
+	}
+
+	/// <summary>
+	/// The area-of-effect objects waiting to be shown at the start of this character's turn: no effect leaves any
+	/// </summary>
+	public IEnumerable<GameObject> GetSpawningObjects()
+	{
+		return Enumerable.Empty<GameObject>();
+	}
+
 	///<summary>
 	/// Checks whether this character has an effect of this type which is applying right now this turn
 	///</summary>

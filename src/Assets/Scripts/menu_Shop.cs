@@ -89,7 +89,7 @@ public class menu_Shop : GameMenu
         base.CloseMenu();
     }
 
-    public void Setup(StoreCategory forceCategory = StoreCategory.deals, bool isTutorial = false, bool forceRefresh = false, LocalUser.UserResoureType forceType = LocalUser.UserResoureType.none)
+    public void Setup(StoreCategory forceCategory = StoreCategory.deals, bool isTutorial = false, bool forceRefresh = false, LocalUser.UserResoureType forceType = LocalUser.UserResoureType.none, bool forceToCoinTab = false)
     {
         if(menuShopPackPreview == null)
         {
@@ -100,7 +100,7 @@ public class menu_Shop : GameMenu
 
 
         this.isTutorial = isTutorial;
-        SetMenuState(forceCategory, forceRefresh, forceType);
+        SetMenuState(forceCategory, forceRefresh || forceToCoinTab, forceType);
         if (heroDealItems != null)
         {
             SetupHeroDeals();

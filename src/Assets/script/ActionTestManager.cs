@@ -359,7 +359,7 @@ public class ActionTestManager : MonoBehaviour {
         m_CameraOrientationSettings.GetCameraOrientation(m_MapID, m_BossToggle.isOn, out camPos, out camLookAt);
         Vector3 globalCamPos = m_PlayerCharacterParent.transform.localToWorldMatrix.MultiplyPoint(camPos);
         Vector3 globalCamLookAt = m_PlayerCharacterParent.transform.localToWorldMatrix.MultiplyPoint(camLookAt);
-        CameraMovementController.Instance().StartTransition(new SimpleTransform(globalCamPos, Quaternion.LookRotation((globalCamLookAt - globalCamPos), new Vector3(0, 1, 0))));
+        CameraMovementController.Instance().StartTransition(new SimpleTransform(globalCamPos, Quaternion.LookRotation((globalCamLookAt - globalCamPos), new Vector3(0, 1, 0))), 0f);
 
         if (m_ActiveAllyTesterCount > 0)
         {

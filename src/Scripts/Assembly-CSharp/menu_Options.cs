@@ -153,7 +153,7 @@ namespace dmUI
                         }
 
                         string text4 = JsonConvert.SerializeObject(dictionary);
-                        Debug.LogAndRemember(text4);
+                        Debug.Log(text4);
                         isDone = true;
                     });
                 });
@@ -271,7 +271,7 @@ namespace dmUI
 
         public void GetAllPets()
         {
-            ServerManager.Instance.SendMSG_addItems(GSStaticData<GSPet>.data.Values.Select((GSPet x) => new ServerManager.AddItemObj(x.itemID)).ToList());
+            ServerManager.Instance.SendMSG_addItems(GSStaticData<GSPet>.data.Values.Select((GSPet x) => new ServerManager.AddItemObj(x.itemID, 1)).ToList());
         }
 
         public void ButtonAddHeroPieces(int amount)
@@ -305,7 +305,7 @@ namespace dmUI
                     int val = ItemDB.GetItemAttributes(allItem.ID)[0].val1;
                     if (list2.Contains(val) && GSCharacter.ByClassID(val).visible)
                     {
-                        list.Add(new ServerManager.AddItemObj(allItem.ID));
+                        list.Add(new ServerManager.AddItemObj(allItem.ID, 1));
                     }
                 }
             }
@@ -324,7 +324,7 @@ namespace dmUI
 
         public void ButtonDevStamina()
         {
-            ServerManager.Instance.SendMSG_devRefillStamina();
+            ServerManager.Instance.SendMSG_devRefillStamina(1, StaminaManager.Instance.GetStaminaMax());
         }
 
         public void ButtonDevFriendship()
@@ -453,7 +453,7 @@ namespace dmUI
 
         public void ButtonChangeAccountName()
         {
-            Singleton<AudioManager>.Instance.PlayButtonSound();
+            Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.GENERIC);
             VillageManager.Instance.OpenMenuAsync<menu_AccountName>(VillageManager.MenuType.Menu_AccountName, delegate (menu_AccountName menu)
             {
                 menu.Setup();

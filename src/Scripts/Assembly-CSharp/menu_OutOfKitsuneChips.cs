@@ -46,7 +46,7 @@ public class menu_OutOfKitsuneChips : GameMenu
 
 	private void Update()
 	{
-		m_MissingKitsuneChips = m_RequiredKitsuneChips - (int)QuickLootStaminaManager.Get.GetQuickLootStamina();
+		m_MissingKitsuneChips = m_RequiredKitsuneChips - (int)QuickLootStaminaManager.Instance.GetQuickLootStamina();
 		m_MessageText.text = "You are missing <size=40><color=#" + ColorUtility.ToHtmlStringRGBA(ColorConstants.outOfResources) + ">" + GameUtil.FormatNumber(m_MissingKitsuneChips) + "</color></size> Kitsune Chips.\n" +
 			"Buy missing Kitsune Chips?";
 		m_CrownCost = Mathf.CeilToInt(m_MissingKitsuneChips * GSProperties.ByIdAsFloat(EXCHANGE_RATE_PROPERTY_ID));

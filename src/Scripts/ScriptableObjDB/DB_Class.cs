@@ -8,6 +8,7 @@ namespace DB
     {       
         public enum Affinity
         {
+            None = 0,
             Wyld = 1,
             Dark = 2,
             Gaea = 3,

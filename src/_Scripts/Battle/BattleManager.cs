@@ -145,7 +145,7 @@ public class BattleManager : MonoBehaviour
 
 	public void playBattleOverAudio(bool win)
 	{
-		Singleton<AudioManager>.Instance.SetGameState((!win) ? AudioManager.GameState.DEFEAT : AudioManager.GameState.VICTORY);
+		Singleton<AudioManager>.Instance.SetGameState((!win) ? AudioManager.GameState.BATTLE_LOST : AudioManager.GameState.BATTLE_WON);
 	}
 
 	private void Awake()

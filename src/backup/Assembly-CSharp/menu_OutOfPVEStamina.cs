@@ -108,7 +108,7 @@ public class menu_OutOfPVEStamina : GameMenu
 						UpdateDisplay(true);
 						
 						// pretty effects
-						SpriteFlyer.CreateStaminaFlyingSprite(SpriteFlyer.FlyerAnimType.BurstAndFlyToPoint, m_StamFlySpawn, m_RtransFlyTarget);
+						SpriteFlyer.CreateStaminaFlyingSprite(SpriteFlyer.FlyerAnimType.BurstAndFlyToPoint, m_StamFlySpawn, m_RtransFlyTarget, 5);
 						
 						// start closing timer
 						StartCoroutine(StartClose());

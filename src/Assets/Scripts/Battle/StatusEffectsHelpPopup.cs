@@ -20,6 +20,17 @@ public class StatusEffectsHelpPopup : MonoBehaviour {
 		});
 	}
 
+	/// <summary>
+	/// Opens the popup: fades it in, also while the battle is paused
+	/// </summary>
+	public void Show ()
+	{
+		gameObject.SetActive(true);
+		CanvasGroup cg = GetComponent<CanvasGroup>();
+		cg.alpha = 0;
+		cg.DOFade (1, 0.2f).SetUpdate(true);
+	}
+
 	public void Hide ()
 	{
 		CanvasGroup cg = GetComponent<CanvasGroup>();

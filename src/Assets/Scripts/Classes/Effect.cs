@@ -733,6 +733,11 @@ public class Effect : GSEffect {
     return 0f;
   }
 
+  // Should this effect stay on its holder after death: Deathless revives it and LastGasp fires at death
+  public virtual bool ShouldRemainWhenDead() {
+    return type == EffectType.Deathless || type == EffectType.LastGasp;
+  }
+
   public virtual float WaitForAttackedAction(BattleCharacter attacker, Skill skill, bool firstStack) {
     return 0f;
   }
@@ -917,7 +922,7 @@ public class Effect : GSEffect {
     ApplyDamage(applyTo, damage, false, isCrit, hitNumber);
   }
 
-  protected void ApplyDamage(BattleCharacter battleCharacter, float damage, bool triggerHit, bool isCrit, int hitNumber = -1) {
+  protected void ApplyDamage(BattleCharacter battleCharacter, float damage, bool isEndOfTurnTrigger, bool isCrit, int hitNumber = -1) {
     battleCharacter.SetValueUpdateRequired();
     if (sequenceEffect != null) {
       _sequenceEffect.previousAmount = damage / GSProperties.ByIdAsFloat("damage weight");
@@ -963,7 +968,7 @@ public class Effect : GSEffect {
       battleCharacter.character.RemoveEffect(effect);
     }
 
-    battleCharacter.ApplyDamage(damage, triggerHit, breakdown);
+    battleCharacter.ApplyDamage(damage, isEndOfTurnTrigger, breakdown);
   }
 
   public virtual IEnumerator PlayInAnimation(bool loopOverride = false) {

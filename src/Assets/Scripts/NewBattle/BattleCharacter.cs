@@ -197,7 +197,7 @@ public class BattleCharacter : MonoBehaviour
                     }
                 }
 
-                yield return effect.PlayStartOfTurnAction(activeCharacter);
+                yield return new WaitForSeconds(effect.WaitForStartOfTurnAction(activeCharacter));
             }
         }
 

@@ -17,7 +17,7 @@ public class Brawl {
 
     public BrawlUser UserByID(int userID) {
         if (users == null) {
-            Debug.LogError("Brawl.UserByID: Users list is null.");
+            UnityEngine.Debug.LogError("Brawl.UserByID: Users list is null.");
             return null;
         }
         for (int i = 0; i < users.Count; i++) {

@@ -163,7 +163,7 @@ public class RewardSequencePVP : MonoBehaviour
 				foreach (int itemId in BattleOverData.itemsGained.Keys)
 				{
 					var item = DB.ItemDB.GetItem(itemId);
-					if (item.category == (int)Item.Category.hero)
+					if (item.category == (int)ItemCategory.HeroPiece)
 					{
 						var heroPieceItem = listItem_HeroPiece.Instantiate(GSCharacter.ByTokenID(item.ID), BattleOverData.itemsGained[itemId], true, false);
 						var heroPieceRect = heroPieceItem.GetComponent<RectTransform>();

@@ -92,6 +92,12 @@ public partial class RewardSequenceScreen : GameMenu {
         glowImage.DOColor(new Color(0, 0, 0, 0), 0.5f);
         yield return new WaitUntil(() => !cg);
     }
+
+    /// <summary>LeanTween callback: moves the card's text area back toward its starting place.</summary>
+    void UpdateCardTextPosition(Vector3 position)
+    {
+        textAreaPosition.localPosition = position;
+    }
     IEnumerator DoHeroes()
     {
         if (response.itemsAdded != null)
@@ -106,7 +112,7 @@ public partial class RewardSequenceScreen : GameMenu {
                 {
                     continue;
                 }
-                if (itemData.category == (int)Item.Category.hero)
+                if (itemData.category == (int)ItemCategory.HeroPiece)
                 {
                     Debug.Log("Hero Unit Piece Found!!");
                     HeroGO.SetActive(true);
@@ -226,7 +232,7 @@ public partial class RewardSequenceScreen : GameMenu {
         foreach (ServerObjects.itemsAddedObj item in response.itemsAdded)
         {
             var itemData = DB.ItemDB.GetItem(item.itemID);
-            if (itemData.category != (int)Item.Category.hero)
+            if (itemData.category != (int)ItemCategory.HeroPiece)
             {
                 hasHeroPiece = true;
 

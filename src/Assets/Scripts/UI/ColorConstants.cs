@@ -58,7 +58,7 @@ public static class ColorConstants {
         UnityEngine.Color color = UnityEngine.Color.white;
         string hex = GSProperties.ByIdAsString( affinityName.ToLower() + " color" );
         if ( !UnityEngine.ColorUtility.TryParseHtmlString( hex, out color ) ) {
-            Debug.LogError( string.Format( "ColorConstants.GetAffinityColor: Failed getting color for affinity {0}. Couldn't parse html string {1}.", affinityName, hex ), null );
+            UnityEngine.Debug.LogError( string.Format( "ColorConstants.GetAffinityColor: Failed getting color for affinity {0}. Couldn't parse html string {1}.", affinityName, hex ), null );
         }
         return color;
     }

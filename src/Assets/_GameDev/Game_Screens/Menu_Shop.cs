@@ -97,7 +97,7 @@ public class menu_ShopBuyConfirmHeroes : GameMenu
         bool isAfford = BlitzHelper.currentUser.UserHasResources((LocalUser.UserResoureType)data.currencyID, data.cost) ? true : false;
         Color color = Color.white;
         
-        if (data.currencyID == (int)LocalUser.UserResoureType.soft)
+        if (data.currencyID == (int)LocalUser.UserResoureType.coins)
             imgCurrencyType.SetSprite(ResourcePaths.PATH_ITEM_AND_CURRENCY+"UI_Eco_Coin");
         else
             imgCurrencyType.SetSprite(ResourcePaths.PATH_ITEM_AND_CURRENCY+"UI_Eco_Crowns");
@@ -178,11 +178,11 @@ public class menu_ShopOOR : GameMenu
         buttLeft.gameObject.SetActive(true);
 
 				int currencyComparer = 0;
-				if(item.Key == (int)LocalUser.UserResoureType.hard)
+				if(item.Key == (int)LocalUser.UserResoureType.gold)
 					currencyComparer = item.Value - (int)CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE);
-				if(item.Key == (int)LocalUser.UserResoureType.soft)
+				if(item.Key == (int)LocalUser.UserResoureType.coins)
 					currencyComparer = item.Value - (int)CurrencyManager.getCurrency(CurrencyManager.SOFT_CURRENCY_TYPE);
-        string typeOfCurrency = (item.Key == (int)LocalUser.UserResoureType.soft)?"Coins":"Crowns";
+        string typeOfCurrency = (item.Key == (int)LocalUser.UserResoureType.coins)?"Coins":"Crowns";
         txtHeader.text = "NOT ENOUGH " + typeOfCurrency.ToUpper();
         TxtButtonLHeader.text = "Buys " + currencyComparer + " " + typeOfCurrency + "!";
         TxtButtonRHeader.text = "Go to the Shop " + typeOfCurrency;
@@ -313,7 +313,7 @@ public class menu_ShopPackPreview : GameMenu
             {
                 debug += "\n" + q.item.name + "(" + q.item.ID + ")";
                 int quantity = q.item.category == 10 ? DB.ItemDB.CurrencyAmount(q.item.ID) : q.maxQuantity;
-                if (quantity <= 0 || q.item.category == (int)DB.ItemDB.ItemDBCategory.buffs)
+                if (quantity <= 0 || q.item.category == (int)ItemCategory.buffs)
                     continue;
                 rewardCount++;
             }
@@ -331,11 +331,11 @@ public class menu_ShopPackPreview : GameMenu
             foreach (var q in qci)
             {
                 int quantity = q.item.category == 10 ? DB.ItemDB.CurrencyAmount(q.item.ID) : q.maxQuantity;
-                if (quantity <= 0 || q.item.category == (int)DB.ItemDB.ItemDBCategory.buffs)
+                if (quantity <= 0 || q.item.category == (int)ItemCategory.buffs)
                     continue;
 
                 // Check if pack contains a hero
-                if (heroID == 0 && q.item.category == (int)ItemDB.ItemDBCategory.hero_pieces)
+                if (heroID == 0 && q.item.category == (int)ItemCategory.HeroPiece)
                 {
                     List<ItemAttribute> itemAttributes = DB.ItemDB.GetItemAttributes(q.item.ID);
 
@@ -344,7 +344,7 @@ public class menu_ShopPackPreview : GameMenu
                 }
                     
                 shownCount++;
-                RectTransform item = listItem_SpecialOfferItem.InstantiateAsItem(DB.ItemDB.GetItem(q.item.ID), (q.item.category == (int)ItemDB.ItemDBCategory.hero_pieces ? 0 : quantity)).GetComponent<RectTransform>();
+                RectTransform item = listItem_SpecialOfferItem.InstantiateAsItem(DB.ItemDB.GetItem(q.item.ID), (q.item.category == (int)ItemCategory.HeroPiece ? 0 : quantity)).GetComponent<RectTransform>();
                 item.SetParent((shownCount <= 3 || rewardCount == 4) ? layoutGroupTop.transform : layoutGroupBottom.transform);
                 item.transform.localScale = Vector3.one;
                 item.transform.localEulerAngles = Vector3.zero;
@@ -498,9 +498,9 @@ public partial class menu_ShowRewards : GameMenu
         {
             foreach (currAddedObj crAdded in resp.curAdded)
             {
-                if (crAdded.currencyType == (int)LocalUser.UserResoureType.hard)
+                if (crAdded.currencyType == (int)LocalUser.UserResoureType.gold)
                     showRew.crowns += crAdded.amount;
-                else if (crAdded.currencyType == (int)LocalUser.UserResoureType.soft)
+                else if (crAdded.currencyType == (int)LocalUser.UserResoureType.coins)
                     showRew.coins += crAdded.amount;
             }
         }
@@ -533,5 +533,112 @@ public partial class menu_ShowRewards : GameMenu
         m_HeroPieceObject.gameObject.SetActive(false);
 
         m_BGBlack.gameObject.SetActive(false);
+    }
+
+    private static readonly float REWARD_SHOW_TIME = 1.0f;
+    private static readonly int MAX_FLYING_SPRITES = 20;
+
+    /// <summary>
+    /// Plays crowns, coins, items and heroes one after the other over the black background,
+    /// then invokes endCallback(true) and closes the menu.
+    /// </summary>
+    private System.Collections.IEnumerator ShowRewardSequence(RewardsToShow rts, Action<bool> endCallback)
+    {
+        // Black background in.
+        float bgAlpha = m_BGBlack.color.a;
+        m_BGBlack.color = new Color(m_BGBlack.color.r, m_BGBlack.color.g, m_BGBlack.color.b, 0f);
+        m_BGBlack.gameObject.SetActive(true);
+        m_BGBlack.DOFade(bgAlpha, m_Animtime_blackBGIn);
+        yield return new WaitForSeconds(m_Animtime_blackBGIn);
+
+        if (rts.crowns > 0)
+        {
+            yield return StartCoroutine(ShowOneReward(m_RewardIcon, ResourcePaths.PATH_ITEM_AND_CURRENCY + "UI_Eco_Crowns", rts.crowns));
+            SpriteFlyer.CreateFlyingCurrencySprite(SpriteFlyer.FlyerAnimType.BurstAndFlyToPoint, transform, flySpriteAnchorCrown, FlyerCount(rts.crowns), CurrencyManager.HARD_CURRENCY_TYPE);
+        }
+
+        if (rts.coins > 0)
+        {
+            yield return StartCoroutine(ShowOneReward(m_RewardIcon, ResourcePaths.PATH_ITEM_AND_CURRENCY + "UI_Eco_Coin", rts.coins));
+            SpriteFlyer.CreateFlyingCurrencySprite(SpriteFlyer.FlyerAnimType.BurstAndFlyToPoint, transform, flySpriteAnchorCoin, FlyerCount(rts.coins), CurrencyManager.SOFT_CURRENCY_TYPE);
+        }
+
+        foreach (itemsAddedObj item in rts.items)
+        {
+            Item itemData = DB.ItemDB.GetItem(item.itemID);
+            if (itemData == null || item.quantity <= 0)
+            {
+                continue;
+            }
+
+            if (itemData.category == (int)ItemCategory.HeroPiece && GSCharacter.ByTokenID(itemData.ID) != null)
+            {
+                yield return StartCoroutine(ShowOneReward(m_HeroPieceIcon, ResourcePaths.PATH_HERO_ICONS + GSCharacter.ByTokenID(itemData.ID).image, item.quantity));
+            }
+            else if (itemData.category == (int)ItemCategory.Currency)
+            {
+                yield return StartCoroutine(ShowOneReward(m_RewardIcon, DB.ItemDB.CurrencySpritePath(itemData.ID), DB.ItemDB.CurrencyAmount(itemData.ID) * item.quantity));
+            }
+            else
+            {
+                yield return StartCoroutine(ShowOneReward(m_RewardIcon, DB.ItemDB.LoadSpriteImageName(itemData.ID), item.quantity));
+                if (itemData.category == (int)ItemCategory.Stamina)
+                {
+                    SpriteFlyer.CreateStaminaFlyingSprite(SpriteFlyer.FlyerAnimType.BurstAndFlyToPoint, transform, flySpriteAnchorStamina, Mathf.Clamp(item.quantity, 1, 5));
+                }
+            }
+        }
+
+        foreach (unitDataObj unit in rts.units)
+        {
+            GSCharacter c = GSCharacter.ByClassID(unit.classID);
+            if (c == null)
+            {
+                continue;
+            }
+            yield return StartCoroutine(ShowOneReward(m_RewardIcon, ResourcePaths.PATH_HERO_ICONS + c.image, 1));
+        }
+
+        // Black background out.
+        m_BGBlack.DOFade(0f, m_Animtime_blackBGOut);
+        yield return new WaitForSeconds(m_Animtime_blackBGOut);
+        HideAllElements();
+        m_BGBlack.color = new Color(m_BGBlack.color.r, m_BGBlack.color.g, m_BGBlack.color.b, bgAlpha);
+
+        if (endCallback != null)
+        {
+            endCallback(true);
+        }
+        CloseMenu();
+    }
+
+    /// <summary>
+    /// Shows one reward (icon, quantity, success burst) for a moment, then hides it again.
+    /// </summary>
+    private System.Collections.IEnumerator ShowOneReward(SpriteSwapper icon, string spritePath, int quantity)
+    {
+        bool isHeroPiece = icon == m_HeroPieceIcon;
+        m_HeroPieceObject.gameObject.SetActive(isHeroPiece);
+        icon.SetSprite(spritePath);
+        icon.gameObject.SetActive(true);
+        m_TextQuantity.text = "x" + quantity;
+        m_TextQuantity.gameObject.SetActive(true);
+
+        m_SkeletonSuccess.gameObject.SetActive(true);
+        m_SkeletonSuccess.AnimationState.SetAnimation(0, "In", false);
+        icon.transform.DOPunchScale(new Vector3(0.3f, 0.3f, 1f), 0.2f);
+
+        yield return new WaitForSeconds(REWARD_SHOW_TIME);
+
+        icon.gameObject.SetActive(false);
+        m_HeroPieceObject.gameObject.SetActive(false);
+        m_TextQuantity.gameObject.SetActive(false);
+        m_SkeletonSuccess.gameObject.SetActive(false);
+    }
+
+    /// <summary>How many sprites fly for an amount of currency.</summary>
+    private static int FlyerCount(int amount)
+    {
+        return Mathf.Clamp(amount / 30, 5, MAX_FLYING_SPRITES);
     }
 }

@@ -874,13 +874,13 @@ public class VillageManager : MonoBehaviour
 		Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.GENERIC);
 
 		if(IsMenuOpen(MenuType.Menu_Shop))
-			GetMenu<menu_Shop>(MenuType.Menu_Shop).Setup(menu_Shop.StoreCategory.currencies, forceRefresh: false, forceToCoinTab: true, forceScrollType: forceScrollType);
+			GetMenu<menu_Shop>(MenuType.Menu_Shop).Setup(menu_Shop.StoreCategory.currencies, forceRefresh: false, forceToCoinTab: true, forceType: forceScrollType);
 		else
 		{
 			OpenMenuAsync<menu_Shop>(MenuType.Menu_Shop, (menu_Shop menu)=>
 			{
 				CloseAllMenusExcept(MenuType.Menu_Shop);
-				menu.Setup(menu_Shop.StoreCategory.currencies, forceRefresh: false, forceToCoinTab: false, forceScrollType: forceScrollType);
+				menu.Setup(menu_Shop.StoreCategory.currencies, forceRefresh: false, forceToCoinTab: false, forceType: forceScrollType);
 			});
 
 		}

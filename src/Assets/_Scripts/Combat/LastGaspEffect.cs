@@ -24,7 +24,7 @@ public class LastGaspEffect : Effect
         GSEffect procStaticEffect = GSStaticData<GSEffect>.ByID(this.effectID);
         var staticEffect = GSStaticData<GSEffect>.ByID(this.effectID);
         bool isDeathless = (staticEffect.type == EffectType.Revive);
-        var potentialTargets = SkillTargetManager.SkillTarget.ToCharacterList(SkillTargetManager.GetAllPossibleTargets(this.caster, this.sourceSkill.targetType, this.sourceSkill.numTargets == 1, includeDeadTargets: isDeathless));
+        var potentialTargets = SkillTargetManager.SkillTarget.ToCharacterList(SkillTargetManager.GetAllPossibleTargets(this.caster, this.sourceSkill.targetType, this.sourceSkill.numTargets == 1, targetsDead: isDeathless));
         var availableTargets = (this.sourceSkill.numTargets == 0) ? potentialTargets : potentialTargets.Take(this.sourceSkill.numTargets).ToList();
 
         if (availableTargets.Count == 0)
@@ -51,7 +51,7 @@ public class LastGaspEffect : Effect
 
 		if (procced) {
 			BattleUIManager.Instance ().ShowSkillActivation (sourceSkill);
-			InstantiateEffectFX (forceProcced: true);
+			InstantiateEffectFX (isVisibleOverride: true);
 		}
 
 		this.caster.character.RemoveEffect (this);

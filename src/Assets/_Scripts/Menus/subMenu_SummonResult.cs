@@ -115,7 +115,7 @@ public class subMenu_SummonResult : GameMenu
 				break;
 
 			case MenuState.heroSkills:
-				ZoopAnimation.StartZoop(this.m_SkillSection.gameObject);
+				ZoopAnimation.StartZoop(this.m_SkillSection.gameObject, true);
 				break;
 		}
 	}

@@ -40,7 +40,7 @@ public class menu_ExpItems : GameMenu
 		{
 			Item tmpItem = DB.ItemDB.GetItem(itemID);
 
-			if (tmpItem.category == (int)DB.ItemDB.Category.Experience)
+			if (tmpItem.category == (int)UserEquipment.ItemType.ExpItem)
 			{
 				// correct color
 				if (tmpItem.property != (int)DB.ClassDB.Affinity.None

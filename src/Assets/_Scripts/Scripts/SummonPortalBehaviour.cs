@@ -106,6 +106,34 @@ public class SummonPortalBehaviour : MonoBehaviour
         }
     }
 
+	/// <summary>Undoes Activate: camera back to the village, summoning stone and bars shown, the portal hidden.</summary>
+	public void Deactivate()
+	{
+		mCameraAnimationTimer = -1f;
+		HideModels();
+		if (mActiveObject != null)
+			mActiveObject.SetActive(false);
+		if (mIdleObject != null)
+			mIdleObject.SetActive(true);
+
+		if (VillageManager.Instance != null)
+		{
+			VillageManager.Instance.villageCamera.transform.DOMove(mainCameraDefaultPos, .5f);
+			VillageManager.Instance.villageCamera.transform.DORotate(mainCameraDefaultEulers, .5f);
+			VillageManager.Instance.m_DarkSummonBG.SetActive(false);
+			VillageManager.Instance.SetBottomVisible(true);
+
+			if (VillageManager.Instance.m_SummonAlertKey != null)
+			{
+				VillageManager.Instance.m_SummonAlertKey.SetShowable(true);
+			}
+		}
+
+		if (villageSummonRef != null)
+			villageSummonRef.SetActive(true);
+		this.gameObject.SetActive(false);
+	}
+
     private void SetLayer(GameObject obj)
     {
 		obj.layer = LayerMask.NameToLayer("character layer");

@@ -40,7 +40,7 @@ public class submenu_PetPreview : MonoBehaviour
     public void Tapped()
     {
         if (this.pet == null) {
-            this.heroCollection.SetMenuState(menu_HeroCollections.Category.Pets);
+            this.heroCollection.SetMenuState((int)menu_HeroCollections.MenuState.PETS);
             return;
         }
         this.petInfo.Setup(this.pet, this.character);

@@ -15,7 +15,7 @@ public class expandListItem_PetEggs : ExpandableListItem
         expandListItem_PetEggs instance = Instantiate(Resources.Load<expandListItem_PetEggs>(ResourcePaths.LISTITEM_PETEGGS_RESOURCES_PATH));
         instance.m_Index = index;
         instance.m_Resp = resp;
-        instance.m_TxtEggCount.text = "<color=#55FFEBFF>" + BlitzHelper.currentUser.GetItemCategoryCount(Item.ItemCategoryID.PET_EGG) + " </color> eggs waiting";
+        instance.m_TxtEggCount.text = "<color=#55FFEBFF>" + BlitzHelper.currentUser.GetItemCategoryCount((int)ItemCategory.Egg) + " </color> eggs waiting";
         return instance;
     }
 

@@ -14,6 +14,7 @@ public enum ItemCategory
     GlyphHero = 3,
     Unit = 3,
     SummonKey = 4,
+    buffs = 5,
     Gear = 6,
     GearPiece = 6,
     Stamina = 7,

@@ -114,7 +114,7 @@ public class CharSetup
                 comp.battleChar.CalculateFixedDimensions();
             }
             
-            if (c.bossType != BattleInitChar.BossType.Normal)
+            if (c.bossType != BattleInitChar.BossType.NotBoss)
             {
                 allEnemiesRegular = false;
             }

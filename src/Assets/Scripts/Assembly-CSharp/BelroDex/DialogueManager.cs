@@ -545,7 +545,7 @@ public class DialogueManager : MonoBehaviour {
     }
     else
     {
-      m_CommentDialoguePanel.DisplayDialogue(dialogue.m_BattleCharacter, selectedDialogue.m_Text, COMMENT_DURATION);
+      m_CommentDialoguePanel.DisplayDialogue(dialogue.m_BattleCharacter, selectedDialogue.m_Text, COMMENT_DURATION, 0f);
     }
   }
 

@@ -35,7 +35,7 @@ public class MailManager{
 		}
 
 		ServerManager.Instance.SendMSG_GetMail (delegate(ServerObj_Response resp) {
-			Debug.LogWarning ("MAIL RECEIVED. todo: unfinished");
+			UnityEngine.Debug.LogWarning ("MAIL RECEIVED. todo: unfinished");
 			if (resp == null) {
 				// There was probably a connection error.
 				if (onComplete != null) {

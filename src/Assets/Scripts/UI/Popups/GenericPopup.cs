@@ -33,7 +33,7 @@ public class GenericPopup : UnityEngine.MonoBehaviour {
 
     public void Setup( string title, string message, string yesButtonTitle, string noButtonTitle, string okayButtonTitle, UnityEngine.Color yesColor, UnityEngine.Color noColor, UnityEngine.Color okayColor ) {
         Close();
-        Debug.LogWarning( "Popup shown.  Title: \"" + title + "\"  Message: \"" + message + "\"", null );
+        UnityEngine.Debug.LogWarning( "Popup shown.  Title: \"" + title + "\"  Message: \"" + message + "\"", null );
 
         m_TitleText.text = title;
         m_MessageText.text = message;

@@ -3,7 +3,7 @@ using UnityEngine;
 using DB;
 using UnityEngine.UI;
 
-public class listItem_GenericItem : MonoBehaviour
+public class listItem_GenericItem : ListItem
 {
 	// PUBLIC MEMBERS
 	//------------------------------------	

@@ -2,7 +2,7 @@ using UnityEngine;
 using Spine.Unity;
 using UnityEngine.UI;
 
-public class listItem_HeroPiece : MonoBehaviour 
+public class listItem_HeroPiece : ListItem 
 {
 	// PUBLIC MEMBERS
 	//------------------------------------

@@ -311,12 +311,12 @@ namespace DB
 				int quickCost = BattleDB.GetQuickLootCost(m_MenuMap.GetBattleID());
 				int stamCost = BattleDB.GetBattleStaminaCost(m_MenuMap.GetBattleID());
 
-			if(!BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.staminaPVE, stamCost, incMissingPopup:true)){
+			if(!BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.staminaPVE, stamCost, OORMenuOnFalse:true)){
 				m_ButtonStart.interactable = true;
 				yield break;
 			}
 				
-			if(!BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.kitsune, quickCost, incMissingPopup:true)){
+			if(!BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.kitsune, quickCost, OORMenuOnFalse:true)){
 				m_ButtonStart.interactable = true;
 				yield break;
 			}

@@ -15,7 +15,7 @@ public class menu_ReceiveRewards :GameMenu
     {
         if(itemIDs != null && itemIDs.Count > 0)
         {
-            VillageManager.Instance.OpenMenuAsync<menu_ReceiveRewards>(VillageManager.MenuType.Menu_ReceiveRewards);
+            VillageManager.Instance.OpenMenuAsync<menu_ReceiveRewards>(VillageManager.MenuType.Menu_ReceiveRewards, null);
             menu_ReceiveRewards recRewardMenu = null;
             float maxWaitTime = 5.0f;
             while (recRewardMenu == null && maxWaitTime > 0)
@@ -54,7 +54,7 @@ public class menu_ReceiveRewards :GameMenu
             }
 
             claimAvatarZoop.GetComponent<RectTransform>().localScale = new Vector3(0.3f, 0.3f, 1.0f);
-            ZoopAnimation.StartZoop(claimAvatarZoop.gameObject);
+            ZoopAnimation.StartZoop(claimAvatarZoop.gameObject, true);
             yield return new WaitForSeconds(0.4f);
 
             claimAnim.gameObject.SetActive(true);

@@ -21,7 +21,7 @@ public class RegenerateEffect : Effect
 		
 		float heal = Mathf.Max( 1.0f, amount );
 
-		ApplyHeal( applyTo, heal );
+		ApplyHeal( applyTo, heal, true );
 
 		if( DoFX )
 		{

@@ -303,7 +303,7 @@ public class menu_HeroCollections : GameMenu
             txtHeroPieces.text = 0 + " / " + (currentRank != null ? currentRank.reqVal.ToString() : "?");
         }
 
-        m_HeroPiece.Setup(character);
+        m_HeroPiece.Setup(character, 0, false);
         m_RarityBanner.Initialize(character);
 
         UpdatePower();
