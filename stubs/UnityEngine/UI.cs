@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
@@ -79,6 +80,7 @@ namespace UnityEngine.UI
         public override Texture mainTexture { get { return texture; } }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
@@ -217,6 +219,7 @@ namespace UnityEngine.UI
         public float value { get { return m_Value; } set { float v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour
     {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -308,6 +311,7 @@ namespace UnityEngine.UI
         public void RefreshShownValue() { if (captionText != null) captionText.text = m_Value < options.Count ? options[m_Value].text : ""; }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
     public class RectMask2D : UIBehaviour { }
     public class Shadow : UIBehaviour { public Color effectColor = Color.black; public Vector2 effectDistance = new Vector2(1f, -1f); }
@@ -324,6 +328,7 @@ namespace UnityEngine.UI
 
     public class GraphicRaycaster : UIBehaviour { }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutGroup : UIBehaviour
     {
         public RectOffset padding = new RectOffset();
@@ -411,6 +416,7 @@ namespace UnityEngine
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
+    [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
         public RenderMode renderMode;

@@ -9,8 +9,8 @@ public abstract class Singleton : MonoBehaviour
 }
 
 /// <summary>
-/// Instance is the one already in the scene, or else a new one on its own GameObject that
-/// survives scene loads.
+/// Instance is the one already in the scene, or else one made from its prefab in Resources (named
+/// after the class), or else a new one on its own GameObject; a made one survives scene loads.
 /// </summary>
 public class Singleton<T> : Singleton where T : Singleton<T>
 {
@@ -25,8 +25,9 @@ public class Singleton<T> : Singleton where T : Singleton<T>
 				s_Instance = FindObjectOfType<T>();
 				if (s_Instance == null)
 				{
-					GameObject go = new GameObject("(singleton) " + typeof(T).Name);
-					s_Instance = go.AddComponent<T>();
+					GameObject prefab = Resources.Load<GameObject>(typeof(T).Name);
+					GameObject go = prefab != null ? Instantiate(prefab) : new GameObject("(singleton) " + typeof(T).Name);
+					s_Instance = go.GetComponent<T>() ?? go.AddComponent<T>();
 					DontDestroyOnLoad(go);
 				}
 			}
