@@ -170,6 +170,7 @@ namespace UnityEngine
                     Stop();
                     break;
                 }
+                if (m_Done) return;
                 if (!more) { m_Stack.Pop(); continue; }
                 object y = top.Current;
                 if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { m_Stack.Push(nested); continue; }
