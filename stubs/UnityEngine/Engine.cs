@@ -343,7 +343,6 @@ namespace UnityEngine
 
         internal static Component AddPlaceholderComponent(GameObject go, Type type)
         {
-            bool isAsset = go.m_IsAsset;
             Component c = go.AddComponent(type);
             if (c is MonoBehaviour mb && IsEngineType(type) == false) FillPlaceholders(mb, 1);
             return c;
