@@ -28,6 +28,29 @@ public static class Player
         new[] { "TestBattleSetup", "BattleTesterSceneManager" },
     };
 
+    /// Each prefab that the code instantiates and then expects to hold a behaviour, with the behaviours at
+    /// its root, by the name its reference or load goes by.
+    static readonly string[][] s_Prefabs =
+    {
+        new[] { "introTutorialPrefab", "IntroTutorialManager" },
+        new[] { "masterAudioPrefab", "DarkTonic.MasterAudio.MasterAudio" },
+        new[] { "Menu_HeroSummoner", "menu_HeroSummoner" },
+        new[] { "Menu_ShopPackPreview", "menu_ShopPackPreview" },
+    };
+
+    /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a
+    /// field names (owner type, field path) is a child of the object that another field names.
+    static readonly string[][] s_Layout =
+    {
+        new[] { "Village", "VillageManager", "m_villageMain.txtUsername", "topBarMenu.usernameSection" },
+        new[] { "Village", "VillageManager", "m_villageMain.txtUserLevel", "topBarMenu.usernameSection" },
+        new[] { "Village", "VillageManager", "m_villageMain.userLevelProgressBar", "topBarMenu.usernameSection" },
+        new[] { "Village", "VillageManager", "m_villageMain.txtCrowns", "topBarMenu.currencySection" },
+        new[] { "Village", "VillageManager", "m_villageMain.txtCoins", "topBarMenu.currencySection" },
+        new[] { "Village", "VillageManager", "m_villageMain.txtStaminaPVE", "topBarMenu.pveStamSection" },
+        new[] { "Village", "VillageManager", "m_villageMain.txtQuicklootStamina", "topBarMenu.quickLootSection" },
+    };
+
     public static int Main(string[] args)
     {
         string root = Arg(args, "--root", FindRoot());
@@ -45,7 +68,7 @@ public static class Player
         return 0;
     }
 
-    /// Builds the static tables and the scene table from Application.dataPath: what a test does too.
+    /// Builds the static tables, the scene table (with its layout) and the prefab table from Application.dataPath: what a test does too.
     public static void Setup()
     {
         StaticData.Build(Application.dataPath);
@@ -54,6 +77,46 @@ public static class Player
         {
             SceneManager.AddScene(scene[0], scene.Skip(1).Select(n => game.GetType(n, true)).ToArray());
         }
+        SceneManager.sceneLoaded += (scene, mode) => LayOut(scene.name);
+        foreach (string[] prefab in s_Prefabs)
+        {
+            Engine.AddPrefab(prefab[0], prefab.Skip(1).Select(FindType).ToArray());
+        }
+    }
+
+    /// Puts the loaded scene's objects where s_Layout says.
+    static void LayOut(string scene)
+    {
+        foreach (string[] entry in s_Layout.Where(e => e[0] == scene))
+        {
+            UnityEngine.Object owner = UnityEngine.Object.FindObjectOfType(FindType(entry[1]));
+            if (owner == null) continue;
+            var child = Follow(owner, entry[2]) as Component;
+            object parent = Follow(owner, entry[3]);
+            Transform parentTransform = parent is GameObject go ? go.transform : (parent as Component)?.transform;
+            if (child != null && parentTransform != null) child.transform.SetParent(parentTransform, false);
+        }
+    }
+
+    static object Follow(object from, string path)
+    {
+        foreach (string name in path.Split('.'))
+        {
+            if (from == null) return null;
+            FieldInfo field = null;
+            for (Type t = from.GetType(); t != null && field == null; t = t.BaseType)
+                field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            from = field?.GetValue(from);
+        }
+        return from;
+    }
+
+    /// A type of the game or of a library stand-in, by its full name.
+    static Type FindType(string name)
+    {
+        Type type = typeof(Settings).Assembly.GetType(name) ?? typeof(DarkTonic.MasterAudio.MasterAudio).Assembly.GetType(name);
+        if (type == null) throw new TypeLoadException("No type " + name);
+        return type;
     }
 
     static string Arg(string[] args, string name, string fallback)

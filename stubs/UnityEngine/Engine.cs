@@ -332,12 +332,25 @@ namespace UnityEngine
             return go;
         }
 
-        /// A prefab asset: kept out of the scene, copied by Instantiate.
+        static readonly Dictionary<string, Type[]> s_Prefabs = new Dictionary<string, Type[]>(StringComparer.OrdinalIgnoreCase);
+
+        /// The player's prefab table: a prefab by name (the asset name that a load asks for, or the name of
+        /// the serialized field that references it), with the behaviours at its root.
+        public static void AddPrefab(string name, params Type[] rootBehaviours)
+        {
+            s_Prefabs[name] = rootBehaviours;
+        }
+
+        /// A prefab asset: kept out of the scene, copied by Instantiate. A prefab in the player's table
+        /// holds its behaviours, with blank placeholders in their empty serialized reference fields.
         public static GameObject CreatePrefabPlaceholder(string name)
         {
             GameObject go = CreatePlaceholder(name);
             go.m_IsAsset = true;
             s_Roots.Remove(go);
+            Type[] behaviours;
+            if (s_Prefabs.TryGetValue(name, out behaviours))
+                foreach (Type t in behaviours) AddPlaceholderComponent(go, t);
             return go;
         }
 
@@ -375,7 +388,7 @@ namespace UnityEngine
             if (type == typeof(string)) return "";
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType) return type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(type) : null;
-            if (type == typeof(GameObject)) return owner != null ? AddPlaceholderChild(owner.gameObject, name) : CreatePrefabPlaceholder(name);
+            if (type == typeof(GameObject)) return owner != null && !s_Prefabs.ContainsKey(name) ? AddPlaceholderChild(owner.gameObject, name) : CreatePrefabPlaceholder(name);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract || owner == null || depth > 3) return null;

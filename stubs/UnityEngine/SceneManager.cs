@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement: LoadScene takes effect at the end of the frame; every root
 // object not kept by DontDestroyOnLoad is destroyed and the named scene is built from the player's
-// scene table (the behaviours at its root).
+// scene table (the behaviours at its root), with the "Main Camera" (tagged MainCamera) that every scene holds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,6 +81,7 @@ namespace UnityEngine.SceneManagement
             history.Add(name);
             Debug.Log("[scene] " + name);
             Time.LevelLoaded();
+            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
             foreach (Type t in s_Table[index].Value) Engine.CreateSceneBehaviour(t);
             op.Complete();
             sceneLoaded?.Invoke(s_Active, LoadSceneMode.Single);
