@@ -36,6 +36,7 @@ public static class Player
         new[] { "masterAudioPrefab", "DarkTonic.MasterAudio.MasterAudio" },
         new[] { "Menu_HeroSummoner", "menu_HeroSummoner" },
         new[] { "Menu_ShopPackPreview", "menu_ShopPackPreview" },
+        new[] { "PopupCanvas", "PopupManager" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a

@@ -82,10 +82,10 @@ public class IntroTutorialManager : MonoBehaviour
 
 	private void Awake()
 	{
+		// StartScene hands over to a new intro each time it runs: the newest takes over from one left behind.
 		if (Instance != null && Instance != this)
 		{
-			Destroy(gameObject);
-			return;
+			Destroy(Instance.gameObject);
 		}
 		Instance = this;
 		DontDestroyOnLoad(gameObject);

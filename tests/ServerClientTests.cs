@@ -27,7 +27,7 @@ public class ServerClientTests : GameTest
         });
         LoadBindata();
         BlitzHelper.currentUser = new LocalUser(7, "Tester", "s", 0, new Dictionary<int, long> { { 1, 10 }, { 2, 500 } },
-            new Dictionary<int, int> { { 3, 1 } }, new Dictionary<int, Character>(), new Dictionary<int, int>(), null, null,
+            new Dictionary<int, int> { { 3, 1 } }, new Dictionary<int, Character>(), new Dictionary<int, int>(), null, new Dictionary<int, Pet>(),
             new int[0], 0, 0, 0, null, null, null, null, new[] { 1 }, 0, null);
         // As ServerManager reads a reply: "[]" is null, booleans may be numbers.
         string text = "{\"success\":1,\"currency\":{\"1\":25,\"2\":450},\"itemsAdded\":[{\"itemID\":3,\"quantity\":2},{\"itemID\":9,\"quantity\":1}],\"removedItems\":[]}".Replace("[]", "null");

@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The start as a player meets it: the stand-in server, the player program, real_start_scene to the village.
+/// </summary>
+public class StartTests : GameTest
+{
+    static readonly string[] s_ToVillage = { "real_start_scene", "StartScene", "SocialAccountCheck", "StartScene", "LoginScene", "StartScene", "Village" };
+
+    static string RepoRoot()
+    {
+        DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(d.FullName, "Assembly-CSharp.csproj"))) d = d.Parent;
+        return d.FullName;
+    }
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    /// A program of the test's folder, run with dotnet; its output is collected line by line.
+    sealed class Program : IDisposable
+    {
+        readonly Process m_Process;
+        readonly List<string> m_Lines = new List<string>();
+
+        public Program(string dll, string args)
+        {
+            var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, dll) + "\" " + args)
+            {
+                RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+            };
+            m_Process = Process.Start(info);
+            m_Process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (m_Lines) m_Lines.Add(e.Data); };
+            m_Process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (m_Lines) m_Lines.Add(e.Data); };
+            m_Process.BeginOutputReadLine();
+            m_Process.BeginErrorReadLine();
+        }
+
+        public List<string> Lines { get { lock (m_Lines) return m_Lines.ToList(); } }
+
+        public void WaitFor(string line)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!Lines.Any(l => l.Contains(line)))
+            {
+                Assert.True(clock.Elapsed.TotalSeconds < 60, "no \"" + line + "\" in:\n" + string.Join("\n", Lines));
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
+        public void WaitForExit()
+        {
+            Assert.True(m_Process.WaitForExit(180000), "still running:\n" + string.Join("\n", Lines));
+            m_Process.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            if (!m_Process.HasExited) m_Process.Kill(true);
+            m_Process.Dispose();
+        }
+    }
+
+    Program StartServer(out string endpoints)
+    {
+        int port = FreePort();
+        var server = new Program("GameServer.dll", "--port=" + port);
+        server.WaitFor("listening on");
+        endpoints = "http://127.0.0.1:" + port + "/endpoints";
+        return server;
+    }
+
+    List<string> RunPlayer(string endpoints, string persistent)
+    {
+        using (var player = new Program("Player.dll", "--frames=2500 --endpoints=" + endpoints + " --persistent=" + persistent))
+        {
+            player.WaitForExit();
+            return player.Lines;
+        }
+    }
+
+    static List<string> Scenes(List<string> log)
+    {
+        return log.Where(l => l.StartsWith("[scene] ")).Select(l => l.Substring(8)).ToList();
+    }
+
+    static List<string> Commands(List<string> log)
+    {
+        return log.Where(l => l.StartsWith("cmd: ")).Select(l => l.Substring(5)).ToList();
+    }
+
+    [Fact]
+    public void AFirstStartCreatesTheAccountAndASecondOnlyLogsIn()
+    {
+        string persistent = Path.Combine(root, "save");
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> first = RunPlayer(endpoints, persistent);
+            Assert.Equal(s_ToVillage, Scenes(first));
+            Assert.Contains(first, l => l.StartsWith("[player] stopped") && l.EndsWith("in scene Village"));
+            Assert.DoesNotContain(first, l => l.StartsWith("Exception"));
+            List<string> created = Commands(server.Lines);
+            Assert.Equal(new[] { "user.create", "user.login" }, created.Take(2));
+
+            List<string> second = RunPlayer(endpoints, persistent);
+            Assert.Equal(s_ToVillage, Scenes(second));
+            List<string> again = Commands(server.Lines).Skip(created.Count).ToList();
+            Assert.Equal("user.login", again[0]);
+            Assert.DoesNotContain("user.create", again);
+        }
+    }
+
+    /// Starts the game in this process, as the player does, with the endpoints from that address.
+    void StartInProcess(string endpoints)
+    {
+        Application.dataPath = Path.Combine(RepoRoot(), "data");
+        Environment.SetEnvironmentVariable("BLITZ_ENDPOINTS_URL", endpoints);
+        Player.Setup();
+        // The game's own full restart: its statics anew, then real_start_scene.
+        StartSceneManager.RestartGame();
+    }
+
+    static bool InVillage()
+    {
+        var topBar = UnityEngine.Object.FindObjectOfType<menu_VillageTop>();
+        return SceneManager.GetActiveScene().name == "Village" && topBar != null
+            && topBar.GetComponentsInChildren<UnityEngine.UI.Text>(true).Any(t => t.text == "Stand-in Hero");
+    }
+
+    [Fact]
+    public void RestartGameBringsTheGameBackToTheVillage()
+    {
+        using (Program server = StartServer(out string endpoints))
+        {
+            StartInProcess(endpoints);
+            Assert.True(Engine.RunUntil(InVillage, 20000), string.Join(" > ", SceneManager.history));
+            var texts = UnityEngine.Object.FindObjectOfType<menu_VillageTop>().GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text).ToList();
+            Assert.Contains("100", texts);
+            Assert.Contains("5000", texts);
+            SceneManager.history.Clear();
+
+            StartSceneManager.RestartGame();
+
+            Assert.True(Engine.RunUntil(() => SceneManager.history.Count > 0 && InVillage(), 20000), string.Join(" > ", SceneManager.history));
+            Assert.Equal("real_start_scene", SceneManager.history[0]);
+            Assert.Equal("Village", SceneManager.history.Last());
+        }
+    }
+
+    [Fact]
+    public void WithNoServerAnsweringTheGameShowsConnectionIssueAndRestarts()
+    {
+        // The endpoints answer; the game server they name does not.
+        int endpointsPort = FreePort(), deadPort = FreePort();
+        var listener = new HttpListener();
+        listener.Prefixes.Add("http://127.0.0.1:" + endpointsPort + "/");
+        listener.Start();
+        listener.BeginGetContext(Answer, null);
+        void Answer(IAsyncResult ar)
+        {
+            HttpListenerContext context;
+            try { context = listener.EndGetContext(ar); } catch (Exception) { return; }
+            listener.BeginGetContext(Answer, null);
+            byte[] body = Encoding.UTF8.GetBytes("{\"gameServer\":\"http://127.0.0.1:" + deadPort + "/game\",\"assetBundleLocation\":\"http://127.0.0.1:" + deadPort
+                + "/bundles/\",\"jsonLocation\":\"http://127.0.0.1:" + deadPort + "/json/\",\"enviroment\":\"dev\"}");
+            context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
+        }
+        try
+        {
+            StartInProcess("http://127.0.0.1:" + endpointsPort + "/endpoints");
+            // ServerManager retries for 10 seconds of real time before it gives up.
+            GenericPopup popup = null;
+            var clock = Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < 30 && !((popup = UnityEngine.Object.FindObjectOfType<GenericPopup>()) != null
+                && popup.m_TitleText.text == "Connection Issue"))
+            {
+                Engine.Frame();
+            }
+            Assert.True(popup != null && popup.m_TitleText.text == "Connection Issue", string.Join(" > ", SceneManager.history));
+            Assert.Equal("LoginScene", SceneManager.GetActiveScene().name);
+            SceneManager.history.Clear();
+
+            popup.m_OkayButton.onClick.Invoke();
+            Engine.RunFrames(2);
+
+            Assert.Equal("real_start_scene", SceneManager.history.First());
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+}
