@@ -21,6 +21,15 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(Application.dataPath);
     }
 
+    /// Points the game at the repository's data/, its tables turned into the bindata blobs as the player does.
+    protected static void UseGameData()
+    {
+        DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(d.FullName, "Assembly-CSharp.csproj"))) d = d.Parent;
+        Application.dataPath = Path.Combine(d.FullName, "data");
+        Player.Setup();
+    }
+
     /// Writes a static table the way the game's tables are made: with ObjectSerializer, into the bindata bundle.
     protected void WriteTable<T>(string name, T table)
     {

@@ -20,17 +20,13 @@ public class ServerClientTests : GameTest
     [Fact]
     public void AReplyIsAppliedToTheLocalUser()
     {
-        WriteTable("ItemDB_Items", new Dictionary<int, Item>
-        {
-            { 3, new Item { ID = 3, category = 1, name = "Crystal" } },
-            { 9, new Item { ID = 9, category = 1, name = "Feather" } },
-        });
+        UseGameData();
         LoadBindata();
         BlitzHelper.currentUser = new LocalUser(7, "Tester", "s", 0, new Dictionary<int, long> { { 1, 10 }, { 2, 500 } },
             new Dictionary<int, int> { { 3, 1 } }, new Dictionary<int, Character>(), new Dictionary<int, int>(), null, new Dictionary<int, Pet>(),
             new int[0], 0, 0, 0, null, null, null, null, new[] { 1 }, 0, null);
         // As ServerManager reads a reply: "[]" is null, booleans may be numbers.
-        string text = "{\"success\":1,\"currency\":{\"1\":25,\"2\":450},\"itemsAdded\":[{\"itemID\":3,\"quantity\":2},{\"itemID\":9,\"quantity\":1}],\"removedItems\":[]}".Replace("[]", "null");
+        string text = "{\"success\":1,\"currency\":{\"1\":25,\"2\":450},\"itemsAdded\":[{\"itemID\":3,\"quantity\":2},{\"itemID\":1,\"quantity\":1}],\"removedItems\":[]}".Replace("[]", "null");
         var settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
         settings.Converters.Add(new ServerManager.BoolConverter());
         var reply = JsonConvert.DeserializeObject<ServerObjects.ServerObj_Response>(text, settings);
@@ -44,6 +40,6 @@ public class ServerClientTests : GameTest
         Assert.Equal(25, BlitzHelper.currentUser.currency[1]);
         Assert.Equal(450, BlitzHelper.currentUser.currency[2]);
         Assert.Equal(3, BlitzHelper.currentUser.items[3]);
-        Assert.Equal(1, BlitzHelper.currentUser.items[9]);
+        Assert.Equal(1, BlitzHelper.currentUser.items[1]);
     }
 }

@@ -17,13 +17,6 @@ public class StartTests : GameTest
 {
     static readonly string[] s_ToVillage = { "real_start_scene", "StartScene", "SocialAccountCheck", "StartScene", "LoginScene", "StartScene", "Village" };
 
-    static string RepoRoot()
-    {
-        DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(d.FullName, "Assembly-CSharp.csproj"))) d = d.Parent;
-        return d.FullName;
-    }
-
     static int FreePort()
     {
         var l = new TcpListener(IPAddress.Loopback, 0);
@@ -129,9 +122,8 @@ public class StartTests : GameTest
     /// Starts the game in this process, as the player does, with the endpoints from that address.
     void StartInProcess(string endpoints)
     {
-        Application.dataPath = Path.Combine(RepoRoot(), "data");
+        UseGameData();
         Environment.SetEnvironmentVariable("BLITZ_ENDPOINTS_URL", endpoints);
-        Player.Setup();
         // The game's own full restart: its statics anew, then real_start_scene.
         StartSceneManager.RestartGame();
     }
