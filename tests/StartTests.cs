@@ -142,9 +142,12 @@ public class StartTests : GameTest
         {
             StartInProcess(endpoints);
             Assert.True(Engine.RunUntil(InVillage, 20000), string.Join(" > ", SceneManager.history));
-            var texts = UnityEngine.Object.FindObjectOfType<menu_VillageTop>().GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text).ToList();
-            Assert.Contains("100", texts);
-            Assert.Contains("5000", texts);
+            // The top bar holds the account's name, level and currencies (crowns, coins).
+            var texts = UnityEngine.Object.FindObjectOfType<menu_VillageTop>().GetComponentsInChildren<UnityEngine.UI.Text>(true).ToDictionary(t => t.name, t => t.text);
+            Assert.Equal("Stand-in Hero", texts["txtUsername"]);
+            Assert.Equal("1", texts["txtUserLevel"]);
+            Assert.Equal("100", texts["txtCrowns"]);
+            Assert.Equal("5000", texts["txtCoins"]);
             SceneManager.history.Clear();
 
             StartSceneManager.RestartGame();
