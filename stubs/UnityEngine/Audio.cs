@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Audio
 {
-    public enum AudioMixerUpdateMode { Normal, UnscaledTime }
+    public enum AudioMixerUpdateMode { UnscaledTime = 1 }
 
     public class AudioMixer : Object
     {
@@ -11,7 +11,6 @@ namespace UnityEngine.Audio
         public AudioMixerUpdateMode updateMode { get; set; }
         public AudioMixerSnapshot current { get; internal set; }
         public bool SetFloat(string name, float value) { m_Values[name] = value; return true; }
-        public bool GetFloat(string name, out float value) { return m_Values.TryGetValue(name, out value); }
         public AudioMixerSnapshot FindSnapshot(string name) { return new AudioMixerSnapshot { name = name, audioMixer = this }; }
     }
 

@@ -313,7 +313,6 @@ namespace UnityEngine
 
         /// Makes a root GameObject holding the behaviour, with blank placeholders in its empty
         /// serialized reference fields, then wakes it, as when a scene is loaded.
-        public static T CreateSceneBehaviour<T>() where T : MonoBehaviour { return (T)CreateSceneBehaviour(typeof(T)); }
         public static MonoBehaviour CreateSceneBehaviour(Type type)
         {
             var go = new GameObject(type.Name);

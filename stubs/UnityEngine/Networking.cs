@@ -1,4 +1,4 @@
-// Stand-in for Unity's web and asset-bundle classes: WWW, WWWForm, AssetBundle, AssetBundleManifest and
+// Stand-in for Unity's web and asset-bundle classes: WWW, AssetBundle, AssetBundleManifest and
 // UnityEngine.Networking's UnityWebRequest. A request is a real HTTP call (HttpClient; "file://" reads
 // the local file) that finishes on the frame loop. An asset bundle is only its name: a load gives a
 // placeholder, or the text asset under data/bundles/<bundle>/.
@@ -16,18 +16,6 @@ using UnityEngine.Networking;
 
 namespace UnityEngine
 {
-    public sealed class WWWForm
-    {
-        readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
-        public void AddField(string fieldName, string value) { m_Fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-        public Dictionary<string, string> headers
-        {
-            get { return new Dictionary<string, string> { { "Content-Type", WebTransfer.FormType } }; }
-        }
-        public byte[] data { get { return WebTransfer.EncodeForm(m_Fields); } }
-    }
-
     public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly string m_Url;
@@ -35,33 +23,18 @@ namespace UnityEngine
         AssetBundle m_Bundle;
 
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             m_Url = url;
             m_Transfer = new WebTransfer(postData == null ? "GET" : "POST", url, headers, postData, 0);
         }
 
-        public string url { get { return m_Url; } }
         public bool isDone { get { return m_Transfer.done; } }
-        public float progress { get { return isDone ? 1f : 0f; } }
         public override bool keepWaiting { get { return !isDone; } }
         // The results read as soon as the response is in (a local file at once); empty before.
         public string error { get { return m_Transfer.result?.error; } }
         public byte[] bytes { get { return m_Transfer.result?.data ?? new byte[0]; } }
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
-        public Dictionary<string, string> responseHeaders
-        {
-            get
-            {
-                WebTransfer.Response r = m_Transfer.result;
-                var h = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                if (r == null) return h;
-                foreach (var kv in r.headers) h[kv.Key] = kv.Value;
-                if (r.status > 0) h["STATUS"] = "HTTP/1.1 " + r.status + " " + r.reason;
-                return h;
-            }
-        }
         public Texture2D texture
         {
             get
@@ -88,13 +61,7 @@ namespace UnityEngine
     {
         internal AssetBundle(string bundleName) { name = bundleName; }
 
-        public static AssetBundle LoadFromFile(string path)
-        {
-            return File.Exists(path) ? new AssetBundle(Path.GetFileName(path)) : null;
-        }
-
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
-        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
         /// A text asset from data/bundles/<bundle>/ (null if missing), else a placeholder.
         public Object LoadAsset(string name, Type type)
         {
@@ -146,17 +113,12 @@ namespace UnityEngine.Networking
         }
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET", null, null); }
-        public static UnityWebRequest Post(string uri, WWWForm formData)
-        {
-            return new UnityWebRequest(uri, "POST", formData.data, formData.headers["Content-Type"]);
-        }
         public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
         {
             return new UnityWebRequest(uri, "POST", WebTransfer.EncodeForm(formFields), WebTransfer.FormType);
         }
 
         public string url { get; set; }
-        public string method { get { return m_Method; } }
         /// In seconds; 0 waits for ever.
         public int timeout { get; set; }
         DownloadHandler m_Handler;
@@ -180,12 +142,7 @@ namespace UnityEngine.Networking
 
         internal WebTransfer.Response result { get { return m_Transfer != null && m_Transfer.done ? m_Transfer.result : null; } }
 
-        public bool isDone { get { return m_Transfer != null && m_Transfer.done; } }
-        public bool isNetworkError { get { return result != null && result.networkError; } }
-        public bool isHttpError { get { return result != null && !result.networkError && result.error != null; } }
-        public bool isError { get { return isNetworkError; } }
         public string error { get { return result?.error; } }
-        public long responseCode { get { return result?.status ?? 0; } }
 
         public string GetResponseHeader(string name)
         {
@@ -199,7 +156,6 @@ namespace UnityEngine.Networking
     public abstract class DownloadHandler
     {
         internal UnityWebRequest m_Request;
-        public bool isDone { get { return m_Request != null && m_Request.isDone; } }
         public byte[] data { get { return m_Request?.result?.data; } }
         public string text { get { byte[] d = data; return d == null ? null : Encoding.UTF8.GetString(d); } }
     }

@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.one); } }
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
     }
@@ -56,7 +54,6 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
-        public float length { get; set; }
     }
 
     public class Animation : Behaviour

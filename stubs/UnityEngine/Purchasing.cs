@@ -8,10 +8,10 @@ using System.Linq;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
+    public enum ProductType { Consumable }
     public enum PurchaseProcessingResult { Complete, Pending }
-    public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    public enum PurchaseFailureReason { ExistingPurchasePending = 1, ProductUnavailable, PaymentDeclined = 5 }
+    public enum InitializationFailureReason { NoProductsAvailable = 1 }
 
     public class StandardPurchasingModule
     {
@@ -64,7 +64,6 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; }
         public bool availableToPurchase { get { return true; } }
-        public bool hasReceipt { get { return receipt != null; } }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
     }
@@ -73,7 +72,6 @@ namespace UnityEngine.Purchasing
     {
         readonly Product[] m_Products;
         internal ProductCollection(Product[] products) { m_Products = products; }
-        public Product[] all { get { return m_Products.ToArray(); } }
         public Product WithID(string id) { return m_Products.FirstOrDefault(p => p.definition.id == id); }
     }
 

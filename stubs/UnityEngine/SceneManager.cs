@@ -3,21 +3,16 @@
 // scene table (the behaviours at its root), with the "Main Camera" (tagged MainCamera) that every scene holds.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
         internal string m_Name;
-        internal int m_Index;
         public string name { get { return m_Name; } }
-        public int buildIndex { get { return m_Index; } }
         public bool isLoaded { get { return m_Name != null; } }
-        public bool IsValid() { return m_Name != null; }
-        public GameObject[] GetRootGameObjects() { return Engine.s_Roots.Where(g => !g.m_DontDestroy).ToArray(); }
     }
 
     public static class SceneManager
@@ -40,20 +35,10 @@ namespace UnityEngine.SceneManagement
         /// The scenes loaded so far, in order (for the player's log and the tests).
         public static readonly List<string> history = new List<string>();
 
-        public static int sceneCount { get { return 1; } }
-        public static int sceneCountInBuildSettings { get { return s_Table.Count; } }
         public static Scene GetActiveScene() { return s_Active; }
-        public static Scene GetSceneAt(int index) { return s_Active; }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Request(sceneName); }
-        public static void LoadScene(int sceneBuildIndex) { Request(s_Table[sceneBuildIndex].Key); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            Request(sceneName);
-            return s_PendingOp;
-        }
 
         static void Request(string sceneName)
         {
@@ -77,10 +62,9 @@ namespace UnityEngine.SceneManagement
             foreach (GameObject go in Engine.s_Roots.ToArray()) if (!go.m_DontDestroy) go.DestroyNow();
             if (old.isLoaded) sceneUnloaded?.Invoke(old);
             int index = s_Table.FindIndex(kv => kv.Key == name);
-            s_Active = new Scene { m_Name = name, m_Index = index };
+            s_Active = new Scene { m_Name = name };
             history.Add(name);
             Debug.Log("[scene] " + name);
-            Time.LevelLoaded();
             new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
             foreach (Type t in s_Table[index].Value) Engine.CreateSceneBehaviour(t);
             op.Complete();
