@@ -126,7 +126,8 @@ public static class Player
         return arg != null ? arg.Substring(name.Length + 1) : fallback;
     }
 
-    static string FindRoot()
+    /// The repository's root: the folder above the program that holds data/ and the game's build file.
+    public static string FindRoot()
     {
         for (DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
         {

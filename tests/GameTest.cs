@@ -24,9 +24,7 @@ public abstract class GameTest : IDisposable
     /// Points the game at the repository's data/, its tables turned into the bindata blobs as the player does.
     protected static void UseGameData()
     {
-        DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(d.FullName, "Assembly-CSharp.csproj"))) d = d.Parent;
-        Application.dataPath = Path.Combine(d.FullName, "data");
+        Application.dataPath = Path.Combine(Player.FindRoot(), "data");
         Player.Setup();
     }
 

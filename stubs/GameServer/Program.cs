@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -72,7 +71,7 @@ public static class Program
 		using (var reader = new StreamReader(request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
 		string field = FormField(body, "json");
 		string iv = request.Headers["ivBase64"];
-		string json = iv != null ? Decrypt(field, iv) : field;
+		string json = iv != null ? ServerManager.BouncyCastleDecrypt(field, iv) : field;
 		JObject message = JObject.Parse(json);
 		string cmd = (string)message["cmd"];
 		Console.WriteLine("cmd: " + cmd);
@@ -92,31 +91,6 @@ public static class Program
 				return Uri.UnescapeDataString(pair.Substring(eq + 1).Replace('+', ' ')).Replace(' ', '+'); // base64 has no spaces
 		}
 		throw new InvalidDataException("no form field " + name);
-	}
-
-	// AES-CBC-PKCS7 with the key ServerManager uses: the UTF-8 bytes of the un-obfuscated Settings.encryptionKey.
-	static string Decrypt(string base64, string ivBase64)
-	{
-		using (Aes aes = Aes.Create())
-		{
-			aes.Key = Encoding.UTF8.GetBytes(ToggleObfuscateString(Settings.encryptionKey));
-			byte[] plain = aes.DecryptCbc(Convert.FromBase64String(base64), Convert.FromBase64String(ivBase64), PaddingMode.PKCS7);
-			return Encoding.UTF8.GetString(plain).Trim('\0');
-		}
-	}
-
-	// The same self-inverse rule as ServerManager.ToggleObfuscateString.
-	static string ToggleObfuscateString(string str)
-	{
-		var chr = new char[str.Length];
-		for (int i = 0; i < chr.Length; i++)
-		{
-			char c = str[i];
-			var d = (byte)(c ^ str.Length - i);
-			var e = (byte)((c >> 8) ^ i);
-			chr[i] = (char)((e << 8) | d);
-		}
-		return new string(chr);
 	}
 
 	// Replies go out as plain text (no ivBase64 header), so the client does not decrypt them.
