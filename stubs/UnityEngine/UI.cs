@@ -83,7 +83,6 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
-        [SerializeField] ToggleGroup m_Group;
         [SerializeField] bool m_IsOn;
         public bool isOn
         {
@@ -92,16 +91,9 @@ namespace UnityEngine.UI
             {
                 if (m_IsOn == value) return;
                 m_IsOn = value;
-                if (value && m_Group != null) m_Group.NotifyToggleOn(this);
                 onValueChanged.Invoke(value);
             }
         }
-    }
-
-    public class ToggleGroup : UIBehaviour
-    {
-        internal readonly List<Toggle> m_Toggles = new List<Toggle>();
-        internal void NotifyToggleOn(Toggle on) { foreach (Toggle t in m_Toggles.ToArray()) if (t != on) t.isOn = false; }
     }
 
     public class Scrollbar : Selectable
