@@ -1,7 +1,8 @@
 // The start: the short program that does Unity's part and no more. It sets the game's folders, holds the
-// scene table, loads real_start_scene and runs the frame loop until the game quits or the frame count
-// given as --frames=N is reached. Where the endpoints come from is the game's own setting,
-// --endpoints=<url> (read by EndpointManager).
+// scene table, loads real_start_scene (or --scene=NAME) and runs the frame loop until the game quits or the
+// frame count given as --frames=N is reached, running the player's taps (--input=FILE, "-" for standard
+// input) between frames. --set=TYPE.FIELD=VALUE gives a behaviour's field the value that a scene's inspector
+// would. Where the endpoints come from is the game's own setting, --endpoints=<url> (read by EndpointManager).
 using System;
 using System.IO;
 using System.Linq;
@@ -35,7 +36,10 @@ public static class Player
         new[] { "introTutorialPrefab", "IntroTutorialManager" },
         new[] { "masterAudioPrefab", "DarkTonic.MasterAudio.MasterAudio" },
         new[] { "Menu_HeroSummoner", "menu_HeroSummoner" },
+        new[] { "Menu_AccountName", "menu_AccountName" },
+        new[] { "Menu_Mail", "menu_Mail" },
         new[] { "Menu_ShopPackPreview", "menu_ShopPackPreview" },
+        new[] { "Menu_ShowRewards", "menu_ShowRewards" },
         new[] { "PopupCanvas", "PopupManager" },
     };
 
@@ -58,11 +62,32 @@ public static class Player
         Application.dataPath = Path.Combine(root, "data");
         Application.persistentDataPath = Arg(args, "--persistent", Path.Combine(root, "player", "save"));
         int frames = int.Parse(Arg(args, "--frames", "-1"));
+        string inputFile = Arg(args, "--input", null);
+        TapInput input = inputFile == null ? null : new TapInput(inputFile == "-" ? Console.In : File.OpenText(inputFile));
         Setup();
-        SceneManager.LoadScene("real_start_scene");
-        for (int i = 0; (frames < 0 || i < frames) && !Engine.quitRequested; i++)
+        foreach (string set in args.Where(a => a.StartsWith("--set=")))
         {
-            Engine.Frame();
+            InspectorValue(set.Substring("--set=".Length));
+        }
+        SceneManager.LoadScene(Arg(args, "--scene", "real_start_scene"));
+        for (int i = 0; !Engine.quitRequested; )
+        {
+            int wait = input == null ? -1 : input.RunToWait();
+            if (wait < 0)
+            {
+                input = null;
+                if (frames >= 0 && i >= frames) break;
+                Engine.Frame();
+                i++;
+                continue;
+            }
+            // Frames that run while a web request waits for its answer do not count towards a wait: how many
+            // frames a reply takes is the machine's speed, not the player's.
+            for (int n = 0; n < wait && !Engine.quitRequested; i++)
+            {
+                if (!Engine.webRequestsInFlight) n++;
+                Engine.Frame();
+            }
         }
         Engine.Broadcast("OnApplicationQuit");
         Console.WriteLine("[player] stopped after " + Time.frameCount + " frames in scene " + SceneManager.GetActiveScene().name);
@@ -83,6 +108,29 @@ public static class Player
         {
             Engine.AddPrefab(prefab[0], prefab.Skip(1).Select(FindType).ToArray());
         }
+    }
+
+    /// "TYPE.FIELD=VALUE": the field is given the value on each behaviour of that type that a scene creates,
+    /// before its Awake; a static field is given it at once.
+    static void InspectorValue(string setting)
+    {
+        int eq = setting.IndexOf('='), dot = setting.LastIndexOf('.', eq);
+        Type type = FindType(setting.Substring(0, dot));
+        FieldInfo field = null;
+        for (Type t = type; t != null && field == null; t = t.BaseType)
+            field = t.GetField(setting.Substring(dot + 1, eq - dot - 1), BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        if (field == null) throw new MissingFieldException(setting);
+        object value = field.FieldType.IsEnum ? Enum.Parse(field.FieldType, setting.Substring(eq + 1), true)
+            : Convert.ChangeType(setting.Substring(eq + 1), field.FieldType, System.Globalization.CultureInfo.InvariantCulture);
+        if (field.IsStatic)
+        {
+            field.SetValue(null, value);
+            return;
+        }
+        Engine.sceneObjectCreated += go =>
+        {
+            foreach (Component c in go.GetComponentsInChildren(type, true)) field.SetValue(c, value);
+        };
     }
 
     /// Puts the loaded scene's objects where s_Layout says.
@@ -112,10 +160,10 @@ public static class Player
         return from;
     }
 
-    /// A type of the game or of a library stand-in, by its full name.
+    /// A type of the game or of a stand-in, by its full or plain name.
     static Type FindType(string name)
     {
-        Type type = typeof(Settings).Assembly.GetType(name) ?? typeof(DarkTonic.MasterAudio.MasterAudio).Assembly.GetType(name);
+        Type type = TapInput.FindType(name);
         if (type == null) throw new TypeLoadException("No type " + name);
         return type;
     }

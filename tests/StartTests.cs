@@ -79,9 +79,9 @@ public class StartTests : GameTest
         return server;
     }
 
-    List<string> RunPlayer(string endpoints, string persistent)
+    List<string> RunPlayer(string endpoints, string persistent, string more = "--frames=2500")
     {
-        using (var player = new Program("Player.dll", "--frames=2500 --endpoints=" + endpoints + " --persistent=" + persistent))
+        using (var player = new Program("Player.dll", more + " --endpoints=" + endpoints + " --persistent=" + persistent))
         {
             player.WaitForExit();
             return player.Lines;
@@ -116,6 +116,40 @@ public class StartTests : GameTest
             List<string> again = Commands(server.Lines).Skip(created.Count).ToList();
             Assert.Equal("user.login", again[0]);
             Assert.DoesNotContain("user.create", again);
+        }
+    }
+
+    [Fact]
+    public void TheReadmesTapsOpenTheMailFromTheVillageAndReadIt()
+    {
+        // The README's example, then a tap on the mail that is read and gone: reported, and the run goes on.
+        string taps = Path.Combine(root, "mail.taps");
+        File.WriteAllText(taps, File.ReadAllText(Path.Combine(Player.FindRoot(), "player", "mail.taps"))
+            + "tap listItem_Mail.ButtonReadPresed\ntap VillageManager.ButtonMail\nwait 60\ntexts\n");
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
+            List<string> texts = log.Where(l => l.StartsWith("VillageManager/m_MenuParent/Menu_Mail")).ToList();
+            Assert.Contains(texts, l => l.EndsWith("listItem_Mail(Clone)/m_TxtHead: Welcome"));
+            Assert.Equal(new[] { "New mail: 1", "New mail: 0", "New mail: 0" }, texts.Where(l => l.Contains("m_TxtMailCount")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
+            Assert.Contains("[input] tap listItem_Mail.ButtonReadPresed: nothing active", log);
+            Assert.Equal(1, Commands(server.Lines).Count(c => c == "mail.setMailRead"));
+        }
+    }
+
+    [Fact]
+    public void SetGivesTheInspectorsValueToEachBehaviourOfTheTypeAndASettingAtOnce()
+    {
+        string wait = Path.Combine(root, "wait.taps");
+        File.WriteAllText(wait, "wait 1500\n");
+        using (Program server = StartServer(out string endpoints))
+        {
+            // autoLoadDemoBattle: the new player's start stops in StartScene, ready for the demo battle.
+            List<string> demo = RunPlayer(endpoints, Path.Combine(root, "demo"), "--frames=0 --input=" + wait + " --set=StartSceneManager.autoLoadDemoBattle=true");
+            Assert.Equal(s_ToVillage.Take(4), Scenes(demo));
+            // The development build's settings scene instead of the login.
+            List<string> custom = RunPlayer(endpoints, Path.Combine(root, "custom"), "--frames=0 --input=" + wait + " --set=Settings.loadCustomSettingsScene=true");
+            Assert.Equal(s_ToVillage.Take(4).Append("CustomSettings"), Scenes(custom).Take(5));
         }
     }
 

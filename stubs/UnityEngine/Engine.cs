@@ -16,6 +16,16 @@ namespace UnityEngine
         static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
         const BindingFlags k_All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
+        /// Called with each object that a scene creates for a behaviour, before the behaviour wakes: where the
+        /// player gives the values that a scene's inspector sets.
+        public static Action<GameObject> sceneObjectCreated;
+
+        /// The root objects of the running game, in hierarchy order.
+        public static GameObject[] rootObjects { get { return s_Roots.Where(go => !go.m_IsAsset && !go.m_Destroyed).ToArray(); } }
+
+        /// True while a web request is waiting for its answer.
+        public static bool webRequestsInFlight { get { return Networking.WebTransfer.s_Pending.Count > 0; } }
+
         /// True once Application.Quit was called.
         public static bool quitRequested { get; internal set; }
 
@@ -319,6 +329,7 @@ namespace UnityEngine
             go.m_ActiveSelf = false;
             var mb = (MonoBehaviour)go.AddComponent(type);
             FillPlaceholders(mb, 0);
+            sceneObjectCreated?.Invoke(go);
             go.SetActive(true);
             return mb;
         }

@@ -105,7 +105,8 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+            // A placeholder that holds none answers as GetComponent does, with a blank one on itself.
+            return GetComponentsInChildren(type, includeInactive).FirstOrDefault() ?? (m_IsPlaceholder ? GetComponent(type) : null);
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)

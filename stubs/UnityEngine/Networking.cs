@@ -174,7 +174,7 @@ namespace UnityEngine.Networking
             UseCookies = false,
             AutomaticDecompression = DecompressionMethods.All,
         }) { Timeout = Timeout.InfiniteTimeSpan };
-        static readonly List<WebTransfer> s_Pending = new List<WebTransfer>();
+        internal static readonly List<WebTransfer> s_Pending = new List<WebTransfer>();
         static Runner s_Runner;
 
         internal sealed class Response

@@ -155,7 +155,11 @@ namespace UnityEngine
     public static class Resources
     {
         /// Text assets come from data/Resources; a prefab, sprite, texture or material is a placeholder.
-        public static Object Load(string path) { return (Object)TextAsset.Load("Resources", path) ?? Load(path, typeof(GameObject)); }
+        public static Object Load(string path)
+        {
+            // The asset's type is not asked for: a text asset if there is one, a material from a Materials folder, else a prefab.
+            return (Object)TextAsset.Load("Resources", path) ?? Load(path, path.Contains("Materials/") ? typeof(Material) : typeof(GameObject));
+        }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path, Type type)
         {

@@ -1,0 +1,195 @@
+// The player's taps: what the scenes' buttons would give, read as lines (see ../shared/ENGINE.md, "Input")
+// and run between frames: wait N; tap TYPE.MEMBER [ARG]; type TYPE.FIELD TEXT; texts.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class TapInput
+{
+    const BindingFlags k_Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+    readonly TextReader m_Reader;
+
+    public TapInput(TextReader reader)
+    {
+        m_Reader = reader;
+    }
+
+    /// Runs lines up to the next "wait N" and gives N; -1 once the input has ended.
+    public int RunToWait()
+    {
+        string line;
+        while ((line = m_Reader.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            string[] words = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            switch (words[0])
+            {
+                case "wait":
+                    return int.Parse(words[1]);
+                case "tap":
+                    Tap(line, words[1], words.Length > 2 ? words[2] : null);
+                    break;
+                case "type":
+                    TypeText(line, words[1], words.Length > 2 ? words[2] : "");
+                    break;
+                case "texts":
+                    foreach (string text in Texts()) Console.WriteLine(text);
+                    break;
+                default:
+                    Report(line, "no such input");
+                    break;
+            }
+        }
+        return -1;
+    }
+
+    static void Report(string line, string what)
+    {
+        Console.WriteLine("[input] " + line + ": " + what);
+    }
+
+    /// The type that a name gives, by full or plain name: the game's, a library stand-in's or the engine's.
+    public static Type FindType(string name)
+    {
+        var assemblies = new[] { typeof(Settings).Assembly, typeof(TMPro.TMP_Text).Assembly, typeof(GameObject).Assembly };
+        return assemblies.Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
+            ?? assemblies.SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.Name == name);
+    }
+
+    /// The K-th active behaviour that "TYPE" or "TYPE#K" names, in hierarchy order; null if there is none.
+    static Component Find(string name)
+    {
+        int hash = name.IndexOf('#');
+        int index = hash < 0 ? 1 : int.Parse(name.Substring(hash + 1));
+        Type type = FindType(hash < 0 ? name : name.Substring(0, hash));
+        if (type == null) return null;
+        return Engine.rootObjects.SelectMany(root => root.GetComponentsInChildren(type, false))
+            .Where(c => !(c is Behaviour b) || b.isActiveAndEnabled).Skip(index - 1).FirstOrDefault();
+    }
+
+    static bool Split(string target, out string owner, out string member)
+    {
+        int dot = target.LastIndexOf('.');
+        owner = dot < 0 ? target : target.Substring(0, dot);
+        member = dot < 0 ? "" : target.Substring(dot + 1);
+        return dot > 0;
+    }
+
+    static object Member(Component owner, string member)
+    {
+        for (Type t = owner.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo field = t.GetField(member, k_Fields | BindingFlags.DeclaredOnly);
+            if (field != null) return field.GetValue(owner);
+            PropertyInfo property = t.GetProperty(member, k_Fields | BindingFlags.DeclaredOnly);
+            if (property != null && property.GetIndexParameters().Length == 0) return property.GetValue(owner);
+        }
+        return null;
+    }
+
+    /// Calls the public method with the argument converted to its parameter, or clicks the button or toggle
+    /// that the member holds, as the scene's wiring does.
+    static void Tap(string line, string target, string arg)
+    {
+        Component owner = Split(target, out string ownerName, out string member) ? Find(ownerName) : null;
+        if (owner == null)
+        {
+            Report(line, "nothing active");
+            return;
+        }
+        foreach (MethodInfo method in owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+            .Where(m => m.Name == member).OrderBy(m => Rank(m.GetParameters().FirstOrDefault()?.ParameterType)))
+        {
+            ParameterInfo[] parameters = method.GetParameters();
+            if (parameters.Count(p => !p.IsOptional) > (arg == null ? 0 : 1) || (arg != null && parameters.Length == 0)) continue;
+            object[] args = parameters.Select(p => Type.Missing).ToArray();
+            if (arg != null && !TryConvert(arg, parameters[0].ParameterType, out args[0])) continue;
+            try
+            {
+                method.Invoke(owner, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException);
+            }
+            return;
+        }
+        object control = Member(owner, member);
+        var selectable = control as Selectable;
+        if (!(control is Button) && !(control is Toggle))
+            Report(line, "no public method or button takes that");
+        else if (selectable == null || !selectable.isActiveAndEnabled)
+            Report(line, "nothing active");
+        else if (!selectable.interactable)
+            Report(line, "not interactable");
+        else if (control is Button button)
+            button.onClick.Invoke();
+        else
+            ((Toggle)control).isOn = !((Toggle)control).isOn;
+    }
+
+    /// Numbers and true/false before enum names, and those before plain text.
+    static int Rank(Type type)
+    {
+        if (type == null) return 0;
+        if (type.IsPrimitive) return 1;
+        return type.IsEnum ? 2 : 3;
+    }
+
+    static bool TryConvert(string arg, Type type, out object value)
+    {
+        value = null;
+        try
+        {
+            if (type.IsEnum)
+            {
+                if (!Enum.TryParse(type, arg, true, out value)) return false;
+            }
+            else
+            {
+                value = Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
+            }
+            return true;
+        }
+        catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+        {
+            return false;
+        }
+    }
+
+    /// Sets the text of the input field that the field holds, with its change and end-edit events.
+    static void TypeText(string line, string target, string text)
+    {
+        Component owner = Split(target, out string ownerName, out string member) ? Find(ownerName) : null;
+        var field = owner == null ? null : Member(owner, member) as InputField;
+        if (field == null || !field.isActiveAndEnabled)
+        {
+            Report(line, "nothing active");
+            return;
+        }
+        field.text = text;
+        field.onEndEdit.Invoke(field.text);
+    }
+
+    /// Each active text on screen, as "path: text".
+    public static List<string> Texts()
+    {
+        var lines = new List<string>();
+        foreach (GameObject root in Engine.rootObjects)
+            foreach (Graphic text in root.GetComponentsInChildren<Graphic>(false))
+            {
+                string value = (text as Text)?.text ?? (text as TMPro.TMP_Text)?.text;
+                if (!text.isActiveAndEnabled || string.IsNullOrEmpty(value)) continue;
+                string path = text.name;
+                for (Transform t = text.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
+                lines.Add(path + ": " + value);
+            }
+        return lines;
+    }
+}
