@@ -116,12 +116,9 @@ public static class Player
     {
         int eq = setting.IndexOf('='), dot = setting.LastIndexOf('.', eq);
         Type type = FindType(setting.Substring(0, dot));
-        FieldInfo field = null;
-        for (Type t = type; t != null && field == null; t = t.BaseType)
-            field = t.GetField(setting.Substring(dot + 1, eq - dot - 1), BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        FieldInfo field = TapInput.FindField(type, setting.Substring(dot + 1, eq - dot - 1));
         if (field == null) throw new MissingFieldException(setting);
-        object value = field.FieldType.IsEnum ? Enum.Parse(field.FieldType, setting.Substring(eq + 1), true)
-            : Convert.ChangeType(setting.Substring(eq + 1), field.FieldType, System.Globalization.CultureInfo.InvariantCulture);
+        if (!TapInput.TryConvert(setting.Substring(eq + 1), field.FieldType, out object value)) throw new FormatException(setting);
         if (field.IsStatic)
         {
             field.SetValue(null, value);
@@ -152,10 +149,7 @@ public static class Player
         foreach (string name in path.Split('.'))
         {
             if (from == null) return null;
-            FieldInfo field = null;
-            for (Type t = from.GetType(); t != null && field == null; t = t.BaseType)
-                field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            from = field?.GetValue(from);
+            from = TapInput.FindField(from.GetType(), name)?.GetValue(from);
         }
         return from;
     }

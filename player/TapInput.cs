@@ -81,16 +81,21 @@ public class TapInput
         return dot > 0;
     }
 
+    /// The field of that name, public or not, static or not, declared by the type or a base type; null if none.
+    public static FieldInfo FindField(Type type, string name)
+    {
+        FieldInfo field = null;
+        for (Type t = type; t != null && field == null; t = t.BaseType)
+            field = t.GetField(name, k_Fields | BindingFlags.Static | BindingFlags.DeclaredOnly);
+        return field;
+    }
+
     static object Member(Component owner, string member)
     {
-        for (Type t = owner.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo field = t.GetField(member, k_Fields | BindingFlags.DeclaredOnly);
-            if (field != null) return field.GetValue(owner);
-            PropertyInfo property = t.GetProperty(member, k_Fields | BindingFlags.DeclaredOnly);
-            if (property != null && property.GetIndexParameters().Length == 0) return property.GetValue(owner);
-        }
-        return null;
+        FieldInfo field = FindField(owner.GetType(), member);
+        if (field != null) return field.GetValue(owner);
+        PropertyInfo property = owner.GetType().GetProperty(member, k_Fields);
+        return property != null && property.GetIndexParameters().Length == 0 ? property.GetValue(owner) : null;
     }
 
     /// Calls the public method with the argument converted to its parameter, or clicks the button or toggle
@@ -142,7 +147,8 @@ public class TapInput
         return type.IsEnum ? 2 : 3;
     }
 
-    static bool TryConvert(string arg, Type type, out object value)
+    /// The text as a value of the type: a number, true/false, an enum name, text.
+    public static bool TryConvert(string arg, Type type, out object value)
     {
         value = null;
         try
