@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 
 public static class Player
 {
-    /// Each scene that the code loads, with the behaviours at its root.
+    /// Each scene that the code loads, with the behaviours at its root and the arrays that they hold ("field.path[N]").
     static readonly string[][] s_Scenes =
     {
         new[] { "real_start_scene", "RealStartSceneManager" },
@@ -21,16 +21,17 @@ public static class Player
         new[] { "LoginScene", "LoginManager" },
         new[] { "CustomSettings", "SettingsSceneManager" },
         new[] { "ConnectionScene", "ConnectionSceneManager" },
-        new[] { "Village", "VillageManager" },
+        new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]" },
         new[] { "PreBattleClear", "PreBattleClearManager" },
-        new[] { "Battle", "BattleManager" },
+        new[] { "Battle", "BattleManager", "BattleUIManager", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
+            "DialogueManager", "IntroManager", "BattleTextManager", "BattleOverlayStatusManager", "menu_BattleOptions" },
         new[] { "PostBattleClear", "PostBattleClearManager" },
         new[] { "BattleTester", "BattleTesterSceneManager" },
         new[] { "TestBattleSetup", "BattleTesterSceneManager" },
     };
 
     /// Each prefab that the code instantiates and then expects to hold a behaviour, with the behaviours at
-    /// its root, by the name its reference or load goes by.
+    /// its root, by the name its reference or load goes by, and the arrays that it fills ("field[N]").
     static readonly string[][] s_Prefabs =
     {
         new[] { "introTutorialPrefab", "IntroTutorialManager" },
@@ -38,9 +39,12 @@ public static class Player
         new[] { "Menu_HeroSummoner", "menu_HeroSummoner" },
         new[] { "Menu_AccountName", "menu_AccountName" },
         new[] { "Menu_Mail", "menu_Mail" },
+        new[] { "Menu_Map", "menu_Map", "m_DifficultyButtons[3]", "m_HeroPicker.m_OpponentProperties[5]", "m_HeroPicker.m_FriendIcons[4]" },
+        new[] { "ListItem_MapLocation", "ListItem_MapLocation" },
         new[] { "Menu_ShopPackPreview", "menu_ShopPackPreview" },
         new[] { "Menu_ShowRewards", "menu_ShowRewards" },
         new[] { "PopupCanvas", "PopupManager" },
+        new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a
@@ -101,12 +105,21 @@ public static class Player
         Assembly game = typeof(Settings).Assembly;
         foreach (string[] scene in s_Scenes)
         {
-            SceneManager.AddScene(scene[0], scene.Skip(1).Select(n => game.GetType(n, true)).ToArray());
+            Type[] behaviours = scene.Skip(1).Where(n => !n.Contains('[')).Select(n => game.GetType(n, true)).ToArray();
+            string[] arrays = scene.Where(n => n.Contains('[')).ToArray();
+            SceneManager.AddScene(scene[0], behaviours);
+            if (arrays.Length == 0) continue;
+            Engine.sceneObjectCreated += go =>
+            {
+                foreach (Component c in behaviours.SelectMany(t => go.GetComponents(t)))
+                    foreach (string array in arrays) Engine.FillArray(c, array);
+            };
         }
         SceneManager.sceneLoaded += (scene, mode) => LayOut(scene.name);
         foreach (string[] prefab in s_Prefabs)
         {
-            Engine.AddPrefab(prefab[0], prefab.Skip(1).Select(FindType).ToArray());
+            Engine.AddPrefab(prefab[0], prefab.Skip(1).Where(n => !n.Contains('[')).Select(FindType).ToArray(),
+                prefab.Where(n => n.Contains('[')).ToArray());
         }
     }
 

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class TapInput
@@ -98,8 +99,8 @@ public class TapInput
         return property != null && property.GetIndexParameters().Length == 0 ? property.GetValue(owner) : null;
     }
 
-    /// Calls the public method with the argument converted to its parameter, or clicks the button or toggle
-    /// that the member holds, as the scene's wiring does.
+    /// Calls the public method with the argument converted to its parameter, or clicks the button, toggle or
+    /// other selectable that the member holds, as the scene's wiring and the event system do.
     static void Tap(string line, string target, string arg)
     {
         Component owner = Split(target, out string ownerName, out string member) ? Find(ownerName) : null;
@@ -127,7 +128,7 @@ public class TapInput
         }
         object control = Member(owner, member);
         var selectable = control as Selectable;
-        if (!(control is Button) && !(control is Toggle))
+        if (selectable == null)
             Report(line, "no public method or button takes that");
         else if (selectable == null || !selectable.isActiveAndEnabled)
             Report(line, "nothing active");
@@ -135,8 +136,16 @@ public class TapInput
             Report(line, "not interactable");
         else if (control is Button button)
             button.onClick.Invoke();
+        else if (control is Toggle toggle)
+            toggle.isOn = !toggle.isOn;
         else
-            ((Toggle)control).isOn = !((Toggle)control).isOn;
+        {
+            // the game's own buttons take the touch as the event system gives it: down, up, click
+            var touch = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            (control as IPointerDownHandler)?.OnPointerDown(touch);
+            (control as IPointerUpHandler)?.OnPointerUp(touch);
+            (control as IPointerClickHandler)?.OnPointerClick(touch);
+        }
     }
 
     /// Numbers and true/false before enum names, and those before plain text.

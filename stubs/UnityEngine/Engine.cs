@@ -271,7 +271,7 @@ namespace UnityEngine
 
         static bool IsEngineType(Type t) { return t.Assembly == typeof(Engine).Assembly; }
 
-        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(k_All | BindingFlags.DeclaredOnly))
@@ -321,17 +321,31 @@ namespace UnityEngine
 
         // ---- placeholders for scenes, prefabs and art ----
 
-        /// Makes a root GameObject holding the behaviour, with blank placeholders in its empty
-        /// serialized reference fields, then wakes it, as when a scene is loaded.
-        public static MonoBehaviour CreateSceneBehaviour(Type type)
+        static List<MonoBehaviour> s_SceneBehaviours;
+
+        /// Makes a root GameObject for each of the scene's behaviours, with blank placeholders in their empty
+        /// serialized reference fields (a field of a type that the scene holds at its root points at that one,
+        /// as the scene's references do), then wakes them, as when a scene is loaded.
+        public static void CreateScene(IEnumerable<Type> types)
         {
-            var go = new GameObject(type.Name);
-            go.m_ActiveSelf = false;
-            var mb = (MonoBehaviour)go.AddComponent(type);
-            FillPlaceholders(mb, 0);
-            sceneObjectCreated?.Invoke(go);
-            go.SetActive(true);
-            return mb;
+            s_SceneBehaviours = new List<MonoBehaviour>();
+            foreach (Type type in types)
+            {
+                var go = new GameObject(type.Name);
+                go.m_ActiveSelf = false;
+                s_SceneBehaviours.Add((MonoBehaviour)go.AddComponent(type));
+            }
+            List<MonoBehaviour> behaviours = s_SceneBehaviours;
+            try
+            {
+                foreach (MonoBehaviour mb in behaviours) FillPlaceholders(mb, 0);
+            }
+            finally
+            {
+                s_SceneBehaviours = null;
+            }
+            foreach (MonoBehaviour mb in behaviours) sceneObjectCreated?.Invoke(mb.gameObject);
+            foreach (MonoBehaviour mb in behaviours) mb.gameObject.SetActive(true);
         }
 
         /// A blank GameObject that stands in for a prefab or scene object that is not written.
@@ -343,12 +357,17 @@ namespace UnityEngine
         }
 
         static readonly Dictionary<string, Type[]> s_Prefabs = new Dictionary<string, Type[]>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, string[]> s_PrefabArrays = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
 
         /// The player's prefab table: a prefab by name (the asset name that a load asks for, or the name of
-        /// the serialized field that references it), with the behaviours at its root.
-        public static void AddPrefab(string name, params Type[] rootBehaviours)
+        /// the serialized field that references it), with the behaviours at its root, and the serialized arrays
+        /// of those behaviours that the prefab fills, as "field[N]" (N placeholder elements).
+        public static void AddPrefab(string name, params Type[] rootBehaviours) { AddPrefab(name, rootBehaviours, new string[0]); }
+
+        public static void AddPrefab(string name, Type[] rootBehaviours, string[] arrays)
         {
             s_Prefabs[name] = rootBehaviours;
+            s_PrefabArrays[name] = arrays;
         }
 
         /// A prefab asset: kept out of the scene, copied by Instantiate. A prefab in the player's table
@@ -361,7 +380,42 @@ namespace UnityEngine
             Type[] behaviours;
             if (s_Prefabs.TryGetValue(name, out behaviours))
                 foreach (Type t in behaviours) AddPlaceholderComponent(go, t);
+            if (s_PrefabArrays.TryGetValue(name, out string[] arrays))
+                foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+                    foreach (string array in arrays) FillArray(mb, array);
             return go;
+        }
+
+        /// "path[N]": the serialized array that the behaviour's field path names (through its components, its
+        /// serializable classes and the elements of arrays on the way) holds N placeholder elements, as a scene
+        /// or prefab that fills it in the inspector.
+        public static void FillArray(Component root, string spec)
+        {
+            string[] names = spec.Substring(0, spec.IndexOf('[')).Split('.');
+            FillArray(root, root, names, 0, int.Parse(spec.Substring(spec.IndexOf('[') + 1).TrimEnd(']')));
+        }
+
+        static void FillArray(object target, Component owner, string[] names, int index, int count)
+        {
+            if (target is Array elements)
+            {
+                foreach (object item in elements) FillArray(item, owner, names, index, count);
+                return;
+            }
+            if (target == null) return;
+            owner = target as Component ?? owner;
+            FieldInfo f = SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == names[index]);
+            if (f == null) return;
+            if (index < names.Length - 1)
+            {
+                FillArray(f.GetValue(target), owner, names, index + 1, count);
+                return;
+            }
+            if (!f.FieldType.IsArray) return;
+            Type element = f.FieldType.GetElementType();
+            Array value = Array.CreateInstance(element, count);
+            for (int i = 0; i < count; i++) value.SetValue(Placeholder(element, f.Name + i, owner, 1), i);
+            f.SetValue(target, value);
         }
 
         internal static Component AddPlaceholderComponent(GameObject go, Type type)
@@ -382,9 +436,9 @@ namespace UnityEngine
             return child;
         }
 
-        static void FillPlaceholders(object target, int depth)
+        static void FillPlaceholders(object target, int depth, Component owner = null)
         {
-            var owner = target as Component;
+            owner = target as Component ?? owner;
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
                 if (IsEngineType(f.DeclaringType) || f.GetValue(target) != null) continue;
@@ -392,6 +446,9 @@ namespace UnityEngine
                 if (value != null) f.SetValue(target, value);
             }
         }
+
+        /// How deep placeholders nest inside placeholders (a prefab's field holding another prefab's behaviour...).
+        const int k_PlaceholderDepth = 6;
 
         static object Placeholder(Type type, string name, Component owner, int depth)
         {
@@ -401,10 +458,18 @@ namespace UnityEngine
             if (type == typeof(GameObject)) return owner != null && !s_Prefabs.ContainsKey(name) ? AddPlaceholderChild(owner.gameObject, name) : CreatePrefabPlaceholder(name);
             if (typeof(Component).IsAssignableFrom(type))
             {
-                if (type.IsAbstract || owner == null || depth > 3) return null;
+                MonoBehaviour inScene = s_SceneBehaviours?.FirstOrDefault(type.IsInstanceOfType);
+                if (inScene != null) return inScene;
+                if (type.IsAbstract || owner == null || depth > k_PlaceholderDepth) return null;
                 GameObject child = AddPlaceholderChild(owner.gameObject, name);
                 Component c = child.AddComponent(type);
                 if (c is MonoBehaviour mb && !IsEngineType(type)) FillPlaceholders(mb, depth + 1);
+                if (c is UI.ScrollRect scroll)
+                {
+                    // a scroll view holds its viewport, with the content inside
+                    scroll.viewport = (RectTransform)AddPlaceholderChild(child, "Viewport").AddComponent(typeof(RectTransform));
+                    scroll.content = (RectTransform)AddPlaceholderChild(scroll.viewport.gameObject, "Content").AddComponent(typeof(RectTransform));
+                }
                 return c;
             }
             if (typeof(Object).IsAssignableFrom(type))
@@ -415,10 +480,10 @@ namespace UnityEngine
                 return asset;
             }
             if (type.IsClass && !type.IsAbstract && (type.IsDefined(typeof(SerializableAttribute), false) || IsEngineType(type))
-                && type.GetConstructor(Type.EmptyTypes) != null && depth <= 3)
+                && type.GetConstructor(Type.EmptyTypes) != null && depth <= k_PlaceholderDepth)
             {
                 object value = Activator.CreateInstance(type);
-                FillPlaceholders(value, depth + 1);
+                FillPlaceholders(value, depth + 1, owner);
                 return value;
             }
             return null;

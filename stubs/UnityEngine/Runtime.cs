@@ -1,6 +1,7 @@
 // Stand-in for Unity's runtime services: Time (a fixed step a frame; realtimeSinceStartup is the wall
 // clock), Debug (writes to the console), Application, PlayerPrefs (a real store kept in a file under
-// Application.persistentDataPath), Resources (text assets from data/, placeholders for the rest),
+// Application.persistentDataPath), Resources (text assets and ScriptableObject assets from data/Resources,
+// placeholders for the rest),
 // Screen, SystemInfo and the script attributes.
 using System;
 using System.Collections.Generic;
@@ -129,6 +130,44 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
+        /// The asset, with the serialized fields that data/Resources/<path>.json gives (by field name), as the
+        /// asset file keeps them; without the file, a blank one.
+        internal static ScriptableObject Load(string path, Type type)
+        {
+            var asset = (ScriptableObject)Activator.CreateInstance(type, true);
+            asset.name = Path.GetFileName(path);
+            string file = Path.Combine(Application.dataPath, "Resources", path + ".json");
+            if (File.Exists(file))
+                using (var json = System.Text.Json.JsonDocument.Parse(File.ReadAllText(file)))
+                    Read(json.RootElement, type, asset);
+            return asset;
+        }
+
+        static object Read(System.Text.Json.JsonElement json, Type type, object existing)
+        {
+            if (type == typeof(string)) return json.GetString();
+            if (type == typeof(bool)) return json.GetBoolean();
+            if (type.IsEnum) return json.ValueKind == System.Text.Json.JsonValueKind.String ? Enum.Parse(type, json.GetString()) : Enum.ToObject(type, json.GetInt32());
+            if (type.IsPrimitive) return Convert.ChangeType(json.GetDouble(), type, System.Globalization.CultureInfo.InvariantCulture);
+            Type element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
+            if (element != null)
+            {
+                object[] items = json.EnumerateArray().Select(e => Read(e, element, null)).ToArray();
+                var list = (System.Collections.IList)Activator.CreateInstance(type.IsArray ? typeof(List<>).MakeGenericType(element) : type);
+                foreach (object item in items) list.Add(item);
+                if (!type.IsArray) return list;
+                Array array = Array.CreateInstance(element, items.Length);
+                list.CopyTo(array, 0);
+                return array;
+            }
+            object value = existing ?? Activator.CreateInstance(type, true);
+            foreach (System.Text.Json.JsonProperty p in json.EnumerateObject())
+            {
+                System.Reflection.FieldInfo f = Engine.SerializedFields(type).FirstOrDefault(x => x.Name == p.Name);
+                if (f != null) f.SetValue(value, Read(p.Value, f.FieldType, f.GetValue(value)));
+            }
+            return value;
+        }
     }
 
     public class TextAsset : Object
@@ -164,6 +203,7 @@ namespace UnityEngine
         public static Object Load(string path, Type type)
         {
             if (type == typeof(TextAsset)) return TextAsset.Load("Resources", path);
+            if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.Load(path, type);
             if (type == typeof(GameObject) || type == typeof(Object)) return Engine.CreatePrefabPlaceholder(Path.GetFileName(path));
             if (typeof(Component).IsAssignableFrom(type))
                 return Engine.CreatePrefabPlaceholder(Path.GetFileName(path)).GetComponent(type);

@@ -66,7 +66,7 @@ namespace UnityEngine.SceneManagement
             history.Add(name);
             Debug.Log("[scene] " + name);
             new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
-            foreach (Type t in s_Table[index].Value) Engine.CreateSceneBehaviour(t);
+            Engine.CreateScene(s_Table[index].Value);
             op.Complete();
             sceneLoaded?.Invoke(s_Active, LoadSceneMode.Single);
         }

@@ -11,7 +11,9 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public Material material;
+        [SerializeField] Material m_Material;
+        /// As in Unity, a graphic without a material of its own answers with a default one.
+        public Material material { get { return m_Material != null ? m_Material : (m_Material = new Material()); } set { m_Material = value; } }
         public bool raycastTarget = true;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public virtual Texture mainTexture { get { return null; } }
