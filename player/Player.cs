@@ -40,6 +40,7 @@ public static class Player
         new[] { "Menu_Mail", "menu_Mail" },
         new[] { "Menu_ShopPackPreview", "menu_ShopPackPreview" },
         new[] { "Menu_ShowRewards", "menu_ShowRewards" },
+        new[] { "Menu_EventChallenge", "menu_EventChallenge" },
         new[] { "PopupCanvas", "PopupManager" },
     };
 

@@ -1,6 +1,8 @@
 // Stands in for the game server's commands: one account kept in memory (started from account.json, never
-// written back) and a plain answer to each command the client sends at start and on the village's first
-// screen, with the fields its callbacks read (ServerObjects.ServerObj_Response, LoginManager.LoginObj).
+// written back) and a plain answer to each command the client sends at start, on the village's first
+// screen, for the map's battles and the challenge event, with the fields its callbacks read
+// (ServerObjects.ServerObj_Response, LoginManager.LoginObj). A battle's cost and rewards are its row of
+// data/tables/BattleDB.json, rolled in the row's ranges with the crafting rows of CraftingDB.json.
 // A command that changes the account does the plain thing its name says; there are no game rules here.
 using System;
 using System.Collections.Generic;
@@ -13,18 +15,34 @@ public class Commands
 	const int RESET_FREE_SUMMON = 1, DAILY_SUMMON_KEY_ITEM = 210; // ResetTimerManager.ResetType.freeSummon, DAILY_SUMMON_KEY_ID
 
 	readonly JObject acc;
+	readonly Dictionary<int, JToken> battles; // BattleDB's battles by ID
+	readonly JArray craftingItems;
+	readonly Dictionary<string, (int battleID, JToken unitIDs)> started = new Dictionary<string, (int, JToken)>(); // by battleOverKey, from battleStart to battleOver
+	readonly Random random = new Random();
 
 	static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 
-	public Commands(JObject account)
+	public Commands(JObject account, JObject battleDB, JObject craftingDB)
 	{
 		acc = account;
+		battles = battleDB["battles"].ToDictionary(b => (int)b["ID"]);
+		craftingItems = (JArray)craftingDB["craftingItem"];
 		// timestamps left at 0 in the file are set from the start time
 		long now = Now, midnight = now - now % DAY + DAY;
 		if ((long)acc["creationTimestamp"] == 0) acc["creationTimestamp"] = now;
 		foreach (JToken quest in acc["activeQuests"]) if ((long)quest["expireTs"] == 0) quest["expireTs"] = midnight;
 		if ((long)acc["dailyShopHero"]["resetTS"] == 0) acc["dailyShopHero"]["resetTS"] = midnight;
 		foreach (JToken mail in acc["mail"]) if ((long)mail["sentTS"] == 0) mail["sentTS"] = now;
+		if (acc["eventData"] == null) return;
+		// an event's start and end given as numbers are seconds from the server's start; its battles must be in BattleDB
+		foreach (JToken s in ((JObject)acc["eventData"]["schedule"]).PropertyValues())
+		{
+			foreach (string f in new[] { "start", "end" }) if (s[f].Type == JTokenType.Integer) s[f] = DateTimeOffset.FromUnixTimeSeconds(now + (long)s[f]).UtcDateTime;
+		}
+		foreach (JProperty b in ((JObject)acc["eventData"]["challengeEventBattles"]).Properties().ToList())
+		{
+			if (!battles.ContainsKey((int)b.Value["battleID"])) { Console.WriteLine("challenge event battle " + b.Name + ": no battle " + b.Value["battleID"] + " in BattleDB, left out"); b.Remove(); }
+		}
 	}
 
 	/// <summary>The reply to one command; sessionId is set when the reply must carry X-LDM-SESSIONID.</summary>
@@ -47,11 +65,7 @@ public class Commands
 				reply["flare"] = new JObject { ["success"] = true, ["sessionId"] = sessionId };
 				reply["userData"] = UserData();
 				if (acc["eventData"] != null) reply["eventData"] = acc["eventData"];
-				// applied by ServerResponseHandler once LoginManager has set the login time
-				reply["stamina"] = acc["pveStamina"];
-				reply["staminaTimestamp"] = Now;
-				reply["quickLootStamina"] = acc["quickLootStamina"];
-				reply["quickLootStaminaTimestamp"] = Now;
+				Stamina(reply); // applied by ServerResponseHandler once LoginManager has set the login time
 				break;
 			case "user.changeName":
 				acc["username"] = msg["userName"];
@@ -134,6 +148,52 @@ public class Commands
 				if (q > 0) reply["itemsAdded"] = new JArray(change);
 				if (q < 0) reply["removedItems"] = new JArray(Row("itemID", (int)change["itemID"], "quantity", -q));
 				break;
+			case "battle.battleStart": // the key that battleOver names the battle by
+				JToken battle = Battle(msg);
+				if (battle == null) return Fail("no battle " + msg["battleID"]);
+				if (!Spend(("pveStamina", (int)battle["staminaCost"]))) return Fail("not enough stamina");
+				string key = Guid.NewGuid().ToString("N");
+				started[key] = ((int)battle["ID"], msg["unitIDs"]);
+				reply["battleOverKey"] = key;
+				Stamina(reply);
+				break;
+			case "battle.battleOver": // sent on a win only: the battle's rewards, its win key, the friendship the client counted
+				string overKey = (string)msg["battleOverKey"];
+				if (overKey == null || !started.Remove(overKey, out var run)) return Fail("no battle started with key " + overKey);
+				battle = battles[run.battleID];
+				JToken reward = battle["reward"];
+				reply["battleID"] = run.battleID;
+				reply["unitExp"] = new JArray(run.unitIDs.Select(id => acc["units"][(string)id]).Where(u => u != null).Select(u =>
+				{
+					u["exp"] = (long)u["exp"] + Roll(reward, "minExp", "maxExp");
+					return Row("unitID", (long)u["unitID"], "exp", (long)u["exp"]);
+				}));
+				long userExp = (long?)reward["userExp"] ?? 0;
+				acc["exp"] = (long)acc["exp"] + userExp;
+				reply["userExpAdded"] = new JArray(userExp);
+				Loot(reply, reward);
+				foreach (JToken f in msg["friendship"] ?? new JArray()) AddFriendship(f);
+				if (acc["keys"][(string)battle["winKey"]] == null) reply["keysAdded"] = AddKeys(new[] { (int)battle["winKey"] });
+				break;
+			case "battle.quickLoot": // a beaten battle's loot without the fight, for its stamina and its kitsune chips (quick-loot stamina)
+				battle = Battle(msg);
+				if (battle == null) return Fail("no battle " + msg["battleID"]);
+				if (acc["keys"][(string)battle["winKey"]] == null) return Fail("battle " + battle["ID"] + " not beaten");
+				if (!Spend(("pveStamina", (int)battle["staminaCost"]), ("quickLootStamina", (int)battle["quickLootCost"]))) return Fail("not enough stamina");
+				Loot(reply, battle["reward"]);
+				Stamina(reply);
+				break;
+			case "event.collectChallengeEventBattleRewards": // a beaten event battle's reward item, once
+				string challengeBattleID = (string)msg["challengeBattleID"];
+				JToken eventBattle = acc["eventData"]?["challengeEventBattles"]?[challengeBattleID];
+				if (eventBattle == null) return Fail("no challenge event battle " + challengeBattleID);
+				if (acc["keys"][(string)battles[(int)eventBattle["battleID"]]["winKey"]] == null) return Fail("battle " + eventBattle["battleID"] + " not beaten");
+				JArray collected = (JArray)acc["eventData"]["challengeEventBattlesRewardsCollected"];
+				if (collected.Any(c => (string)c == challengeBattleID)) return Fail("already collected " + challengeBattleID);
+				collected.Add(challengeBattleID);
+				reply["itemsAdded"] = AddItems(new JArray(Row("itemID", (int)eventBattle["rewardItemID"], "quantity", 1)));
+				reply["eventData"] = new JObject { ["challengeEventBattlesRewardsCollected"] = collected };
+				break;
 			default:
 				Console.WriteLine("unknown command: " + cmd);
 				return Fail("unknown command " + cmd);
@@ -170,6 +230,63 @@ public class Commands
 		{
 			["dailyRewardID"] = state["dailyRewardID"], ["dayClaimed"] = day, ["startTs"] = start, ["GSSummonKeyID"] = state["GSSummonKeyID"],
 		}.ToString(Newtonsoft.Json.Formatting.None);
+	}
+
+	// the stamina values (PvE, quick loot) as StaminaManager and QuickLootStaminaManager take them
+	void Stamina(JObject reply)
+	{
+		reply["stamina"] = acc["pveStamina"];
+		reply["staminaTimestamp"] = Now;
+		reply["quickLootStamina"] = acc["quickLootStamina"];
+		reply["quickLootStaminaTimestamp"] = Now;
+	}
+
+	// takes each cost from its account field when all of them can be paid
+	bool Spend(params (string field, int cost)[] costs)
+	{
+		if (costs.Any(c => (int)acc[c.field] < c.cost)) return false;
+		foreach (var c in costs) acc[c.field] = (int)acc[c.field] - c.cost;
+		return true;
+	}
+
+	// a battle reward's currency and items: the amount added (curAdded), the new totals (currency) and the items
+	void Loot(JObject reply, JToken reward)
+	{
+		int amount = Roll(reward, "minCurrency", "maxCurrency");
+		string type = (string)reward["currencyType"];
+		acc["currency"][type] = ((long?)acc["currency"][type] ?? 0) + amount;
+		reply["curAdded"] = new JArray(new JObject { ["amount"] = amount, ["currencyType"] = int.Parse(type) });
+		reply["currency"] = acc["currency"];
+		var drops = new JArray();
+		foreach (string field in new[] { "heroPieceCraftingID", "craftingID2", "craftingID3" })
+		{
+			// each crafting row drops with the chance that the quick-loot menu shows: its share of the weights (1 without weights)
+			List<JToken> rows = craftingItems.Where(c => (int)c["craftingID"] == ((int?)reward[field] ?? 0)).ToList();
+			float total = rows.Sum(c => (int)c["weight"]), pct = field == "heroPieceCraftingID" ? (float?)reward["heroPieceDropPct"] ?? 1 : 1;
+			foreach (JToken c in rows)
+			{
+				if (random.NextDouble() < pct * (total == 0 ? 1 : (int)c["weight"] / total))
+					drops.Add(Row("itemID", (int)c["itemID"], "quantity", random.Next((int)c["min"], (int)c["max"] + 1)));
+			}
+		}
+		reply["itemsAdded"] = AddItems(drops);
+	}
+
+	int Roll(JToken reward, string min, string max)
+	{
+		return random.Next((int?)reward[min] ?? 0, ((int?)reward[max] ?? 0) + 1);
+	}
+
+	void AddFriendship(JToken gained)
+	{
+		JToken pair = acc["friends"].FirstOrDefault(f => (int)f["classID1"] == (int)gained["classID1"] && (int)f["classID2"] == (int)gained["classID2"]);
+		if (pair == null) ((JArray)acc["friends"]).Add(pair = new JObject { ["classID1"] = gained["classID1"], ["classID2"] = gained["classID2"], ["exp"] = 0 });
+		pair["exp"] = (int)pair["exp"] + (int)gained["exp"];
+	}
+
+	JToken Battle(JObject msg)
+	{
+		return battles.TryGetValue(Int(msg, "battleID"), out JToken battle) ? battle : null;
 	}
 
 	// adds (or with a negative quantity takes) items; answers the rows as itemsAdded reads them

@@ -1,6 +1,6 @@
 // Stands in for the game's server (the endpoints reply and the game server that ServerManager posts to),
 // on 127.0.0.1 only. The transport lives here; the account and the commands are in Commands.cs.
-//   dotnet run --project stubs/GameServer -- [--port=8787] [--account=path/to/account.json]
+//   dotnet run --project stubs/GameServer -- [--port=8787] [--account=path/to/account.json] [--data=path/to/data]
 using System;
 using System.IO;
 using System.Net;
@@ -13,14 +13,17 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		int port = 8787;
-		string accountPath = Path.Combine(AppContext.BaseDirectory, "account.json");
+		string accountPath = Path.Combine(AppContext.BaseDirectory, "account.json"), data = null;
 		foreach (string arg in args)
 		{
 			if (arg.StartsWith("--port=")) port = int.Parse(arg.Substring("--port=".Length));
 			else if (arg.StartsWith("--account=")) accountPath = arg.Substring("--account=".Length);
+			else if (arg.StartsWith("--data=")) data = arg.Substring("--data=".Length);
 		}
+		data = data ?? FindData();
+		Func<string, JObject> table = name => JObject.Parse(File.ReadAllText(Path.Combine(data, "tables", name + ".json")));
 
-		var commands = new Commands(JObject.Parse(File.ReadAllText(accountPath)));
+		var commands = new Commands(JObject.Parse(File.ReadAllText(accountPath)), table("BattleDB"), table("CraftingDB"));
 		string root = "http://127.0.0.1:" + port + "/";
 		var listener = new HttpListener();
 		listener.Prefixes.Add(root);
@@ -79,6 +82,17 @@ public static class Program
 		JObject reply = commands.Answer(cmd, message, out string sessionId);
 		if (sessionId != null) context.Response.AddHeader("X-LDM-SESSIONID", sessionId);
 		Send(context.Response, 200, reply.ToString(Formatting.None));
+	}
+
+	// the repository's data/: in the folder above the program that holds data/ and Assembly-CSharp.csproj, as the player finds it
+	static string FindData()
+	{
+		for (DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+		{
+			if (Directory.Exists(Path.Combine(d.FullName, "data")) && File.Exists(Path.Combine(d.FullName, "Assembly-CSharp.csproj")))
+				return Path.Combine(d.FullName, "data");
+		}
+		throw new DirectoryNotFoundException("no data/ above " + AppContext.BaseDirectory + ": give --data=");
 	}
 
 	// The value of one field of an application/x-www-form-urlencoded body.
