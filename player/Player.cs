@@ -43,6 +43,7 @@ public static class Player
         new[] { "ListItem_MapLocation", "ListItem_MapLocation" },
         new[] { "Menu_ShopPackPreview", "menu_ShopPackPreview" },
         new[] { "Menu_ShowRewards", "menu_ShowRewards" },
+        new[] { "Menu_EventChallenge", "menu_EventChallenge" },
         new[] { "PopupCanvas", "PopupManager" },
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
     };
