@@ -5,6 +5,7 @@ namespace Core.UI
 	/// <summary>
 	/// Lines up the active child rects of its RectTransform in a row (or a column), on request.
 	/// </summary>
+	[RequireComponent(typeof(RectTransform))]
 	public class UILayout : MonoBehaviour
 	{
 		public bool m_Vertical;
