@@ -38,6 +38,7 @@ public static class StaticData
         { "StoryDB", typeof(List<StoryDB.BattleStory>) },
         { "StoryAvatarDB", typeof(List<StoryAvatarDB.StoryAvatarObj>) },
         { "Character", typeof(Dictionary<string, GSCharacter>) },
+        { "Dialogue", typeof(Dictionary<string, GSDialogue>) },
         { "DownloadQueue", typeof(Dictionary<string, GSDownloadQueue>) },
         { "Effect", typeof(Dictionary<string, GSEffect>) },
         { "EffectType", typeof(Dictionary<string, GSEffectType>) },
