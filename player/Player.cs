@@ -12,7 +12,8 @@ using UnityEngine.SceneManagement;
 
 public static class Player
 {
-    /// Each scene that the code loads, with the behaviours at its root and the arrays that they hold ("field.path[N]").
+    /// Each scene that the code loads, with the behaviours at its root and what its inspector gives their fields:
+    /// "field.path[N]", an array of N placeholders; "field.path=", None.
     static readonly string[][] s_Scenes =
     {
         new[] { "real_start_scene", "RealStartSceneManager" },
@@ -25,14 +26,14 @@ public static class Player
         new[] { "PreBattleClear", "PreBattleClearManager" },
         new[] { "Battle", "BattleManager", "BattleUIManager", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
             "DialogueManager", "IntroManager", "BattleTextManager", "BattleOverlayStatusManager", "menu_BattleOptions", "characterUIHandlers[9]",
-            "skillSelectionPanel.mSkillButtons[4]" },
+            "skillSelectionPanel.mSkillButtons[4]", "lastEnemyTarget=" },
         new[] { "PostBattleClear", "PostBattleClearManager" },
         new[] { "BattleTester", "BattleTesterSceneManager" },
         new[] { "TestBattleSetup", "BattleTesterSceneManager" },
     };
 
     /// Each prefab that the code instantiates and then expects to hold a behaviour, with the behaviours at
-    /// its root, by the name its reference or load goes by, and the arrays that it fills ("field[N]").
+    /// its root, by the name its reference or load goes by ("A|B": prefabs alike), and what its inspector gives their fields.
     static readonly string[][] s_Prefabs =
     {
         new[] { "introTutorialPrefab", "IntroTutorialManager" },
@@ -46,6 +47,9 @@ public static class Player
         new[] { "Menu_ShowRewards", "menu_ShowRewards" },
         new[] { "Menu_EventChallenge", "menu_EventChallenge" },
         new[] { "PopupCanvas", "PopupManager" },
+        new[] { "Knight|Archer|Mage|Cleric|Slime|Goblin|Wolf|OgreChief", "BattleChar", "DeathEffects2" },
+        new[] { "Knight_Slash|Knight_Bash|Archer_Shot|Archer_Volley|Mage_Bolt|Mage_Fireball|Mage_Hex|Cleric_Smite|Cleric_Mend|Cleric_Bless|"
+            + "Slime_Bump|Goblin_Stab|Goblin_Firebomb|Wolf_Bite|Wolf_Howl|Ogre_Club|Ogre_Slam|Ogre_Rage", "ActionController" },
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
     };
 
@@ -107,21 +111,21 @@ public static class Player
         Assembly game = typeof(Settings).Assembly;
         foreach (string[] scene in s_Scenes)
         {
-            Type[] behaviours = scene.Skip(1).Where(n => !n.Contains('[')).Select(n => game.GetType(n, true)).ToArray();
-            string[] arrays = scene.Where(n => n.Contains('[')).ToArray();
+            Type[] behaviours = scene.Skip(1).Where(n => !InInspector(n)).Select(n => game.GetType(n, true)).ToArray();
+            string[] inspector = scene.Where(n => InInspector(n)).ToArray();
             SceneManager.AddScene(scene[0], behaviours);
-            if (arrays.Length == 0) continue;
+            if (inspector.Length == 0) continue;
             Engine.sceneObjectCreated += go =>
             {
                 foreach (Component c in behaviours.SelectMany(t => go.GetComponents(t)))
-                    foreach (string array in arrays) Engine.FillArray(c, array);
+                    foreach (string value in inspector) Engine.SetInInspector(c, value);
             };
         }
         SceneManager.sceneLoaded += (scene, mode) => LayOut(scene.name);
         foreach (string[] prefab in s_Prefabs)
         {
-            Engine.AddPrefab(prefab[0], prefab.Skip(1).Where(n => !n.Contains('[')).Select(FindType).ToArray(),
-                prefab.Where(n => n.Contains('[')).ToArray());
+            foreach (string name in prefab[0].Split('|'))
+                Engine.AddPrefab(name, prefab.Skip(1).Where(n => !InInspector(n)).Select(FindType).ToArray(), prefab.Where(n => InInspector(n)).ToArray());
         }
     }
 
@@ -158,6 +162,9 @@ public static class Player
             if (child != null && parentTransform != null) child.transform.SetParent(parentTransform, false);
         }
     }
+
+    /// A table entry that gives a field its inspector value ("field.path[N]", "field.path=") rather than naming a behaviour.
+    static bool InInspector(string entry) { return entry.Contains('[') || entry.EndsWith("="); }
 
     static object Follow(object from, string path)
     {

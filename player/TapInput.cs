@@ -156,13 +156,19 @@ public class TapInput
         return type.IsEnum ? 2 : 3;
     }
 
-    /// The text as a value of the type: a number, true/false, an enum name, text.
+    /// The text as a value of the type: a number, true/false, an enum name, text, or the active behaviour
+    /// that it names (TYPE or TYPE#K), such as the character that a touch on the screen picks.
     public static bool TryConvert(string arg, Type type, out object value)
     {
         value = null;
         try
         {
-            if (type.IsEnum)
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                value = Find(arg);
+                if (!type.IsInstanceOfType(value)) return false;
+            }
+            else if (type.IsEnum)
             {
                 if (!Enum.TryParse(type, arg, true, out value)) return false;
             }

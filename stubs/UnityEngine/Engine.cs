@@ -357,17 +357,17 @@ namespace UnityEngine
         }
 
         static readonly Dictionary<string, Type[]> s_Prefabs = new Dictionary<string, Type[]>(StringComparer.OrdinalIgnoreCase);
-        static readonly Dictionary<string, string[]> s_PrefabArrays = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, string[]> s_PrefabInspector = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
 
         /// The player's prefab table: a prefab by name (the asset name that a load asks for, or the name of
-        /// the serialized field that references it), with the behaviours at its root, and the serialized arrays
-        /// of those behaviours that the prefab fills, as "field[N]" (N placeholder elements).
+        /// the serialized field that references it), with the behaviours at its root, and what the prefab gives
+        /// their fields (SetInInspector).
         public static void AddPrefab(string name, params Type[] rootBehaviours) { AddPrefab(name, rootBehaviours, new string[0]); }
 
-        public static void AddPrefab(string name, Type[] rootBehaviours, string[] arrays)
+        public static void AddPrefab(string name, Type[] rootBehaviours, string[] inspector)
         {
             s_Prefabs[name] = rootBehaviours;
-            s_PrefabArrays[name] = arrays;
+            s_PrefabInspector[name] = inspector;
         }
 
         /// A prefab asset: kept out of the scene, copied by Instantiate. A prefab in the player's table
@@ -380,17 +380,22 @@ namespace UnityEngine
             Type[] behaviours;
             if (s_Prefabs.TryGetValue(name, out behaviours))
                 foreach (Type t in behaviours) AddPlaceholderComponent(go, t);
-            if (s_PrefabArrays.TryGetValue(name, out string[] arrays))
+            if (s_PrefabInspector.TryGetValue(name, out string[] inspector))
                 foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
-                    foreach (string array in arrays) FillArray(mb, array);
+                    foreach (string value in inspector) SetInInspector(mb, value);
             return go;
         }
 
-        /// "path[N]": the serialized array that the behaviour's field path names (through its components, its
-        /// serializable classes and the elements of arrays on the way) holds N placeholder elements, as a scene
-        /// or prefab that fills it in the inspector.
-        public static void FillArray(Component root, string spec)
+        /// What a scene or prefab's inspector gives the behaviour's field path (through its components, its
+        /// serializable classes and the elements of arrays on the way): "path[N]", an array of N placeholder
+        /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set).
+        public static void SetInInspector(Component root, string spec)
         {
+            if (spec.EndsWith("="))
+            {
+                FillArray(root, root, spec.TrimEnd('=').Split('.'), 0, -1);
+                return;
+            }
             string[] names = spec.Substring(0, spec.IndexOf('[')).Split('.');
             FillArray(root, root, names, 0, int.Parse(spec.Substring(spec.IndexOf('[') + 1).TrimEnd(']')));
         }
@@ -409,6 +414,11 @@ namespace UnityEngine
             if (index < names.Length - 1)
             {
                 FillArray(f.GetValue(target), owner, names, index + 1, count);
+                return;
+            }
+            if (count < 0)
+            {
+                f.SetValue(target, null);
                 return;
             }
             if (!f.FieldType.IsArray) return;
