@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 public static class Player
 {
     /// Each scene that the code loads, with the behaviours at its root and what its inspector gives their fields:
-    /// "field.path[N]", an array of N placeholders; "field.path=", None.
+    /// "field.path[N]", an array of N placeholders; "field.path=", None; "field.path=VALUE".
     static readonly string[][] s_Scenes =
     {
         new[] { "real_start_scene", "RealStartSceneManager" },
@@ -49,7 +49,8 @@ public static class Player
         new[] { "PopupCanvas", "PopupManager" },
         new[] { "Knight|Archer|Mage|Cleric|Slime|Goblin|Wolf|OgreChief", "BattleChar", "DeathEffects2" },
         new[] { "Knight_Slash|Knight_Bash|Archer_Shot|Archer_Volley|Mage_Bolt|Mage_Fireball|Mage_Hex|Cleric_Smite|Cleric_Mend|Cleric_Bless|"
-            + "Slime_Bump|Goblin_Stab|Goblin_Firebomb|Wolf_Bite|Wolf_Howl|Ogre_Club|Ogre_Slam|Ogre_Rage", "ActionController" },
+            + "Slime_Bump|Goblin_Stab|Goblin_Firebomb|Wolf_Bite|Wolf_Howl|Ogre_Club|Ogre_Slam|Ogre_Rage", "ActionController",
+            "actionSetup.movementType=None", "addons.cutScene=", "addons.getHitAddons[1]", "delays.delayAfterGetHit=0.5" },
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
     };
 
@@ -163,8 +164,8 @@ public static class Player
         }
     }
 
-    /// A table entry that gives a field its inspector value ("field.path[N]", "field.path=") rather than naming a behaviour.
-    static bool InInspector(string entry) { return entry.Contains('[') || entry.EndsWith("="); }
+    /// A table entry that gives a field its inspector value ("field.path[N]", "field.path=VALUE") rather than naming a behaviour.
+    static bool InInspector(string entry) { return entry.Contains('[') || entry.Contains('='); }
 
     static object Follow(object from, string path)
     {

@@ -34,6 +34,8 @@ public class BattleTests : GameTest
         Engine.AddPrefab("knight", typeof(BattleChar), typeof(DeathEffects2));
         LoadBindata();
         GSProperties.LoadFromBinary(); GSEffectType.LoadFromBinary(); GSEffect.LoadFromBinary(); GSSkill.LoadFromBinary(); GSCharacter.LoadFromBinary(); GSLevelExperience.LoadFromBinary();
+        // the lookups that a game built from the tables it read before (another test's game)
+        new GSEffectType().ClearCache(); new GSEffect().ClearCache(); new GSSkill().ClearCache(); new GSCharacter().ClearCache();
         UnityEngine.Random.InitState(7);
 
         BattleCharacter hero = Spawn(true), foe = Spawn(false);

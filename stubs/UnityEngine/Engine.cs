@@ -313,6 +313,8 @@ namespace UnityEngine
                 foreach (object item in list) copy.Add(CloneValue(item, map, depth + 1));
                 return copy;
             }
+            // listeners added by code are not serialized: a copy's event starts without them, as in Unity
+            if (v is Events.UnityEventBase) return Activator.CreateInstance(v.GetType());
             if (v.GetType().IsValueType || !v.GetType().IsDefined(typeof(SerializableAttribute), false)) return v;
             object clone = typeof(object).GetMethod("MemberwiseClone", k_All).Invoke(v, null);
             foreach (FieldInfo f in SerializedFields(v.GetType())) f.SetValue(clone, CloneValue(f.GetValue(v), map, depth + 1));
@@ -375,6 +377,7 @@ namespace UnityEngine
         public static GameObject CreatePrefabPlaceholder(string name)
         {
             GameObject go = CreatePlaceholder(name);
+            go.ReplaceTransform(new RectTransform()); // laid out as UI, which a 3D prefab uses as a plain Transform
             go.m_IsAsset = true;
             s_Roots.Remove(go);
             Type[] behaviours;
@@ -388,23 +391,25 @@ namespace UnityEngine
 
         /// What a scene or prefab's inspector gives the behaviour's field path (through its components, its
         /// serializable classes and the elements of arrays on the way): "path[N]", an array of N placeholder
-        /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set).
+        /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
+        /// "path=VALUE", a number, true/false or enum name.
         public static void SetInInspector(Component root, string spec)
         {
-            if (spec.EndsWith("="))
+            int eq = spec.IndexOf('=');
+            if (eq >= 0)
             {
-                FillArray(root, root, spec.TrimEnd('=').Split('.'), 0, -1);
+                SetField(root, root, spec.Substring(0, eq).Split('.'), 0, -1, spec.Substring(eq + 1));
                 return;
             }
             string[] names = spec.Substring(0, spec.IndexOf('[')).Split('.');
-            FillArray(root, root, names, 0, int.Parse(spec.Substring(spec.IndexOf('[') + 1).TrimEnd(']')));
+            SetField(root, root, names, 0, int.Parse(spec.Substring(spec.IndexOf('[') + 1).TrimEnd(']')), null);
         }
 
-        static void FillArray(object target, Component owner, string[] names, int index, int count)
+        static void SetField(object target, Component owner, string[] names, int index, int count, string text)
         {
             if (target is Array elements)
             {
-                foreach (object item in elements) FillArray(item, owner, names, index, count);
+                foreach (object item in elements) SetField(item, owner, names, index, count, text);
                 return;
             }
             if (target == null) return;
@@ -413,12 +418,14 @@ namespace UnityEngine
             if (f == null) return;
             if (index < names.Length - 1)
             {
-                FillArray(f.GetValue(target), owner, names, index + 1, count);
+                SetField(f.GetValue(target), owner, names, index + 1, count, text);
                 return;
             }
-            if (count < 0)
+            if (text != null)
             {
-                f.SetValue(target, null);
+                Type t = f.FieldType;
+                f.SetValue(target, text == "" && !t.IsValueType ? null : t.IsEnum ? Enum.Parse(t, text)
+                    : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture));
                 return;
             }
             if (!f.FieldType.IsArray) return;
@@ -465,14 +472,16 @@ namespace UnityEngine
             if (type == typeof(string)) return "";
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType) return type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(type) : null;
-            if (type == typeof(GameObject)) return owner != null && !s_Prefabs.ContainsKey(name) ? AddPlaceholderChild(owner.gameObject, name) : CreatePrefabPlaceholder(name);
+            // a field that the prefab table names, or that says it holds a prefab, references an asset kept out of the scene
+            bool isAsset = owner == null || s_Prefabs.ContainsKey(name) || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (type == typeof(GameObject)) return isAsset ? CreatePrefabPlaceholder(name) : AddPlaceholderChild(owner.gameObject, name);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 MonoBehaviour inScene = s_SceneBehaviours?.FirstOrDefault(type.IsInstanceOfType);
                 if (inScene != null) return inScene;
                 if (type.IsAbstract || owner == null || depth > k_PlaceholderDepth) return null;
-                GameObject child = AddPlaceholderChild(owner.gameObject, name);
-                Component c = child.AddComponent(type);
+                GameObject child = isAsset ? CreatePrefabPlaceholder(name) : AddPlaceholderChild(owner.gameObject, name);
+                Component c = child.GetComponent(type) ?? child.AddComponent(type);
                 if (c is MonoBehaviour mb && !IsEngineType(type)) FillPlaceholders(mb, depth + 1);
                 if (c is UI.ScrollRect scroll)
                 {
