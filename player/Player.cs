@@ -47,15 +47,17 @@ public static class Player
         new[] { "Menu_ShowRewards", "menu_ShowRewards" },
         new[] { "Menu_EventChallenge", "menu_EventChallenge" },
         new[] { "PopupCanvas", "PopupManager" },
-        new[] { "Knight|Archer|Mage|Cleric|Slime|Goblin|Wolf|OgreChief", "BattleChar", "DeathEffects2" },
+        new[] { "Knight|Archer|Mage|Cleric|Slime|Goblin|Wolf|WyldTroll", "BattleChar", "DeathEffects2" },
         new[] { "Knight_Slash|Knight_Bash|Archer_Shot|Archer_Volley|Mage_Bolt|Mage_Fireball|Mage_Hex|Cleric_Smite|Cleric_Mend|Cleric_Bless|"
-            + "Slime_Bump|Goblin_Stab|Goblin_Firebomb|Wolf_Bite|Wolf_Howl|Ogre_Club|Ogre_Slam|Ogre_Rage", "ActionController",
+            + "Slime_Bump|Goblin_Stab|Goblin_Firebomb|Wolf_Bite|Wolf_Howl|Troll_Club|Troll_Slam|Troll_Rage", "ActionController",
             "actionSetup.movementType=None", "addons.cutScene=", "addons.getHitAddons[1]", "delays.delayAfterGetHit=0.5" },
+        new[] { "WyldTroll_Intro01", "IntroController", "m_CutScenePrefab.cutSceneData[1]" },
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a
-    /// field names (owner type, field path) is a child of the object that another field names.
+    /// field names (owner type, field path) is a child of the object that another field names (or of an object
+    /// of that name inside the owner).
     static readonly string[][] s_Layout =
     {
         new[] { "Village", "VillageManager", "m_villageMain.txtUsername", "topBarMenu.usernameSection" },
@@ -65,6 +67,7 @@ public static class Player
         new[] { "Village", "VillageManager", "m_villageMain.txtCoins", "topBarMenu.currencySection" },
         new[] { "Village", "VillageManager", "m_villageMain.txtStaminaPVE", "topBarMenu.pveStamSection" },
         new[] { "Village", "VillageManager", "m_villageMain.txtQuicklootStamina", "topBarMenu.quickLootSection" },
+        new[] { "Battle", "BattleUIManager", "progressText", "progressPanel" },
     };
 
     public static int Main(string[] args)
@@ -158,7 +161,10 @@ public static class Player
             UnityEngine.Object owner = UnityEngine.Object.FindObjectOfType(FindType(entry[1]));
             if (owner == null) continue;
             var child = Follow(owner, entry[2]) as Component;
-            object parent = Follow(owner, entry[3]);
+            // a parent that no field names is an object of that name inside the owner
+            object parent = Follow(owner, entry[3]) ?? ((Component)owner).transform.Find(entry[3])
+                ?? new GameObject(entry[3]).transform;
+            if (parent is Transform made && made.parent == null) made.SetParent(((Component)owner).transform, false);
             Transform parentTransform = parent is GameObject go ? go.transform : (parent as Component)?.transform;
             if (child != null && parentTransform != null) child.transform.SetParent(parentTransform, false);
         }

@@ -470,6 +470,7 @@ namespace UnityEngine
         static object Placeholder(Type type, string name, Component owner, int depth)
         {
             if (type == typeof(string)) return "";
+            if (type == typeof(AnimationCurve)) return AnimationCurve.Linear(0f, 0f, 1f, 1f); // a curve drawn in the inspector: the plain ramp
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType) return type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(type) : null;
             // a field that the prefab table names, or that says it holds a prefab, references an asset kept out of the scene
