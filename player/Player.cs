@@ -32,7 +32,8 @@ public static class Player
     };
 
     /// Each prefab that the code instantiates and then expects to hold a behaviour, with the behaviours at
-    /// its root, by the name its reference or load goes by, and the arrays that it fills ("field[N]").
+    /// its root (first a RectTransform, for a UI prefab whose objects the code takes as rects), by the name its
+    /// reference or load goes by, and the arrays that it fills ("field[N]").
     static readonly string[][] s_Prefabs =
     {
         new[] { "introTutorialPrefab", "IntroTutorialManager" },
@@ -40,7 +41,7 @@ public static class Player
         new[] { "Menu_HeroSummoner", "menu_HeroSummoner" },
         new[] { "Menu_AccountName", "menu_AccountName" },
         new[] { "Menu_Mail", "menu_Mail" },
-        new[] { "Menu_Map", "menu_Map", "m_DifficultyButtons[3]", "m_HeroPicker.m_OpponentProperties[5]", "m_HeroPicker.m_FriendIcons[4]" },
+        new[] { "Menu_Map", "UnityEngine.RectTransform", "menu_Map", "m_DifficultyButtons[3]", "m_HeroPicker.m_OpponentProperties[5]", "m_HeroPicker.m_FriendIcons[4]" },
         new[] { "ListItem_MapLocation", "ListItem_MapLocation" },
         new[] { "Menu_ShopPackPreview", "menu_ShopPackPreview" },
         new[] { "Menu_ShowRewards", "menu_ShowRewards" },

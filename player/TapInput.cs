@@ -100,7 +100,7 @@ public class TapInput
     }
 
     /// Calls the public method with the argument converted to its parameter, or clicks the button, toggle or
-    /// other selectable that the member holds, as the scene's wiring and the event system do.
+    /// other selectable that the member holds (or that is on the GameObject it holds), as the scene's wiring and the event system do.
     static void Tap(string line, string target, string arg)
     {
         Component owner = Split(target, out string ownerName, out string member) ? Find(ownerName) : null;
@@ -127,6 +127,7 @@ public class TapInput
             return;
         }
         object control = Member(owner, member);
+        if (control is GameObject holder) control = holder.GetComponents<Selectable>().FirstOrDefault();
         var selectable = control as Selectable;
         if (selectable == null)
             Report(line, "no public method or button takes that");

@@ -70,10 +70,10 @@ public class StartTests : GameTest
         }
     }
 
-    Program StartServer(out string endpoints)
+    Program StartServer(out string endpoints, string more = "")
     {
         int port = FreePort();
-        var server = new Program("GameServer.dll", "--port=" + port);
+        var server = new Program("GameServer.dll", "--port=" + port + " " + more);
         server.WaitFor("listening on");
         endpoints = "http://127.0.0.1:" + port + "/endpoints";
         return server;
@@ -150,6 +150,33 @@ public class StartTests : GameTest
             // The development build's settings scene instead of the login.
             List<string> custom = RunPlayer(endpoints, Path.Combine(root, "custom"), "--frames=0 --input=" + wait + " --set=Settings.loadCustomSettingsScene=true");
             Assert.Equal(s_ToVillage.Take(4).Append("CustomSettings"), Scenes(custom).Take(5));
+        }
+    }
+
+    [Fact]
+    public void QuickLootOfABeatenBattleShowsItsLootAndTakesItsCosts()
+    {
+        // Battle 101 counts as beaten with its winKey (1101) on the account.
+        var account = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
+        account["keys"]["1101"] = 1;
+        string accountFile = Path.Combine(root, "account.json"), taps = Path.Combine(root, "loot.taps");
+        File.WriteAllText(accountFile, account.ToString());
+        File.WriteAllText(taps, "wait 1500\ntap VillageManager.ButtonMap\nwait 60\ntap MapMissionPanel.m_SelectButton\nwait 10\ntap menu_Map.ButtonQuickMenu\nwait 30\n"
+            + "tap SubMenu_QuickLoot.ButtonGO\nwait 200\ntexts\ntap SubMenu_QuickLoot.ButtonTapToClose\nwait 60\ntap menu_Map.CloseMenu\nwait 60\ntexts\n");
+        using (Program server = StartServer(out string endpoints, "--account=" + accountFile))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
+            Assert.Equal(1, Commands(server.Lines).Count(c => c == "battle.quickLoot"));
+            // the quick loot's costs (stamina, kitsune chips), then the chest: the coins rolled and the Knight tokens
+            Assert.Contains("VillageManager/m_MenuParent/Menu_Map(Clone)/m_QuickLoot/m_EnergyCost: 5", log);
+            Assert.Contains("VillageManager/m_MenuParent/Menu_Map(Clone)/m_QuickLoot/m_TimeScrollCost: 1", log);
+            string coins = log.Single(l => l.StartsWith("VillageManager/fxCamera/m_ItemRewardArea/listItem_GenericItem(Clone)/m_TxtQuantity: x"));
+            int added = int.Parse(coins.Substring(coins.LastIndexOf('x') + 1));
+            Assert.InRange(added, 50, 100);
+            Assert.Contains(log, l => l.StartsWith("VillageManager/fxCamera/m_ItemRewardArea/listItem_HeroPiece(Clone)/m_Quantity: x"));
+            // back in the village, the top bar: the coins with the loot, the PvE stamina less the battle's 5
+            Assert.Contains("VillageManager/topBarMenu/currencySection/txtCoins: " + (5000 + added), log);
+            Assert.Contains("VillageManager/topBarMenu/pveStamSection/txtStaminaPVE: 25/30", log);
         }
     }
 

@@ -418,11 +418,28 @@ namespace UnityEngine
             f.SetValue(target, value);
         }
 
-        internal static Component AddPlaceholderComponent(GameObject go, Type type)
+        internal static Component AddPlaceholderComponent(GameObject go, Type type, int depth = 1)
         {
             Component c = go.AddComponent(type);
-            if (c is MonoBehaviour mb && IsEngineType(type) == false) FillPlaceholders(mb, 1);
+            if (c is MonoBehaviour mb && IsEngineType(type) == false) FillPlaceholders(mb, depth);
+            if (c is UI.ScrollRect scroll)
+            {
+                // a scroll view holds its viewport, with the content inside
+                scroll.viewport = (RectTransform)AddPlaceholderChild(go, "Viewport").AddComponent(typeof(RectTransform));
+                scroll.content = (RectTransform)AddPlaceholderChild(scroll.viewport.gameObject, "Content").AddComponent(typeof(RectTransform));
+            }
             return c;
+        }
+
+        /// The game's behaviour of that type on an object above the owner, as a prefab's reference to the
+        /// behaviour that holds it points at that one.
+        static MonoBehaviour InParents(Component owner, Type type)
+        {
+            if (IsEngineType(type)) return null;
+            for (Transform t = owner?.transform.parent; t != null; t = t.parent)
+                foreach (Component c in t.gameObject.GetComponents(type))
+                    if (c is MonoBehaviour mb) return mb;
+            return null;
         }
 
         internal static GameObject AddPlaceholderChild(GameObject parent, string name)
@@ -458,19 +475,10 @@ namespace UnityEngine
             if (type == typeof(GameObject)) return owner != null && !s_Prefabs.ContainsKey(name) ? AddPlaceholderChild(owner.gameObject, name) : CreatePrefabPlaceholder(name);
             if (typeof(Component).IsAssignableFrom(type))
             {
-                MonoBehaviour inScene = s_SceneBehaviours?.FirstOrDefault(type.IsInstanceOfType);
+                MonoBehaviour inScene = s_SceneBehaviours?.FirstOrDefault(type.IsInstanceOfType) ?? InParents(owner, type);
                 if (inScene != null) return inScene;
                 if (type.IsAbstract || owner == null || depth > k_PlaceholderDepth) return null;
-                GameObject child = AddPlaceholderChild(owner.gameObject, name);
-                Component c = child.AddComponent(type);
-                if (c is MonoBehaviour mb && !IsEngineType(type)) FillPlaceholders(mb, depth + 1);
-                if (c is UI.ScrollRect scroll)
-                {
-                    // a scroll view holds its viewport, with the content inside
-                    scroll.viewport = (RectTransform)AddPlaceholderChild(child, "Viewport").AddComponent(typeof(RectTransform));
-                    scroll.content = (RectTransform)AddPlaceholderChild(scroll.viewport.gameObject, "Content").AddComponent(typeof(RectTransform));
-                }
-                return c;
+                return AddPlaceholderComponent(AddPlaceholderChild(owner.gameObject, name), type, depth + 1);
             }
             if (typeof(Object).IsAssignableFrom(type))
             {

@@ -791,7 +791,7 @@ public class VillageManager : MonoBehaviour
     private void staminaUpdated(float before, float after, string source)
     {
         m_villageMain.StaminaUpdated(
-            StaminaManager.Instance.GetStamina(),
+            after,
             StaminaManager.Instance.GetStaminaMax()
         );
     }
@@ -799,7 +799,7 @@ public class VillageManager : MonoBehaviour
     private void quicklootStaminaUpdated(float before, float after, string source)
     {
         m_villageMain.QuicklootStaminaUpdated(
-            QuickLootStaminaManager.Instance.GetQuickLootStamina(),
+            after,
             "quickLootStaminaUpdated"
         );
     }
