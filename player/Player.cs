@@ -46,6 +46,7 @@ public static class Player
         new[] { "Menu_ShopPackPreview", "menu_ShopPackPreview" },
         new[] { "Menu_ShowRewards", "menu_ShowRewards" },
         new[] { "Menu_EventChallenge", "menu_EventChallenge" },
+        new[] { "Menu_OutOfPVEStamina", "menu_OutOfPVEStamina" },
         new[] { "PopupCanvas", "PopupManager" },
         new[] { "Knight|Archer|Mage|Cleric|Slime|Goblin|Wolf|OgreChief", "BattleChar", "DeathEffects2" },
         new[] { "Knight_Slash|Knight_Bash|Archer_Shot|Archer_Volley|Mage_Bolt|Mage_Fireball|Mage_Hex|Cleric_Smite|Cleric_Mend|Cleric_Bless|"

@@ -70,10 +70,10 @@ public class StartTests : GameTest
         }
     }
 
-    Program StartServer(out string endpoints)
+    Program StartServer(out string endpoints, string more = "")
     {
         int port = FreePort();
-        var server = new Program("GameServer.dll", "--port=" + port);
+        var server = new Program("GameServer.dll", "--port=" + port + more);
         server.WaitFor("listening on");
         endpoints = "http://127.0.0.1:" + port + "/endpoints";
         return server;
@@ -134,6 +134,27 @@ public class StartTests : GameTest
             Assert.Equal(new[] { "New mail: 1", "New mail: 0", "New mail: 0" }, texts.Where(l => l.Contains("m_TxtMailCount")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
             Assert.Contains("[input] tap listItem_Mail.ButtonReadPresed: nothing active", log);
             Assert.Equal(1, Commands(server.Lines).Count(c => c == "mail.setMailRead"));
+        }
+    }
+
+    [Fact]
+    public void AFightWithTooLittleStaminaOpensTheOutOfStaminaMenuWhoseBuyRefillsIt()
+    {
+        string account = Path.Combine(root, "account.json"), taps = Path.Combine(root, "stamina.taps");
+        var acc = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
+        acc["pveStamina"] = 2; // battle 101 costs 5
+        File.WriteAllText(account, acc.ToString());
+        File.WriteAllText(taps, "wait 1500\ntap VillageManager.ButtonMap\nwait 60\ntap MapMissionPanel#1.m_SelectButton\nwait 10\n"
+            + "tap menu_Map.ButtonOpenHeroPicker\nwait 60\ntexts\ntap menu_OutOfPVEStamina.Button_BuyEnergy\nwait 60\ntexts\n");
+        using (Program server = StartServer(out string endpoints, " --account=" + account))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
+            // amount, cost (crowns), refill time, stamina; then the same after the buy (store item 90301: 30 for 50 crowns)
+            IEnumerable<string> texts = log.Where(l => l.StartsWith("VillageManager/m_OverlayParent/Menu_OutOfPVEStamina(Clone)/"))
+                .Select(l => l.Substring(l.IndexOf(": ") + 2)).Select(t => t.StartsWith("FILLS IN") ? "FILLS IN" : t);
+            Assert.Equal(new[] { "x30", "50", "FILLS IN", "2/30", "x30", "50", "ENERGY FULL!", "32/30" }, texts);
+            Assert.Equal(1, Commands(server.Lines).Count(c => c == "village.craft"));
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
         }
     }
 

@@ -1,8 +1,9 @@
 // Stands in for the game server's commands: one account kept in memory (started from account.json, never
 // written back) and a plain answer to each command the client sends at start, on the village's first
-// screen, for the map's battles and the challenge event, with the fields its callbacks read
+// screen, for the map's battles, the challenge event and the out-of-stamina refill, with the fields its callbacks read
 // (ServerObjects.ServerObj_Response, LoginManager.LoginObj). A battle's cost and rewards are its row of
-// data/tables/BattleDB.json, rolled in the row's ranges with the crafting rows of CraftingDB.json.
+// data/tables/BattleDB.json, rolled in the row's ranges with the crafting rows of CraftingDB.json;
+// a craft's price and items are its rows there.
 // A command that changes the account does the plain thing its name says; there are no game rules here.
 using System;
 using System.Collections.Generic;
@@ -13,10 +14,11 @@ public class Commands
 {
 	const long DAY = 24 * 60 * 60;
 	const int RESET_FREE_SUMMON = 1, DAILY_SUMMON_KEY_ITEM = 210; // ResetTimerManager.ResetType.freeSummon, DAILY_SUMMON_KEY_ID
+	const int CURRENCY_REQUIREMENT = 3, ENERGY_ITEM = 300; // CraftingDB.CURRENCY_CRAFTING_REQUIREMENT_TYPE; the Stamina item that the energy refill crafts
 
 	readonly JObject acc;
 	readonly Dictionary<int, JToken> battles; // BattleDB's battles by ID
-	readonly JArray craftingItems;
+	readonly JArray craftingItems, craftingRequirements;
 	readonly Dictionary<string, (int battleID, JToken unitIDs)> started = new Dictionary<string, (int, JToken)>(); // by battleOverKey, from battleStart to battleOver
 	readonly Random random = new Random();
 
@@ -27,6 +29,7 @@ public class Commands
 		acc = account;
 		battles = battleDB["battles"].ToDictionary(b => (int)b["ID"]);
 		craftingItems = (JArray)craftingDB["craftingItem"];
+		craftingRequirements = (JArray)craftingDB["craftingRequirement"];
 		// timestamps left at 0 in the file are set from the start time
 		long now = Now, midnight = now - now % DAY + DAY;
 		if ((long)acc["creationTimestamp"] == 0) acc["creationTimestamp"] = now;
@@ -193,6 +196,26 @@ public class Commands
 				collected.Add(challengeBattleID);
 				reply["itemsAdded"] = AddItems(new JArray(Row("itemID", (int)eventBattle["rewardItemID"], "quantity", 1)));
 				reply["eventData"] = new JObject { ["challengeEventBattlesRewardsCollected"] = collected };
+				break;
+			case "village.craft": // the crafting's currency price for its items; energy fills PvE stamina
+				int craftingID = Int(msg, "craftingID");
+				JToken price = craftingRequirements.FirstOrDefault(r => (int)r["craftingID"] == craftingID && (int)r["craftingReqType"] == CURRENCY_REQUIREMENT);
+				if (price != null)
+				{
+					JToken currency = acc["currency"][(string)price["reqKey"]];
+					if (currency == null || (long)currency < (long)price["reqVal"]) return Fail("not enough currency");
+					acc["currency"][(string)price["reqKey"]] = (long)currency - (long)price["reqVal"];
+				}
+				var crafted = new JArray();
+				foreach (JToken c in craftingItems.Where(c => (int)c["craftingID"] == craftingID))
+				{
+					int n = random.Next((int)c["min"], (int)c["max"] + 1);
+					if ((int)c["itemID"] == ENERGY_ITEM) acc["pveStamina"] = (int)acc["pveStamina"] + n;
+					else crafted.Add(Row("itemID", (int)c["itemID"], "quantity", n));
+				}
+				reply["itemsAdded"] = AddItems(crafted);
+				reply["currency"] = acc["currency"];
+				Stamina(reply);
 				break;
 			default:
 				Console.WriteLine("unknown command: " + cmd);
