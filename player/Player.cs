@@ -33,7 +33,8 @@ public static class Player
     };
 
     /// Each prefab that the code instantiates and then expects to hold a behaviour, with the behaviours at
-    /// its root, by the name its reference or load goes by ("A|B": prefabs alike), and what its inspector gives their fields.
+    /// its root, by the name its reference or load goes by ("A|B": prefabs alike), and what its inspector gives their fields
+    /// ("field.path=OTHER": a component field holds that component on the object that the path OTHER names).
     static readonly string[][] s_Prefabs =
     {
         new[] { "introTutorialPrefab", "IntroTutorialManager" },
@@ -45,7 +46,8 @@ public static class Player
         new[] { "ListItem_MapLocation", "ListItem_MapLocation" },
         new[] { "Menu_ShopPackPreview", "menu_ShopPackPreview" },
         new[] { "Menu_ShowRewards", "menu_ShowRewards" },
-        new[] { "Menu_EventChallenge", "menu_EventChallenge" },
+        new[] { "Menu_EventChallenge", "menu_EventChallenge", "heroPicker.m_OpponentProperties[5]", "heroPicker.m_FriendIcons[4]",
+            "tooltip.zoop=tooltip" },
         new[] { "PopupCanvas", "PopupManager" },
         new[] { "Knight|Archer|Mage|Cleric|Slime|Goblin|Wolf|OgreChief", "BattleChar", "DeathEffects2" },
         new[] { "Knight_Slash|Knight_Bash|Archer_Shot|Archer_Volley|Mage_Bolt|Mage_Fireball|Mage_Hex|Cleric_Smite|Cleric_Mend|Cleric_Bless|"

@@ -138,6 +138,27 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void TheChallengeEventsFirstBattleIsFoughtFromTheEventAndItsRewardCollected()
+    {
+        // The event that opens at start: its fight, an auto battle, back to the event, the beaten checkpoint's
+        // reward collected from its tooltip; then the event again from its tracker badge.
+        string taps = Path.Combine(root, "event.taps");
+        File.WriteAllText(taps, "wait 1500\ntexts\ntap menu_EventChallenge.FightPressed\nwait 30\ntap MapHeroPanel#1.m_Button\ntap MapHeroPanel#2.m_Button\n"
+            + "wait 30\ntap subMenu_HeroPicker.ButtonFight\nwait 400\ntap menu_BattleOptions.m_AutoBattleButton\nwait 3600\ntap RewardSequencePVE.ButtonVillage\n"
+            + "wait 5000\ntexts\ntap EventChallengeTooltip.Tapped\nwait 10\ntexts\nwait 200\ntap menu_EventChallenge.CloseMenu\nwait 60\n"
+            + "tap listItem_TrackerBadge.ButtonPressed\nwait 60\ntexts\n");
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
+            string menu = "VillageManager/m_MenuParent/Menu_EventChallenge(Clone)/";
+            Assert.Equal(new[] { "0/2", "1/2", "1/2", "1/2" }, log.Where(l => l.StartsWith(menu + "progress: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
+            Assert.Contains(menu + "checkpointParent/checkpointPrefab(Clone)/tooltipPosition/tooltip/rarity: COMMON TOKEN", log);
+            Assert.Contains("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: x1", log);
+            Assert.Equal(1, Commands(server.Lines).Count(c => c == "event.collectChallengeEventBattleRewards"));
+        }
+    }
+
+    [Fact]
     public void SetGivesTheInspectorsValueToEachBehaviourOfTheTypeAndASettingAtOnce()
     {
         string wait = Path.Combine(root, "wait.taps");

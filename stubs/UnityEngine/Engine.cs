@@ -392,24 +392,25 @@ namespace UnityEngine
         /// What a scene or prefab's inspector gives the behaviour's field path (through its components, its
         /// serializable classes and the elements of arrays on the way): "path[N]", an array of N placeholder
         /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
-        /// "path=VALUE", a number, true/false or enum name.
+        /// "path=VALUE", a number, true/false or enum name; for a component field, "path=OTHER", that component on
+        /// the object that the behaviour's field path OTHER names (a reference to a component beside it).
         public static void SetInInspector(Component root, string spec)
         {
             int eq = spec.IndexOf('=');
             if (eq >= 0)
             {
-                SetField(root, root, spec.Substring(0, eq).Split('.'), 0, -1, spec.Substring(eq + 1));
+                SetField(root, root, root, spec.Substring(0, eq).Split('.'), 0, -1, spec.Substring(eq + 1));
                 return;
             }
             string[] names = spec.Substring(0, spec.IndexOf('[')).Split('.');
-            SetField(root, root, names, 0, int.Parse(spec.Substring(spec.IndexOf('[') + 1).TrimEnd(']')), null);
+            SetField(root, root, root, names, 0, int.Parse(spec.Substring(spec.IndexOf('[') + 1).TrimEnd(']')), null);
         }
 
-        static void SetField(object target, Component owner, string[] names, int index, int count, string text)
+        static void SetField(Component root, object target, Component owner, string[] names, int index, int count, string text)
         {
             if (target is Array elements)
             {
-                foreach (object item in elements) SetField(item, owner, names, index, count, text);
+                foreach (object item in elements) SetField(root, item, owner, names, index, count, text);
                 return;
             }
             if (target == null) return;
@@ -418,12 +419,20 @@ namespace UnityEngine
             if (f == null) return;
             if (index < names.Length - 1)
             {
-                SetField(f.GetValue(target), owner, names, index + 1, count, text);
+                SetField(root, f.GetValue(target), owner, names, index + 1, count, text);
                 return;
             }
             if (text != null)
             {
                 Type t = f.FieldType;
+                if (text != "" && typeof(Component).IsAssignableFrom(t))
+                {
+                    object other = root;
+                    foreach (string name in text.Split('.')) other = SerializedFields(other.GetType()).First(x => x.Name == name).GetValue(other);
+                    GameObject go = other as GameObject ?? ((Component)other).gameObject;
+                    f.SetValue(target, go.GetComponent(t) ?? go.AddComponent(t));
+                    return;
+                }
                 f.SetValue(target, text == "" && !t.IsValueType ? null : t.IsEnum ? Enum.Parse(t, text)
                     : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture));
                 return;

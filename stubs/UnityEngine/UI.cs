@@ -255,7 +255,7 @@ namespace UnityEngine
         public bool overrideSorting;
         public float scaleFactor = 1f;
         public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
-        public Canvas rootCanvas { get { Canvas c = this; for (Transform t = transform.parent; t != null; t = t.parent) { Canvas p = t.gameObject.GetComponent<Canvas>(); if (p != null) c = p; } return c; } }
+        public Canvas rootCanvas { get { Canvas c = this; for (Transform t = transform.parent; t != null; t = t.parent) foreach (Canvas p in t.gameObject.GetComponents<Canvas>()) c = p; return c; } }
         public static void ForceUpdateCanvases() { }
     }
 
