@@ -155,7 +155,10 @@ public class StartTests : GameTest
             Assert.Equal(new[] { "x30", "50", "FILLS IN", "2/30", "x30", "50", "ENERGY FULL!", "32/30" }, texts);
             Assert.Equal(1, Commands(server.Lines).Count(c => c == "village.craft"));
             Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+        }
+    }
 
+    [Fact]
     public void TheChallengeEventsFirstBattleIsFoughtFromTheEventAndItsRewardCollected()
     {
         // The event that opens at start: its fight, an auto battle, back to the event, the beaten checkpoint's
