@@ -446,8 +446,14 @@ namespace UnityEngine
 
         internal static Component AddPlaceholderComponent(GameObject go, Type type, int depth = 1)
         {
+            // its references are in place before it wakes, as a prefab's are
+            bool asset = go.m_IsAsset;
+            int before = go.m_Components.Count;
+            go.m_IsAsset = true;
             Component c = go.AddComponent(type);
+            go.m_IsAsset = asset;
             if (c is MonoBehaviour mb && IsEngineType(type) == false) FillPlaceholders(mb, depth);
+            foreach (Component added in go.m_Components.Skip(before).ToArray()) ComponentAdded(added);
             if (c is UI.ScrollRect scroll)
             {
                 // a scroll view holds its viewport, with the content inside

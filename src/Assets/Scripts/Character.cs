@@ -1028,7 +1028,7 @@ public class Character : GSCharacter
 		}
 		foreach (Skill skill in battleCharacter.activeSkills)
 		{
-			skill.currentCooldown--;
+			skill.currentCooldown = Mathf.Max(skill.currentCooldown - 1, 0);
 			skill.isLocked = effects.Any(x => x.LocksSkill(skill));
 		}
 	}
