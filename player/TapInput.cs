@@ -42,6 +42,11 @@ public class TapInput
                 case "texts":
                     foreach (string text in Texts()) Console.WriteLine(text);
                     break;
+                case "touch": // a finger on the screen, where no button is: at X Y, or the middle
+                    string[] at = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    Engine.Touch(at.Length > 2 ? new Vector2(float.Parse(at[1], CultureInfo.InvariantCulture), float.Parse(at[2], CultureInfo.InvariantCulture))
+                        : new Vector2(Screen.width / 2f, Screen.height / 2f));
+                    break;
                 default:
                     Report(line, "no such input");
                     break;

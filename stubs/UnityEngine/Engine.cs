@@ -43,6 +43,13 @@ namespace UnityEngine
             EndOfFrame();
         }
 
+        /// A finger on the screen at that point during the next frame, lifted the frame after (Input's mouse button 0).
+        public static void Touch(Vector2 screenPoint)
+        {
+            Input.s_TouchFrame = Time.frameCount + 1;
+            Input.s_TouchPosition = screenPoint;
+        }
+
         /// Runs n frames, or fewer if the game quits.
         public static void RunFrames(int n)
         {

@@ -285,10 +285,13 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        // a touch (Engine.Touch) holds the button down for one frame, at its point of the screen
+        internal static int s_TouchFrame = -1;
+        internal static Vector3 s_TouchPosition;
+        public static bool GetMouseButton(int button) { return button == 0 && Time.frameCount == s_TouchFrame; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && Time.frameCount == s_TouchFrame; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && Time.frameCount == s_TouchFrame + 1; }
+        public static Vector3 mousePosition { get { return s_TouchPosition; } }
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetKeyUp(KeyCode key) { return false; }
