@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 public static class Player
 {
     /// Each scene that the code loads, with the behaviours at its root and what its inspector gives their fields:
-    /// "field.path[N]", an array of N placeholders; "field.path=", None; "field.path=VALUE".
+    /// "field.path[N]", an array of N placeholders; "field.path=", None; "field.path=VALUE" (Engine.SetInInspector).
     static readonly string[][] s_Scenes =
     {
         new[] { "real_start_scene", "RealStartSceneManager" },
@@ -27,7 +27,7 @@ public static class Player
         new[] { "Battle", "BattleManager", "BattleUIManager", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
             "DialogueManager", "IntroManager", "BattleTextManager", "menu_BattleOptions", "Core.TimeScaleManager",
             "characterUIHandlers[9]",
-            "skillSelectionPanel.mSkillButtons[4]", "lastEnemyTarget=" },
+            "skillSelectionPanel.mSkillButtons[4]", "lastEnemyTarget=", "m_BossIntroPanel=inactive" },
         new[] { "PostBattleClear", "PostBattleClearManager" },
         new[] { "BattleTester", "BattleTesterSceneManager" },
         new[] { "TestBattleSetup", "BattleTesterSceneManager" },

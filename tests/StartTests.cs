@@ -101,21 +101,124 @@ public class StartTests : GameTest
     [Fact]
     public void AFirstStartCreatesTheAccountAndASecondOnlyLogsIn()
     {
-        string persistent = Path.Combine(root, "save");
+        string persistent = Path.Combine(root, "save"), wait = Path.Combine(root, "wait.taps");
+        File.WriteAllText(wait, "wait 1500\n");
         using (Program server = StartServer(out string endpoints))
         {
-            List<string> first = RunPlayer(endpoints, persistent);
+            List<string> first = RunPlayer(endpoints, persistent, "--frames=0 --input=" + wait);
             Assert.Equal(s_ToVillage, Scenes(first));
             Assert.Contains(first, l => l.StartsWith("[player] stopped") && l.EndsWith("in scene Village"));
             Assert.DoesNotContain(first, l => l.StartsWith("Exception"));
             List<string> created = Commands(server.Lines);
             Assert.Equal(new[] { "user.create", "user.login" }, created.Take(2));
 
-            List<string> second = RunPlayer(endpoints, persistent);
+            List<string> second = RunPlayer(endpoints, persistent, "--frames=0 --input=" + wait);
             Assert.Equal(s_ToVillage, Scenes(second));
             List<string> again = Commands(server.Lines).Skip(created.Count).ToList();
             Assert.Equal("user.login", again[0]);
             Assert.DoesNotContain("user.create", again);
+        }
+    }
+
+    /// An account file of the test's folder: the server's, with these keys (a battle's winKey: the battle beaten).
+    string AccountWithKeys(params int[] keys)
+    {
+        var account = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
+        foreach (int key in keys) account["keys"][key.ToString()] = 1;
+        string file = Path.Combine(root, "account.json");
+        File.WriteAllText(file, account.ToString());
+        return file;
+    }
+
+    /// Back in the village: the challenge event that opens there closed, the screen with the top bar.
+    const string s_TopBar = "tap menu_EventChallenge.CloseMenu\nwait 30\ntexts\n";
+
+    /// The taps from the village to a fight of the map's K-th mission with the first heroes, the last line the Fight button.
+    static string ToFight(int mission, int heroes)
+    {
+        return "wait 1500\ntap VillageManager.ButtonMap\nwait 60\ntap MapMissionPanel#" + mission + ".m_SelectButton\nwait 10\n"
+            + "tap menu_Map.ButtonOpenHeroPicker\nwait 30\n" + string.Concat(Enumerable.Repeat("tap MapHeroPanel#1.m_Button\n", heroes))
+            + "wait 10\ntap subMenu_HeroPicker.ButtonFight\nwait 400\n";
+    }
+
+    [Fact]
+    public void TheBattleTapsWinAMapBattleWhoseRewardsTheRewardScreenAndTheTopBarShow()
+    {
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + Path.Combine(Player.FindRoot(), "player", "battle.taps"));
+            Assert.Equal(s_ToVillage.Concat(new[] { "PreBattleClear", "Battle", "PostBattleClear", "Village" }), Scenes(log));
+            Assert.Equal(new[] { "battle.battleStart", "battle.battleOver" }, Commands(server.Lines).Where(c => c.StartsWith("battle.")));
+            // battle 101's reward row: 50-100 coins, 10 player exp, 10-20 exp for each of the three heroes
+            string reward = "BattleUIManager/rewardSequencePVE/";
+            string coins = log.Single(l => l.StartsWith(reward + "m_ItemRewardArea/listItem_GenericItem(Clone)/m_TxtQuantity: x"));
+            int won = int.Parse(coins.Substring(coins.LastIndexOf('x') + 1));
+            Assert.InRange(won, 50, 100);
+            Assert.Contains(reward + "m_TxtXPEarned: +10", log);
+            IEnumerable<int> exp = log.Where(l => l.StartsWith(reward + "m_UnitRewardArea/listItem_RewardUnit(Clone)/m_ExpBar/m_XPText: "))
+                .Select(l => int.Parse(l.Substring(l.IndexOf(": ") + 2).Split(' ')[0]));
+            Assert.Equal(3, exp.Count());
+            Assert.All(exp, e => Assert.InRange(e, 10, 20));
+            Assert.Contains("VillageManager/topBarMenu/currencySection/txtCoins: " + (5000 + won), log);
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+        }
+    }
+
+    [Fact]
+    public void ASkillChosenByHandHitsTheTargetTappedTwice()
+    {
+        // Two heroes; on the first hero's turn its first skill, then the second slime (BattleCharacter#4) tapped twice.
+        string taps = Path.Combine(root, "hand.taps");
+        File.WriteAllText(taps, ToFight(1, 2) + "tap SkillSelectionPanelBehaviour.buttonPressed 0\ntap BattleManager.charClicked BattleCharacter#4\n"
+            + "tap BattleManager.charClicked BattleCharacter#4\nwait 300\ntexts\n");
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
+            // the slimes' health (333 each) on their overhead bars: one hit, the other only shows the next hero's preview
+            List<int> health = log.Where(l => l.StartsWith("BattleUIManager/characterUIHandlers") && l.EndsWith("/333") && !l.Contains("<color"))
+                .Select(l => int.Parse(l.Substring(l.IndexOf(": ") + 2).Split('/')[0])).ToList();
+            Assert.Single(health, h => h < 333);
+        }
+    }
+
+    [Fact]
+    public void ABossBattleMeetsItsBossAfterTheFirstWaveAndIsWon()
+    {
+        // Battle 103 (101 and 102 beaten): a wolf and a goblin, then the Wyld Troll, whose intro plays before its wave.
+        string taps = Path.Combine(root, "boss.taps");
+        File.WriteAllText(taps, ToFight(3, 3) + "tap menu_BattleOptions.ChangeGameSpeed 2\ntap menu_BattleOptions.m_AutoBattleButton\n"
+            + string.Concat(Enumerable.Repeat("wait 300\ntexts\n", 10)));
+        using (Program server = StartServer(out string endpoints, " --account=" + AccountWithKeys(1101, 1102)))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
+            Assert.Contains("char Wolf Wolf dead: True", log);
+            Assert.Contains("BattleUIManager/bossCharacterUIHandler/m_NameText: Wyld Troll", log);
+            Assert.Contains("char Wyld Troll Wyld Troll dead: True", log);
+            Assert.Equal(new[] { "battle.battleStart", "battle.battleOver" }, Commands(server.Lines).Where(c => c.StartsWith("battle.")));
+        }
+    }
+
+    [Fact]
+    public void ALostOrFledBattleGoesBackToTheVillageWithoutRewards()
+    {
+        // Lost: the Knight alone against battle 103, back from the lost panel. Fled: from the options, confirmed.
+        string lose = Path.Combine(root, "lose.taps"), flee = Path.Combine(root, "flee.taps");
+        File.WriteAllText(lose, ToFight(3, 1).Replace("tap MapHeroPanel#1", "tap MapHeroPanel#4") + "tap menu_BattleOptions.ChangeGameSpeed 2\n"
+            + "tap menu_BattleOptions.m_AutoBattleButton\nwait 2500\ntap BattleUIManager.ButtonBackToVillage\nwait 1500\n" + s_TopBar);
+        File.WriteAllText(flee, ToFight(1, 2) + "tap menu_BattleOptions.OnMenuButtonTapped\ntap menu_BattleOptions.Flee\nwait 10\ntexts\n"
+            + "tap GenericPopup.m_YesButton\nwait 1500\n" + s_TopBar);
+        using (Program server = StartServer(out string endpoints, " --account=" + AccountWithKeys(1101, 1102)))
+        {
+            List<string> lost = RunPlayer(endpoints, Path.Combine(root, "lose"), "--frames=0 --input=" + lose);
+            Assert.Contains("char Knight Knight dead: True", lost);
+            List<string> fled = RunPlayer(endpoints, Path.Combine(root, "flee"), "--frames=0 --input=" + flee);
+            Assert.Contains("PopupCanvas(Clone)/m_GenericPopup/m_TitleText: Quit Battle", fled);
+            foreach (List<string> log in new[] { lost, fled })
+            {
+                Assert.Equal(new[] { "PreBattleClear", "Battle", "PostBattleClear", "Village" }, Scenes(log).Skip(s_ToVillage.Length));
+                Assert.Contains("VillageManager/topBarMenu/currencySection/txtCoins: 5000", log);
+            }
+            Assert.DoesNotContain("battle.battleOver", Commands(server.Lines));
         }
     }
 

@@ -399,8 +399,9 @@ namespace UnityEngine
         /// What a scene or prefab's inspector gives the behaviour's field path (through its components, its
         /// serializable classes and the elements of arrays on the way): "path[N]", an array of N placeholder
         /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
-        /// "path=VALUE", a number, true/false or enum name; for a component field, "path=OTHER", that component on
-        /// the object that the behaviour's field path OTHER names (a reference to a component beside it).
+        /// "path=VALUE", a number, true/false or enum name; "path=inactive", the object it holds starts inactive;
+        /// for a component field, "path=OTHER", that component on the object that the behaviour's field path OTHER
+        /// names (a reference to a component beside it).
         public static void SetInInspector(Component root, string spec)
         {
             int eq = spec.IndexOf('=');
@@ -427,6 +428,11 @@ namespace UnityEngine
             if (index < names.Length - 1)
             {
                 SetField(root, f.GetValue(target), owner, names, index + 1, count, text);
+                return;
+            }
+            if (text == "inactive" && f.GetValue(target) is GameObject held)
+            {
+                held.SetActive(false);
                 return;
             }
             if (text != null)
