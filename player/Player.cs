@@ -12,7 +12,8 @@ using UnityEngine.SceneManagement;
 
 public static class Player
 {
-    /// Each scene that the code loads, with the behaviours at its root and what its inspector gives their fields:
+    /// Each scene that the code loads, with the behaviours at its root (an engine component rides on the root before
+    /// it) and what its inspector gives their fields:
     /// "field.path[N]", an array of N placeholders; "field.path=", None; "field.path=VALUE" (Engine.SetInInspector).
     static readonly string[][] s_Scenes =
     {
@@ -25,9 +26,10 @@ public static class Player
         new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]" },
         new[] { "PreBattleClear", "PreBattleClearManager" },
         new[] { "Battle", "BattleManager", "BattleUIManager", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
-            "DialogueManager", "IntroManager", "BattleTextManager", "menu_BattleOptions", "Core.TimeScaleManager",
+            "DialogueManager", "IntroManager", "BattleTextManager", "UnityEngine.Canvas", "menu_BattleOptions", "Core.TimeScaleManager",
             "characterUIHandlers[9]",
-            "skillSelectionPanel.mSkillButtons[4]", "lastEnemyTarget=", "m_BossIntroPanel=inactive" },
+            "skillSelectionPanel.mSkillButtons[4]", "lastEnemyTarget=", "m_BossIntroPanel=inactive",
+            "m_BattleTextData[7]", "m_BattleTextData.m_TextType=status|heal|damage|critical damage|strong damage|weak damage|evasion" },
         new[] { "PostBattleClear", "PostBattleClearManager" },
         new[] { "BattleTester", "BattleTesterSceneManager" },
         new[] { "TestBattleSetup", "BattleTesterSceneManager" },
@@ -116,10 +118,9 @@ public static class Player
     public static void Setup()
     {
         StaticData.Build(Application.dataPath);
-        Assembly game = typeof(Settings).Assembly;
         foreach (string[] scene in s_Scenes)
         {
-            Type[] behaviours = scene.Skip(1).Where(n => !InInspector(n)).Select(n => game.GetType(n, true)).ToArray();
+            Type[] behaviours = scene.Skip(1).Where(n => !InInspector(n)).Select(FindType).ToArray();
             string[] inspector = scene.Where(n => InInspector(n)).ToArray();
             SceneManager.AddScene(scene[0], behaviours);
             if (inspector.Length == 0) continue;

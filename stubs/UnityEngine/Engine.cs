@@ -332,14 +332,20 @@ namespace UnityEngine
 
         static List<MonoBehaviour> s_SceneBehaviours;
 
-        /// Makes a root GameObject for each of the scene's behaviours, with blank placeholders in their empty
-        /// serialized reference fields (a field of a type that the scene holds at its root points at that one,
-        /// as the scene's references do), then wakes them, as when a scene is loaded.
+        /// Makes a root GameObject for each of the scene's behaviours (an engine component, such as a Canvas, goes on
+        /// the root before it), with blank placeholders in their empty serialized reference fields (a field of a type
+        /// that the scene holds at its root points at that one, as the scene's references do), then wakes them, as
+        /// when a scene is loaded.
         public static void CreateScene(IEnumerable<Type> types)
         {
             s_SceneBehaviours = new List<MonoBehaviour>();
             foreach (Type type in types)
             {
+                if (IsEngineType(type) && s_SceneBehaviours.Count > 0)
+                {
+                    s_SceneBehaviours[s_SceneBehaviours.Count - 1].gameObject.AddComponent(type);
+                    continue;
+                }
                 var go = new GameObject(type.Name);
                 go.m_ActiveSelf = false;
                 s_SceneBehaviours.Add((MonoBehaviour)go.AddComponent(type));
@@ -399,7 +405,8 @@ namespace UnityEngine
         /// What a scene or prefab's inspector gives the behaviour's field path (through its components, its
         /// serializable classes and the elements of arrays on the way): "path[N]", an array of N placeholder
         /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
-        /// "path=VALUE", a number, true/false or enum name; "path=inactive", the object it holds starts inactive;
+        /// "path=VALUE", a number, true/false or enum name ("A|B|...": one each to the elements of an array on the
+        /// path); "path=inactive", the object it holds starts inactive;
         /// for a component field, "path=OTHER", that component on the object that the behaviour's field path OTHER
         /// names (a reference to a component beside it).
         public static void SetInInspector(Component root, string spec)
@@ -418,7 +425,10 @@ namespace UnityEngine
         {
             if (target is Array elements)
             {
-                foreach (object item in elements) SetField(root, item, owner, names, index, count, text);
+                // "A|B|...": the elements' values, one each in order
+                string[] each = text != null && text.Contains('|') ? text.Split('|') : null;
+                for (int i = 0; i < elements.Length; i++)
+                    SetField(root, elements.GetValue(i), owner, names, index, count, each == null ? text : i < each.Length ? each[i] : null);
                 return;
             }
             if (target == null) return;
