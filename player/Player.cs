@@ -59,9 +59,12 @@ public static class Player
             "actionSetup.movementType=None", "addons.cutScene=", "addons.getHitAddons[1]", "delays.delayAfterGetHit=0.5" },
         new[] { "WyldTroll_Intro01", "IntroController", "m_CutScenePrefab.cutSceneData[1]" },
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
+        new[] { "Menu_Shop", "menu_Shop", "heroDealItems[3]", "categoryToggles[4]", "selectionImages[4]", "menuShopPackPreview=",
+            "menuPackScroller.shopItemPanels[3]", "menuPackScroller.selectionDots[3]", "menuConfrmHeroes.imageRefRarity[6]" },
+        new[] { "listItem_Shop|listItem_ShopPack", "listItem_Shop" },
     };
 
-    /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a
+    /// Where a scene's (or a prefab's) objects sit when the placeholders would leave them apart: in a scene, the object that a
     /// field names (owner type, field path) is a child of the object that another field names (or of an object
     /// of that name inside the owner).
     static readonly string[][] s_Layout =
@@ -74,6 +77,8 @@ public static class Player
         new[] { "Village", "VillageManager", "m_villageMain.txtStaminaPVE", "topBarMenu.pveStamSection" },
         new[] { "Village", "VillageManager", "m_villageMain.txtQuicklootStamina", "topBarMenu.quickLootSection" },
         new[] { "Battle", "BattleUIManager", "progressText", "progressPanel" },
+        new[] { "Menu_Shop", "menu_Shop", "menuPackScroller", "panelDeals" },
+        new[] { "Menu_Shop", "menu_Shop", "heroDealItems", "panelDeals" },
     };
 
     public static int Main(string[] args)
@@ -131,6 +136,10 @@ public static class Player
             };
         }
         SceneManager.sceneLoaded += (scene, mode) => LayOut(scene.name);
+        Engine.prefabCreated += (name, prefab) =>
+        {
+            foreach (string[] entry in s_Layout.Where(e => e[0] == name)) Place(prefab.GetComponent(FindType(entry[1])), entry);
+        };
         foreach (string[] prefab in s_Prefabs)
         {
             foreach (string name in prefab[0].Split('|'))
@@ -164,15 +173,21 @@ public static class Player
         foreach (string[] entry in s_Layout.Where(e => e[0] == scene))
         {
             UnityEngine.Object owner = UnityEngine.Object.FindObjectOfType(FindType(entry[1]));
-            if (owner == null) continue;
-            var child = Follow(owner, entry[2]) as Component;
-            // a parent that no field names is an object of that name inside the owner
-            object parent = Follow(owner, entry[3]) ?? ((Component)owner).transform.Find(entry[3])
-                ?? new GameObject(entry[3]).transform;
-            if (parent is Transform made && made.parent == null) made.SetParent(((Component)owner).transform, false);
-            Transform parentTransform = parent is GameObject go ? go.transform : (parent as Component)?.transform;
-            if (child != null && parentTransform != null) child.transform.SetParent(parentTransform, false);
+            if (owner != null) Place(owner, entry);
         }
+    }
+
+    /// Puts the object that the entry's field names (an array: each element) inside the one that its other field names.
+    static void Place(UnityEngine.Object owner, string[] entry)
+    {
+        object held = Follow(owner, entry[2]);
+        // a parent that no field names is an object of that name inside the owner
+        object parent = Follow(owner, entry[3]) ?? ((Component)owner).transform.Find(entry[3])
+            ?? new GameObject(entry[3]).transform;
+        if (parent is Transform made && made.parent == null) made.SetParent(((Component)owner).transform, false);
+        Transform parentTransform = parent is GameObject go ? go.transform : (parent as Component)?.transform;
+        foreach (Component child in held is Array all ? all.OfType<Component>() : new[] { held as Component })
+            if (child != null && parentTransform != null) child.transform.SetParent(parentTransform, false);
     }
 
     /// A table entry that gives a field its inspector value ("field.path[N]", "field.path=VALUE") rather than naming a behaviour.

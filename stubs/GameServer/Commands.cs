@@ -3,7 +3,9 @@
 // screen, for the map's battles, the challenge event and the out-of-stamina refill, with the fields its callbacks read
 // (ServerObjects.ServerObj_Response, LoginManager.LoginObj). A battle's cost and rewards are its row of
 // data/tables/BattleDB.json, rolled in the row's ranges with the crafting rows of CraftingDB.json;
-// a craft's price and items are its rows there.
+// a craft's price (currency and items) and its items are its rows there (a currency item of ItemDB adds its currency).
+// The shop's commands read StoreDB.json (daily heroes' prices and day limits, the paid products) and Character.json,
+// the exchanges Properties.json, each read when first needed.
 // A command that changes the account does the plain thing its name says; there are no game rules here.
 using System;
 using System.Collections.Generic;
@@ -15,6 +17,9 @@ public class Commands
 	const long DAY = 24 * 60 * 60;
 	const int RESET_FREE_SUMMON = 1, DAILY_SUMMON_KEY_ITEM = 210; // ResetTimerManager.ResetType.freeSummon, DAILY_SUMMON_KEY_ID
 	const int CURRENCY_REQUIREMENT = 3, ENERGY_ITEM = 300; // CraftingDB.CURRENCY_CRAFTING_REQUIREMENT_TYPE; the Stamina item that the energy refill crafts
+	const int ITEM_REQUIREMENT = 1; // a crafting requirement of reqVal items reqKey
+	const int CURRENCY_ITEM = 10; // ItemCategory.Currency: its first attribute's val1 is the currency, val2 the amount
+	const string CROWNS = "1", COINS = "2"; // CurrencyManager.HARD_CURRENCY_TYPE, SOFT_CURRENCY_TYPE
 
 	readonly JObject acc;
 	readonly Dictionary<int, JToken> battles; // BattleDB's battles by ID
@@ -24,9 +29,13 @@ public class Commands
 
 	static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 
-	public Commands(JObject account, JObject battleDB, JObject craftingDB)
+	readonly Func<string, JToken> table; // data/tables/<name>.json, read once when a command needs it
+	readonly Dictionary<string, JToken> tables = new Dictionary<string, JToken>();
+
+	public Commands(JObject account, JObject battleDB, JObject craftingDB, Func<string, JToken> table = null)
 	{
 		acc = account;
+		this.table = table;
 		battles = battleDB["battles"].ToDictionary(b => (int)b["ID"]);
 		craftingItems = (JArray)craftingDB["craftingItem"];
 		craftingRequirements = (JArray)craftingDB["craftingRequirement"];
@@ -197,23 +206,41 @@ public class Commands
 				reply["itemsAdded"] = AddItems(new JArray(Row("itemID", (int)eventBattle["rewardItemID"], "quantity", 1)));
 				reply["eventData"] = new JObject { ["challengeEventBattlesRewardsCollected"] = collected };
 				break;
-			case "village.craft": // the crafting's currency price for its items; energy fills PvE stamina
-				int craftingID = Int(msg, "craftingID");
-				JToken price = craftingRequirements.FirstOrDefault(r => (int)r["craftingID"] == craftingID && (int)r["craftingReqType"] == CURRENCY_REQUIREMENT);
-				if (price != null)
-				{
-					JToken currency = acc["currency"][(string)price["reqKey"]];
-					if (currency == null || (long)currency < (long)price["reqVal"]) return Fail("not enough currency");
-					acc["currency"][(string)price["reqKey"]] = (long)currency - (long)price["reqVal"];
-				}
-				var crafted = new JArray();
-				foreach (JToken c in craftingItems.Where(c => (int)c["craftingID"] == craftingID))
-				{
-					int n = random.Next((int)c["min"], (int)c["max"] + 1);
-					if ((int)c["itemID"] == ENERGY_ITEM) acc["pveStamina"] = (int)acc["pveStamina"] + n;
-					else crafted.Add(Row("itemID", (int)c["itemID"], "quantity", n));
-				}
-				reply["itemsAdded"] = AddItems(crafted);
+			case "village.craft": // the crafting's currency price for its items (currency, energy, items)
+				if (!Craft(reply, Int(msg, "craftingID"))) return Fail("cannot pay for crafting " + msg["craftingID"]);
+				break;
+			case "store.buyDailyHero": // q tokens of one of the day's heroes, at its rarity's price (StoreDB rarityRates), within the rarity's day limit
+				int classID = Int(msg, "classID"), heroQ = Int(msg, "q");
+				JToken hero = Table("Character").Values().FirstOrDefault(c => (int)c["classID"] == classID);
+				JObject deal = (JObject)acc["dailyShopHero"];
+				int slot = new[] { 1, 2, 3 }.FirstOrDefault(i => (int)deal["classID" + i] == classID);
+				if (hero == null || slot == 0) return Fail("no daily hero " + classID);
+				JToken rate = Table("StoreDB")["rarityRates"].FirstOrDefault(r => (int)r["rarity"] == (int)hero["rarity"]);
+				JToken limit = Table("StoreDB")["heroRarityDayLimit"].FirstOrDefault(r => (int)r["rarityID"] == (int)hero["rarity"]);
+				if (rate == null || limit == null || (int)deal["boughtQ" + slot] + heroQ > (int)limit["maxQ"]) return Fail("no more tokens of " + classID + " today");
+				if (!SpendCurrency((string)rate["currencyID"], (long)rate["cost"] * heroQ)) return Fail("not enough currency");
+				deal["boughtQ" + slot] = (int)deal["boughtQ" + slot] + heroQ;
+				reply["itemsAdded"] = AddItems(new JArray(Row("itemID", (int)hero["tokenItemID"], "quantity", heroQ)));
+				reply["dailyShopHero"] = deal;
+				reply["currency"] = acc["currency"];
+				break;
+			case "store.buyIAP": // a paid product: its store row's crafting (no price), and the row's hideKey when it sells once
+				string productID = (string)msg["productID"];
+				JToken iap = Table("StoreDB")["IAPsAndroid"].Concat(Table("StoreDB")["IAPsIOS"]).FirstOrDefault(i => (string)i["productID"] == productID);
+				JToken sold = iap == null ? null : Table("StoreDB")["storeObj"].FirstOrDefault(o => (int)o["IAPID"] == (int)iap["IAPID"]);
+				if (sold == null || string.IsNullOrEmpty((string)msg["receit"])) return Fail("no paid product " + productID);
+				Craft(reply, (int)sold["craftingID"], false);
+				if ((int)sold["limit"] > 0 && (int)sold["hideKey"] > 0) reply["keysAdded"] = AddKeys(new[] { (int)sold["hideKey"] });
+				break;
+			case "village.purchaseCustomCoins": // coins for crowns at the "crowns per coin" rate (rounded up)
+				reply["curAdded"] = Exchange(CROWNS, COINS, Int(msg, "amount"), "crowns per coin");
+				if (reply["curAdded"] == null) return Fail("not enough crowns");
+				reply["currency"] = acc["currency"];
+				break;
+			case "village.purchaseCustomQuickLootStamina": // kitsune chips (quick-loot stamina) for crowns at the "crowns per kitsune chip" rate
+				int chips = Int(msg, "amount");
+				if (!SpendCurrency(CROWNS, (long)Math.Ceiling(chips * Property("crowns per kitsune chip")))) return Fail("not enough crowns");
+				acc["quickLootStamina"] = (int)acc["quickLootStamina"] + chips;
 				reply["currency"] = acc["currency"];
 				Stamina(reply);
 				break;
@@ -222,6 +249,71 @@ public class Commands
 				return Fail("unknown command " + cmd);
 		}
 		return DropEmptyArrays(reply);
+	}
+
+	// a crafting's price (when priced: its currency and the items it asks for, all or nothing) for its items: a currency
+	// item adds its amount of its currency (curAdded), energy fills PvE stamina, the rest are items
+	bool Craft(JObject reply, int craftingID, bool priced = true)
+	{
+		List<JToken> price = priced ? craftingRequirements.Where(r => (int)r["craftingID"] == craftingID).ToList() : new List<JToken>();
+		JToken cost = price.FirstOrDefault(r => (int)r["craftingReqType"] == CURRENCY_REQUIREMENT);
+		List<JToken> items = price.Where(r => (int)r["craftingReqType"] == ITEM_REQUIREMENT).ToList();
+		if (items.Any(r => ((int?)acc["items"][(string)r["reqKey"]] ?? 0) < (int)r["reqVal"])) return false;
+		if (cost != null && !SpendCurrency((string)cost["reqKey"], (long)cost["reqVal"])) return false;
+		if (items.Count > 0) reply["removedItems"] = new JArray(AddItems(new JArray(items.Select(r => Row("itemID", (int)r["reqKey"], "quantity", -(int)r["reqVal"]))))
+			.Select(r => Row("itemID", (int)r["itemID"], "quantity", -(int)r["quantity"])));
+		var crafted = new JArray();
+		var curAdded = new JArray();
+		foreach (JToken c in craftingItems.Where(c => (int)c["craftingID"] == craftingID))
+		{
+			int n = random.Next((int)c["min"], (int)c["max"] + 1), itemID = (int)c["itemID"];
+			JToken item = Table("ItemDB_Items")[itemID.ToString()];
+			JToken amount = Table("ItemDB_ItemAttributes").FirstOrDefault(a => (int)a["itemID"] == itemID);
+			if (itemID == ENERGY_ITEM)
+			{
+				acc["pveStamina"] = (int)acc["pveStamina"] + n;
+				Stamina(reply);
+			}
+			else if (item != null && (int)item["category"] == CURRENCY_ITEM && amount != null)
+			{
+				string type = (string)amount["val1"];
+				acc["currency"][type] = ((long?)acc["currency"][type] ?? 0) + (long)amount["val2"] * n;
+				curAdded.Add(Row("currencyType", (int)amount["val1"], "amount", (long)amount["val2"] * n));
+			}
+			else crafted.Add(Row("itemID", itemID, "quantity", n));
+		}
+		reply["itemsAdded"] = AddItems(crafted);
+		reply["curAdded"] = curAdded;
+		reply["currency"] = acc["currency"];
+		return true;
+	}
+
+	// takes the amount of one currency when the account holds it
+	bool SpendCurrency(string type, long amount)
+	{
+		long held = (long?)acc["currency"][type] ?? 0;
+		if (held < amount) return false;
+		acc["currency"][type] = held - amount;
+		return true;
+	}
+
+	// buys an amount of one currency with another at a property's rate (rounded up): the curAdded, or null when unpaid
+	JArray Exchange(string payWith, string buy, int amount, string rate)
+	{
+		if (!SpendCurrency(payWith, (long)Math.Ceiling(amount * Property(rate)))) return null;
+		acc["currency"][buy] = ((long?)acc["currency"][buy] ?? 0) + amount;
+		return new JArray(Row("currencyType", int.Parse(buy), "amount", amount));
+	}
+
+	float Property(string id)
+	{
+		return (float)Table("Properties")[id]["value"];
+	}
+
+	JToken Table(string name)
+	{
+		if (!tables.TryGetValue(name, out JToken t)) tables[name] = t = table(name);
+		return t;
 	}
 
 	// the login reply's userData: every field LoginManager reads

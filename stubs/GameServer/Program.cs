@@ -23,7 +23,8 @@ public static class Program
 		data = data ?? FindData();
 		Func<string, JObject> table = name => JObject.Parse(File.ReadAllText(Path.Combine(data, "tables", name + ".json")));
 
-		var commands = new Commands(JObject.Parse(File.ReadAllText(accountPath)), table("BattleDB"), table("CraftingDB"));
+		var commands = new Commands(JObject.Parse(File.ReadAllText(accountPath)), table("BattleDB"), table("CraftingDB"),
+			name => JToken.Parse(File.ReadAllText(Path.Combine(data, "tables", name + ".json"))));
 		string root = "http://127.0.0.1:" + port + "/";
 		var listener = new HttpListener();
 		listener.Prefixes.Add(root);

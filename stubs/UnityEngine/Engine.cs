@@ -20,6 +20,9 @@ namespace UnityEngine
         /// player gives the values that a scene's inspector sets.
         public static Action<GameObject> sceneObjectCreated;
 
+        /// Called with each prefab asset that the prefab table fills, by its name: where the player lays out what the prefab holds.
+        public static Action<string, GameObject> prefabCreated;
+
         /// The root objects of the running game, in hierarchy order.
         public static GameObject[] rootObjects { get { return s_Roots.Where(go => !go.m_IsAsset && !go.m_Destroyed).ToArray(); } }
 
@@ -399,6 +402,7 @@ namespace UnityEngine
             if (s_PrefabInspector.TryGetValue(name, out string[] inspector))
                 foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
                     foreach (string value in inspector) SetInInspector(mb, value);
+            if (behaviours != null) prefabCreated?.Invoke(name, go);
             return go;
         }
 

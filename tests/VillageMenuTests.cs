@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+/// <summary>
+/// The village's menus (shop, purchases, rewards, quests, mail, account, options) run from the village with the player's taps.
+/// </summary>
+public class VillageMenuTests : PlayerRunTest
+{
+    const string k_Top = "VillageManager/topBarMenu/currencySection/";
+    const string k_Shop = "VillageManager/m_MenuParent/Menu_Shop(Clone)/";
+
+    /// The taps after the village is reached and its challenge event closed, run against a server (with this account file).
+    List<string> Run(Program server, string endpoints, string taps, string save = "save")
+    {
+        string file = Path.Combine(root, save + ".taps");
+        File.WriteAllText(file, "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\n" + taps);
+        return RunPlayer(endpoints, Path.Combine(root, save), "--frames=0 --input=" + file);
+    }
+
+    /// The text of a printed path (the last one printed).
+    static string Text(List<string> log, string path)
+    {
+        string line = log.LastOrDefault(l => l.StartsWith(path + ": "));
+        return line?.Substring(path.Length + 2);
+    }
+
+    [Fact]
+    public void TheShopSellsADailyHeroAndAKeyForCoinsShowsItsPacksAndAFailedBuy()
+    {
+        string taps = "tap VillageManager.ButtonShop\nwait 100\ntap Shop_HeroDealItem#1.ButtonBuy\nwait 30\n"
+            + "tap menu_ShopBuyConfirmHeroes.ButtonBuyConfirm\nwait 30\ntexts\ntap menu_ShopBuyConfirmHeroes.CloseMenu\nwait 30\n"
+            + "tap menu_Shop.ButtonTabClicked 2\nwait 30\ntap listItem_Shop#2.Button_buy\nwait 30\ntap menu_ShopBuyConfirm.ButtonOk\nwait 100\ntexts\n"
+            + "tap menu_ShopBuyConfirm.CloseMenu\nwait 30\ntap menu_Shop.ButtonTabClicked 4\nwait 30\ntap listItem_Shop#1.Button_buy\nwait 30\ntexts\n"
+            + "tap menu_ShopPackPreview.CloseMenu\ntap menu_Shop.ButtonTabClicked 2\nwait 30\n"
+            + "tap listItem_Shop#3.Button_buy\nwait 30\ntap menu_ShopBuyConfirm.ButtonOk\nwait 30\ntap menu_ShopBuyFailed.ButtonRetryPurchase\n";
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = Run(server, endpoints, taps);
+            // the Knight's token (500 coins, 5 a day): the deal's progress and what is left today
+            Assert.Contains(k_Shop + "menuConfrmHeroes/txtRankProgress: 4/10", log);
+            Assert.Contains(k_Shop + "menuConfrmHeroes/txtAvailableQ: Hero tokens available: <color=#01fe73> x4 </color>", log);
+            // the keys tab sorted by order, a key for 1000 coins: the coins drop, the key is added
+            Assert.Equal(new[] { "Key Chest", "Basic Key", "Token Trade" }, log.Where(l => l.StartsWith(k_Shop + "purchasesList/contentBox/listItem_Shop(Clone)/txtName: "))
+                .Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+            Assert.Equal(new[] { "4500", "3500" }, log.Where(l => l.StartsWith(k_Top + "txtCoins: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+            Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"itemsAdded\":[{\"itemID\":201,\"quantity\":1}]"));
+            // the packs tab's new-buyer pack: its preview with the pack's contents (a Knight token, 100 crowns)
+            Assert.Equal("Unicorn Bundle", Text(log, "VillageManager/m_MenuParent/Menu_ShopPackPreview(Clone)/m_TxtItemName"));
+            Assert.Contains("VillageManager/m_MenuParent/Menu_ShopPackPreview(Clone)/layoutGroupTop/listitem_SpecialOfferItem(Clone)/quantityText: x100", log);
+            // the trade asks for 5 Mage tokens, which the account lacks: the server refuses, the buy-failed menu shows
+            Assert.Equal(new[] { "store.buyDailyHero", "village.craft", "village.craft" }, Commands(server.Lines).Where(c => c.StartsWith("store.") || c.StartsWith("village.craft")));
+            Assert.Contains(log, l => l.Contains("response: {\"success\":false,\"error\":\"cannot pay for crafting 9203\"}"));
+            Assert.Contains("Error: this button does nothing", log);
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+
+            // at the next start the new-buyer pack is offered, with its countdown
+            File.WriteAllText(Path.Combine(root, "wait.taps"), "wait 1500\ntexts\n");
+            List<string> again = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + Path.Combine(root, "wait.taps"));
+            Assert.StartsWith("ENDS IN: ", Text(again, "VillageManager/m_MenuParent/Menu_ShopPackPreview(Clone)/m_TxtTimeLeft"));
+        }
+    }
+}
