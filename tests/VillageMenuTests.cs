@@ -62,4 +62,47 @@ public class VillageMenuTests : PlayerRunTest
             Assert.StartsWith("ENDS IN: ", Text(again, "VillageManager/m_MenuParent/Menu_ShopPackPreview(Clone)/m_TxtTimeLeft"));
         }
     }
+
+    [Fact]
+    public void AnInAppPurchaseNotPaidGrantsNothingAndOneThatTheTestPaysShowsItsRewards()
+    {
+        // the currencies tab's crowns, then the packs tab's new-buyer pack: the billing answers not paid, nothing is granted
+        string pack = "tap menu_Shop.ButtonTabClicked 4\nwait 30\ntap listItem_Shop#1.Button_buy\nwait 30\ntap menu_ShopPackPreview.Button_Buy\n";
+        string buy = "tap VillageManager.ButtonShop\nwait 100\ntap menu_Shop.ButtonTabClicked 3\nwait 30\ntap listItem_Shop#1.Button_buy\nwait 30\n" + pack + "wait 30\ntexts\n";
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = Run(server, endpoints, buy);
+            Assert.Contains("[IAP TEST] OnPurchaseFailed: FAIL. Product: 'ca.melvario.erpg.crowns', PurchaseFailureReason: PaymentDeclined", log);
+            Assert.Contains("Warning: [STORE MENU FIXES TEST] IAP failure: cancelled", log);
+            Assert.Equal(2, log.Count(l => l.StartsWith("AnalyticsManager event") && l.EndsWith("): purchase_failed")));
+            Assert.DoesNotContain("store.buyIAP", Commands(server.Lines));
+            Assert.Equal("100", Text(log, k_Top + "txtCrowns"));
+
+            // the game run here, the test paying the pack: store.buyIAP grants its contents, which the rewards menu shows
+            string file = Path.Combine(root, "paid.taps");
+            File.WriteAllText(file, "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\ntap VillageManager.ButtonShop\nwait 100\n" + pack + "wait 20\ntexts\nwait 30\ntexts\n");
+            Environment.SetEnvironmentVariable(EndpointManager.ENDPOINTS_URL_VARIABLE, endpoints);
+            var output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                // the game's own full restart clears what an earlier game in this process left; the player loads the first scene
+                StartSceneManager.RestartGame();
+                UnityEngine.Engine.Reset();
+                UnityEngine.Purchasing.UnityPurchasing.TestPaysNextPurchase("test receipt");
+                global::Player.Main(new[] { "--frames=0", "--input=" + file, "--persistent=" + Path.Combine(root, "paid") });
+            }
+            finally
+            {
+                Console.SetOut(console);
+                Environment.SetEnvironmentVariable(EndpointManager.ENDPOINTS_URL_VARIABLE, null);
+            }
+            List<string> paid = output.ToString().Split('\n').Select(l => l.TrimEnd('\r')).ToList();
+            Assert.Contains("store.buyIAP", Commands(server.Lines));
+            Assert.Equal("200", Text(paid, k_Top + "txtCrowns"));
+            Assert.Equal(new[] { "x100", "x10" }, paid.Where(l => l.StartsWith("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: "))
+                .Select(l => l.Substring(l.IndexOf(": ") + 2)));
+        }
+    }
 }
