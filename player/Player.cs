@@ -62,6 +62,9 @@ public static class Player
         new[] { "Menu_Shop", "menu_Shop", "heroDealItems[3]", "categoryToggles[4]", "selectionImages[4]", "menuShopPackPreview=",
             "menuPackScroller.shopItemPanels[3]", "menuPackScroller.selectionDots[3]", "menuConfrmHeroes.imageRefRarity[6]" },
         new[] { "listItem_Shop|listItem_ShopPack", "listItem_Shop" },
+        new[] { "Menu_OutOfCoins", "menu_OutOfCoins" },
+        new[] { "Menu_OutOfCrowns", "menu_OutOfCrowns" },
+        new[] { "Menu_OutOfKitsuneChips", "menu_OutOfKitsuneChips" },
     };
 
     /// Where a scene's (or a prefab's) objects sit when the placeholders would leave them apart: in a scene, the object that a

@@ -20,6 +20,16 @@ public class VillageMenuTests : PlayerRunTest
         return RunPlayer(endpoints, Path.Combine(root, save), "--frames=0 --input=" + file);
     }
 
+    /// An account file of the test's folder: the server's, changed.
+    string Account(Action<Newtonsoft.Json.Linq.JObject> change)
+    {
+        var account = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
+        change(account);
+        string file = Path.Combine(root, "account.json");
+        File.WriteAllText(file, account.ToString());
+        return file;
+    }
+
     /// The text of a printed path (the last one printed).
     static string Text(List<string> log, string path)
     {
@@ -103,6 +113,41 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Equal("200", Text(paid, k_Top + "txtCrowns"));
             Assert.Equal(new[] { "x100", "x10" }, paid.Where(l => l.StartsWith("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: "))
                 .Select(l => l.Substring(l.IndexOf(": ") + 2)));
+        }
+    }
+
+    [Fact]
+    public void TooFewCoinsCrownsOrKitsuneChipsOpenTheirMenusWhichBuyTheMissingAmount()
+    {
+        // 5000 coins for the 6000 of the key chest: the missing 1000 for 20 crowns (0.02 a coin) and the chest bought
+        string taps = "tap VillageManager.ButtonShop\nwait 100\ntap menu_Shop.ButtonTabClicked 2\nwait 30\ntap listItem_Shop#1.Button_buy\nwait 30\ntexts\n"
+            + "tap menu_OutOfCoins.ButtonBuyCoins\nwait 30\ntexts\ntap listItem_Shop#1.Button_buy\nwait 30\ntap menu_ShopBuyConfirm.ButtonOk\nwait 60\ntexts\n";
+        string coins = "VillageManager/m_OverlayParent/Menu_OutOfCoins(Clone)/";
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = Run(server, endpoints, taps);
+            Assert.Contains(coins + "m_MessageText: You are missing <size=40><color=#E5102FFF>1 000</color></size> Coins.", log);
+            Assert.Equal("20", Text(log, coins + "m_CrownCostText"));
+            Assert.Equal(new[] { "5000", "6000", "0" }, log.Where(l => l.StartsWith(k_Top + "txtCoins: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+            Assert.Equal(new[] { "100", "80" }, log.Where(l => l.StartsWith(k_Top + "txtCrowns: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+            Assert.Equal(new[] { "village.purchaseCustomCoins", "village.craft" }, Commands(server.Lines).Where(c => c.StartsWith("village.purchase") || c == "village.craft"));
+        }
+        // 5 crowns: the coins cost too many crowns (the out-of-crowns menu leads to the shop's currencies); no kitsune chip for a
+        // quick loot: one for 5 crowns
+        taps = "tap VillageManager.ButtonShop\nwait 100\ntap menu_Shop.ButtonTabClicked 2\nwait 30\ntap listItem_Shop#1.Button_buy\nwait 30\n"
+            + "tap menu_OutOfCoins.ButtonBuyCoins\nwait 30\ntexts\ntap menu_OutOfCrowns.ButtonShop\nwait 60\ntap menu_OutOfCoins.CloseMenu\nwait 30\ntexts\n"
+            + "tap menu_Shop.CloseMenu\nwait 30\ntap VillageManager.ButtonMap\nwait 60\ntap MapMissionPanel.m_SelectButton\nwait 10\ntap menu_Map.ButtonQuickMenu\nwait 30\n"
+            + "tap SubMenu_QuickLoot.ButtonGO\nwait 30\ntexts\ntap menu_OutOfKitsuneChips.ButtonBuyKitsuneChips\nwait 30\ntexts\n";
+        using (Program server = StartServer(out string endpoints, "--account=" + Account(a => { a["currency"]["1"] = 5; a["quickLootStamina"] = 0; a["keys"]["1101"] = 1; })))
+        {
+            List<string> log = Run(server, endpoints, taps, "poor");
+            Assert.Contains("VillageManager/m_OverlayParent/Menu_OutOfCrowns(Clone)/m_MessageText: You are missing <size=40><color=#E5102FFF>15</color></size> Crowns.", log);
+            Assert.Contains(k_Shop + "purchasesList/contentBox/listItem_Shop(Clone)/txtName: Coin Pouch", log);
+            string chips = "VillageManager/m_OverlayParent/Menu_OutOfKitsuneChips(Clone)/";
+            Assert.Contains(chips + "m_MessageText: You are missing <size=40><color=#E5102FFF>1</color></size> Kitsune Chips.", log);
+            Assert.Equal("5", Text(log, chips + "m_CrownCostText"));
+            Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"currency\":{\"1\":0,\"2\":5000},\"stamina\":30") && l.Contains("\"quickLootStamina\":1,"));
+            Assert.Equal(new[] { "village.purchaseCustomQuickLootStamina" }, Commands(server.Lines).Where(c => c.StartsWith("village.purchase")));
         }
     }
 }
