@@ -150,4 +150,28 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Equal(new[] { "village.purchaseCustomQuickLootStamina" }, Commands(server.Lines).Where(c => c.StartsWith("village.purchase")));
         }
     }
+
+    [Fact]
+    public void TheRewardsMenuShowsTheCrownsCoinsItemsAndHeroesOfAReply()
+    {
+        // a mail of 100 crowns, 1000 coins, 2 Mage tokens and the Cleric (a hero the account lacks), read: each shown in turn
+        string account = Account(a =>
+        {
+            ((Newtonsoft.Json.Linq.JObject)a["units"]).Remove("4");
+            ((Newtonsoft.Json.Linq.JArray)a["mail"]).Add(Newtonsoft.Json.Linq.JObject.Parse("{ \"mailID\": 2, \"userMailID\": 2, \"sentTS\": 0, \"readTS\": 0, "
+                + "\"head\": \"Gifts\", \"body\": \"\", \"items\": [ { \"itemID\": 100, \"quantity\": 1 }, { \"itemID\": 101, \"quantity\": 1 }, "
+                + "{ \"itemID\": 3, \"quantity\": 2 }, { \"itemID\": 30004, \"quantity\": 1 } ] }"));
+        });
+        using (Program server = StartServer(out string endpoints, "--account=" + account))
+        {
+            List<string> log = Run(server, endpoints, "tap VillageManager.ButtonMail\nwait 60\ntap listItem_Mail#2.ButtonReadPresed\n"
+                + string.Concat(Enumerable.Repeat("wait 15\ntexts\n", 10)));
+            Assert.Equal(new[] { "x100", "x1000", "x2", "x1" }, log.Where(l => l.StartsWith("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: "))
+                .Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+            Assert.Contains(log, l => l.Contains("\"unitsAdded\":{\"4\":{\"unitID\":4,\"classID\":4,"));
+            Assert.Equal("200", Text(log, k_Top + "txtCrowns"));
+            Assert.Equal("6000", Text(log, k_Top + "txtCoins"));
+            Assert.Contains("Warning: CLOSE MENU: Menu_ShowRewards", log);
+        }
+    }
 }

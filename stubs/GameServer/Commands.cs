@@ -19,6 +19,7 @@ public class Commands
 	const int CURRENCY_REQUIREMENT = 3, ENERGY_ITEM = 300; // CraftingDB.CURRENCY_CRAFTING_REQUIREMENT_TYPE; the Stamina item that the energy refill crafts
 	const int ITEM_REQUIREMENT = 1; // a crafting requirement of reqVal items reqKey
 	const int CURRENCY_ITEM = 10; // ItemCategory.Currency: its first attribute's val1 is the currency, val2 the amount
+	const int CRAFT_ITEM = 1, HERO_ITEM = 3; // ItemCategory.Craft (val0: its crafting), ItemCategory.Hero (its attribute's val1: the class)
 	const string CROWNS = "1", COINS = "2"; // CurrencyManager.HARD_CURRENCY_TYPE, SOFT_CURRENCY_TYPE
 
 	readonly JObject acc;
@@ -94,7 +95,7 @@ public class Commands
 				if ((long)read["readTS"] <= 0)
 				{
 					read["readTS"] = Now;
-					if (read["items"] != null) reply["itemsAdded"] = AddItems(read["items"]);
+					if (read["items"] != null) Grant(reply, read["items"]);
 				}
 				break;
 			case "quest.getDailyQuests":
@@ -251,8 +252,7 @@ public class Commands
 		return DropEmptyArrays(reply);
 	}
 
-	// a crafting's price (when priced: its currency and the items it asks for, all or nothing) for its items: a currency
-	// item adds its amount of its currency (curAdded), energy fills PvE stamina, the rest are items
+	// a crafting's price (when priced: its currency and the items it asks for, all or nothing) for its items (Grant)
 	bool Craft(JObject reply, int craftingID, bool priced = true)
 	{
 		List<JToken> price = priced ? craftingRequirements.Where(r => (int)r["craftingID"] == craftingID).ToList() : new List<JToken>();
@@ -262,30 +262,50 @@ public class Commands
 		if (cost != null && !SpendCurrency((string)cost["reqKey"], (long)cost["reqVal"])) return false;
 		if (items.Count > 0) reply["removedItems"] = new JArray(AddItems(new JArray(items.Select(r => Row("itemID", (int)r["reqKey"], "quantity", -(int)r["reqVal"]))))
 			.Select(r => Row("itemID", (int)r["itemID"], "quantity", -(int)r["quantity"])));
-		var crafted = new JArray();
-		var curAdded = new JArray();
-		foreach (JToken c in craftingItems.Where(c => (int)c["craftingID"] == craftingID))
+		Grant(reply, craftingItems.Where(c => (int)c["craftingID"] == craftingID).Select(c => Row("itemID", (int)c["itemID"], "quantity", random.Next((int)c["min"], (int)c["max"] + 1))));
+		return true;
+	}
+
+	// gives item rows as their category says: a craft item its crafting's items, a currency item its amount of its currency
+	// (curAdded), a hero item a new unit of its class (unitsAdded), energy PvE stamina, the rest items (itemsAdded)
+	void Grant(JObject reply, IEnumerable<JToken> rows)
+	{
+		var items = new JArray();
+		JArray curAdded = (JArray)reply["curAdded"] ?? new JArray();
+		JObject units = (JObject)reply["unitsAdded"] ?? new JObject();
+		foreach (JToken row in rows.ToList())
 		{
-			int n = random.Next((int)c["min"], (int)c["max"] + 1), itemID = (int)c["itemID"];
+			int itemID = (int)row["itemID"], n = (int)row["quantity"];
 			JToken item = Table("ItemDB_Items")[itemID.ToString()];
-			JToken amount = Table("ItemDB_ItemAttributes").FirstOrDefault(a => (int)a["itemID"] == itemID);
+			JToken attribute = Table("ItemDB_ItemAttributes").FirstOrDefault(a => (int)a["itemID"] == itemID);
+			int category = item == null ? 0 : (int)item["category"];
 			if (itemID == ENERGY_ITEM)
 			{
 				acc["pveStamina"] = (int)acc["pveStamina"] + n;
 				Stamina(reply);
 			}
-			else if (item != null && (int)item["category"] == CURRENCY_ITEM && amount != null)
+			else if (category == CRAFT_ITEM)
+				for (int i = 0; i < n; i++) Craft(reply, (int)item["val0"], false);
+			else if (category == CURRENCY_ITEM && attribute != null)
 			{
-				string type = (string)amount["val1"];
-				acc["currency"][type] = ((long?)acc["currency"][type] ?? 0) + (long)amount["val2"] * n;
-				curAdded.Add(Row("currencyType", (int)amount["val1"], "amount", (long)amount["val2"] * n));
+				string type = (string)attribute["val1"];
+				acc["currency"][type] = ((long?)acc["currency"][type] ?? 0) + (long)attribute["val2"] * n;
+				curAdded.Add(Row("currencyType", (int)attribute["val1"], "amount", (long)attribute["val2"] * n));
 			}
-			else crafted.Add(Row("itemID", itemID, "quantity", n));
+			else if (category == HERO_ITEM && attribute != null)
+				for (int i = 0; i < n; i++)
+				{
+					int unitID = ((JObject)acc["units"]).Properties().Select(p => int.Parse(p.Name)).DefaultIfEmpty(0).Max() + 1;
+					var unit = new JObject { ["unitID"] = unitID, ["classID"] = attribute["val1"], ["level"] = 1, ["exp"] = 0, ["rank"] = 1, ["unitKeys"] = new JObject() };
+					acc["units"][unitID.ToString()] = unit;
+					units[unitID.ToString()] = unit;
+				}
+			else items.Add(Row("itemID", itemID, "quantity", n));
 		}
-		reply["itemsAdded"] = AddItems(crafted);
+		reply["itemsAdded"] = new JArray(((JArray)reply["itemsAdded"] ?? new JArray()).Concat(AddItems(items)));
 		reply["curAdded"] = curAdded;
+		if (units.Count > 0) reply["unitsAdded"] = units;
 		reply["currency"] = acc["currency"];
-		return true;
 	}
 
 	// takes the amount of one currency when the account holds it
@@ -339,7 +359,7 @@ public class Commands
 		{
 			if (start == 0) state["startTs"] = start = Now;
 			state["dayClaimed"] = ++day;
-			reply["itemsAdded"] = AddItems(new JArray(days[day - 1]));
+			Grant(reply, new JArray(days[day - 1]));
 		}
 		reply["dailyRewardJson"] = new JObject
 		{
