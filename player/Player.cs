@@ -23,7 +23,7 @@ public static class Player
         new[] { "LoginScene", "LoginManager" },
         new[] { "CustomSettings", "SettingsSceneManager" },
         new[] { "ConnectionScene", "ConnectionSceneManager" },
-        new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]" },
+        new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]", "NotificationManager" },
         new[] { "PreBattleClear", "PreBattleClearManager" },
         new[] { "Battle", "BattleManager", "BattleUIManager", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
             "DialogueManager", "IntroManager", "BattleTextManager", "UnityEngine.Canvas", "menu_BattleOptions", "Core.TimeScaleManager",
@@ -37,7 +37,8 @@ public static class Player
 
     /// Each prefab that the code instantiates and then expects to hold a behaviour, with the behaviours at
     /// its root, by the name its reference or load goes by ("A|B": prefabs alike), and what its inspector gives their fields
-    /// ("field.path=OTHER": a component field holds that component on the object that the path OTHER names).
+    /// ("field.path=OTHER": a component field holds that component on the object that the path OTHER names;
+    /// "field.path>OTHER": the object that the field holds sits inside the object that the path OTHER holds).
     static readonly string[][] s_Prefabs =
     {
         new[] { "introTutorialPrefab", "IntroTutorialManager" },
@@ -59,6 +60,10 @@ public static class Player
             "actionSetup.movementType=None", "addons.cutScene=", "addons.getHitAddons[1]", "delays.delayAfterGetHit=0.5" },
         new[] { "WyldTroll_Intro01", "IntroController", "m_CutScenePrefab.cutSceneData[1]" },
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
+        new[] { "Menu_Pvp", "menu_Pvp", "placementMatchMenu.Checkmarks[3]", "submenuPvpTournyRewards=inactive", "subMenuTournamentEnd=inactive",
+            "toolTipTrophies=inactive", "toolTipTourny=inactive", "toolTipArenaChest=inactive", "txtToolTipTourny_CurrentRank>toolTipTourny",
+            "txtToolTipTourny_HighestRank>toolTipTourny", "txtToolTipTourny_CurrentTrophies>toolTipTourny", "txtToolTipTourny_HighestTrophies>toolTipTourny" },
+        new[] { "menu_PvpVersusMenu", "menu_PvpVersusMenu", "m_TeamSelect.m_PlayerUnits[4]", "m_TeamSelect.m_EnemyUnits[4]", "m_TeamSelect.ScaleBounce.m_TargetTransforms[4]" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a
@@ -176,7 +181,7 @@ public static class Player
     }
 
     /// A table entry that gives a field its inspector value ("field.path[N]", "field.path=VALUE") rather than naming a behaviour.
-    static bool InInspector(string entry) { return entry.Contains('[') || entry.Contains('='); }
+    static bool InInspector(string entry) { return entry.Contains('[') || entry.Contains('=') || entry.Contains('>'); }
 
     static object Follow(object from, string path)
     {

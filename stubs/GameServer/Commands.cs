@@ -1,6 +1,6 @@
 // Stands in for the game server's commands: one account kept in memory (started from account.json, never
 // written back) and a plain answer to each command the client sends at start, on the village's first
-// screen, for the map's battles, the challenge event and the out-of-stamina refill, with the fields its callbacks read
+// screen, for the map's battles, the challenge event, the out-of-stamina refill and PvP, with the fields its callbacks read
 // (ServerObjects.ServerObj_Response, LoginManager.LoginObj). A battle's cost and rewards are its row of
 // data/tables/BattleDB.json, rolled in the row's ranges with the crafting rows of CraftingDB.json;
 // a craft's price and items are its rows there.
@@ -21,6 +21,11 @@ public class Commands
 	readonly JArray craftingItems, craftingRequirements;
 	readonly Dictionary<string, (int battleID, JToken unitIDs)> started = new Dictionary<string, (int, JToken)>(); // by battleOverKey, from battleStart to battleOver
 	readonly Random random = new Random();
+	JObject properties, pvpDB; // Properties.json, PvpDB.json (UsePvpTables)
+	JToken[] accountLevels; // AccountLevelDB.json's rows by level
+	readonly Dictionary<int, int> matches = new Dictionary<int, int>(); // pvpID → opponent's userID, from pvp.startMatch to pvp.matchOver
+	int lastPvpID;
+	const int WIN_TROPHIES = 30, LOSS_TROPHIES = 20;
 
 	static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 
@@ -36,6 +41,8 @@ public class Commands
 		foreach (JToken quest in acc["activeQuests"]) if ((long)quest["expireTs"] == 0) quest["expireTs"] = midnight;
 		if ((long)acc["dailyShopHero"]["resetTS"] == 0) acc["dailyShopHero"]["resetTS"] = midnight;
 		foreach (JToken mail in acc["mail"]) if ((long)mail["sentTS"] == 0) mail["sentTS"] = now;
+		if (acc["pvpChestResetTS"] != null && (long)acc["pvpChestResetTS"] == 0) acc["pvpChestResetTS"] = midnight;
+		if (acc["brawlEnd"] != null) acc["brawlEnd"] = now + (long)acc["brawlEnd"]; // seconds from the server's start
 		if (acc["eventData"] == null) return;
 		// an event's start and end given as numbers are seconds from the server's start; its battles must be in BattleDB
 		foreach (JToken s in ((JObject)acc["eventData"]["schedule"]).PropertyValues())
@@ -119,13 +126,45 @@ public class Commands
 			case "store.getDailyHeros":
 				reply["dailyShopHero"] = acc["dailyShopHero"];
 				break;
-			case "pvp.getBrawl":
-				long weekStart = Now - Now % (7 * DAY);
-				reply["brawl"] = new JObject
+			case "pvp.getBrawl": // the running brawl; once its end has passed it is answered as ended, and the next week's brawl runs
+				if (Now >= (long)acc["brawlEnd"])
 				{
-					["tier"] = acc["brawlTier"], ["start"] = weekStart, ["end"] = weekStart + 7 * DAY,
-					["users"] = new JArray(new JObject { ["userID"] = acc["userID"], ["username"] = acc["username"], ["exp"] = acc["exp"], ["trophies"] = acc["numTrophies"], ["rank"] = 1 }),
-				};
+					reply["endedBrawls"] = new JArray(Brawl());
+					while (Now >= (long)acc["brawlEnd"]) acc["brawlEnd"] = (long)acc["brawlEnd"] + 7 * DAY;
+				}
+				reply["brawl"] = Brawl();
+				break;
+			case "pvp.getOpponents": // the stand-in player that the refresh count points at, with its defenders
+				reply["oppData"] = new JArray(Opponent());
+				reply["refreshCount"] = acc["pvpRefreshCount"];
+				break;
+			case "pvp.refreshOpponents": // the next stand-in player, for the refresh price in coins
+				if (!SpendCurrency(COINS, RefreshPrice((int)acc["pvpRefreshCount"]))) return Fail("not enough coins");
+				acc["pvpRefreshCount"] = (int)acc["pvpRefreshCount"] + 1;
+				reply["oppData"] = new JArray(Opponent());
+				reply["refreshCount"] = acc["pvpRefreshCount"];
+				reply["cur"] = acc["currency"];
+				break;
+			case "pvp.setPVPDefender":
+				acc["pvpDefenders"] = msg["defenders"];
+				break;
+			case "pvp.startMatch": // a match id for the match against that player
+				int oppID = Int(msg, "oppID");
+				if (PvpPlayer(oppID) == null) return Fail("no pvp player " + oppID);
+				matches[++lastPvpID] = oppID;
+				reply["pvpID"] = lastPvpID;
+				break;
+			case "pvp.matchOver": // trophies up on a win and down on a loss, the day's wins with the chest of a win-chest threshold, a log of the match
+				if (!matches.Remove(Int(msg, "pvpID"), out int opponentID)) return Fail("no pvp match " + msg["pvpID"]);
+				MatchOver(reply, PvpPlayer(opponentID), Int(msg, "win") == 1, msg);
+				break;
+			case "pvp.getPVPLogs":
+				reply["PVPLogs"] = acc["pvpLogs"];
+				break;
+			case "pvp.getWorldPVPRankings": // the world's players ranked by trophies, the ranks after minRank up to maxRank
+				int minRank = Int(msg, "minRank"), maxRank = Int(msg, "maxRank");
+				reply["leaderboardUsers"] = new JArray(Ranked(WorldPlayers()).Where(u => (int)u["rank"] > minRank && (int)u["rank"] <= maxRank)
+					.Select(u => new JObject { ["user"] = u, ["tier"] = 0 }));
 				break;
 			case "pvp.getCurrentTournament":
 				reply["tournament"] = new JObject
@@ -310,6 +349,129 @@ public class Commands
 	JToken Battle(JObject msg)
 	{
 		return battles.TryGetValue(Int(msg, "battleID"), out JToken battle) ? battle : null;
+	}
+
+	/// Properties.json (the refresh price), AccountLevelDB.json (a level from exp), PvpDB.json (the win chests), for the PvP commands.
+	public void UsePvpTables(JObject properties, JObject accountLevelDB, JObject pvpDB)
+	{
+		this.properties = properties;
+		this.pvpDB = pvpDB;
+		accountLevels = accountLevelDB.PropertyValues().OrderBy(l => (int)l["level"]).ToArray();
+	}
+
+	const string COINS = "2";
+
+	// the account's level: the highest whose exp it has
+	int Level(long exp)
+	{
+		return accountLevels.Where(l => (long)l["exp"] <= exp).Select(l => (int)l["level"]).DefaultIfEmpty(1).Max();
+	}
+
+	// the price of a new opponent after this many: ceil((count^exponent + min) * (1 + (level - 1) * multiplier))
+	public int RefreshPrice(int refreshCount)
+	{
+		Func<string, double> property = id => (double)properties[id]["value"];
+		return (int)Math.Ceiling((Math.Pow(refreshCount, property("pvp refresh cost exponent")) + property("pvp refresh cost min"))
+			* (1 + (Level((long)acc["exp"]) - 1) * property("pvp refresh cost player level multiplier")));
+	}
+
+	bool SpendCurrency(string type, long amount)
+	{
+		long held = (long?)acc["currency"][type] ?? 0;
+		if (held < amount) return false;
+		acc["currency"][type] = held - amount;
+		return true;
+	}
+
+	JToken PvpPlayer(int userID)
+	{
+		return acc["pvpPlayers"].FirstOrDefault(p => (int)p["userID"] == userID);
+	}
+
+	// a player as a brawl's or the world's ranking lists it
+	JObject RankedUser(JToken player)
+	{
+		return new JObject { ["userID"] = player["userID"], ["username"] = player["username"], ["exp"] = player["exp"], ["trophies"] = player["numTrophies"] };
+	}
+
+	// ranks 1, 2, ... by trophies, most first
+	static List<JObject> Ranked(IEnumerable<JObject> users)
+	{
+		List<JObject> ranked = users.OrderByDescending(u => (int)u["trophies"]).ToList();
+		for (int i = 0; i < ranked.Count; i++) ranked[i]["rank"] = i + 1;
+		return ranked;
+	}
+
+	// the brawl that ends at brawlEnd: the account and the stand-in players
+	JObject Brawl()
+	{
+		long end = (long)acc["brawlEnd"];
+		return new JObject
+		{
+			["tier"] = acc["brawlTier"], ["start"] = end - 7 * DAY, ["end"] = end,
+			["users"] = new JArray(Ranked(acc["pvpPlayers"].Select(RankedUser).Append(RankedUser(acc)))),
+		};
+	}
+
+	// the brawl's players and pvpWorldPlayers more, named by number, from 3000 trophies down
+	IEnumerable<JObject> WorldPlayers()
+	{
+		IEnumerable<JObject> more = Enumerable.Range(1, (int)acc["pvpWorldPlayers"]).Select(i => new JObject
+		{
+			["userID"] = 1000 + i, ["username"] = "Champion " + i, ["exp"] = 1000, ["trophies"] = 3000 - 20 * (i - 1),
+		});
+		return acc["pvpPlayers"].Select(RankedUser).Append(RankedUser(acc)).Concat(more);
+	}
+
+	// the stand-in player that the refresh count points at, its defenders as its units
+	JObject Opponent()
+	{
+		JArray players = (JArray)acc["pvpPlayers"];
+		JToken player = players[(int)acc["pvpRefreshCount"] % players.Count];
+		var units = new JObject();
+		foreach (JToken id in player["pvpDefenders"]) units[(string)id] = player["units"][(string)id];
+		return new JObject
+		{
+			["userID"] = player["userID"], ["username"] = player["username"], ["level"] = Level((long)player["exp"]), ["numTrophies"] = player["numTrophies"],
+			["units"] = units, ["pvpDefenders"] = player["pvpDefenders"],
+		};
+	}
+
+	void MatchOver(JObject reply, JToken opponent, bool win, JObject msg)
+	{
+		if (Now >= (long)acc["pvpChestResetTS"]) // a new day: its wins start at none
+		{
+			acc["pvpDailyWins"] = 0;
+			acc["pvpChestResetTS"] = Now - Now % DAY + DAY;
+		}
+		int trophies = (int)acc["numTrophies"], change = win ? WIN_TROPHIES : -Math.Min(LOSS_TROPHIES, trophies);
+		acc["numTrophies"] = trophies + change;
+		if (win)
+		{
+			acc["pvpDailyWins"] = (int)acc["pvpDailyWins"] + 1;
+			JToken chest = pvpDB["pvpWinRewards"].FirstOrDefault(r => (int)r["pvpTier"] == (int)acc["brawlTier"] && (int)r["wins"] == (int)acc["pvpDailyWins"]);
+			if (chest != null)
+				reply["itemsAdded"] = AddItems(new JArray(craftingItems.Where(c => (int)c["craftingID"] == (int)chest["craftingID"])
+					.Select(c => Row("itemID", (int)c["itemID"], "quantity", random.Next((int)c["min"], (int)c["max"] + 1)))));
+		}
+		reply["numTrophies"] = acc["numTrophies"];
+		reply["pvpDayWins"] = acc["pvpDailyWins"];
+		reply["pvpChestResetTS"] = acc["pvpChestResetTS"];
+		// the log: each side's heroes as the client sent them (class, level, health left, power)
+		Func<JToken, JArray> units = data => new JArray((data ?? new JArray()).Select(u => new JObject
+		{
+			["classID"] = u["Item1"], ["lvl"] = u["Item2"], ["hpPct"] = u["Item3"], ["power"] = u["Item4"],
+		}));
+		var sides = new JObject
+		{
+			["user"] = new JObject { ["units"] = units(msg["heroData"]), ["trophyChange"] = change, ["trophies"] = acc["numTrophies"] },
+			["opp"] = new JObject { ["units"] = units(msg["enemyData"]), ["trophyChange"] = -change, ["trophies"] = opponent["numTrophies"] },
+		};
+		((JArray)acc["pvpLogs"]).Insert(0, new JObject
+		{
+			["oppID"] = opponent["userID"], ["status"] = win ? 1 : 0, ["endTime"] = Now, ["username"] = opponent["username"],
+			["userlevel"] = Level((long)opponent["exp"]), ["json"] = sides.ToString(Newtonsoft.Json.Formatting.None),
+		});
 	}
 
 	// adds (or with a negative quantity takes) items; answers the rows as itemsAdded reads them

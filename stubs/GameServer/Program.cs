@@ -24,6 +24,7 @@ public static class Program
 		Func<string, JObject> table = name => JObject.Parse(File.ReadAllText(Path.Combine(data, "tables", name + ".json")));
 
 		var commands = new Commands(JObject.Parse(File.ReadAllText(accountPath)), table("BattleDB"), table("CraftingDB"));
+		commands.UsePvpTables(table("Properties"), table("AccountLevelDB"), table("PvpDB"));
 		string root = "http://127.0.0.1:" + port + "/";
 		var listener = new HttpListener();
 		listener.Prefixes.Add(root);

@@ -406,11 +406,21 @@ namespace UnityEngine
         /// serializable classes and the elements of arrays on the way): "path[N]", an array of N placeholder
         /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
         /// "path=VALUE", a number, true/false or enum name ("A|B|...": one each to the elements of an array on the
-        /// path); "path=inactive", the object it holds starts inactive;
+        /// path); "path=inactive", the object it holds (or that holds the component it holds) starts inactive;
         /// for a component field, "path=OTHER", that component on the object that the behaviour's field path OTHER
-        /// names (a reference to a component beside it).
+        /// names (a reference to a component beside it). A step of the path may name a component type rather than a
+        /// field: the component of that type beside the one before it ("m_TeamSelect.ScaleBounce.m_TargetTransforms[4]").
+        /// "path>OTHER": the object that the path holds sits inside the object that the path OTHER holds (a text inside its tooltip).
         public static void SetInInspector(Component root, string spec)
         {
+            int gt = spec.IndexOf('>');
+            if (gt >= 0)
+            {
+                // "path>OTHER": the object that the path holds sits inside the object that the path OTHER holds
+                Transform child = HeldObject(root, spec.Substring(0, gt)), parent = HeldObject(root, spec.Substring(gt + 1));
+                if (child != null && parent != null) child.SetParent(parent, false);
+                return;
+            }
             int eq = spec.IndexOf('=');
             if (eq >= 0)
             {
@@ -419,6 +429,14 @@ namespace UnityEngine
             }
             string[] names = spec.Substring(0, spec.IndexOf('[')).Split('.');
             SetField(root, root, root, names, 0, int.Parse(spec.Substring(spec.IndexOf('[') + 1).TrimEnd(']')), null);
+        }
+
+        /// The transform of the object that the behaviour's field path holds; null if the path names no object.
+        static Transform HeldObject(Component root, string path)
+        {
+            object held = root;
+            foreach (string name in path.Split('.')) held = held == null ? null : SerializedFields(held.GetType()).FirstOrDefault(x => x.Name == name)?.GetValue(held);
+            return (held as GameObject)?.transform ?? (held as Component)?.transform;
         }
 
         static void SetField(Component root, object target, Component owner, string[] names, int index, int count, string text)
@@ -434,13 +452,19 @@ namespace UnityEngine
             if (target == null) return;
             owner = target as Component ?? owner;
             FieldInfo f = SerializedFields(target.GetType()).FirstOrDefault(x => x.Name == names[index]);
+            if (f == null && target is Component beside && index < names.Length - 1 && ComponentType(names[index]) is Type besideType)
+            {
+                // a step that names a component type: that component beside it (added, as a placeholder object's GetComponent adds it)
+                SetField(root, beside.gameObject.GetComponent(besideType) ?? AddPlaceholderComponent(beside.gameObject, besideType), owner, names, index + 1, count, text);
+                return;
+            }
             if (f == null) return;
             if (index < names.Length - 1)
             {
                 SetField(root, f.GetValue(target), owner, names, index + 1, count, text);
                 return;
             }
-            if (text == "inactive" && f.GetValue(target) is GameObject held)
+            if (text == "inactive" && (f.GetValue(target) as GameObject ?? (f.GetValue(target) as Component)?.gameObject) is GameObject held)
             {
                 held.SetActive(false);
                 return;
@@ -465,6 +489,22 @@ namespace UnityEngine
             Array value = Array.CreateInstance(element, count);
             for (int i = 0; i < count; i++) value.SetValue(Placeholder(element, f.Name + i, owner, 1), i);
             f.SetValue(target, value);
+        }
+
+        static readonly Dictionary<string, Type> s_ComponentTypes = new Dictionary<string, Type>();
+
+        /// The component type of that plain name, in any loaded assembly; null if there is none.
+        static Type ComponentType(string name)
+        {
+            if (!s_ComponentTypes.TryGetValue(name, out Type type))
+            {
+                type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a =>
+                {
+                    try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+                }).FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
+                s_ComponentTypes[name] = type;
+            }
+            return type;
         }
 
         internal static Component AddPlaceholderComponent(GameObject go, Type type, int depth = 1)

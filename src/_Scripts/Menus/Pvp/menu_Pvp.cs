@@ -188,8 +188,8 @@ public class menu_Pvp : GameMenu
             int h_trophy = PlayerPrefs.GetInt("highestPVPTrophies", 0);
             int h_rank = PlayerPrefs.GetInt("highestPVPRank", 100);
 
-            txtToolTipTourny_CurrentRank.text = player.rank + "th";
-            txtToolTipTourny_HighestRank.text = "" + h_rank + "th";
+            txtToolTipTourny_CurrentRank.text = NumberFormatter.AddOrdinal(player.rank);
+            txtToolTipTourny_HighestRank.text = NumberFormatter.AddOrdinal(h_rank);
             txtToolTipTourny_CurrentTrophies.text = "" + BlitzHelper.currentUser.pvpTrophies;
             txtToolTipTourny_HighestTrophies.text = "" + h_trophy;
 
@@ -203,10 +203,10 @@ public class menu_Pvp : GameMenu
             var currentReward = rewards.FirstOrDefault(x => player.rank >= x.rankMin && player.rank <= x.rankMax);
             if (currentReward != null)
             {
-                List<Item> items = currentReward.rewards.Select(x => DB.CraftingDB.FlattenItem(x.itemID)).SelectMany(x => x).ToList();
+                var items = currentReward.rewards.SelectMany(x => DB.CraftingDB.FlattenItem(x.itemID).Select(i => new { item = i, x.quantity })).ToList();
                 foreach (var rew in items)
                 {
-                    listItem_PvpMainHorizontalReward item = listItem_PvpMainHorizontalReward.InstantiateAsItem(rew);
+                    listItem_PvpMainHorizontalReward item = listItem_PvpMainHorizontalReward.InstantiateAsItem(rew.item, rew.quantity);
                     Vector3 pos = item.quantityText.rectTransform.localPosition;
                     pos.x = 90f;
 

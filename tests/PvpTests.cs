@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+/// <summary>
+/// PvP from the village with the player's taps: the hub, matchmaking and the team, the match and its rewards,
+/// the leaderboards and tournaments, the battle logs; and the rules they rest on.
+/// </summary>
+public class PvpTests : PlayerRunTest
+{
+    const string s_Hub = "VillageManager/m_MenuParent/Menu_Pvp(Clone)/";
+
+    /// The server's account at level 5 (PvP unlocks there: LevelUnlock "pvp"), its heroes at 1500 exp; placed: the
+    /// three placement matches won (keys 11-13) with 90 trophies.
+    string PvpAccount(bool placed, Action<JObject> change = null)
+    {
+        var account = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
+        account["exp"] = 1000;
+        foreach (JToken unit in ((JObject)account["units"]).PropertyValues()) unit["exp"] = 1500;
+        if (placed)
+        {
+            foreach (string key in new[] { "11", "12", "13" }) account["keys"][key] = 1;
+            account["numTrophies"] = 90;
+        }
+        change?.Invoke(account);
+        string file = Path.Combine(root, "account.json");
+        File.WriteAllText(file, account.ToString());
+        return file;
+    }
+
+    /// The taps from the start to the PvP hub.
+    const string s_ToHub = "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\ntap VillageManager.ButtonPvp\nwait 100\n";
+
+    List<string> Run(string account, string taps, out List<string> commands)
+    {
+        string file = Path.Combine(root, "pvp.taps");
+        File.WriteAllText(file, taps);
+        using (Program server = StartServer(out string endpoints, " --account=" + account))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + file);
+            commands = Commands(server.Lines);
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+            return log;
+        }
+    }
+
+    static string Text(List<string> log, string path)
+    {
+        return log.Last(l => l.StartsWith(path + ": ")).Substring(path.Length + 2);
+    }
+
+    [Fact]
+    public void TheHubShowsTheBrawlAfterPlacementAndItsTooltipTheRanks()
+    {
+        List<string> log = Run(PvpAccount(true), s_ToHub + "texts\ntap menu_Pvp.ButtonOpenToolTipTournament\nwait 10\ntexts\n", out List<string> commands);
+        Assert.Contains("pvp.getBrawl", commands);
+        Assert.Equal("Stand-in Hero", Text(log, s_Hub + "playerNameText"));
+        Assert.Equal("5", Text(log, s_Hub + "playerLevelText"));
+        Assert.Equal("90", Text(log, s_Hub + "trophyCountText"));
+        Assert.Equal("0/2", Text(log, s_Hub + "progressBarText"));
+        Assert.Equal("STRAW LEAGUE", Text(log, s_Hub + "leagueHeader/leagueTitle"));
+        // 90 trophies: third of the brawl's five (Brunhild 150, Torvald 180 above), whose band 2-3 gives five Mage tokens and crowns
+        Assert.Equal("3", Text(log, s_Hub + "rankNumberText"));
+        Assert.Equal(new[] { "x5", "x100" }, log.Where(l => l.StartsWith(s_Hub + "currentRewardsParent/")).Select(l => l.Substring(l.LastIndexOf(' ') + 1)).Distinct());
+        // the tournament tooltip's texts show once it opens
+        Assert.Single(log, l => l.StartsWith(s_Hub + "toolTipTourny/txtToolTipTourny_CurrentRank: 3rd"));
+    }
+}
