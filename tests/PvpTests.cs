@@ -60,12 +60,29 @@ public class PvpTests : PlayerRunTest
         Assert.Equal("Stand-in Hero", Text(log, s_Hub + "playerNameText"));
         Assert.Equal("5", Text(log, s_Hub + "playerLevelText"));
         Assert.Equal("90", Text(log, s_Hub + "trophyCountText"));
-        Assert.Equal("0/2", Text(log, s_Hub + "progressBarText"));
+        Assert.Equal("0/1", Text(log, s_Hub + "progressBarText"));
         Assert.Equal("STRAW LEAGUE", Text(log, s_Hub + "leagueHeader/leagueTitle"));
         // 90 trophies: third of the brawl's five (Brunhild 150, Torvald 180 above), whose band 2-3 gives five Mage tokens and crowns
         Assert.Equal("3", Text(log, s_Hub + "rankNumberText"));
         Assert.Equal(new[] { "x5", "x100" }, log.Where(l => l.StartsWith(s_Hub + "currentRewardsParent/")).Select(l => l.Substring(l.LastIndexOf(' ') + 1)).Distinct());
         // the tournament tooltip's texts show once it opens
         Assert.Single(log, l => l.StartsWith(s_Hub + "toolTipTourny/txtToolTipTourny_CurrentRank: 3rd"));
+    }
+
+    [Fact]
+    public void AFightAfterANewOpponentForCoinsMeetsThatOpponentsHeroesInTheBattle()
+    {
+        const string team = "VillageManager/m_MenuParent/menu_PvpVersusMenu(Clone)/m_TeamSelect/";
+        List<string> log = Run(PvpAccount(true), s_ToHub + "tap menu_Pvp.StartMatchmaking\nwait 100\ntexts\ntap SubMenu_PvpTeamSelect.ButtonNewOpponent\nwait 60\ntexts\n"
+            + "tap MapHeroPanel#1.m_Button\ntap MapHeroPanel#1.m_Button\nwait 10\ntexts\ntap SubMenu_PvpTeamSelect.StartBattle\nwait 400\ntexts\n", out List<string> commands);
+        Assert.Equal(new[] { "pvp.getOpponents", "pvp.refreshOpponents", "pvp.setPVPDefender", "pvp.startMatch" }, commands.Where(c => c.StartsWith("pvp.") && c != "pvp.getBrawl"));
+        // Brunhild, then Osric for 14 coins (at level 5: (0^2 + 10) * 1.4), the next at 16
+        Assert.Equal(new[] { "Brunhild", "Osric" }, log.Where(l => l.StartsWith(team + "m_OpponentName: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+        Assert.Equal(new[] { "14", "16" }, log.Where(l => l.StartsWith(team + "m_NewEnemyCost: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+        Assert.Equal("4986", Text(log, "VillageManager/topBarMenu/currencySection/txtCoins"));
+        Assert.Equal("380", Text(log, team + "m_PlayerPowerTotal"));
+        // in the Battle scene: the two heroes against Osric's defenders
+        Assert.Equal(s_ToVillage.Concat(new[] { "PreBattleClear", "Battle" }), Scenes(log));
+        Assert.Equal(new[] { "Mage", "Knight" }, new[] { 4, 5 }.Select(i => Text(log, "BattleUIManager/characterUIHandlers" + i + "/m_NameText")));
     }
 }
