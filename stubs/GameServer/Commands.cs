@@ -471,8 +471,6 @@ public class Commands
 		accountLevels = accountLevelDB.PropertyValues().OrderBy(l => (int)l["level"]).ToArray();
 	}
 
-	const string COINS = "2";
-
 	// the account's level: the highest whose exp it has
 	int Level(long exp)
 	{
@@ -485,14 +483,6 @@ public class Commands
 		Func<string, double> property = id => (double)properties[id]["value"];
 		return (int)Math.Ceiling((Math.Pow(refreshCount, property("pvp refresh cost exponent")) + property("pvp refresh cost min"))
 			* (1 + (Level((long)acc["exp"]) - 1) * property("pvp refresh cost player level multiplier")));
-	}
-
-	bool SpendCurrency(string type, long amount)
-	{
-		long held = (long?)acc["currency"][type] ?? 0;
-		if (held < amount) return false;
-		acc["currency"][type] = held - amount;
-		return true;
 	}
 
 	JToken PvpPlayer(int userID)
