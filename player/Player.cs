@@ -53,7 +53,7 @@ public static class Player
         new[] { "Menu_EventChallenge", "menu_EventChallenge", "heroPicker.m_OpponentProperties[5]", "heroPicker.m_FriendIcons[4]",
             "tooltip.zoop=tooltip" },
         new[] { "Menu_OutOfPVEStamina", "menu_OutOfPVEStamina" },
-        new[] { "PopupCanvas", "PopupManager" },
+        new[] { "PopupCanvas", "PopupManager", "m_StoryPopup=inactive" },
         new[] { "Knight|Archer|Mage|Cleric|Slime|Goblin|Wolf|WyldTroll", "BattleChar", "DeathEffects2" },
         new[] { "Knight_Slash|Knight_Bash|Archer_Shot|Archer_Volley|Mage_Bolt|Mage_Fireball|Mage_Hex|Cleric_Smite|Cleric_Mend|Cleric_Bless|"
             + "Slime_Bump|Goblin_Stab|Goblin_Firebomb|Wolf_Bite|Wolf_Howl|Troll_Club|Troll_Slam|Troll_Rage", "ActionController",

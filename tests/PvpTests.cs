@@ -31,6 +31,9 @@ public class PvpTests : PlayerRunTest
         return file;
     }
 
+    /// Back from a match's reward screen to the village, which opens the hub again.
+    const string s_Back = "tap RewardSequencePVP.Button_BackToMap\nwait 1500\ntexts\n";
+
     /// The taps from the start to the PvP hub.
     const string s_ToHub = "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\ntap VillageManager.ButtonPvp\nwait 100\n";
 
@@ -84,5 +87,36 @@ public class PvpTests : PlayerRunTest
         // in the Battle scene: the two heroes against Osric's defenders
         Assert.Equal(s_ToVillage.Concat(new[] { "PreBattleClear", "Battle" }), Scenes(log));
         Assert.Equal(new[] { "Mage", "Knight" }, new[] { 4, 5 }.Select(i => Text(log, "BattleUIManager/characterUIHandlers" + i + "/m_NameText")));
+    }
+
+    [Fact]
+    public void AFledPlacementMatchLosesTrophiesAndAWonOneGainsThemWithThePlacementKeyAndTheDaysChest()
+    {
+        // Placement unfinished, so the opponent's heroes are the first placement fakes; the heroes strong enough to beat them.
+        string account = PvpAccount(false, a =>
+        {
+            a["numTrophies"] = 40;
+            foreach (JToken unit in ((JObject)a["units"]).PropertyValues()) unit["exp"] = 4500;
+        });
+        List<string> log = Run(account, s_ToHub + "tap menu_Pvp.StartMatchmaking\nwait 100\n" + string.Concat(Enumerable.Repeat("tap MapHeroPanel#1.m_Button\n", 4))
+            + "tap SubMenu_PvpTeamSelect.StartBattle\nwait 400\ntap menu_BattleOptions.OnMenuButtonTapped\ntap menu_BattleOptions.Flee\nwait 10\n"
+            + "tap GenericPopup.m_YesButton\nwait 300\ntexts\n" + s_Back
+            + "tap menu_Pvp.StartMatchmaking\nwait 100\ntap SubMenu_PvpTeamSelect.StartBattle\nwait 400\ntap menu_BattleOptions.ChangeGameSpeed 2\n"
+            + "tap menu_BattleOptions.m_AutoBattleButton\nwait 3000\ntap RewardSequencePVP.Button_OpenBox\nwait 300\ntexts\ntap RewardSequencePVP.Button_OpenChest\nwait 300\n" + s_Back,
+            out List<string> commands);
+        Assert.Equal(s_ToVillage.Concat(Enumerable.Repeat(new[] { "PreBattleClear", "Battle", "PostBattleClear", "Village" }, 2).SelectMany(s => s)), Scenes(log));
+        // the fled match is lost; the won one sends the first placement key with its result
+        Assert.Equal(new[] { "pvp.matchOver", "dev.addKey", "pvp.matchOver" }, commands.Where(c => c == "pvp.matchOver" || c == "dev.addKey"));
+        Assert.Contains(log, l => l.Contains("\"cmd\":\"dev.addKey\",\"keyID\":11"));
+        Assert.Equal(new[] { "Ursus Warcaller", "Natalia", "Lesser Wolf" }, new[] { 4, 5, 6 }.Select(i => Text(log, "BattleUIManager/characterUIHandlers" + i + "/m_NameText")));
+        // the reward screen: the trophies before and their change, then the hub's trophies
+        const string reward = "BattleUIManager/rewardSequencePVP/";
+        Assert.Equal(new[] { "40", "20" }, log.Where(l => l.StartsWith(reward + "txtTrophyTotal: ")).Select(l => l.Split(' ').Last()).Distinct());
+        Assert.Equal(new[] { "-20", "+30" }, log.Where(l => l.StartsWith(reward + "txtTrophyChange: ")).Select(l => l.Split(' ').Last()).Distinct());
+        Assert.Equal(new[] { "20", "50" }, log.Where(l => l.StartsWith(s_Hub + "trophyCountText: ")).Select(l => l.Split(' ').Last()));
+        // the day's first win reaches the first chest (PvpDB: one win): its Archer tokens, the token bar full
+        Assert.Contains(log, l => l.StartsWith(reward + "m_ScrollboxRewards/contentBox/listItem_HeroPiece(Clone)/m_Quantity: x"));
+        Assert.Equal("1/1", Text(log, reward + "m_TokenFillMenu/txtProgress"));
+        Assert.Equal("1/5", Text(log, s_Hub + "gauntletProgressText"));
     }
 }

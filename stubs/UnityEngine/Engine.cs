@@ -480,6 +480,9 @@ namespace UnityEngine
                     f.SetValue(target, go.GetComponent(t) ?? go.AddComponent(t));
                     return;
                 }
+                // None: the placeholder that was made for the field is not in the prefab or scene either
+                GameObject made = text == "" ? f.GetValue(target) as GameObject ?? (f.GetValue(target) as Component)?.gameObject : null;
+                if (made != null && made.m_IsPlaceholder && made.name == f.Name && made.transform.parent == owner.transform) made.DestroyNow();
                 f.SetValue(target, text == "" && !t.IsValueType ? null : t.IsEnum ? Enum.Parse(t, text)
                     : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture));
                 return;
