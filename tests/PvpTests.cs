@@ -119,4 +119,31 @@ public class PvpTests : PlayerRunTest
         Assert.Equal("1/1", Text(log, reward + "m_TokenFillMenu/txtProgress"));
         Assert.Equal("1/5", Text(log, s_Hub + "gauntletProgressText"));
     }
+
+    [Fact]
+    public void AnEndedBrawlShowsItsStandingsAndTheLeaderboardsTabsAndTheTournamentRewardsOpen()
+    {
+        // The brawl ended a minute before the server started: the hub shows it ended, then the leaderboard's brawl
+        // tab (scrolled to the player), its world tab (scrolled down, which fetches the next hundred, to the player's
+        // rank 149 behind 146 champions and two rivals), the tournament rewards of the player's league and the next one.
+        List<string> log = Run(PvpAccount(true, a => a["brawlEnd"] = -60), s_ToHub + "texts\ntap subMenu_TournamentEnd.ButtonOk\nwait 30\n"
+            + "tap menu_Pvp.ShowLeaderboard\nwait 60\ntap ScrollBox2.ScrollToIndex 2\nwait 10\ntexts\ntap menu_PvpLeaderboard.Button_World\nwait 30\n"
+            + "tap ScrollBox2.ScrollToIndex 90\nwait 60\ntap ScrollBox2.ScrollToIndex 148\nwait 10\ntexts\ntap menu_PvpLeaderboard.ButtonOpenRewards\nwait 60\ntexts\n"
+            + "tap subMenu_PvpTournamentRewards.Button_ShowNextUp\nwait 30\ntexts\n", out List<string> commands);
+        Assert.Equal("Straw", Text(log, s_Hub + "subMenuTournamentEnd/txtLeageName"));
+        Assert.StartsWith("End of Season (", Text(log, s_Hub + "subMenuTournamentEnd/txtLeagueTimeRange"));
+        Assert.Contains(s_Hub + "subMenuTournamentEnd/scrollBox/contentBox/leaderboardUserPrefab(Clone)/username: Stand-in Hero", log);
+        Assert.Equal(new[] { "pvp.getWorldPVPRankings", "pvp.getWorldPVPRankings" }, commands.Where(c => c == "pvp.getWorldPVPRankings"));
+        const string board = "VillageManager/m_MenuParent/Menu_PvpLeaderboard(Clone)/";
+        Assert.Equal("Straw League", Text(log, board + "tournamentNameText"));
+        List<string> rows = log.Where(l => l.StartsWith(board + "scrollBox/contentBox/leaderboardUserPrefab(Clone)/")).Select(l => l.Substring(l.LastIndexOf('/') + 1)).ToList();
+        Assert.Contains("username: Brunhild", rows);
+        // the player's row on each tab: its rank is the line before its name
+        Assert.Equal(new[] { "3.", "149." }, rows.Select((r, i) => i).Where(i => rows[i] == "username: Stand-in Hero").Select(i => rows[i - 1].Split(' ').Last()).Distinct());
+        const string rewards = s_Hub + "submenuPvpTournyRewards/";
+        Assert.Equal(new[] { "STRAW LEAGUE", "STONE LEAGUE" }, log.Where(l => l.StartsWith(rewards + "txtTournyName: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+        Assert.Equal(new[] { "1", "2-3", "4-10", "1", "2-10" }, log.Where(l => l.StartsWith(rewards + "listRewards/contentBox/listItem_PvpTournyWeekReward(Clone)/txtRankRange: "))
+            .Select(l => l.Split(' ').Last()));
+        Assert.Equal("MAGE MAGE", Text(log, rewards + "characterName"));
+    }
 }

@@ -130,10 +130,11 @@ namespace UnityEngine
         {
             for (Transform t = m_Transform; t != null; t = t.parent)
             {
-                Component c = t.gameObject.GetComponent(type);
+                Component c = t.gameObject.GetComponents(type).FirstOrDefault();
                 if (c != null) return c;
             }
-            return null;
+            // A placeholder under none answers as GetComponent does, with a blank one on itself.
+            return m_IsPlaceholder ? GetComponent(type) : null;
         }
         public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
         public T[] GetComponentsInParent<T>(bool includeInactive)
