@@ -66,6 +66,8 @@ public static class Player
         new[] { "menu_PvpVersusMenu", "menu_PvpVersusMenu", "m_TeamSelect.m_PlayerUnits[4]", "m_TeamSelect.m_EnemyUnits[4]", "m_TeamSelect.ScaleBounce.m_TargetTransforms[4]" },
         new[] { "Map_Arena", "RailManager", "m_PlayerRail.mSegments[1]", "m_PlayerRail.mSegments.mWaypoints[2]" },
         new[] { "Menu_PvpLeaderboard", "menu_PvpLeaderboard" },
+        new[] { "Menu_PvpBattleLogs", "menu_PvpBattleLogs" },
+        new[] { "Menu_PvpBattleStats", "menu_PvpBattleStats" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a

@@ -146,4 +146,31 @@ public class PvpTests : PlayerRunTest
             .Select(l => l.Split(' ').Last()));
         Assert.Equal("MAGE MAGE", Text(log, rewards + "characterName"));
     }
+
+    [Fact]
+    public void TheBattleLogsAreEmptyBeforeAMatchAndThenShowItWithItsStats()
+    {
+        // No match yet: no rows (the empty state). Then a match against Maelis (a stand-in with one Archer), fled,
+        // is the log's row, whose stats show both sides.
+        List<string> log = Run(PvpAccount(true, a => a["pvpRefreshCount"] = 2), s_ToHub + "tap menu_Pvp.ShowBattleLogs\nwait 60\ntexts\n"
+            + "tap menu_PvpBattleLogs.CloseMenu\nwait 30\ntap menu_Pvp.StartMatchmaking\nwait 100\ntap MapHeroPanel#1.m_Button\ntap MapHeroPanel#1.m_Button\nwait 10\n"
+            + "tap SubMenu_PvpTeamSelect.StartBattle\nwait 400\ntap menu_BattleOptions.OnMenuButtonTapped\ntap menu_BattleOptions.Flee\nwait 10\n"
+            + "tap GenericPopup.m_YesButton\nwait 300\n" + s_Back + "tap menu_Pvp.ShowBattleLogs\nwait 60\ntexts\ntap listItem_PvpBattleLog.statsButton\nwait 60\ntexts\n",
+            out List<string> commands);
+        Assert.Equal(2, commands.Count(c => c == "pvp.getPVPLogs"));
+        const string row = "VillageManager/m_MenuParent/Menu_PvpBattleLogs(Clone)/scrollBox/contentBox/listItem_PvpBattleLog(Clone)/";
+        int firstRow = log.FindIndex(l => l.StartsWith(row));
+        Assert.True(firstRow > log.FindIndex(l => l.StartsWith("[scene] PostBattleClear")), "a row before the match");
+        Assert.Equal("Maelis", Text(log, row + "opponentUsername"));
+        Assert.Equal("4", Text(log, row + "opponentLevel"));
+        Assert.Equal("-20", Text(log, row + "trophyChange"));
+        Assert.EndsWith(" ago", Text(log, row + "timeSinceText"));
+        Assert.Equal("LEVEL 1", Text(log, row + "unitsParent/listItem_UnitPvp(Clone)/levelText"));
+        const string stats = "VillageManager/m_MenuParent/Menu_PvpBattleStats(Clone)/";
+        Assert.Equal(new[] { "Stand-in Hero", "DEFEATED", "70 -20", "380" },
+            new[] { "playerName", "playerHeader", "playerTrophies", "playerPower" }.Select(t => Text(log, stats + "player/" + t)));
+        Assert.Equal(new[] { "Maelis", "WINNER!", "20", "20" },
+            new[] { "playerName", "playerHeader", "playerTrophies", "playerTrophyChange" }.Select(t => Text(log, stats + "opponent/" + t)));
+        Assert.Equal(2, log.Count(l => l.StartsWith(stats + "player/unitsParent/listItem_UnitPvp(Clone)/levelText: ")));
+    }
 }
