@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DB;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -172,5 +173,63 @@ public class PvpTests : PlayerRunTest
         Assert.Equal(new[] { "Maelis", "WINNER!", "20", "20" },
             new[] { "playerName", "playerHeader", "playerTrophies", "playerTrophyChange" }.Select(t => Text(log, stats + "opponent/" + t)));
         Assert.Equal(2, log.Count(l => l.StartsWith(stats + "player/unitsParent/listItem_UnitPvp(Clone)/levelText: ")));
+    }
+
+    /// The repository's tables as the game reads them.
+    void UsePvpData()
+    {
+        UseGameData();
+        LoadBindata();
+        GSCharacter.LoadFromBinary();
+        new GSCharacter().ClearCache();
+    }
+
+    [Fact]
+    public void TheLeagueIsTheTierWhoseTrophyRangeHoldsTheTrophies()
+    {
+        UsePvpData();
+        Assert.Equal(new[] { "Straw", "Straw", "Stone", "Stone", "Black Iron", "Black Iron" },
+            new[] { 0, 199, 200, 499, 500, 100000 }.Select(t => PvpDB.GetPVPTierByTrophyCount(t).name));
+    }
+
+    [Fact]
+    public void TheDaysWinsCountTheChestsReachedAndTheWinsToTheNext()
+    {
+        // PvpDB's chests at 1, 2, 4, 6 and 10 wins a day: the chests reached (0 once past the last, which the hub shows as 5/5)
+        // and the next chest's wins so far and wins needed
+        UsePvpData();
+        Assert.Equal(new[] { 0, 1, 2, 2, 3, 3, 4, 0 }, new[] { 0, 1, 2, 3, 4, 5, 6, 10 }.Select(PvpDB.ChestTierForWins));
+        Assert.Equal(new[] { (0, 1), (0, 1), (0, 2), (1, 2), (3, 4), (0, 0) },
+            new[] { 0, 1, 2, 3, 9, 10 }.Select(w => PvpDB.GetNextWinsRewardsValues(w, 1)).Select(v => (v.Key, v.Value)));
+    }
+
+    [Fact]
+    public void ANewOpponentCostsMoreWithEachRefreshAndWithThePlayersLevel()
+    {
+        // ceil((refreshes^2 + 10) * (1 + (level - 1) * 0.1)), as the team select shows it and the server takes it
+        Func<string, JObject> table = name => JObject.Parse(File.ReadAllText(Path.Combine(Player.FindRoot(), "data", "tables", name + ".json")));
+        foreach (var (exp, prices) in new[] { (0L, new[] { 10, 11, 14, 19 }), (1000L, new[] { 14, 16, 20, 27 }) })
+        {
+            JObject account = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
+            account["exp"] = exp;
+            var commands = new Commands(account, table("BattleDB"), table("CraftingDB"));
+            commands.UsePvpTables(table("Properties"), table("AccountLevelDB"), table("PvpDB"));
+            Assert.Equal(prices, Enumerable.Range(0, 4).Select(commands.RefreshPrice));
+        }
+    }
+
+    [Fact]
+    public void EachPlacementMatchHasItsFakeOpponentsOfHeroesInTheCharacterTable()
+    {
+        UsePvpData();
+        Assert.Equal(new[] { "Ursus Warcaller", "Natalia", "Lesser Wolf" }, Fakes(0));
+        Assert.Equal(new[] { "Red Branch Ranger", "Centaur Lancer", "Sap Stumbler" }, Fakes(1));
+        Assert.Equal(new[] { "Trelis Barbarian", "Dark Wisp", "Lesser Wolf", "Unicorn" }, Fakes(2));
+        Assert.Equal(Fakes(2), Fakes(3));
+    }
+
+    static IEnumerable<string> Fakes(int progress)
+    {
+        return PvpDB.GetFakedOpponents(progress).Values.Select(u => GSCharacter.ByClassID(u.classID).displayName);
     }
 }
