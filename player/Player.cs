@@ -53,7 +53,7 @@ public static class Player
         new[] { "Menu_EventChallenge", "menu_EventChallenge", "heroPicker.m_OpponentProperties[5]", "heroPicker.m_FriendIcons[4]",
             "tooltip.zoop=tooltip" },
         new[] { "Menu_OutOfPVEStamina", "menu_OutOfPVEStamina" },
-        new[] { "PopupCanvas", "PopupManager" },
+        new[] { "PopupCanvas", "PopupManager", "m_StoryPopup=inactive" },
         new[] { "Knight|Archer|Mage|Cleric|Slime|Goblin|Wolf|WyldTroll", "BattleChar", "DeathEffects2" },
         new[] { "Knight_Slash|Knight_Bash|Archer_Shot|Archer_Volley|Mage_Bolt|Mage_Fireball|Mage_Hex|Cleric_Smite|Cleric_Mend|Cleric_Bless|"
             + "Slime_Bump|Goblin_Stab|Goblin_Firebomb|Wolf_Bite|Wolf_Howl|Troll_Club|Troll_Slam|Troll_Rage", "ActionController",
@@ -71,6 +71,9 @@ public static class Player
             "txtToolTipTourny_HighestRank>toolTipTourny", "txtToolTipTourny_CurrentTrophies>toolTipTourny", "txtToolTipTourny_HighestTrophies>toolTipTourny" },
         new[] { "menu_PvpVersusMenu", "menu_PvpVersusMenu", "m_TeamSelect.m_PlayerUnits[4]", "m_TeamSelect.m_EnemyUnits[4]", "m_TeamSelect.ScaleBounce.m_TargetTransforms[4]" },
         new[] { "Map_Arena", "RailManager", "m_PlayerRail.mSegments[1]", "m_PlayerRail.mSegments.mWaypoints[2]" },
+        new[] { "Menu_PvpLeaderboard", "menu_PvpLeaderboard" },
+        new[] { "Menu_PvpBattleLogs", "menu_PvpBattleLogs" },
+        new[] { "Menu_PvpBattleStats", "menu_PvpBattleStats" },
     };
 
     /// Where a scene's (or a prefab's) objects sit when the placeholders would leave them apart: in a scene, the object that a

@@ -484,9 +484,9 @@ namespace UnityEngine
                     f.SetValue(target, go.GetComponent(t) ?? go.AddComponent(t));
                     return;
                 }
-                // None: the placeholder that stood in the field's place goes with it
-                GameObject made = f.GetValue(target) as GameObject ?? (f.GetValue(target) as Component)?.gameObject;
-                if (text == "" && made != null && made.m_IsPlaceholder && made.transform.parent != null) made.DestroyNow();
+                // None: the placeholder that was made for the field is not in the prefab or scene either
+                GameObject made = text == "" ? f.GetValue(target) as GameObject ?? (f.GetValue(target) as Component)?.gameObject : null;
+                if (made != null && made.m_IsPlaceholder && made.name == f.Name && made.transform.parent == owner.transform) made.DestroyNow();
                 f.SetValue(target, text == "" && !t.IsValueType ? null : t.IsEnum ? Enum.Parse(t, text)
                     : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture));
                 return;
