@@ -23,7 +23,8 @@ public static class Player
         new[] { "LoginScene", "LoginManager" },
         new[] { "CustomSettings", "SettingsSceneManager" },
         new[] { "ConnectionScene", "ConnectionSceneManager" },
-        new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]" },
+        new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]",
+            "mainCanvas=m_MenuParent", "m_MenuParent=mainCanvas", "mainCanvas.worldCamera=villageCamera" },
         new[] { "PreBattleClear", "PreBattleClearManager" },
         new[] { "Battle", "BattleManager", "BattleUIManager", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
             "DialogueManager", "IntroManager", "BattleTextManager", "UnityEngine.Canvas", "menu_BattleOptions", "Core.TimeScaleManager",
@@ -59,6 +60,8 @@ public static class Player
             "actionSetup.movementType=None", "addons.cutScene=", "addons.getHitAddons[1]", "delays.delayAfterGetHit=0.5" },
         new[] { "WyldTroll_Intro01", "IntroController", "m_CutScenePrefab.cutSceneData[1]" },
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
+        new[] { "Menu_HeroGrid", "menu_HeroGrid" },
+        new[] { "Menu_HeroCollection", "menu_HeroCollections", "m_Tabs[5]", "m_Tabs.m_Name=PROFILE|STATS|SKILLS|FRIENDS|PETS" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a

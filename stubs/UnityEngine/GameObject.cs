@@ -128,6 +128,9 @@ namespace UnityEngine
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
         public Component GetComponentInParent(Type type)
         {
+            // one that the object or a parent holds, before a placeholder answers with a blank one
+            for (Transform t = m_Transform; t != null; t = t.parent)
+                foreach (Component held in t.gameObject.GetComponents(type)) return held;
             for (Transform t = m_Transform; t != null; t = t.parent)
             {
                 Component c = t.gameObject.GetComponent(type);

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+/// <summary>
+/// The village's heroes, run from the village with the player's taps (the hero grid, a hero's profile and its tabs,
+/// exp items, rank-up, pets, summoning, the player's level-up rewards), and the rules they rest on.
+/// </summary>
+public class HeroTests : PlayerRunTest
+{
+    /// From the village with the challenge event closed to these taps; the texts and the server's commands of the run.
+    List<string> Run(string taps, out List<string> commands, Action<JObject> account = null)
+    {
+        string file = Path.Combine(root, "heroes.taps"), more = "";
+        File.WriteAllText(file, "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\n" + taps);
+        if (account != null)
+        {
+            JObject changed = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
+            account(changed);
+            more = " --account=" + Path.Combine(root, "account.json");
+            File.WriteAllText(Path.Combine(root, "account.json"), changed.ToString());
+        }
+        using (Program server = StartServer(out string endpoints, more))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + file);
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+            commands = Commands(server.Lines);
+            return log;
+        }
+    }
+
+    const string s_Grid = "VillageManager/m_MenuParent/Menu_HeroGrid(Clone)/", s_Profile = "VillageManager/m_MenuParent/Menu_HeroCollection(Clone)/";
+
+    /// The text that a path prints, each time it printed.
+    static List<string> Texts(List<string> log, string path)
+    {
+        return log.Where(l => l.StartsWith(path + ": ")).Select(l => l.Substring(path.Length + 2)).ToList();
+    }
+
+    [Fact]
+    public void TheHeroGridShowsTheOwnedHeroesThenTheMissingOneFiltersByAffinityAndOpensAHero()
+    {
+        List<string> log = Run("tap VillageManager.ButtonHeroCollection\nwait 60\ntexts\ntap menu_HeroGrid.SortHeroAffinity Elemental\nwait 10\ntexts\n"
+            + "tap menu_HeroGrid.SortHeroAffinity Gaea\nwait 10\ntap listItem_Character#1.Tapped\nwait 60\ntexts\n", out _);
+        // four heroes owned of five; the Ranger (Elemental) is the one missing; the Gaea hero is the Mage
+        Assert.Equal(new[] { "4 of 5 Unlocked", "0 of 1 Unlocked" }, Texts(log, s_Grid + "m_TxtHeroCount"));
+        Assert.Equal(new[] { "MAGE" }, Texts(log, s_Profile + "txtHeroName"));
+        Assert.Equal(new[] { "RARE I" }, Texts(log, s_Profile + "txtRarity"));
+    }
+
+    /// The game's own tables, read as the game reads them.
+    void GameData()
+    {
+        UseGameData();
+        LoadBindata();
+        GSProperties.LoadFromBinary(); GSLevelExperience.LoadFromBinary(); GSSkill.LoadFromBinary(); GSCharacter.LoadFromBinary();
+        new GSSkill().ClearCache(); new GSCharacter().ClearCache();
+    }
+
+    static Character Hero(int classID, int exp, int unitID)
+    {
+        return Character.FromCharacter(GSCharacter.ByClassID(classID), exp, unitID);
+    }
+
+    [Fact]
+    public void TheGridSortsByPowerThenAffinityThenRarity()
+    {
+        GameData();
+        // at equal power the affinities' order (Dark, Gaea, Mirror, Elemental, Wyld); a level more comes first
+        Character knight = Hero(1, 0, 1), archer = Hero(2, 0, 2), mage = Hero(3, 0, 3), knight2 = Hero(1, 100, 4);
+        var heroes = new List<Character> { knight, mage, archer, knight2 };
+        heroes.Sort(menu_HeroGrid.CompareTo);
+        Assert.Equal(new[] { 4, 2, 3, 1 }, heroes.Select(h => h.unitID));
+        Assert.True(knight2.displayPower > archer.displayPower);
+        // the same power and affinity: the rarer first
+        Character mageLike = Hero(3, 0, 5);
+        mageLike.rarity = 1;
+        Assert.True(menu_HeroGrid.CompareTo(mage, mageLike) < 0);
+    }
+}
