@@ -61,7 +61,8 @@ public static class Player
         new[] { "WyldTroll_Intro01", "IntroController", "m_CutScenePrefab.cutSceneData[1]" },
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
         new[] { "Menu_HeroGrid", "menu_HeroGrid" },
-        new[] { "Menu_HeroCollection", "menu_HeroCollections", "m_Tabs[5]", "m_Tabs.m_Name=PROFILE|STATS|SKILLS|FRIENDS|PETS" },
+        new[] { "Menu_HeroCollection", "menu_HeroCollections", "m_Tabs[5]", "m_Tabs.m_Name=PROFILE|STATS|SKILLS|FRIENDS|PETS",
+            "m_submenu_Skills.m_SkillListItems[3]", "m_submenu_Skills.m_SkillInfoPopup=inactive" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a

@@ -51,6 +51,32 @@ public class HeroTests : PlayerRunTest
         Assert.Equal(new[] { "RARE I" }, Texts(log, s_Profile + "txtRarity"));
     }
 
+    /// The account with the Ranger (unit 5) owned.
+    static void WithRanger(JObject account)
+    {
+        account["units"]["5"] = JObject.FromObject(new { unitID = 5, classID = 5, level = 1, exp = 0, rank = 1, unitKeys = new { } });
+    }
+
+    [Fact]
+    public void TheProfilesTabsShowTheHerosStatsFriendsAndSkillsAndASkillLevelsUpThroughACraft()
+    {
+        List<string> log = Run("tap VillageManager.ButtonHeroCollection\nwait 60\ntap menu_HeroGrid.SortHeroAffinity Elemental\nwait 10\n"
+            + "tap listItem_Character#1.Tapped\nwait 60\ntap menu_HeroCollections.SetMenuState 2\nwait 10\ntexts\ntap menu_HeroCollections.SetMenuState 4\nwait 10\ntexts\n"
+            + "tap menu_HeroCollections.SetMenuState 3\nwait 10\ntap listItem_Skill#1.m_Button\nwait 30\ntexts\ntap SkillInfoPopup.ButtonUpgradeSkill\nwait 120\ntexts\n"
+            + "tap menu_HeroCollections.ButtonNextHero\nwait 30\ntexts\n", out List<string> commands, WithRanger);
+        Assert.Equal(new[] { "STATS", "FRIENDS", "SKILLS", "SKILLS", "SKILLS" }, Texts(log, s_Profile + "m_Txt"));
+        Assert.Equal(new[] { "303" }, Texts(log, s_Profile + "m_submenuStats/m_txtHp"));
+        Assert.Equal(4, log.Count(l => l.StartsWith(s_Profile + "m_submenuHeroFriends/friendList/contentBox/listItem_Friend(Clone)/m_TxtFriendLvl: 1")));
+        // the Ranger's Arrow: its upgrade (5 Elemental gems, 500 coins) crafted on the unit, then the Knight next
+        string skills = s_Profile + "m_submenu_Skills/";
+        Assert.Equal(new[] { "Hits 30% harder.", "Hits 30% harder.", "Hits 30% harder." }, Texts(log, skills + "m_SkillInfoPopup/m_NextLevelText"));
+        Assert.Equal(new[] { "ARROW", "ARROW", "SLASH" }, Texts(log, skills + "m_SkillListItems0/m_NameText"));
+        Assert.Equal(new[] { "1/2", "2/2", "1/1" }, Texts(log, skills + "m_SkillListItems0/m_LevelText"));
+        Assert.Equal("village.craft", commands.Last());
+        Assert.Equal("4500", Texts(log, "VillageManager/topBarMenu/currencySection/txtCoins").Last());
+        Assert.Equal(new[] { "RANGER", "RANGER", "RANGER", "RANGER", "KNIGHT" }, Texts(log, s_Profile + "txtHeroName"));
+    }
+
     /// The game's own tables, read as the game reads them.
     void GameData()
     {

@@ -1,6 +1,6 @@
 // Stands in for the game server's commands: one account kept in memory (started from account.json, never
 // written back) and a plain answer to each command the client sends at start, on the village's first
-// screen, for the map's battles, the challenge event and the out-of-stamina refill, with the fields its callbacks read
+// screen, for the map's battles, the challenge event and the out-of-stamina refill (and, in HeroCommands.cs, the heroes'), with the fields its callbacks read
 // (ServerObjects.ServerObj_Response, LoginManager.LoginObj). A battle's cost and rewards are its row of
 // data/tables/BattleDB.json, rolled in the row's ranges with the crafting rows of CraftingDB.json;
 // a craft's price and items are its rows there.
@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
-public class Commands
+public partial class Commands
 {
 	const long DAY = 24 * 60 * 60;
 	const int RESET_FREE_SUMMON = 1, DAILY_SUMMON_KEY_ITEM = 210; // ResetTimerManager.ResetType.freeSummon, DAILY_SUMMON_KEY_ID
@@ -24,9 +24,10 @@ public class Commands
 
 	static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 
-	public Commands(JObject account, JObject battleDB, JObject craftingDB)
+	public Commands(JObject account, JObject battleDB, JObject craftingDB, Func<string, JObject> table = null, Func<string, JArray> list = null)
 	{
 		acc = account;
+		if (table != null) ReadHeroTables(table, list);
 		battles = battleDB["battles"].ToDictionary(b => (int)b["ID"]);
 		craftingItems = (JArray)craftingDB["craftingItem"];
 		craftingRequirements = (JArray)craftingDB["craftingRequirement"];
@@ -197,15 +198,10 @@ public class Commands
 				reply["itemsAdded"] = AddItems(new JArray(Row("itemID", (int)eventBattle["rewardItemID"], "quantity", 1)));
 				reply["eventData"] = new JObject { ["challengeEventBattlesRewardsCollected"] = collected };
 				break;
-			case "village.craft": // the crafting's currency price for its items; energy fills PvE stamina
+			case "village.craft": // the crafting's requirements (currency, items) for its items, and the keys of HeroCommands.CraftExtras; energy fills PvE stamina
 				int craftingID = Int(msg, "craftingID");
-				JToken price = craftingRequirements.FirstOrDefault(r => (int)r["craftingID"] == craftingID && (int)r["craftingReqType"] == CURRENCY_REQUIREMENT);
-				if (price != null)
-				{
-					JToken currency = acc["currency"][(string)price["reqKey"]];
-					if (currency == null || (long)currency < (long)price["reqVal"]) return Fail("not enough currency");
-					acc["currency"][(string)price["reqKey"]] = (long)currency - (long)price["reqVal"];
-				}
+				if (!PayRequirements(craftingID, reply)) return Fail("not enough currency or items");
+				CraftExtras(craftingID, msg, reply);
 				var crafted = new JArray();
 				foreach (JToken c in craftingItems.Where(c => (int)c["craftingID"] == craftingID))
 				{
@@ -217,6 +213,20 @@ public class Commands
 				reply["currency"] = acc["currency"];
 				Stamina(reply);
 				break;
+			case "village.consumeUnitEXPItem":
+				return DropEmptyArrays(ConsumeExpItem(msg, reply) ?? reply);
+			case "village.rankUpUnit":
+				return DropEmptyArrays(RankUp(msg, reply) ?? reply);
+			case "village.summon":
+				return DropEmptyArrays(Summon(msg, reply) ?? reply);
+			case "village.equipPet":
+				return DropEmptyArrays(EquipPet(msg, reply) ?? reply);
+			case "village.unequipPet":
+				return DropEmptyArrays(UnequipPet(msg, reply) ?? reply);
+			case "village.upgradePet":
+				return DropEmptyArrays(UpgradePet(msg, reply) ?? reply);
+			case "village.sellPet":
+				return DropEmptyArrays(SellPet(msg, reply) ?? reply);
 			default:
 				Console.WriteLine("unknown command: " + cmd);
 				return Fail("unknown command " + cmd);

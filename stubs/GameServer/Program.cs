@@ -23,7 +23,8 @@ public static class Program
 		data = data ?? FindData();
 		Func<string, JObject> table = name => JObject.Parse(File.ReadAllText(Path.Combine(data, "tables", name + ".json")));
 
-		var commands = new Commands(JObject.Parse(File.ReadAllText(accountPath)), table("BattleDB"), table("CraftingDB"));
+		Func<string, JArray> list = name => JArray.Parse(File.ReadAllText(Path.Combine(data, "tables", name + ".json")));
+		var commands = new Commands(JObject.Parse(File.ReadAllText(accountPath)), table("BattleDB"), table("CraftingDB"), table, list);
 		string root = "http://127.0.0.1:" + port + "/";
 		var listener = new HttpListener();
 		listener.Prefixes.Add(root);

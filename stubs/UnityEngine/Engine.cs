@@ -406,7 +406,7 @@ namespace UnityEngine
         /// serializable classes and the elements of arrays on the way): "path[N]", an array of N placeholder
         /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
         /// "path=VALUE", a number, true/false or enum name ("A|B|...": one each to the elements of an array on the
-        /// path); "path=inactive", the object it holds starts inactive;
+        /// path); "path=inactive", the object it holds (or its component's object) starts inactive;
         /// for a component field, "path=OTHER", that component on the object that the behaviour's field path OTHER
         /// names (a reference to a component beside it).
         public static void SetInInspector(Component root, string spec)
@@ -440,7 +440,7 @@ namespace UnityEngine
                 SetField(root, f.GetValue(target), owner, names, index + 1, count, text);
                 return;
             }
-            if (text == "inactive" && f.GetValue(target) is GameObject held)
+            if (text == "inactive" && (f.GetValue(target) as GameObject ?? (f.GetValue(target) as Component)?.gameObject) is GameObject held)
             {
                 held.SetActive(false);
                 return;
