@@ -23,7 +23,7 @@ public static class Player
         new[] { "LoginScene", "LoginManager" },
         new[] { "CustomSettings", "SettingsSceneManager" },
         new[] { "ConnectionScene", "ConnectionSceneManager" },
-        new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]",
+        new[] { "Village", "VillageManager", "VillageEffects", "m_MapHeroWindows.m_Windows[4]", "m_effectsList[17]",
             "mainCanvas=m_MenuParent", "m_MenuParent=mainCanvas", "mainCanvas.worldCamera=villageCamera" },
         new[] { "PreBattleClear", "PreBattleClearManager" },
         new[] { "Battle", "BattleManager", "BattleUIManager", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
@@ -62,7 +62,9 @@ public static class Player
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
         new[] { "Menu_HeroGrid", "menu_HeroGrid" },
         new[] { "Menu_HeroCollection", "menu_HeroCollections", "m_Tabs[5]", "m_Tabs.m_Name=PROFILE|STATS|SKILLS|FRIENDS|PETS",
-            "m_submenu_Skills.m_SkillListItems[3]", "m_submenu_Skills.m_SkillInfoPopup=inactive" },
+            "m_submenu_Skills.m_SkillListItems[3]", "m_submenu_Skills.m_SkillInfoPopup=inactive",
+            "m_submenu_Pets.petInfo=inactive", "m_submenu_PetPreview.petInfo=m_submenu_Pets.petInfo", "m_ExpItemMenu=inactive", "m_submenuLevelUp=inactive",
+            "m_submenuLevelUp.toSlideLeft[1]", "m_submenuLevelUp.toSlideRight[1]", "m_submenuLevelUp.toSlideDown[1]" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a

@@ -77,6 +77,25 @@ public class HeroTests : PlayerRunTest
         Assert.Equal(new[] { "RANGER", "RANGER", "RANGER", "RANGER", "KNIGHT" }, Texts(log, s_Profile + "txtHeroName"));
     }
 
+    [Fact]
+    public void AnExpItemGivesTheKnightALevelWhichTheLevelUpShows()
+    {
+        List<string> log = Run("tap VillageManager.ButtonHeroCollection\nwait 60\ntap listItem_Character#4.Tapped\nwait 60\n"
+            + "tap menu_HeroCollections.ButtonTemp_Exp\nwait 10\ntexts\ntap listItem_ExpCrystal#1.ButtonPressed\nwait 200\ntexts\n"
+            + "tap submenu_LevelUp.ButtonOkay\nwait 100\ntexts\n", out List<string> commands);
+        // the Knight (Wyld) is offered the plain crystal (+150), not the Gaea one; 150 exp: level 2 and 50 of its 200
+        string crystal = s_Profile + "m_ExpItemMenu/m_ExpItemList/contentBox/listItem_ExpCrystal(Clone)/";
+        Assert.Equal(new[] { "+150 XP", "+150 XP", "+150 XP" }, Texts(log, crystal + "m_TxtDesc"));
+        Assert.Equal(new[] { "x3", "x2", "x2" }, Texts(log, crystal + "m_TxtQuantity"));
+        Assert.DoesNotContain(log, l => l.Contains("m_ExpItemPropertyList/contentBox/"));
+        Assert.Equal(new[] { "0 / 100", "50 / 200", "50 / 200" }, Texts(log, s_Profile + "m_ExpBar/m_XPText"));
+        Assert.Equal(new[] { "lvl 1", "lvl 2", "lvl 2" }, Texts(log, s_Profile + "txtLvl"));
+        Assert.Equal(new[] { "LEVEL 1 > 2" }, Texts(log, s_Profile + "m_submenuLevelUp/title"));
+        Assert.Equal(new[] { "+6" }, Texts(log, s_Profile + "m_submenuLevelUp/power/increase"));
+        Assert.Equal(new[] { "158", "164", "164" }, Texts(log, s_Profile + "txtOvr"));
+        Assert.Equal(1, commands.Count(c => c == "village.consumeUnitEXPItem"));
+    }
+
     /// The game's own tables, read as the game reads them.
     void GameData()
     {
@@ -105,5 +124,17 @@ public class HeroTests : PlayerRunTest
         Character mageLike = Hero(3, 0, 5);
         mageLike.rarity = 1;
         Assert.True(menu_HeroGrid.CompareTo(mage, mageLike) < 0);
+    }
+
+    [Fact]
+    public void AHerosLevelFollowsItsExpByItsRarity()
+    {
+        GameData();
+        // common: level 2 from 100, 3 from 300; rare: level 2 from 200; the exp this level and to the next
+        Assert.Equal(new[] { 1, 2, 2, 3 }, new[] { 0, 100, 150, 300 }.Select(exp => Hero(1, exp, 1).level));
+        Assert.Equal(new[] { 1, 1, 2 }, new[] { 0, 150, 200 }.Select(exp => Hero(3, exp, 1).level));
+        Character knight = Hero(1, 150, 1);
+        Assert.Equal(50, knight.experienceThisLevel);
+        Assert.Equal(150, knight.experienceToNextLevel);
     }
 }

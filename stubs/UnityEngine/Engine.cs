@@ -403,7 +403,7 @@ namespace UnityEngine
         }
 
         /// What a scene or prefab's inspector gives the behaviour's field path (through its components, its
-        /// serializable classes and the elements of arrays on the way): "path[N]", an array of N placeholder
+        /// serializable classes and the elements of arrays on the way): "path[N]", an array (or list) of N placeholder
         /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
         /// "path=VALUE", a number, true/false or enum name ("A|B|...": one each to the elements of an array on the
         /// path); "path=inactive", the object it holds (or its component's object) starts inactive;
@@ -460,11 +460,12 @@ namespace UnityEngine
                     : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture));
                 return;
             }
-            if (!f.FieldType.IsArray) return;
-            Type element = f.FieldType.GetElementType();
+            bool list = f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>);
+            if (!f.FieldType.IsArray && !list) return;
+            Type element = list ? f.FieldType.GetGenericArguments()[0] : f.FieldType.GetElementType();
             Array value = Array.CreateInstance(element, count);
             for (int i = 0; i < count; i++) value.SetValue(Placeholder(element, f.Name + i, owner, 1), i);
-            f.SetValue(target, value);
+            f.SetValue(target, list ? Activator.CreateInstance(f.FieldType, value) : value);
         }
 
         internal static Component AddPlaceholderComponent(GameObject go, Type type, int depth = 1)
