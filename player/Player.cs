@@ -63,8 +63,10 @@ public static class Player
         new[] { "Menu_HeroGrid", "menu_HeroGrid" },
         new[] { "Menu_HeroCollection", "menu_HeroCollections", "m_Tabs[5]", "m_Tabs.m_Name=PROFILE|STATS|SKILLS|FRIENDS|PETS",
             "m_submenu_Skills.m_SkillListItems[3]", "m_submenu_Skills.m_SkillInfoPopup=inactive",
-            "m_submenu_Pets.petInfo=inactive", "m_submenu_PetPreview.petInfo=m_submenu_Pets.petInfo", "m_ExpItemMenu=inactive", "m_submenuLevelUp=inactive",
+            "m_submenu_Pets.petInfo=inactive",
+            "m_submenu_PetPreview.petInfo=inactive", "m_submenu_PetPreview.petInfo=m_submenu_Pets.petInfo", "m_ExpItemMenu=inactive", "m_submenuLevelUp=inactive",
             "m_submenuLevelUp.toSlideLeft[1]", "m_submenuLevelUp.toSlideRight[1]", "m_submenuLevelUp.toSlideDown[1]" },
+        new[] { "RankupAnim", "RankupCameraController" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a
@@ -80,6 +82,7 @@ public static class Player
         new[] { "Village", "VillageManager", "m_villageMain.txtStaminaPVE", "topBarMenu.pveStamSection" },
         new[] { "Village", "VillageManager", "m_villageMain.txtQuicklootStamina", "topBarMenu.quickLootSection" },
         new[] { "Battle", "BattleUIManager", "progressText", "progressPanel" },
+        new[] { "Village", "VillageManager", "m_PopupParent", "Canvas" },
     };
 
     public static int Main(string[] args)
@@ -172,9 +175,9 @@ public static class Player
             UnityEngine.Object owner = UnityEngine.Object.FindObjectOfType(FindType(entry[1]));
             if (owner == null) continue;
             var child = Follow(owner, entry[2]) as Component;
-            // a parent that no field names is an object of that name inside the owner
+            // a parent that no field names is an object of that name inside the owner (a placeholder, as the scene's objects are)
             object parent = Follow(owner, entry[3]) ?? ((Component)owner).transform.Find(entry[3])
-                ?? new GameObject(entry[3]).transform;
+                ?? Engine.CreatePlaceholder(entry[3]).transform;
             if (parent is Transform made && made.parent == null) made.SetParent(((Component)owner).transform, false);
             Transform parentTransform = parent is GameObject go ? go.transform : (parent as Component)?.transform;
             if (child != null && parentTransform != null) child.transform.SetParent(parentTransform, false);

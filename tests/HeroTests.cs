@@ -96,6 +96,23 @@ public class HeroTests : PlayerRunTest
         Assert.Equal(1, commands.Count(c => c == "village.consumeUnitEXPItem"));
     }
 
+    [Fact]
+    public void TheArcherRanksUpForItsTenTokensAndAThousandCoins()
+    {
+        List<string> log = Run("tap VillageManager.ButtonHeroCollection\nwait 60\ntap listItem_Character#1.Tapped\nwait 60\ntexts\n"
+            + "tap menu_HeroCollections.Button_Rankup\nwait 30\ntexts\nwait 600\ntexts\ntap RankupCameraController.ButtonClose\nwait 30\n", out List<string> commands);
+        Assert.Equal(new[] { "1000" }, Texts(log, s_Profile + "m_TxtRankupCurrencyCost")); // none at the max rank
+        Assert.Equal(new[] { "10 / 10", "MAX RANK", "MAX RANK" }, Texts(log, s_Profile + "txtHeroPieces"));
+        Assert.Equal(new[] { "COMMON I", "RARE", "RARE" }, Texts(log, s_Profile + "txtRarity"));
+        Assert.Contains("VillageManager/Canvas/Text_scrolling/m_text: RANK UP!", log);
+        // the rank-up's stats: rank 1 to 2 raises the level cap from 10 to 20
+        Assert.Equal(new[] { "20" }, Texts(log, "RankupAnim(Clone)/m_RankupPopup/txtStats_curMaxLevel"));
+        Assert.Equal(new[] { "+10" }, Texts(log, "RankupAnim(Clone)/m_RankupPopup/txtStats_nextMaxLevel"));
+        Assert.Equal(new[] { "5000", "4000", "4000" }, Texts(log, "VillageManager/topBarMenu/currencySection/txtCoins"));
+        Assert.Equal(1, commands.Count(c => c == "village.rankUpUnit"));
+        Assert.DoesNotContain(log, l => l.StartsWith("[input]"));
+    }
+
     /// The game's own tables, read as the game reads them.
     void GameData()
     {
@@ -136,5 +153,22 @@ public class HeroTests : PlayerRunTest
         Character knight = Hero(1, 150, 1);
         Assert.Equal(50, knight.experienceThisLevel);
         Assert.Equal(150, knight.experienceToNextLevel);
+    }
+
+    [Fact]
+    public void ARankUpCostsTheHerosTokensAndCoinsUpToItsRaritysMaxRank()
+    {
+        GameData();
+        DB.ClassDB.init(); DB.CraftingDB.init();
+        // rank 1 to 2: ten of the hero's own tokens, and 1000 coins as the profile counts them
+        DB.CraftingDB.cRequirement pieces = DB.ClassDB.GetRankupItem(2, 1);
+        Assert.Equal((2, 10), (pieces.reqKey, pieces.reqVal));
+        Assert.Equal(1000, DB.CraftingDB.GetCraftingRequirement(pieces.craftingID)
+            .Where(r => r.craftingReqType == (int)UserEquipment.ItemType.Currency && r.reqKey == CurrencyManager.SOFT_CURRENCY_TYPE).Sum(r => r.reqVal));
+        // a common hero's max rank is 2: no rank-up beyond it
+        Character archer = Hero(2, 0, 2);
+        archer.rank = 2;
+        Assert.True(archer.isMaxRank);
+        Assert.Null(DB.ClassDB.GetRankupItem(2, 2));
     }
 }
