@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -113,6 +114,31 @@ public class HeroTests : PlayerRunTest
         Assert.DoesNotContain(log, l => l.StartsWith("[input]"));
     }
 
+    [Fact]
+    public void APetIsEquippedUpgradedUnequippedAndSold()
+    {
+        // the Knight at level 2 (150 exp): the cat (level 1) can go up one level
+        List<string> log = Run("tap VillageManager.ButtonHeroCollection\nwait 60\ntap listItem_Character#1.Tapped\nwait 60\ntap menu_HeroCollections.SetMenuState 5\nwait 10\n"
+            + "tap listItem_CollectionPet#1.Tapped\nwait 30\ntexts\ntap submenu_PetInfo.EquipPressed\nwait 30\ntap submenu_PetInfo.HidePanel\nwait 30\n"
+            + "tap submenu_PetPreview.Tapped\nwait 30\ntexts\ntap submenu_PetInfo.UpgradePressed\nwait 60\ntexts\ntap submenu_PetInfo.UnequipPressed\nwait 30\ntexts\n"
+            + "tap submenu_PetInfo.SellPressed\nwait 10\ntexts\ntap GenericPopup.m_YesButton\nwait 30\ntexts\n", out List<string> commands,
+            account => account["units"]["1"]["exp"] = 150);
+        string info = s_Profile + "m_submenu_Pets/petInfo/";
+        Assert.Equal(new[] { "CAT", "CAT", "CAT", "CAT", "CAT" }, Texts(log, info + "petName"));
+        Assert.Equal(new[] { "1/60", "1/60", "2/60", "2/60", "2/60" }, Texts(log, info + "level"));
+        // equipped: the upgrade costs 150; at level 2 it is at its hero's level; unequipped it sells for 173
+        Assert.Equal(new[] { "150" }, Texts(log, info + "upgradeCost"));
+        Assert.Equal(new[] { "AT HERO LVL", "AT HERO LVL", "AT HERO LVL" }, Texts(log, info + "upgradeFullText"));
+        Assert.Equal("173", Texts(log, info + "sellPrice").Last());
+        Assert.Equal(new[] { "+114 ATK", "+114 ATK", "+119 ATK", "+119 ATK", "+119 ATK" }, Texts(log, info + "stat1/text"));
+        Assert.Contains(log, l => l.EndsWith("/m_TitleText: SELL PET?"));
+        // the hero's power with the cat on it, then without; the coins: 150 paid, 173 back
+        Assert.Equal(new[] { "164", "354", "363", "164", "164", "164" }, Texts(log, s_Profile + "txtOvr"));
+        Assert.Equal(new[] { "5000", "5000", "4850", "4850", "4850", "5023" }, Texts(log, "VillageManager/topBarMenu/currencySection/txtCoins"));
+        Assert.Equal(new[] { "village.equipPet", "village.upgradePet", "village.unequipPet", "village.sellPet" }, commands.Where(c => c.Contains("Pet")));
+        Assert.DoesNotContain(log, l => l.StartsWith("[input]"));
+    }
+
     /// The game's own tables, read as the game reads them.
     void GameData()
     {
@@ -170,5 +196,19 @@ public class HeroTests : PlayerRunTest
         archer.rank = 2;
         Assert.True(archer.isMaxRank);
         Assert.Null(DB.ClassDB.GetRankupItem(2, 2));
+    }
+
+    [Fact]
+    public void APetsUpgradeCostAndSellPriceFollowItsLevelAndRarity()
+    {
+        GameData();
+        Pet common = new Pet { rarity = "Common", level = 1 }, rare = new Pet { rarity = "Rare", level = 1 };
+        Assert.Equal((150, 100f), (common.upgradeCost, common.sellPrice));
+        Assert.Equal((300, 250f), (rare.upgradeCost, rare.sellPrice));
+        // each level costs more; the price is half what went into it, the rarity's offset fading out by level 60
+        common.level = 2;
+        Assert.Equal((350, 173f), (common.upgradeCost, common.sellPrice));
+        common.level = Pet.MAX_PET_LEVEL;
+        Assert.Equal(Mathf.RoundToInt(Pet.upgradeTotalForLevelAndRarity(60, "Common") / 2), (int)common.sellPrice);
     }
 }
