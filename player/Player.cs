@@ -43,7 +43,8 @@ public static class Player
     {
         new[] { "introTutorialPrefab", "IntroTutorialManager" },
         new[] { "masterAudioPrefab", "DarkTonic.MasterAudio.MasterAudio" },
-        new[] { "Menu_HeroSummoner", "menu_HeroSummoner" },
+        new[] { "Menu_HeroSummoner", "menu_HeroSummoner", "m_Prefab.m_SummoningFXPrefab[5]", "m_Prefab.m_HeroPiecePrefabs[3]",
+            "m_Prefab.m_KeyNames=key_hero|key_daily" },
         new[] { "Menu_AccountName", "menu_AccountName" },
         new[] { "Menu_Mail", "menu_Mail" },
         new[] { "Menu_Map", "menu_Map", "m_DifficultyButtons[3]", "m_HeroPicker.m_OpponentProperties[5]", "m_HeroPicker.m_FriendIcons[4]" },
@@ -67,11 +68,12 @@ public static class Player
             "m_submenu_PetPreview.petInfo=inactive", "m_submenu_PetPreview.petInfo=m_submenu_Pets.petInfo", "m_ExpItemMenu=inactive", "m_submenuLevelUp=inactive",
             "m_submenuLevelUp.toSlideLeft[1]", "m_submenuLevelUp.toSlideRight[1]", "m_submenuLevelUp.toSlideDown[1]" },
         new[] { "RankupAnim", "RankupCameraController" },
+        new[] { "ExpandListItem_SummonKey", "expandListItem_SummonKey", "m_GreyscaleStateMaterials[2]" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a
     /// field names (owner type, field path) is a child of the object that another field names (or of an object
-    /// of that name inside the owner).
+    /// of that name inside the owner; no field: only that object, which the code finds by its name).
     static readonly string[][] s_Layout =
     {
         new[] { "Village", "VillageManager", "m_villageMain.txtUsername", "topBarMenu.usernameSection" },
@@ -83,6 +85,7 @@ public static class Player
         new[] { "Village", "VillageManager", "m_villageMain.txtQuicklootStamina", "topBarMenu.quickLootSection" },
         new[] { "Battle", "BattleUIManager", "progressText", "progressPanel" },
         new[] { "Village", "VillageManager", "m_PopupParent", "Canvas" },
+        new[] { "Village", "VillageManager", "", "Village_03_Material(SummoningStone_01)_LMI(0)" },
     };
 
     public static int Main(string[] args)

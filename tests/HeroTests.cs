@@ -139,6 +139,36 @@ public class HeroTests : PlayerRunTest
         Assert.DoesNotContain(log, l => l.StartsWith("[input]"));
     }
 
+    [Fact]
+    public void TheHeroKeySummonsTheRangerTheDailyKeyGivesTokensAndWithNoKeysTheOutOfKeysPanelShows()
+    {
+        // at level 3 (its rewards claimed) the daily key comes free; a key is used by dropping it on the portal (a touch where it sits)
+        const string useKey = "ToggleState\ntouch 0 0\nwait 400\ntexts\ntap subMenu_SummonResult.CloseMenu\nwait 30\n";
+        List<string> log = Run("tap VillageManager.ButtonSummoner\nwait 60\ntexts\ntap expandListItem_SummonKey#1.ButtonInfo\nwait 30\ntexts\n"
+            + "tap submenu_ShopPotentialSummons.CloseMenu\nwait 30\ntap expandListItem_SummonKey#1." + useKey + "tap expandListItem_SummonKey#2." + useKey
+            + "tap menu_HeroSummoner.CloseMenu\nwait 30\ntap VillageManager.ButtonSummoner\nwait 60\ntap expandListItem_SummonKey#1.ToggleState\nwait 30\ntexts\n"
+            + "tap menu_HeroSummoner.CloseMenu\nwait 30\ntap VillageManager.ButtonHeroCollection\nwait 60\ntexts\n", out List<string> commands,
+            account => { account["exp"] = 300; account["keys"]["2002"] = 1; account["keys"]["2003"] = 1; });
+        string summoner = "VillageManager/m_MenuParent/Menu_HeroSummoner(Clone)/", key = summoner + "m_KeyList/contentBox/ExpandListItem_SummonKey(Clone)/";
+        Assert.Equal(new[] { "Hero key", "Daily summon key" }, Texts(log, key + "m_TxtName").Take(2));
+        Assert.Equal(new[] { "x1", "x1" }, Texts(log, key + "m_TxtQuantity").Take(2));
+        Assert.Equal("NEW", Texts(log, key + "m_TxtFreeSummonTime")[0]);
+        Assert.Equal(new[] { "Hero key" }, Texts(log, summoner + "m_PotentialSummonsMenu/txtHeader"));
+        // the hero key's group is the Ranger, new; the daily key's the Knight or the Archer, owned: their tokens
+        List<string> summoned = Texts(log, summoner + "m_SummonResultMenu/m_TxtName");
+        Assert.Equal(2, summoned.Count);
+        Assert.Equal("RANGER", summoned[0]);
+        Assert.Contains(summoned[1], new[] { "KNIGHT", "ARCHER" });
+        Assert.Matches(@"^(4|5|11|12)/10 COLLECTED$", Texts(log, summoner + "m_CollectedText").Single());
+        // both keys used: the hero key's row opens the out-of-keys panel; the daily key waits for its reset
+        Assert.Equal(new[] { "Hero key" }, Texts(log, summoner + "m_OutOfKeysMenu/txtName"));
+        Assert.Equal(new[] { "0" }, Texts(log, summoner + "m_OutOfKeysMenu/txtQ"));
+        Assert.Matches(@"^23h 5\dm$", Texts(log, key + "m_TxtFreeSummonTime").Last());
+        Assert.Equal(new[] { "5 of 5 Unlocked" }, Texts(log, s_Grid + "m_TxtHeroCount"));
+        Assert.Equal(2, commands.Count(c => c == "village.summon"));
+        Assert.Equal(2, commands.Count(c => c == "village.doResetableAction"));
+    }
+
     /// The game's own tables, read as the game reads them.
     void GameData()
     {

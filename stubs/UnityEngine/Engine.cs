@@ -405,8 +405,8 @@ namespace UnityEngine
         /// What a scene or prefab's inspector gives the behaviour's field path (through its components, its
         /// serializable classes and the elements of arrays on the way): "path[N]", an array (or list) of N placeholder
         /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
-        /// "path=VALUE", a number, true/false or enum name ("A|B|...": one each to the elements of an array on the
-        /// path); "path=inactive", the object it holds (or its component's object) starts inactive;
+        /// "path=VALUE", a number, true/false, enum name or text ("A|B|...": one each to the elements of an array on the
+        /// path, or the elements of an array of values that the path names); "path=inactive", the object it holds (or its component's object) starts inactive;
         /// for a component field, "path=OTHER", that component on the object that the behaviour's field path OTHER
         /// names (a reference to a component beside it).
         public static void SetInInspector(Component root, string spec)
@@ -456,8 +456,16 @@ namespace UnityEngine
                     f.SetValue(target, go.GetComponent(t) ?? go.AddComponent(t));
                     return;
                 }
-                f.SetValue(target, text == "" && !t.IsValueType ? null : t.IsEnum ? Enum.Parse(t, text)
-                    : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture));
+                if (t.IsArray && !typeof(Object).IsAssignableFrom(t.GetElementType()))
+                {
+                    // an array of values: "A|B|...", its elements
+                    string[] values = text.Split('|');
+                    Array array = Array.CreateInstance(t.GetElementType(), values.Length);
+                    for (int i = 0; i < values.Length; i++) array.SetValue(Value(values[i], t.GetElementType()), i);
+                    f.SetValue(target, array);
+                    return;
+                }
+                f.SetValue(target, Value(text, t));
                 return;
             }
             bool list = f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>);
@@ -466,6 +474,12 @@ namespace UnityEngine
             Array value = Array.CreateInstance(element, count);
             for (int i = 0; i < count; i++) value.SetValue(Placeholder(element, f.Name + i, owner, 1), i);
             f.SetValue(target, list ? Activator.CreateInstance(f.FieldType, value) : value);
+        }
+
+        static object Value(string text, Type t)
+        {
+            return text == "" && !t.IsValueType ? null : t.IsEnum ? Enum.Parse(t, text)
+                : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         internal static Component AddPlaceholderComponent(GameObject go, Type type, int depth = 1)

@@ -62,8 +62,8 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
+        public Texture2D texture { get; private set; } = new Texture2D(2, 2); // a sprite is cut from its texture
+        public Rect rect { get; private set; } = new Rect(0f, 0f, 2f, 2f);
         public Rect textureRect { get { return rect; } }
     }
 
