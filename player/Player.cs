@@ -69,6 +69,7 @@ public static class Player
             "m_submenuLevelUp.toSlideLeft[1]", "m_submenuLevelUp.toSlideRight[1]", "m_submenuLevelUp.toSlideDown[1]" },
         new[] { "RankupAnim", "RankupCameraController" },
         new[] { "ExpandListItem_SummonKey", "expandListItem_SummonKey", "m_GreyscaleStateMaterials[2]" },
+        new[] { "Menu_UserLevelPopup", "menu_UserLevelPopup" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a

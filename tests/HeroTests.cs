@@ -12,11 +12,13 @@ using Xunit;
 /// </summary>
 public class HeroTests : PlayerRunTest
 {
-    /// From the village with the challenge event closed to these taps; the texts and the server's commands of the run.
-    List<string> Run(string taps, out List<string> commands, Action<JObject> account = null)
+    const string s_Village = "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\n";
+
+    /// From the village (the challenge event closed) to these taps, on the server's account as changed; the texts and the server's commands of the run.
+    List<string> Run(string taps, out List<string> commands, Action<JObject> account = null, string start = s_Village)
     {
         string file = Path.Combine(root, "heroes.taps"), more = "";
-        File.WriteAllText(file, "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\n" + taps);
+        File.WriteAllText(file, start + taps);
         if (account != null)
         {
             JObject changed = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
@@ -167,6 +169,21 @@ public class HeroTests : PlayerRunTest
         Assert.Equal(new[] { "5 of 5 Unlocked" }, Texts(log, s_Grid + "m_TxtHeroCount"));
         Assert.Equal(2, commands.Count(c => c == "village.summon"));
         Assert.Equal(2, commands.Count(c => c == "village.doResetableAction"));
+    }
+
+    [Fact]
+    public void APlayerAtLevelThreeCollectsTheRewardsOfLevelsTwoAndThreeOneStepEach()
+    {
+        // 300 exp: level 3, the keys of levels 2 and 3 not held; the popup opens over the village by itself
+        List<string> log = Run("texts\ntap menu_UserLevelPopup.ButtonOk\nwait 300\ntexts\ntap menu_UserLevelPopup.ButtonOk\nwait 60\ntexts\n",
+            out List<string> commands, account => account["exp"] = 300, "wait 1800\n");
+        string popup = "VillageManager/Canvas/m_PopupParent/Menu_UserLevelPopup(Clone)/";
+        Assert.Equal(new[] { "2", "3" }, Texts(log, popup + "m_TxtNewUserLvl"));
+        Assert.Equal(new[] { "+2", "+2" }, Texts(log, popup + "m_TxtAddedStam"));
+        // level 2: two exp crystals; level 3: a hero key; then the popup is closed
+        Assert.Equal(new[] { "x2", "x1" }, Texts(log, popup + "m_RewardList/listItem_GenericItem(Clone)/m_TxtQuantity"));
+        Assert.Equal(2, commands.Count(c => c == "village.craft"));
+        Assert.Contains("Warning: CLOSE MENU: Menu_UserLevelPopup", log);
     }
 
     /// The game's own tables, read as the game reads them.
