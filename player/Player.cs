@@ -23,7 +23,8 @@ public static class Player
         new[] { "LoginScene", "LoginManager" },
         new[] { "CustomSettings", "SettingsSceneManager" },
         new[] { "ConnectionScene", "ConnectionSceneManager" },
-        new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]", "NotificationManager" },
+        new[] { "Village", "VillageManager", "VillageEffects", "NotificationManager", "m_MapHeroWindows.m_Windows[4]", "m_effectsList[17]",
+            "mainCanvas=m_MenuParent", "m_MenuParent=mainCanvas", "mainCanvas.worldCamera=villageCamera" },
         new[] { "PreBattleClear", "PreBattleClearManager" },
         new[] { "Battle", "BattleManager", "BattleUIManager", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
             "DialogueManager", "IntroManager", "BattleTextManager", "UnityEngine.Canvas", "menu_BattleOptions", "Core.TimeScaleManager",
@@ -43,7 +44,8 @@ public static class Player
     {
         new[] { "introTutorialPrefab", "IntroTutorialManager" },
         new[] { "masterAudioPrefab", "DarkTonic.MasterAudio.MasterAudio" },
-        new[] { "Menu_HeroSummoner", "menu_HeroSummoner" },
+        new[] { "Menu_HeroSummoner", "menu_HeroSummoner", "m_Prefab.m_SummoningFXPrefab[5]", "m_Prefab.m_HeroPiecePrefabs[3]",
+            "m_Prefab.m_KeyNames=key_hero|key_daily" },
         new[] { "Menu_AccountName", "menu_AccountName" },
         new[] { "Menu_Mail", "menu_Mail" },
         new[] { "Menu_Map", "menu_Map", "m_DifficultyButtons[3]", "m_HeroPicker.m_OpponentProperties[5]", "m_HeroPicker.m_FriendIcons[4]" },
@@ -74,11 +76,20 @@ public static class Player
         new[] { "Menu_PvpLeaderboard", "menu_PvpLeaderboard" },
         new[] { "Menu_PvpBattleLogs", "menu_PvpBattleLogs" },
         new[] { "Menu_PvpBattleStats", "menu_PvpBattleStats" },
+        new[] { "Menu_HeroGrid", "menu_HeroGrid" },
+        new[] { "Menu_HeroCollection", "menu_HeroCollections", "m_Tabs[5]", "m_Tabs.m_Name=PROFILE|STATS|SKILLS|FRIENDS|PETS",
+            "m_submenu_Skills.m_SkillListItems[3]", "m_submenu_Skills.m_SkillInfoPopup=inactive",
+            "m_submenu_Pets.petInfo=inactive",
+            "m_submenu_PetPreview.petInfo=inactive", "m_submenu_PetPreview.petInfo=m_submenu_Pets.petInfo", "m_ExpItemMenu=inactive", "m_submenuLevelUp=inactive",
+            "m_submenuLevelUp.toSlideLeft[1]", "m_submenuLevelUp.toSlideRight[1]", "m_submenuLevelUp.toSlideDown[1]" },
+        new[] { "RankupAnim", "RankupCameraController" },
+        new[] { "ExpandListItem_SummonKey", "expandListItem_SummonKey", "m_GreyscaleStateMaterials[2]" },
+        new[] { "Menu_UserLevelPopup", "menu_UserLevelPopup" },
     };
 
     /// Where a scene's (or a prefab's) objects sit when the placeholders would leave them apart: in a scene, the object that a
     /// field names (owner type, field path) is a child of the object that another field names (or of an object
-    /// of that name inside the owner).
+    /// of that name inside the owner; no field: only that object, which the code finds by its name).
     static readonly string[][] s_Layout =
     {
         new[] { "Village", "VillageManager", "m_villageMain.txtUsername", "topBarMenu.usernameSection" },
@@ -91,6 +102,8 @@ public static class Player
         new[] { "Battle", "BattleUIManager", "progressText", "progressPanel" },
         new[] { "Menu_Shop", "menu_Shop", "menuPackScroller", "panelDeals" },
         new[] { "Menu_Shop", "menu_Shop", "heroDealItems", "panelDeals" },
+        new[] { "Village", "VillageManager", "m_PopupParent", "Canvas" },
+        new[] { "Village", "VillageManager", "", "Village_03_Material(SummoningStone_01)_LMI(0)" },
     };
 
     public static int Main(string[] args)
@@ -193,9 +206,9 @@ public static class Player
     static void Place(UnityEngine.Object owner, string[] entry)
     {
         object held = Follow(owner, entry[2]);
-        // a parent that no field names is an object of that name inside the owner
+        // a parent that no field names is an object of that name inside the owner (a placeholder, as the scene's objects are)
         object parent = Follow(owner, entry[3]) ?? ((Component)owner).transform.Find(entry[3])
-            ?? new GameObject(entry[3]).transform;
+            ?? Engine.CreatePlaceholder(entry[3]).transform;
         if (parent is Transform made && made.parent == null) made.SetParent(((Component)owner).transform, false);
         Transform parentTransform = parent is GameObject go ? go.transform : (parent as Component)?.transform;
         foreach (Component child in held is Array all ? all.OfType<Component>() : new[] { held as Component })

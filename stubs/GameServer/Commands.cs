@@ -1,6 +1,6 @@
 // Stands in for the game server's commands: one account kept in memory (started from account.json, never
 // written back) and a plain answer to each command the client sends at start, on the village's first
-// screen, for the map's battles, the challenge event, the out-of-stamina refill and PvP, with the fields its callbacks read
+// screen, for the map's battles, the challenge event, the out-of-stamina refill and PvP (and, in HeroCommands.cs, the heroes'), with the fields its callbacks read
 // (ServerObjects.ServerObj_Response, LoginManager.LoginObj). A battle's cost and rewards are its row of
 // data/tables/BattleDB.json, rolled in the row's ranges with the crafting rows of CraftingDB.json;
 // a craft's price (currency and items) and its items are its rows there (a currency item of ItemDB adds its currency).
@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
-public class Commands
+public partial class Commands
 {
 	const long DAY = 24 * 60 * 60;
 	const int RESET_FREE_SUMMON = 1, DAILY_SUMMON_KEY_ITEM = 210; // ResetTimerManager.ResetType.freeSummon, DAILY_SUMMON_KEY_ID
@@ -42,6 +42,7 @@ public class Commands
 	{
 		acc = account;
 		this.table = table;
+		if (table != null) ReadHeroTables(name => (JObject)table(name), name => (JArray)table(name));
 		battles = battleDB["battles"].ToDictionary(b => (int)b["ID"]);
 		craftingItems = (JArray)craftingDB["craftingItem"];
 		craftingRequirements = (JArray)craftingDB["craftingRequirement"];
@@ -246,8 +247,9 @@ public class Commands
 				reply["itemsAdded"] = AddItems(new JArray(Row("itemID", (int)eventBattle["rewardItemID"], "quantity", 1)));
 				reply["eventData"] = new JObject { ["challengeEventBattlesRewardsCollected"] = collected };
 				break;
-			case "village.craft": // the crafting's currency price for its items (currency, energy, items)
+			case "village.craft": // the crafting's price for its items (currency, energy, items), and the keys of HeroCommands.CraftExtras
 				if (!Craft(reply, Int(msg, "craftingID"))) return Fail("cannot pay for crafting " + msg["craftingID"]);
+				CraftExtras(Int(msg, "craftingID"), msg, reply);
 				break;
 			case "store.buyDailyHero": // q tokens of one of the day's heroes, at its rarity's price (StoreDB rarityRates), within the rarity's day limit
 				int classID = Int(msg, "classID"), heroQ = Int(msg, "q");
@@ -284,6 +286,20 @@ public class Commands
 				reply["currency"] = acc["currency"];
 				Stamina(reply);
 				break;
+			case "village.consumeUnitEXPItem":
+				return DropEmptyArrays(ConsumeExpItem(msg, reply) ?? reply);
+			case "village.rankUpUnit":
+				return DropEmptyArrays(RankUp(msg, reply) ?? reply);
+			case "village.summon":
+				return DropEmptyArrays(Summon(msg, reply) ?? reply);
+			case "village.equipPet":
+				return DropEmptyArrays(EquipPet(msg, reply) ?? reply);
+			case "village.unequipPet":
+				return DropEmptyArrays(UnequipPet(msg, reply) ?? reply);
+			case "village.upgradePet":
+				return DropEmptyArrays(UpgradePet(msg, reply) ?? reply);
+			case "village.sellPet":
+				return DropEmptyArrays(SellPet(msg, reply) ?? reply);
 			default:
 				Console.WriteLine("unknown command: " + cmd);
 				return Fail("unknown command " + cmd);

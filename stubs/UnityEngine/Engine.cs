@@ -407,10 +407,10 @@ namespace UnityEngine
         }
 
         /// What a scene or prefab's inspector gives the behaviour's field path (through its components, its
-        /// serializable classes and the elements of arrays on the way): "path[N]", an array of N placeholder
+        /// serializable classes and the elements of arrays on the way): "path[N]", an array (or list) of N placeholder
         /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
-        /// "path=VALUE", a number, true/false or enum name ("A|B|...": one each to the elements of an array on the
-        /// path); "path=inactive", the object it holds (or that holds the component it holds) starts inactive;
+        /// "path=VALUE", a number, true/false, enum name or text ("A|B|...": one each to the elements of an array on the
+        /// path, or the elements of an array of values that the path names); "path=inactive", the object it holds (or its component's object) starts inactive;
         /// for a component field, "path=OTHER", that component on the object that the behaviour's field path OTHER
         /// names (a reference to a component beside it). A step of the path may name a component type rather than a
         /// field: the component of that type beside the one before it ("m_TeamSelect.ScaleBounce.m_TargetTransforms[4]").
@@ -487,15 +487,30 @@ namespace UnityEngine
                 // None: the placeholder that was made for the field is not in the prefab or scene either
                 GameObject made = text == "" ? f.GetValue(target) as GameObject ?? (f.GetValue(target) as Component)?.gameObject : null;
                 if (made != null && made.m_IsPlaceholder && made.name == f.Name && made.transform.parent == owner.transform) made.DestroyNow();
-                f.SetValue(target, text == "" && !t.IsValueType ? null : t.IsEnum ? Enum.Parse(t, text)
-                    : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture));
+                if (t.IsArray && !typeof(Object).IsAssignableFrom(t.GetElementType()))
+                {
+                    // an array of values: "A|B|...", its elements
+                    string[] values = text.Split('|');
+                    Array array = Array.CreateInstance(t.GetElementType(), values.Length);
+                    for (int i = 0; i < values.Length; i++) array.SetValue(Value(values[i], t.GetElementType()), i);
+                    f.SetValue(target, array);
+                    return;
+                }
+                f.SetValue(target, Value(text, t));
                 return;
             }
-            if (!f.FieldType.IsArray) return;
-            Type element = f.FieldType.GetElementType();
+            bool list = f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>);
+            if (!f.FieldType.IsArray && !list) return;
+            Type element = list ? f.FieldType.GetGenericArguments()[0] : f.FieldType.GetElementType();
             Array value = Array.CreateInstance(element, count);
             for (int i = 0; i < count; i++) value.SetValue(Placeholder(element, f.Name + i, owner, 1), i);
-            f.SetValue(target, value);
+            f.SetValue(target, list ? Activator.CreateInstance(f.FieldType, value) : value);
+        }
+
+        static object Value(string text, Type t)
+        {
+            return text == "" && !t.IsValueType ? null : t.IsEnum ? Enum.Parse(t, text)
+                : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         static readonly Dictionary<string, Type> s_ComponentTypes = new Dictionary<string, Type>();
