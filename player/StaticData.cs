@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using DB;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 public static class StaticData
 {
@@ -60,6 +61,25 @@ public static class StaticData
         return owner.GetNestedType(name, System.Reflection.BindingFlags.NonPublic);
     }
 
+    static readonly JsonSerializerSettings s_Settings = new JsonSerializerSettings { ContractResolver = new FieldsOnly() };
+
+    /// A row whose class has no parameterless constructor (GSDialogue's looks other tables up) is read by its fields
+    /// alone, as the blob keeps it: no constructor runs.
+    class FieldsOnly : DefaultContractResolver
+    {
+        protected override JsonObjectContract CreateObjectContract(Type type)
+        {
+            JsonObjectContract contract = base.CreateObjectContract(type);
+            if (!type.IsValueType && type.GetConstructor(Type.EmptyTypes) == null)
+            {
+                contract.OverrideCreator = null;
+                contract.CreatorParameters.Clear();
+                contract.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            }
+            return contract;
+        }
+    }
+
     /// Writes data/bundles/bindata/<asset>.bytes for each data/tables/<asset>.json.
     public static void Build(string dataPath)
     {
@@ -69,7 +89,7 @@ public static class StaticData
         {
             string json = Path.Combine(dataPath, "tables", table.Key + ".json");
             if (!File.Exists(json)) continue;
-            object value = JsonConvert.DeserializeObject(File.ReadAllText(json), table.Value);
+            object value = JsonConvert.DeserializeObject(File.ReadAllText(json), table.Value, s_Settings);
             Type serializer = typeof(ObjectSerializer<>).MakeGenericType(table.Value);
             object instance = Activator.CreateInstance(serializer);
             string blob = Path.Combine(bundle, table.Key + ".bytes");

@@ -406,9 +406,9 @@ namespace UnityEngine
         /// serializable classes and the elements of arrays on the way): "path[N]", an array of N placeholder
         /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
         /// "path=VALUE", a number, true/false or enum name ("A|B|...": one each to the elements of an array on the
-        /// path); "path=inactive", the object it holds starts inactive;
+        /// path); "path=inactive", the object it holds (or that holds the component it holds) starts inactive;
         /// for a component field, "path=OTHER", that component on the object that the behaviour's field path OTHER
-        /// names (a reference to a component beside it).
+        /// names (a reference to a component beside it) or on the scene's root object of that name (the "Main Camera").
         public static void SetInInspector(Component root, string spec)
         {
             int eq = spec.IndexOf('=');
@@ -440,7 +440,7 @@ namespace UnityEngine
                 SetField(root, f.GetValue(target), owner, names, index + 1, count, text);
                 return;
             }
-            if (text == "inactive" && f.GetValue(target) is GameObject held)
+            if (text == "inactive" && (f.GetValue(target) as GameObject ?? (f.GetValue(target) as Component)?.gameObject) is GameObject held)
             {
                 held.SetActive(false);
                 return;
@@ -450,12 +450,17 @@ namespace UnityEngine
                 Type t = f.FieldType;
                 if (text != "" && typeof(Component).IsAssignableFrom(t))
                 {
-                    object other = root;
-                    foreach (string name in text.Split('.')) other = SerializedFields(other.GetType()).First(x => x.Name == name).GetValue(other);
+                    // a field path from the behaviour, or the name of an object at the scene's root (the "Main Camera")
+                    object other = SerializedFields(root.GetType()).Any(x => x.Name == text.Split('.')[0]) ? root
+                        : s_Roots.First(r => r.name == text && !r.m_Destroyed && !r.m_IsAsset);
+                    if (other == root) foreach (string name in text.Split('.')) other = SerializedFields(other.GetType()).First(x => x.Name == name).GetValue(other);
                     GameObject go = other as GameObject ?? ((Component)other).gameObject;
                     f.SetValue(target, go.GetComponent(t) ?? go.AddComponent(t));
                     return;
                 }
+                // None: the placeholder object made for the empty field is not there either
+                if (text == "" && (f.GetValue(target) as GameObject ?? (f.GetValue(target) as Component)?.gameObject) is GameObject made
+                    && made.m_IsPlaceholder && made.transform.parent == owner.transform) made.DestroyNow();
                 f.SetValue(target, text == "" && !t.IsValueType ? null : t.IsEnum ? Enum.Parse(t, text)
                     : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture));
                 return;

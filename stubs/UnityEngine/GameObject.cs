@@ -128,12 +128,13 @@ namespace UnityEngine
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
         public Component GetComponentInParent(Type type)
         {
+            // the one it holds or one above it; a placeholder with none in the chain answers as GetComponent does
             for (Transform t = m_Transform; t != null; t = t.parent)
             {
-                Component c = t.gameObject.GetComponent(type);
+                Component c = t.gameObject.GetComponents(type).FirstOrDefault();
                 if (c != null) return c;
             }
-            return null;
+            return m_IsPlaceholder ? GetComponent(type) : null;
         }
         public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
         public T[] GetComponentsInParent<T>(bool includeInactive)

@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+/// <summary>
+/// Stories, tutorials, languages and the development scenes and tools, run with the player's taps.
+/// </summary>
+public class DevToolTests : PlayerRunTest
+{
+    const string s_Story = "PopupCanvas(Clone)/m_StoryPopup/m_MessageText: ";
+
+    [Fact]
+    public void StoriesShowOnceAndTheHeroesBanter()
+    {
+        // An account that has beaten battles 101 and 103: the map shows the village story (103 beaten); battle 102 with the
+        // Knight, the Archer and the Cleric shows its pre-wave story (two steps) and its post-battle story; back in the village,
+        // the mail's first-visit story. Each sends the key that hides it, which the server keeps: a second run shows none.
+        string taps = Path.Combine(root, "story.taps");
+        string next = "tap StoryPopup.m_ContinueScreenwideButton\nwait 5\n";
+        File.WriteAllText(taps, ToFight(2, 0).Replace("tap MapMissionPanel#2", "texts\n" + next + "tap MapMissionPanel#2").Replace("wait 10\ntap subMenu_HeroPicker.ButtonFight",
+                "tap MapHeroPanel#4.m_Button\ntap MapHeroPanel#3.m_Button\ntap MapHeroPanel#1.m_Button\nwait 10\ntap subMenu_HeroPicker.ButtonFight")
+            + "texts\n" + next + "texts\n" + next + "wait 100\ntexts\n"
+            + "tap menu_BattleOptions.ChangeGameSpeed 2\ntap menu_BattleOptions.m_AutoBattleButton\nwait 2500\ntexts\n" + next
+            + "wait 200\ntouch\nwait 600\ntap RewardSequencePVE.ButtonVillage\nwait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\n"
+            + "tap VillageManager.ButtonMail\nwait 60\ntexts\n");
+        using (Program server = StartServer(out string endpoints, " --account=" + AccountWithKeys(1101, 1103)))
+        {
+            List<string> first = RunPlayer(endpoints, Path.Combine(root, "first"), "--frames=0 --input=" + taps);
+            List<string> second = RunPlayer(endpoints, Path.Combine(root, "second"), "--frames=0 --input=" + taps);
+            Assert.Equal(new[] { "Word travels fast: the Wyld Troll is beaten!", "Goblins on the road! Stay behind me.", "I have the high ground. Go!",
+                "The field is clear. On to the pass!", "Letters and gifts for you arrive here." },
+                first.Where(l => l.StartsWith(s_Story)).Select(l => l.Substring(s_Story.Length)).Distinct());
+            Assert.Contains("PopupCanvas(Clone)/m_StoryPopup/m_SpeakerNameText: Village Elder", first);
+            Assert.Contains(first, l => l == "DialogueManager/m_CommentDialoguePanel/m_Text: For the village!"
+                || l == "DialogueManager/m_CommentDialoguePanel/m_Text: Arrows ready!");
+            Assert.Equal(4, Commands(server.Lines).Count(c => c == "dev.addKey"));
+            Assert.DoesNotContain(second, l => l.StartsWith(s_Story));
+            Assert.Equal(new[] { "PreBattleClear", "Battle", "PostBattleClear", "Village" }, Scenes(second).Skip(s_ToVillage.Length));
+            Assert.DoesNotContain(first.Concat(second), l => l.StartsWith("Exception"));
+        }
+    }
+}
