@@ -118,7 +118,8 @@ public class IntroTutorialManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Starts the conditional tutorials that are waiting, each once per player.
+	/// Starts the conditional tutorials that are waiting, each once per player, one at a time: the tutorial data's
+	/// sequence for the type, once the feature it shows is open.
 	/// </summary>
 	public void ConditionalTutorialsCheck()
 	{
@@ -129,15 +130,85 @@ public class IntroTutorialManager : MonoBehaviour
 		}
 		foreach (ConditionalTutType type in pendingConditionalTutorials)
 		{
-			string seenKey = "CONDITIONAL_TUTORIAL_SEEN_" + type;
-			if (BlitzPlayerPrefs.HasKey(seenKey))
+			string seenKey = "CONDITIONAL_TUTORIAL_SEEN_" + type + "_" + BlitzHelper.currentUser.ID;
+			if (BlitzPlayerPrefs.HasKey(seenKey) || !ConditionalTutorialOpen(type))
 			{
 				continue;
 			}
 			BlitzPlayerPrefs.SetInt(seenKey, 1);
 			Debug.Log("IntroTutorialManager: conditional tutorial " + type + " reached");
+			StartCoroutine(PlayConditionalTutorial(type));
+			break;
 		}
 		pendingConditionalTutorials.Clear();
+	}
+
+	/// <summary>
+	/// Whether the feature that the conditional tutorial shows is open to the player.
+	/// </summary>
+	private static bool ConditionalTutorialOpen(ConditionalTutType type)
+	{
+		if (type == ConditionalTutType.SLOT4UNLOCK)
+		{
+			return BlitzHelper.currentUser.GetLevel() >= GSLevelUnlock.ByFeature("fourth slot");
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Plays the steps of the type's sequence in the tutorial data: while a step shows its story, only the UI types that
+	/// it allows are enabled and its focus glows.
+	/// </summary>
+	private IEnumerator PlayConditionalTutorial(ConditionalTutType type)
+	{
+		if (!TutorialData.Instance.initialized)
+		{
+			TutorialData.Instance.init();
+		}
+		while (!TutorialData.Instance.initialized)
+		{
+			yield return null;
+		}
+		TutorialData data = TutorialData.Instance;
+		List<string> sequence = type == ConditionalTutType.HARDMODE ? data.hardmode : type == ConditionalTutType.SLOT4UNLOCK ? data.slot4unlock
+			: type == ConditionalTutType.SUMMONER_REVIEW ? data.summonerReview : type == ConditionalTutType.SKILL_GEM ? data.skillGemSequence : data.preCaerProperties;
+		if (sequence == null)
+		{
+			yield break;
+		}
+		isTutorial = true;
+		foreach (string stepID in sequence)
+		{
+			TutorialStep step = data.steps[stepID];
+			UITutorialStateHandler.s_DefaultState = step.allowedUIButtons != null ? UITutorialStateHandler.State.Disabled : UITutorialStateHandler.State.None;
+			foreach (UITutorialStateHandler.UIType uiType in System.Enum.GetValues(typeof(UITutorialStateHandler.UIType)))
+			{
+				UITutorialStateHandler.SetEnabled(uiType, step.allowedUIButtons == null || System.Array.IndexOf(step.allowedUIButtons, uiType) >= 0, true);
+			}
+			if (!string.IsNullOrEmpty(step.glowFocus))
+			{
+				UITutorialStateHandler.SetGlowing((UITutorialStateHandler.UIType)System.Enum.Parse(typeof(UITutorialStateHandler.UIType), step.glowFocus), true);
+			}
+			if (step.story != null)
+			{
+				bool storyDone = false;
+				PopupManager.Instance().NewStoryPopup(new DB.StoryDB.BattleStory(0, 0, step.storyGroup, step.storySpawnOn, 0, 0, step.story.ToArray()), () => storyDone = true);
+				while (!storyDone)
+				{
+					yield return null;
+				}
+			}
+			if (!string.IsNullOrEmpty(step.glowFocus))
+			{
+				UITutorialStateHandler.SetGlowing((UITutorialStateHandler.UIType)System.Enum.Parse(typeof(UITutorialStateHandler.UIType), step.glowFocus), false);
+			}
+		}
+		UITutorialStateHandler.s_DefaultState = UITutorialStateHandler.State.None;
+		foreach (UITutorialStateHandler.UIType uiType in System.Enum.GetValues(typeof(UITutorialStateHandler.UIType)))
+		{
+			UITutorialStateHandler.SetEnabled(uiType, true, true);
+		}
+		isTutorial = false;
 	}
 
 	private void OnDestroy()

@@ -41,4 +41,40 @@ public class DevToolTests : PlayerRunTest
             Assert.DoesNotContain(first.Concat(second), l => l.StartsWith("Exception"));
         }
     }
+
+    [Fact]
+    public void AConditionalTutorialPlaysOnceWithItsUIGatedAndTheDevPanelSetsTheTutorialProgress()
+    {
+        // A level-3 player (the fourth slot open): the hero picker asks for the slot-4 tutorial, whose story plays while only
+        // its allowed UI is enabled (the map's own handler, Village_MenuMap, is not); the same player's next start has none.
+        string account = Path.Combine(root, "level3.json");
+        var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
+        json["exp"] = 300;
+        File.WriteAllText(account, json.ToString());
+        string taps = Path.Combine(root, "slot4.taps"), dev = Path.Combine(root, "dev.taps");
+        File.WriteAllText(taps, "wait 1500\ntap menu_ShopPackPreview.CloseMenu\nwait 30\n" + ToFight(1, 0).Substring("wait 1500\n".Length)
+            .Replace("wait 10\ntap subMenu_HeroPicker.ButtonFight\nwait 400\n", "texts\ntap UITutorialStateHandler.m_TutorialTargetButton\n"
+                + "tap StoryPopup.m_ContinueScreenwideButton\nwait 5\ntap UITutorialStateHandler.m_TutorialTargetButton\n"));
+        File.WriteAllText(dev, "wait 300\ntap DevTutorialProgress.OpenDevPanel\nwait 5\ntexts\ntap GenericPopup.m_YesButton\nwait 5\n"
+            + "type DevTutorialProgress.m_DevProgressInputField 3\nwait 5\n");
+        using (Program server = StartServer(out string endpoints, " --account=" + account))
+        {
+            string persistent = Path.Combine(root, "save");
+            List<string> first = RunPlayer(endpoints, persistent, "--frames=0 --input=" + taps);
+            List<string> second = RunPlayer(endpoints, persistent, "--frames=0 --input=" + taps);
+            Assert.Contains(s_Story + "Your team has grown: a fourth hero can join the fight now!", first);
+            Assert.Equal(new[] { "[input] tap UITutorialStateHandler.m_TutorialTargetButton: not interactable" }, first.Where(l => l.StartsWith("[input] tap UITutorialStateHandler")));
+            Assert.Contains("IntroTutorialManager: conditional tutorial SLOT4UNLOCK reached", first);
+            Assert.DoesNotContain(second, l => l.StartsWith(s_Story) || l.Contains("conditional tutorial SLOT4UNLOCK"));
+            Assert.DoesNotContain(second, l => l.StartsWith("[input] tap UITutorialStateHandler"));
+
+            // The development start's settings scene: "Are you dev?", yes, and the tutorial progress typed in.
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "dev"), "--frames=0 --input=" + dev + " --set=Settings.loadCustomSettingsScene=true");
+            Assert.Contains("PopupCanvas(Clone)/m_GenericPopup/m_TitleText: Are you dev?", log);
+            Assert.Contains("Set Tutorial Progress", log);
+            UnityEngine.Application.persistentDataPath = Path.Combine(root, "dev");
+            Assert.Equal(3, UnityEngine.PlayerPrefs.GetInt("TUTORIAL_PROGRESS_KEY", 0));
+            Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt("devStart_newUser", 1));
+        }
+    }
 }

@@ -10,7 +10,7 @@ public class ConnectionSceneManager : MonoBehaviour
 	public int port = 9933;
 
 	void Awake() {
-		if (!BlitzHelper.startSceneRan) {
+		if (string.IsNullOrEmpty(Settings.serverAddress)) {
 			SceneManager.LoadScene ("StartScene");
 		} else {
 			SceneManager.LoadScene ("LoginScene");

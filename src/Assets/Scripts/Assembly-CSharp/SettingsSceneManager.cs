@@ -10,7 +10,7 @@ public class SettingsSceneManager : MonoBehaviour
 	// Token: 0x060003E9 RID: 1001 RVA: 0x000149FA File Offset: 0x00012BFA
 	private void Awake()
 	{
-		if (!BlitzHelper.startSceneRan) {
+		if (string.IsNullOrEmpty(Settings.serverAddress)) {
 			SceneManager.LoadScene("StartScene");
 		} else {
 			Resources.UnloadUnusedAssets();
