@@ -21,9 +21,10 @@ public static class Player
         new[] { "StartScene", "StartSceneManager" },
         new[] { "SocialAccountCheck", "SocialAccountCheckSceneManager" },
         new[] { "LoginScene", "LoginManager" },
-        new[] { "CustomSettings", "SettingsSceneManager", "DevStartManager", "DevTutorialProgress", "m_DevPanel=inactive" },
+        new[] { "CustomSettings", "SettingsSceneManager", "DevStartManager", "DevTutorialProgress", "m_DevPanel=inactive",
+            "LocalizedText", "UnityEngine.UI.Text", "textID=settings_title", "LocalizedPrefab", "prefabName=SettingsLogo", "addAsChild=true" },
         new[] { "ConnectionScene", "ConnectionSceneManager" },
-        new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]" },
+        new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]", "LocalizedText", "UnityEngine.UI.Text", "textID=village_welcome" },
         new[] { "PreBattleClear", "PreBattleClearManager" },
         new[] { "Battle", "BattleManager", "BattleUIManager", "UnityEngine.CanvasGroup", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
             "DialogueManager", "UnityEngine.Canvas", "IntroManager", "BattleTextManager", "UnityEngine.Canvas", "menu_BattleOptions", "Core.TimeScaleManager",
@@ -125,8 +126,10 @@ public static class Player
             string[] inspector = scene.Where(n => InInspector(n)).ToArray();
             SceneManager.AddScene(scene[0], behaviours);
             if (inspector.Length == 0) continue;
+            string name = scene[0];
             Engine.sceneObjectCreated += go =>
             {
+                if (SceneManager.GetActiveScene().name != name) return; // the values of this scene's entry
                 foreach (Component c in behaviours.SelectMany(t => go.GetComponents(t)))
                     foreach (string value in inspector) Engine.SetInInspector(c, value);
             };

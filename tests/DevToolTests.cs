@@ -77,4 +77,18 @@ public class DevToolTests : PlayerRunTest
             Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt("devStart_newUser", 1));
         }
     }
+
+    [Fact]
+    public void TheSettingsScenesLanguageShowsInTheVillagesLocalizedText()
+    {
+        // The settings scene's title in the language set (EN); French set there, then on into the game: the village's text in French.
+        string taps = Path.Combine(root, "language.taps");
+        File.WriteAllText(taps, "wait 300\ntexts\ntap SettingsSceneManager.setLanguage FR\ntap SettingsSceneManager.startGame\nwait 1500\ntexts\n");
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps + " --set=Settings.loadCustomSettingsScene=true");
+            Assert.Equal(new[] { "LocalizedText: Development settings", "LocalizedText: Bienvenue au village" }, log.Where(l => l.StartsWith("LocalizedText: ")));
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+        }
+    }
 }

@@ -48,6 +48,7 @@ public class StaticDataTests : GameTest
         };
         WriteTable("LocTextDB", new Dictionary<string, List<Dictionary<string, string>>> { { "textValues", rows } });
         LoadBindata();
+        LocTextDB.init(); // this table, not the one an earlier game in the test run read
 
         Assert.Equal("D'accord", LocTextDB.getLocText("ok", "FR"));
         Assert.Equal("Okay", LocTextDB.getLocText("ok", "EN"));
