@@ -91,4 +91,33 @@ public class DevToolTests : PlayerRunTest
             Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
         }
     }
+
+    /// The player's settings for the development scenes: the server list at the stand-in server.
+    static string ServerList(string endpoints)
+    {
+        return " --set=Settings.serverListAddress=" + endpoints.Replace("/endpoints", "/serverlist");
+    }
+
+    [Fact]
+    public void TheDevelopmentStartGoesFromTheSettingsSceneIntoTheGameOrToTheTestBattleSetup()
+    {
+        // Start: the settings scene, on through the connection scene to the login, whose dev button opens the test battle
+        // set-up while the login goes on into the village. Test battle: the settings scene's button opens the battle tester,
+        // which downloads the server list from the address in the settings.
+        string start = Path.Combine(root, "start.taps"), test = Path.Combine(root, "test.taps");
+        File.WriteAllText(start, "wait 300\ntap SettingsSceneManager.startGame\nwait 2\ntap LoginManager.DevStart\nwait 1500\n" + s_TopBar);
+        File.WriteAllText(test, "wait 300\ntap SettingsSceneManager.testBattlePressed\nwait 300\ntexts\n");
+        using (Program server = StartServer(out string endpoints))
+        {
+            string settings = " --set=Settings.loadCustomSettingsScene=true" + ServerList(endpoints);
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "start"), "--frames=0 --input=" + start + settings);
+            Assert.Equal(new[] { "real_start_scene", "StartScene", "SocialAccountCheck", "StartScene", "CustomSettings", "ConnectionScene", "LoginScene",
+                "TestBattleSetup", "StartScene", "Village" }, Scenes(log));
+            Assert.Contains("VillageManager/topBarMenu/currencySection/txtCoins: 5000", log);
+            List<string> tester = RunPlayer(endpoints, Path.Combine(root, "test"), "--frames=0 --input=" + test + settings);
+            Assert.Equal(new[] { "CustomSettings", "TestBattleSetup" }, Scenes(tester).Skip(4));
+            Assert.Contains("BattleTesterSceneManager/battleTester/areaDropdown/Label: Green Fields", tester);
+            Assert.Equal(2, server.Lines.Count(l => l == "serverlist"));
+        }
+    }
 }

@@ -8,6 +8,11 @@ public static class Settings
 	public static string assetBundleAddress;
 	public static string jsonAddress;
 	public static string enviroment;
+
+	/// <summary>
+	/// Where the development scenes (the battle tester) download the server list: a setting, as the endpoints' address is.
+	/// </summary>
+	public static string serverListAddress;
 	public static string language = "EN";
 	public static bool loadCustomSettingsScene = false;
 

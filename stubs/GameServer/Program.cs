@@ -1,4 +1,4 @@
-// Stands in for the game's server (the endpoints reply and the game server that ServerManager posts to),
+// Stands in for the game's server (the endpoints reply, the development scenes' server list and the game server that ServerManager posts to),
 // on 127.0.0.1 only. The transport lives here; the account and the commands are in Commands.cs.
 //   dotnet run --project stubs/GameServer -- [--port=8787] [--account=path/to/account.json] [--data=path/to/data]
 using System;
@@ -49,18 +49,24 @@ public static class Program
 	{
 		HttpListenerRequest request = context.Request;
 		string path = request.Url.AbsolutePath.TrimEnd('/');
+		var endpoints = new JObject
+		{
+			["gameServer"] = root + "game",
+			["assetBundleLocation"] = root + "bundles/",
+			["jsonLocation"] = root + "json/",
+			["enviroment"] = "dev",
+			["analyticsServer"] = root + "analytics",
+		};
 		if (request.HttpMethod == "GET" && path == "/endpoints")
 		{
-			var endpoints = new JObject
-			{
-				["gameServer"] = root + "game",
-				["assetBundleLocation"] = root + "bundles/",
-				["jsonLocation"] = root + "json/",
-				["enviroment"] = "dev",
-				["analyticsServer"] = root + "analytics",
-			};
 			Console.WriteLine("endpoints");
 			Send(context.Response, 200, endpoints.ToString(Formatting.None));
+			return;
+		}
+		if (request.HttpMethod == "GET" && path == "/serverlist") // the development scenes' server list: this server, by name
+		{
+			Console.WriteLine("serverlist");
+			Send(context.Response, 200, new JObject { ["standin"] = endpoints }.ToString(Formatting.None));
 			return;
 		}
 		if (request.HttpMethod != "POST" || path != "/game")
