@@ -79,12 +79,35 @@ public class TapInput
             .Where(c => !(c is Behaviour b) || b.isActiveAndEnabled).Skip(index - 1).FirstOrDefault();
     }
 
+    /// "TYPE.MEMBER", or "TYPE.FIELD.MEMBER" (a member of what the behaviour's field holds): the longest prefix that
+    /// names a type is the behaviour's.
     static bool Split(string target, out string owner, out string member)
     {
         int dot = target.LastIndexOf('.');
+        for (int d = dot; d > 0; d = target.LastIndexOf('.', d - 1))
+        {
+            string type = target.Substring(0, d);
+            if (FindType(type.Split('#')[0]) == null) continue;
+            dot = d;
+            break;
+        }
         owner = dot < 0 ? target : target.Substring(0, dot);
         member = dot < 0 ? "" : target.Substring(dot + 1);
         return dot > 0;
+    }
+
+    /// The behaviour that "TYPE.FIELD...MEMBER" names and the member of what its fields lead to.
+    static object Owner(string target, out string member)
+    {
+        Component owner = Split(target, out string ownerName, out member) ? Find(ownerName) : null;
+        object holder = owner;
+        while (holder != null && member.Contains('.'))
+        {
+            int dot = member.IndexOf('.');
+            holder = Member(holder, member.Substring(0, dot));
+            member = member.Substring(dot + 1);
+        }
+        return holder;
     }
 
     /// The field of that name, public or not, static or not, declared by the type or a base type; null if none.
@@ -96,7 +119,7 @@ public class TapInput
         return field;
     }
 
-    static object Member(Component owner, string member)
+    static object Member(object owner, string member)
     {
         FieldInfo field = FindField(owner.GetType(), member);
         if (field != null) return field.GetValue(owner);
@@ -108,7 +131,7 @@ public class TapInput
     /// other selectable that the member holds (or that is on the GameObject it holds), as the scene's wiring and the event system do.
     static void Tap(string line, string target, string arg)
     {
-        Component owner = Split(target, out string ownerName, out string member) ? Find(ownerName) : null;
+        object owner = Owner(target, out string member);
         if (owner == null)
         {
             Report(line, "nothing active");
@@ -144,6 +167,8 @@ public class TapInput
             button.onClick.Invoke();
         else if (control is Toggle toggle)
             toggle.isOn = !toggle.isOn;
+        else if (control is Dropdown dropdown && arg != null && int.TryParse(arg, out int option))
+            dropdown.value = option; // the option picked from its list
         else
         {
             // the game's own buttons take the touch as the event system gives it: down, up, click
@@ -193,15 +218,22 @@ public class TapInput
     /// Sets the text of the input field that the field holds, with its change and end-edit events.
     static void TypeText(string line, string target, string text)
     {
-        Component owner = Split(target, out string ownerName, out string member) ? Find(ownerName) : null;
+        object owner = Owner(target, out string member);
         var field = owner == null ? null : Member(owner, member) as InputField;
         if (field == null || !field.isActiveAndEnabled)
         {
             Report(line, "nothing active");
             return;
         }
-        field.text = text;
-        field.onEndEdit.Invoke(field.text);
+        try
+        {
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e); // the event system logs what a listener throws
+        }
     }
 
     /// Each active text on screen, as "path: text".

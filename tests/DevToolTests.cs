@@ -120,4 +120,37 @@ public class DevToolTests : PlayerRunTest
             Assert.Equal(2, server.Lines.Count(l => l == "serverlist"));
         }
     }
+
+    [Fact]
+    public void TheBattleTesterFightsTheFourHeroesItWasGivenAndComesBack()
+    {
+        // Four heroes in the slots, the Cleric's level, rank, skill level and power edited, a goblin as the custom enemy,
+        // sorted by name; the fight, won by auto battle; back in the tester, the slots kept in PlayerPrefs.
+        string taps = Path.Combine(root, "tester.taps");
+        File.WriteAllText(taps, "wait 300\n" + string.Concat(Enumerable.Range(1, 4).Select(i => "tap listItem_BattleTesterHeroSelect#" + i + ".dropdown " + i + "\n"))
+            + "type submenu_BattleTesterHeroInfo.level.input 5\ntype submenu_BattleTesterHeroInfo.rank.input 3\n"
+            + "type submenu_BattleTesterHeroInfo.skillLevel.input 1\ntype submenu_BattleTesterHeroInfo.powerOverride.input 400\nwait 5\ntexts\n"
+            + "tap listItem_BattleTesterHeroSelect#5.dropdown 6\ntap menu_BattleTester.SortAlphabetically\nwait 5\n"
+            + "tap menu_BattleTester.FightPressed\nwait 400\ntexts\ntap menu_BattleOptions.ChangeGameSpeed 2\ntap menu_BattleOptions.m_AutoBattleButton\n"
+            + "wait 1500\ntouch\nwait 600\ntexts\n");
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --scene=BattleTester --input=" + taps + ServerList(endpoints));
+            Assert.Equal(new[] { "BattleTester", "Battle", "PostBattleClear", "BattleTester" }, Scenes(log));
+            string info = "BattleTesterSceneManager/battleTester/heroInfo/";
+            Assert.Contains(info + "title: Cleric Cleric", log);
+            Assert.Contains(info + "level/input/Text: 5", log);
+            Assert.Contains(info + "rank/input/Text: 3", log);
+            Assert.Contains(info + "power/value: 400", log);
+            Assert.Equal(new[] { "Knight", "Archer", "Mage", "Cleric", "Goblin" },
+                log.Where(l => l.StartsWith("BattleUIManager/characterUIHandlers") && l.Contains("/m_NameText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+            Assert.Contains("char Goblin Goblin dead: True", log);
+            // back in the tester: the four heroes and the enemy kept
+            List<string> back = log.Skip(log.LastIndexOf("[scene] BattleTester")).ToList();
+            Assert.Equal(new[] { "Knight Knight", "Archer Archer", "Mage Mage", "Cleric Cleric", "Goblin Goblin" },
+                back.Where(l => l.Contains("dropdown/Label: ") && !l.EndsWith("None")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+            Assert.Empty(Commands(server.Lines));
+        }
+    }
 }

@@ -488,6 +488,12 @@ namespace UnityEngine
                 scroll.viewport = (RectTransform)AddPlaceholderChild(go, "Viewport").AddComponent(typeof(RectTransform));
                 scroll.content = (RectTransform)AddPlaceholderChild(scroll.viewport.gameObject, "Content").AddComponent(typeof(RectTransform));
             }
+            if (c is UI.InputField input)
+            {
+                // an input field holds the text that shows what is typed, a dropdown the label of its option
+                input.textComponent = (UI.Text)AddPlaceholderChild(go, "Text").AddComponent(typeof(UI.Text));
+            }
+            if (c is UI.Dropdown dropdown) dropdown.captionText = (UI.Text)AddPlaceholderChild(go, "Label").AddComponent(typeof(UI.Text));
             return c;
         }
 

@@ -74,10 +74,13 @@ public class BattleTesterSceneManager : MonoBehaviour {
 		#region load bindata
 
 		AssetBundleLoadOperation bindataOp = null;
+		bool bindataAnswered = false;
 		AssetBundleManager.GetAssetBundle("bindata", delegate(AssetBundleLoadOperation op) {
 			bindataOp = op;
+			bindataAnswered = true;
 		});
-		while (bindataOp == null || !bindataOp.IsDone()) {
+		// no operation: the bundle is loaded already (back from a test battle, which keeps bindata)
+		while (!bindataAnswered || (bindataOp != null && !bindataOp.IsDone())) {
 			yield return null;
 		}
 		#endregion
