@@ -34,6 +34,10 @@ public static class Player
         new[] { "PostBattleClear", "PostBattleClearManager" },
         new[] { "BattleTester", "BattleTesterSceneManager" },
         new[] { "TestBattleSetup", "BattleTesterSceneManager" },
+        new[] { "ActionTestManager", "DarkTonic.MasterAudio.MasterAudio", "ActionTestManager", "m_Characters[2]", "m_Characters.m_CharacterPrefab=Knight|Slime", "m_Characters.m_ActionPrefabs[1]",
+            "m_Characters.m_ActionPrefabs=Knight_Slash|Slime_Bump", "m_Statuses[1]", "m_Statuses.m_Name=Burning", "m_StatusDropdown.options[1]",
+            "m_StatusDropdown.options.text=None", "m_CharacterDropdowns[2]", "m_CharacterDropdowns.options[1]", "m_CharacterDropdowns.options.text=None", "m_MainTesterSelector[2]", "m_RecipientTesterSelector[2]", "m_DeathButtons[2]",
+            "m_SkillButtons[2]", "m_OverheadPanels[2]", "m_AudioDropdown=", "ActionHistoryManager", "m_CharacterButtonSample=" },
     };
 
     /// Each prefab that the code instantiates and then expects to hold a behaviour, with the behaviours at
@@ -58,7 +62,7 @@ public static class Player
         new[] { "Knight|Archer|Mage|Cleric|Slime|Goblin|Wolf|WyldTroll", "BattleChar", "DeathEffects2" },
         new[] { "Knight_Slash|Knight_Bash|Archer_Shot|Archer_Volley|Mage_Bolt|Mage_Fireball|Mage_Hex|Cleric_Smite|Cleric_Mend|Cleric_Bless|"
             + "Slime_Bump|Goblin_Stab|Goblin_Firebomb|Wolf_Bite|Wolf_Howl|Troll_Club|Troll_Slam|Troll_Rage", "ActionController",
-            "actionSetup.movementType=None", "addons.cutScene=", "addons.getHitAddons[1]", "delays.delayAfterGetHit=0.5" },
+            "actionSetup.movementType=None", "addons.cutScene=", "addons.getHitAddons[1]", "delays.delayAfterGetHit=0.5", "autoStart=true" },
         new[] { "WyldTroll_Intro01", "IntroController", "m_CutScenePrefab.cutSceneData[1]" },
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
     };

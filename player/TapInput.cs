@@ -121,6 +121,9 @@ public class TapInput
 
     static object Member(object owner, string member)
     {
+        int bracket = member.IndexOf('[');
+        if (bracket > 0) // "FIELD[N]": element N of the array or list the field holds
+            return (Member(owner, member.Substring(0, bracket)) as System.Collections.IList)?[int.Parse(member.Substring(bracket + 1).TrimEnd(']'))];
         FieldInfo field = FindField(owner.GetType(), member);
         if (field != null) return field.GetValue(owner);
         PropertyInfo property = owner.GetType().GetProperty(member, k_Fields);

@@ -153,4 +153,28 @@ public class DevToolTests : PlayerRunTest
             Assert.Empty(Commands(server.Lines));
         }
     }
+
+    [Fact]
+    public void TheActionTesterPlaysTheKnightsSlashOnTheSlime()
+    {
+        // Its own scene: the Knight (main) and the Slime (recipient) chosen in the dropdowns, placed in the map's boss formation,
+        // the Knight's skill button plays its action on the slime (the action history shows its start and hit), a status
+        // applied, pulsed and ended, the slime's death set.
+        string taps = Path.Combine(root, "action.taps");
+        File.WriteAllText(taps, "wait 10\ntap ActionTestManager.m_CharacterDropdowns[0] 1\ntap ActionTestManager.m_CharacterDropdowns[1] 2\n"
+            + "tap ActionTestManager.m_MapDropdown 1\ntap ActionTestManager.m_BossToggle\ntap ActionTestManager.m_AutoStartToggle\n"
+            + "tap ActionTestManager.m_SkillButtons[0]\nwait 200\ntexts\ntap ActionTestManager.m_StatusDropdown 1\ntap ActionTestManager.m_ApplyButton\n"
+            + "tap ActionTestManager.m_PulseButton\nwait 30\ntap ActionTestManager.m_EndButton\nwait 30\ntap ActionTestManager.m_DeathButtons[1]\nwait 5\n");
+        List<string> log = RunPlayer("http://127.0.0.1:1/endpoints", Path.Combine(root, "save"), "--frames=0 --scene=ActionTestManager --input=" + taps);
+        Assert.Contains("ActionTestManager/m_CharacterDropdowns0/Label: Knight", log);
+        Assert.Contains("ActionTestManager/m_CharacterDropdowns1/Label: Slime", log);
+        Assert.Contains("ActionTestManager/m_MapDropdown/Label: Green Fields Boss", log);
+        Assert.Contains("ActionTestManager/m_SkillButtons0: Knight_Slash", log);
+        int history = log.IndexOf("ActionHistoryManager/m_HistoryText: Knight(Clone)");
+        Assert.True(history >= 0);
+        Assert.Contains("Slash StartActionEvent", log[history + 2]);
+        Assert.Contains("Slash HitEvent", log[history + 1]);
+        Assert.Contains("Slime(Clone) dead: True", log);
+        Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+    }
 }

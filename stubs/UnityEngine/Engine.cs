@@ -403,12 +403,13 @@ namespace UnityEngine
         }
 
         /// What a scene or prefab's inspector gives the behaviour's field path (through its components, its
-        /// serializable classes and the elements of arrays on the way): "path[N]", an array of N placeholder
+        /// serializable classes and the elements of arrays and lists on the way): "path[N]", an array (or list) of N placeholder
         /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
         /// "path=VALUE", a number, true/false or enum name ("A|B|...": one each to the elements of an array on the
         /// path); "path=inactive", the object it holds (or that holds the component it holds) starts inactive;
         /// for a component field, "path=OTHER", that component on the object that the behaviour's field path OTHER
-        /// names (a reference to a component beside it) or on the scene's root object of that name (the "Main Camera").
+        /// names (a reference to a component beside it) or on the scene's root object of that name (the "Main Camera");
+        /// for a GameObject or component field, "path=NAME", the prefab of that name in the prefab table.
         public static void SetInInspector(Component root, string spec)
         {
             int eq = spec.IndexOf('=');
@@ -423,12 +424,12 @@ namespace UnityEngine
 
         static void SetField(Component root, object target, Component owner, string[] names, int index, int count, string text)
         {
-            if (target is Array elements)
+            if (target is IList elements)
             {
-                // "A|B|...": the elements' values, one each in order
+                // "A|B|...": the elements' values, one each in order (of an array or a list)
                 string[] each = text != null && text.Contains('|') ? text.Split('|') : null;
-                for (int i = 0; i < elements.Length; i++)
-                    SetField(root, elements.GetValue(i), owner, names, index, count, each == null ? text : i < each.Length ? each[i] : null);
+                for (int i = 0; i < elements.Count; i++)
+                    SetField(root, elements[i], owner, names, index, count, each == null ? text : i < each.Length ? each[i] : null);
                 return;
             }
             if (target == null) return;
@@ -448,6 +449,14 @@ namespace UnityEngine
             if (text != null)
             {
                 Type t = f.FieldType;
+                if (s_Prefabs.ContainsKey(text))
+                {
+                    // a prefab of the prefab table, by name (a tester's characters and their actions), or one in each element
+                    if (f.GetValue(target) is IList prefabs && t.IsArray)
+                        for (int i = 0; i < prefabs.Count; i++) prefabs[i] = Prefab(text, t.GetElementType());
+                    else f.SetValue(target, Prefab(text, t));
+                    return;
+                }
                 if (text != "" && typeof(Component).IsAssignableFrom(t))
                 {
                     // a field path from the behaviour, or the name of an object at the scene's root (the "Main Camera")
@@ -465,11 +474,19 @@ namespace UnityEngine
                     : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture));
                 return;
             }
-            if (!f.FieldType.IsArray) return;
-            Type element = f.FieldType.GetElementType();
-            Array value = Array.CreateInstance(element, count);
-            for (int i = 0; i < count; i++) value.SetValue(Placeholder(element, f.Name + i, owner, 1), i);
+            bool isList = f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>);
+            if (!f.FieldType.IsArray && !isList) return;
+            Type element = isList ? f.FieldType.GetGenericArguments()[0] : f.FieldType.GetElementType();
+            IList value = isList ? (IList)Activator.CreateInstance(f.FieldType) : Array.CreateInstance(element, count);
+            for (int i = 0; i < count; i++)
+                if (isList) value.Add(Placeholder(element, f.Name + i, owner, 1)); else value[i] = Placeholder(element, f.Name + i, owner, 1);
             f.SetValue(target, value);
+        }
+
+        static object Prefab(string name, Type type)
+        {
+            GameObject prefab = CreatePrefabPlaceholder(name);
+            return type == typeof(GameObject) ? (object)prefab : prefab.GetComponent(type);
         }
 
         internal static Component AddPlaceholderComponent(GameObject go, Type type, int depth = 1)
@@ -494,6 +511,8 @@ namespace UnityEngine
                 input.textComponent = (UI.Text)AddPlaceholderChild(go, "Text").AddComponent(typeof(UI.Text));
             }
             if (c is UI.Dropdown dropdown) dropdown.captionText = (UI.Text)AddPlaceholderChild(go, "Label").AddComponent(typeof(UI.Text));
+            // a control's graphic is the image it sits on
+            if (c is UI.Selectable selectable && selectable.targetGraphic == null) selectable.targetGraphic = (UI.Graphic)go.GetComponent(typeof(UI.Image));
             return c;
         }
 
