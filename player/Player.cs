@@ -38,6 +38,13 @@ public static class Player
             "m_Characters.m_ActionPrefabs=Knight_Slash|Slime_Bump", "m_Statuses[1]", "m_Statuses.m_Name=Burning", "m_StatusDropdown.options[1]",
             "m_StatusDropdown.options.text=None", "m_CharacterDropdowns[2]", "m_CharacterDropdowns.options[1]", "m_CharacterDropdowns.options.text=None", "m_MainTesterSelector[2]", "m_RecipientTesterSelector[2]", "m_DeathButtons[2]",
             "m_SkillButtons[2]", "m_OverheadPanels[2]", "m_AudioDropdown=", "ActionHistoryManager", "m_CharacterButtonSample=" },
+        new[] { "BattleTextTester", "DarkTonic.MasterAudio.MasterAudio", "BattleTextTester", "m_SampleButton=inactive", "m_Testers[3]", "m_Testers.m_TextType=damage|heal|status",
+            "m_Testers.m_Text=120|45|Stunned", "m_Testers.m_ScreenScrolling=false|false|true", "BattleTextManager", "UnityEngine.Canvas", "m_BattleTextData[3]",
+            "m_BattleTextData.m_TextType=damage|heal|status" },
+        new[] { "AudioTestManager", "AudioTestManager" },
+        new[] { "CameraRailTester", "CameraRailTester", "m_SegmentIndex=2", "m_SegmentPercent=0.5", "RailManager", "m_MapID=1",
+            "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
+        new[] { "AnimReplacementTester", "AnimReplacementTester" },
     };
 
     /// Each prefab that the code instantiates and then expects to hold a behaviour, with the behaviours at

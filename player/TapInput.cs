@@ -158,6 +158,11 @@ public class TapInput
             return;
         }
         object control = Member(owner, member);
+        if (control is UnityEngine.Events.UnityEvent clicked)
+        {
+            clicked.Invoke(); // a button's own onClick: the click, as on a button that no field holds
+            return;
+        }
         if (control is GameObject holder) control = holder.GetComponents<Selectable>().FirstOrDefault();
         var selectable = control as Selectable;
         if (selectable == null)

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
@@ -176,5 +178,34 @@ public class DevToolTests : PlayerRunTest
         Assert.Contains("Slash HitEvent", log[history + 1]);
         Assert.Contains("Slime(Clone) dead: True", log);
         Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+    }
+
+    [Fact]
+    public void TheSmallTestersDoWhatTheirCodeDoes()
+    {
+        // The battle text tester: one button per text type, each starting its text (damage and heal in the world, status on screen).
+        string taps = Path.Combine(root, "texts.taps");
+        File.WriteAllText(taps, "wait 10\ntexts\n" + string.Concat(Enumerable.Range(1, 3).Select(i => "tap UnityEngine.UI.Button#" + i + ".onClick\n"))
+            + string.Concat(Enumerable.Repeat("wait 20\ntexts\n", 4)));
+        List<string> log = RunPlayer("http://127.0.0.1:1/endpoints", Path.Combine(root, "texts"), "--frames=0 --scene=BattleTextTester --input=" + taps);
+        Assert.Equal(new[] { "damage", "heal", "status" }, log.Where(l => l.StartsWith("BattleTextTester/m_SampleButton(Clone): ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+        Assert.Equal(new[] { "120", "45", "Stunned" }, log.Where(l => l.StartsWith("BattleTextManager/")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+        // The audio tester and the animation replacement tester open and run: their code shows nothing.
+        foreach (string scene in new[] { "AudioTestManager", "AnimReplacementTester" })
+        {
+            List<string> run = RunPlayer("http://127.0.0.1:1/endpoints", Path.Combine(root, scene), "--frames=200 --scene=" + scene);
+            Assert.Equal(new[] { "[scene] " + scene, "[player] stopped after 200 frames in scene " + scene }, run);
+        }
+        // The camera rail tester: the camera on the map's rail (segment 2, half way) with the map's camera settings, normal and boss.
+        UseGameData();
+        SceneManager.LoadScene("CameraRailTester");
+        Engine.RunFrames(3);
+        CameraRailTester tester = UnityEngine.Object.FindObjectOfType<CameraRailTester>();
+        Assert.Equal(1, tester.m_CurrentMapID);
+        Assert.Equal("Green Fields", tester.m_CurrentCameraSettings);
+        Assert.Equal(new UnityEngine.Vector3(6, 4, -4), tester.transform.position);
+        tester.m_Boss = true;
+        Engine.RunFrames(1);
+        Assert.Equal("Green Fields Boss", tester.m_CurrentCameraSettings);
     }
 }
