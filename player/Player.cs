@@ -72,6 +72,7 @@ public static class Player
             "actionSetup.movementType=None", "addons.cutScene=", "addons.getHitAddons[1]", "delays.delayAfterGetHit=0.5", "autoStart=true" },
         new[] { "WyldTroll_Intro01", "IntroController", "m_CutScenePrefab.cutSceneData[1]" },
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
+        new[] { "Menu_Options", "dmUI.menu_Options" },
     };
 
     /// Where a scene's objects sit when the placeholders would leave them apart: in a scene, the object that a

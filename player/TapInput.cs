@@ -1,5 +1,5 @@
 // The player's taps: what the scenes' buttons would give, read as lines (see ../shared/ENGINE.md, "Input")
-// and run between frames: wait N; tap TYPE.MEMBER [ARG]; type TYPE.FIELD TEXT; texts.
+// and run between frames: wait N; tap TYPE.MEMBER [ARG]; type TYPE.FIELD TEXT; texts; touch; focus true|false.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -41,6 +41,9 @@ public class TapInput
                     break;
                 case "texts":
                     foreach (string text in Texts()) Console.WriteLine(text);
+                    break;
+                case "focus": // the game loses (false) or gets back (true) the focus, as when the player switches apps
+                    Engine.Broadcast("OnApplicationFocus", words.Length > 1 && bool.Parse(words[1]));
                     break;
                 case "touch": // a finger on the screen, where no button is: at X Y, or the middle
                     string[] at = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);

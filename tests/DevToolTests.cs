@@ -208,4 +208,33 @@ public class DevToolTests : PlayerRunTest
         Engine.RunFrames(1);
         Assert.Equal("Green Fields Boss", tester.m_CurrentCameraSettings);
     }
+
+    [Fact]
+    public void TheOptionsCheatsReachTheBattleAndTheServer()
+    {
+        // The options' dev buttons: friend boost +500, the FPS counter (its transcript when the game loses the focus), all
+        // battles unlocked (dev.addKeys). Then battle 101 by hand with the Knight and the Archer: each uses its skill with a
+        // cooldown, the Archer's shows on its next turn until the dev reset clears it; won on auto, its friendship is boosted.
+        string taps = Path.Combine(root, "cheats.taps");
+        string skill = "tap SkillSelectionPanelBehaviour.buttonPressed 1\ntap BattleManager.charClicked BattleCharacter#3\ntap BattleManager.charClicked BattleCharacter#3\nwait 400\n";
+        File.WriteAllText(taps, "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\ntap VillageManager.ButtonOptions\nwait 60\n"
+            + "tap dmUI.menu_Options.ButtonDevFriendship\ntap dmUI.menu_Options.ButtonFrameRateCounter\ntap dmUI.menu_Options.UnlockAllBattles\nwait 30\ntexts\n"
+            + "focus false\nfocus true\ntap dmUI.menu_Options.CloseMenu\nwait 30\n"
+            + ToFight(1, 0).Substring("wait 1500\n".Length).Replace("wait 10\ntap subMenu_HeroPicker.ButtonFight", "tap MapHeroPanel#4.m_Button\ntap MapHeroPanel#3.m_Button\nwait 10\ntap subMenu_HeroPicker.ButtonFight")
+            + skill + skill + "texts\ntap BattleUIManager.DevResetCooldowns\nwait 5\ntexts\n"
+            + "tap menu_BattleOptions.ChangeGameSpeed 2\ntap menu_BattleOptions.m_AutoBattleButton\nwait 1500\n");
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
+            Assert.Contains("VillageManager/m_MenuParent/Menu_Options(Clone)/txtFriendCheatVal: friend boost ", log);
+            Assert.Contains("FPS Transcript", log);
+            Assert.Contains("dev.addKeys", Commands(server.Lines));
+            string cooldown = "BattleUIManager/skillSelectionPanel/mSkillButtons1/mCoolDownText: ";
+            List<string> texts = log.Where(l => l.StartsWith(cooldown) || l.StartsWith("BattleUIManager/skillSelectionPanel/mSkillToolTip/skillNameText: ")).ToList();
+            Assert.Equal(new[] { "BattleUIManager/skillSelectionPanel/mSkillToolTip/skillNameText: SHOT", cooldown + "2",
+                "BattleUIManager/skillSelectionPanel/mSkillToolTip/skillNameText: SHOT" }, texts);
+            Assert.Contains(log, l => l.Contains("\"cmd\":\"battle.battleOver\"") && l.Contains("{\"classID1\":1,\"classID2\":2,\"exp\":550}"));
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+        }
+    }
 }
