@@ -21,19 +21,32 @@ public static class Player
         new[] { "StartScene", "StartSceneManager" },
         new[] { "SocialAccountCheck", "SocialAccountCheckSceneManager" },
         new[] { "LoginScene", "LoginManager" },
-        new[] { "CustomSettings", "SettingsSceneManager" },
+        new[] { "CustomSettings", "SettingsSceneManager", "DevStartManager", "DevTutorialProgress", "m_DevPanel=inactive",
+            "LocalizedText", "UnityEngine.UI.Text", "textID=settings_title", "LocalizedPrefab", "prefabName=SettingsLogo", "addAsChild=true" },
         new[] { "ConnectionScene", "ConnectionSceneManager" },
-        new[] { "Village", "VillageManager", "VillageEffects", "NotificationManager", "m_MapHeroWindows.m_Windows[4]", "m_effectsList[17]",
-            "mainCanvas=m_MenuParent", "m_MenuParent=mainCanvas", "mainCanvas.worldCamera=villageCamera" },
+        new[] { "Village", "VillageManager", "VillageEffects", "NotificationManager", "LocalizedText", "UnityEngine.UI.Text",
+            "m_MapHeroWindows.m_Windows[4]", "m_effectsList[17]", "mainCanvas=m_MenuParent", "m_MenuParent=mainCanvas",
+            "mainCanvas.worldCamera=villageCamera", "textID=village_welcome" },
         new[] { "PreBattleClear", "PreBattleClearManager" },
-        new[] { "Battle", "BattleManager", "BattleUIManager", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
-            "DialogueManager", "IntroManager", "BattleTextManager", "UnityEngine.Canvas", "menu_BattleOptions", "Core.TimeScaleManager",
+        new[] { "Battle", "BattleManager", "BattleUIManager", "UnityEngine.CanvasGroup", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
+            "DialogueManager", "UnityEngine.Canvas", "IntroManager", "BattleTextManager", "UnityEngine.Canvas", "menu_BattleOptions", "Core.TimeScaleManager",
             "characterUIHandlers[9]",
             "skillSelectionPanel.mSkillButtons[4]", "lastEnemyTarget=", "m_BossIntroPanel=inactive",
-            "m_BattleTextData[7]", "m_BattleTextData.m_TextType=status|heal|damage|critical damage|strong damage|weak damage|evasion" },
+            "m_BattleTextData[7]", "m_BattleTextData.m_TextType=status|heal|damage|critical damage|strong damage|weak damage|evasion", "worldCamera=Main Camera" },
         new[] { "PostBattleClear", "PostBattleClearManager" },
         new[] { "BattleTester", "BattleTesterSceneManager" },
         new[] { "TestBattleSetup", "BattleTesterSceneManager" },
+        new[] { "ActionTestManager", "DarkTonic.MasterAudio.MasterAudio", "ActionTestManager", "m_Characters[2]", "m_Characters.m_CharacterPrefab=Knight|Slime", "m_Characters.m_ActionPrefabs[1]",
+            "m_Characters.m_ActionPrefabs=Knight_Slash|Slime_Bump", "m_Statuses[1]", "m_Statuses.m_Name=Burning", "m_StatusDropdown.options[1]",
+            "m_StatusDropdown.options.text=None", "m_CharacterDropdowns[2]", "m_CharacterDropdowns.options[1]", "m_CharacterDropdowns.options.text=None", "m_MainTesterSelector[2]", "m_RecipientTesterSelector[2]", "m_DeathButtons[2]",
+            "m_SkillButtons[2]", "m_OverheadPanels[2]", "m_AudioDropdown=", "ActionHistoryManager", "m_CharacterButtonSample=" },
+        new[] { "BattleTextTester", "DarkTonic.MasterAudio.MasterAudio", "BattleTextTester", "m_SampleButton=inactive", "m_Testers[3]", "m_Testers.m_TextType=damage|heal|status",
+            "m_Testers.m_Text=120|45|Stunned", "m_Testers.m_ScreenScrolling=false|false|true", "BattleTextManager", "UnityEngine.Canvas", "m_BattleTextData[3]",
+            "m_BattleTextData.m_TextType=damage|heal|status" },
+        new[] { "AudioTestManager", "AudioTestManager" },
+        new[] { "CameraRailTester", "CameraRailTester", "m_SegmentIndex=2", "m_SegmentPercent=0.5", "RailManager", "m_MapID=1",
+            "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
+        new[] { "AnimReplacementTester", "AnimReplacementTester" },
     };
 
     /// Each prefab that the code instantiates and then expects to hold a behaviour, with the behaviours at
@@ -48,18 +61,19 @@ public static class Player
             "m_Prefab.m_KeyNames=key_hero|key_daily" },
         new[] { "Menu_AccountName", "menu_AccountName" },
         new[] { "Menu_Mail", "menu_Mail" },
-        new[] { "Menu_Map", "menu_Map", "m_DifficultyButtons[3]", "m_HeroPicker.m_OpponentProperties[5]", "m_HeroPicker.m_FriendIcons[4]" },
+        new[] { "Menu_Map", "menu_Map", "m_DifficultyButtons[3]", "m_HeroPicker.m_OpponentProperties[5]", "m_HeroPicker.m_FriendIcons[4]", "m_MissionPicker.m_SelectedMission=",
+            "UITutorialStateHandler", "m_UIType=Village_MenuMap" },
         new[] { "ListItem_MapLocation", "ListItem_MapLocation" },
         new[] { "Menu_ShopPackPreview", "menu_ShopPackPreview" },
         new[] { "Menu_ShowRewards", "menu_ShowRewards" },
         new[] { "Menu_EventChallenge", "menu_EventChallenge", "heroPicker.m_OpponentProperties[5]", "heroPicker.m_FriendIcons[4]",
             "tooltip.zoop=tooltip" },
         new[] { "Menu_OutOfPVEStamina", "menu_OutOfPVEStamina" },
-        new[] { "PopupCanvas", "PopupManager", "m_StoryPopup=inactive" },
+        new[] { "PopupCanvas", "PopupManager", "m_StoryPopup.m_Orientations[5]", "m_StoryPopup=inactive" },
         new[] { "Knight|Archer|Mage|Cleric|Slime|Goblin|Wolf|WyldTroll", "BattleChar", "DeathEffects2" },
         new[] { "Knight_Slash|Knight_Bash|Archer_Shot|Archer_Volley|Mage_Bolt|Mage_Fireball|Mage_Hex|Cleric_Smite|Cleric_Mend|Cleric_Bless|"
             + "Slime_Bump|Goblin_Stab|Goblin_Firebomb|Wolf_Bite|Wolf_Howl|Troll_Club|Troll_Slam|Troll_Rage", "ActionController",
-            "actionSetup.movementType=None", "addons.cutScene=", "addons.getHitAddons[1]", "delays.delayAfterGetHit=0.5" },
+            "actionSetup.movementType=None", "addons.cutScene=", "addons.getHitAddons[1]", "delays.delayAfterGetHit=0.5", "autoStart=true" },
         new[] { "WyldTroll_Intro01", "IntroController", "m_CutScenePrefab.cutSceneData[1]" },
         new[] { "Map_GreenFields", "RailManager", "m_PlayerRail.mSegments[3]", "m_PlayerRail.mSegments.mWaypoints[2]", "m_PlayerRail.mBossSegment.mWaypoints[2]" },
         new[] { "Menu_Shop", "menu_Shop", "heroDealItems[3]", "categoryToggles[4]", "selectionImages[4]", "menuShopPackPreview=",
@@ -85,6 +99,7 @@ public static class Player
         new[] { "RankupAnim", "RankupCameraController" },
         new[] { "ExpandListItem_SummonKey", "expandListItem_SummonKey", "m_GreyscaleStateMaterials[2]" },
         new[] { "Menu_UserLevelPopup", "menu_UserLevelPopup" },
+        new[] { "Menu_Options", "dmUI.menu_Options" },
     };
 
     /// Where a scene's (or a prefab's) objects sit when the placeholders would leave them apart: in a scene, the object that a
@@ -154,8 +169,10 @@ public static class Player
             string[] inspector = scene.Where(n => InInspector(n)).ToArray();
             SceneManager.AddScene(scene[0], behaviours);
             if (inspector.Length == 0) continue;
+            string name = scene[0];
             Engine.sceneObjectCreated += go =>
             {
+                if (SceneManager.GetActiveScene().name != name) return; // the values of this scene's entry
                 foreach (Component c in behaviours.SelectMany(t => go.GetComponents(t)))
                     foreach (string value in inspector) Engine.SetInInspector(c, value);
             };

@@ -1,5 +1,5 @@
 // The player's taps: what the scenes' buttons would give, read as lines (see ../shared/ENGINE.md, "Input")
-// and run between frames: wait N; tap TYPE.MEMBER [ARG]; type TYPE.FIELD TEXT; texts.
+// and run between frames: wait N; tap TYPE.MEMBER [ARG]; type TYPE.FIELD TEXT; texts; touch; focus true|false.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -42,6 +42,9 @@ public class TapInput
                 case "texts":
                     foreach (string text in Texts()) Console.WriteLine(text);
                     break;
+                case "focus": // the game loses (false) or gets back (true) the focus, as when the player switches apps
+                    Engine.Broadcast("OnApplicationFocus", words.Length > 1 && bool.Parse(words[1]));
+                    break;
                 case "touch": // a finger on the screen, where no button is: at X Y, or the middle
                     string[] at = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     Engine.Touch(at.Length > 2 ? new Vector2(float.Parse(at[1], CultureInfo.InvariantCulture), float.Parse(at[2], CultureInfo.InvariantCulture))
@@ -79,12 +82,35 @@ public class TapInput
             .Where(c => !(c is Behaviour b) || b.isActiveAndEnabled).Skip(index - 1).FirstOrDefault();
     }
 
+    /// "TYPE.MEMBER", or "TYPE.FIELD.MEMBER" (a member of what the behaviour's field holds): the longest prefix that
+    /// names a type is the behaviour's.
     static bool Split(string target, out string owner, out string member)
     {
         int dot = target.LastIndexOf('.');
+        for (int d = dot; d > 0; d = target.LastIndexOf('.', d - 1))
+        {
+            string type = target.Substring(0, d);
+            if (FindType(type.Split('#')[0]) == null) continue;
+            dot = d;
+            break;
+        }
         owner = dot < 0 ? target : target.Substring(0, dot);
         member = dot < 0 ? "" : target.Substring(dot + 1);
         return dot > 0;
+    }
+
+    /// The behaviour that "TYPE.FIELD...MEMBER" names and the member of what its fields lead to.
+    static object Owner(string target, out string member)
+    {
+        Component owner = Split(target, out string ownerName, out member) ? Find(ownerName) : null;
+        object holder = owner;
+        while (holder != null && member.Contains('.'))
+        {
+            int dot = member.IndexOf('.');
+            holder = Member(holder, member.Substring(0, dot));
+            member = member.Substring(dot + 1);
+        }
+        return holder;
     }
 
     /// The field of that name, public or not, static or not, declared by the type or a base type; null if none.
@@ -96,8 +122,11 @@ public class TapInput
         return field;
     }
 
-    static object Member(Component owner, string member)
+    static object Member(object owner, string member)
     {
+        int bracket = member.IndexOf('[');
+        if (bracket > 0) // "FIELD[N]": element N of the array or list the field holds
+            return (Member(owner, member.Substring(0, bracket)) as System.Collections.IList)?[int.Parse(member.Substring(bracket + 1).TrimEnd(']'))];
         FieldInfo field = FindField(owner.GetType(), member);
         if (field != null) return field.GetValue(owner);
         PropertyInfo property = owner.GetType().GetProperty(member, k_Fields);
@@ -108,7 +137,7 @@ public class TapInput
     /// other selectable that the member holds (or that is on the GameObject it holds), as the scene's wiring and the event system do.
     static void Tap(string line, string target, string arg)
     {
-        Component owner = Split(target, out string ownerName, out string member) ? Find(ownerName) : null;
+        object owner = Owner(target, out string member);
         if (owner == null)
         {
             Report(line, "nothing active");
@@ -132,6 +161,11 @@ public class TapInput
             return;
         }
         object control = Member(owner, member);
+        if (control is UnityEngine.Events.UnityEvent clicked)
+        {
+            clicked.Invoke(); // a button's own onClick: the click, as on a button that no field holds
+            return;
+        }
         if (control is GameObject holder) control = holder.GetComponents<Selectable>().FirstOrDefault();
         var selectable = control as Selectable;
         if (selectable == null)
@@ -144,6 +178,8 @@ public class TapInput
             button.onClick.Invoke();
         else if (control is Toggle toggle)
             toggle.isOn = !toggle.isOn;
+        else if (control is Dropdown dropdown && arg != null && int.TryParse(arg, out int option))
+            dropdown.value = option; // the option picked from its list
         else
         {
             // the game's own buttons take the touch as the event system gives it: down, up, click
@@ -193,15 +229,22 @@ public class TapInput
     /// Sets the text of the input field that the field holds, with its change and end-edit events.
     static void TypeText(string line, string target, string text)
     {
-        Component owner = Split(target, out string ownerName, out string member) ? Find(ownerName) : null;
+        object owner = Owner(target, out string member);
         var field = owner == null ? null : Member(owner, member) as InputField;
         if (field == null || !field.isActiveAndEnabled)
         {
             Report(line, "nothing active");
             return;
         }
-        field.text = text;
-        field.onEndEdit.Invoke(field.text);
+        try
+        {
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e); // the event system logs what a listener throws
+        }
     }
 
     /// Each active text on screen, as "path: text".

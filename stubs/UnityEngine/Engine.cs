@@ -407,13 +407,15 @@ namespace UnityEngine
         }
 
         /// What a scene or prefab's inspector gives the behaviour's field path (through its components, its
-        /// serializable classes and the elements of arrays on the way): "path[N]", an array (or list) of N placeholder
+        /// serializable classes and the elements of arrays and lists on the way): "path[N]", an array (or list) of N placeholder
         /// elements; "path=", None (a reference that the inspector leaves empty, for the code to set);
         /// "path=VALUE", a number, true/false, enum name or text ("A|B|...": one each to the elements of an array on the
         /// path, or the elements of an array of values that the path names); "path=inactive", the object it holds (or its component's object) starts inactive;
         /// for a component field, "path=OTHER", that component on the object that the behaviour's field path OTHER
-        /// names (a reference to a component beside it). A step of the path may name a component type rather than a
-        /// field: the component of that type beside the one before it ("m_TeamSelect.ScaleBounce.m_TargetTransforms[4]").
+        /// names (a reference to a component beside it) or on the scene's root object of that name (the "Main Camera");
+        /// for a GameObject or component field, "path=NAME", the prefab of that name in the prefab table.
+        /// A step of the path may name a component type rather than a field: the component of that type beside the one
+        /// before it ("m_TeamSelect.ScaleBounce.m_TargetTransforms[4]").
         /// "path>OTHER": the object that the path holds sits inside the object that the path OTHER holds (a text inside its tooltip).
         public static void SetInInspector(Component root, string spec)
         {
@@ -445,12 +447,12 @@ namespace UnityEngine
 
         static void SetField(Component root, object target, Component owner, string[] names, int index, int count, string text)
         {
-            if (target is Array elements)
+            if (target is IList elements)
             {
-                // "A|B|...": the elements' values, one each in order
+                // "A|B|...": the elements' values, one each in order (of an array or a list)
                 string[] each = text != null && text.Contains('|') ? text.Split('|') : null;
-                for (int i = 0; i < elements.Length; i++)
-                    SetField(root, elements.GetValue(i), owner, names, index, count, each == null ? text : i < each.Length ? each[i] : null);
+                for (int i = 0; i < elements.Count; i++)
+                    SetField(root, elements[i], owner, names, index, count, each == null ? text : i < each.Length ? each[i] : null);
                 return;
             }
             if (target == null) return;
@@ -476,10 +478,20 @@ namespace UnityEngine
             if (text != null)
             {
                 Type t = f.FieldType;
+                if (s_Prefabs.ContainsKey(text))
+                {
+                    // a prefab of the prefab table, by name (a tester's characters and their actions), or one in each element
+                    if (f.GetValue(target) is IList prefabs && t.IsArray)
+                        for (int i = 0; i < prefabs.Count; i++) prefabs[i] = Prefab(text, t.GetElementType());
+                    else f.SetValue(target, Prefab(text, t));
+                    return;
+                }
                 if (text != "" && typeof(Component).IsAssignableFrom(t))
                 {
-                    object other = root;
-                    foreach (string name in text.Split('.')) other = SerializedFields(other.GetType()).First(x => x.Name == name).GetValue(other);
+                    // a field path from the behaviour, or the name of an object at the scene's root (the "Main Camera")
+                    object other = SerializedFields(root.GetType()).Any(x => x.Name == text.Split('.')[0]) ? root
+                        : s_Roots.First(r => r.name == text && !r.m_Destroyed && !r.m_IsAsset);
+                    if (other == root) foreach (string name in text.Split('.')) other = SerializedFields(other.GetType()).First(x => x.Name == name).GetValue(other);
                     GameObject go = other as GameObject ?? ((Component)other).gameObject;
                     f.SetValue(target, go.GetComponent(t) ?? go.AddComponent(t));
                     return;
@@ -529,6 +541,12 @@ namespace UnityEngine
             return type;
         }
 
+        static object Prefab(string name, Type type)
+        {
+            GameObject prefab = CreatePrefabPlaceholder(name);
+            return type == typeof(GameObject) ? (object)prefab : prefab.GetComponent(type);
+        }
+
         internal static Component AddPlaceholderComponent(GameObject go, Type type, int depth = 1)
         {
             // its references are in place before it wakes, as a prefab's are
@@ -545,6 +563,14 @@ namespace UnityEngine
                 scroll.viewport = (RectTransform)AddPlaceholderChild(go, "Viewport").AddComponent(typeof(RectTransform));
                 scroll.content = (RectTransform)AddPlaceholderChild(scroll.viewport.gameObject, "Content").AddComponent(typeof(RectTransform));
             }
+            if (c is UI.InputField input)
+            {
+                // an input field holds the text that shows what is typed, a dropdown the label of its option
+                input.textComponent = (UI.Text)AddPlaceholderChild(go, "Text").AddComponent(typeof(UI.Text));
+            }
+            if (c is UI.Dropdown dropdown) dropdown.captionText = (UI.Text)AddPlaceholderChild(go, "Label").AddComponent(typeof(UI.Text));
+            // a control's graphic is the image it sits on
+            if (c is UI.Selectable selectable && selectable.targetGraphic == null) selectable.targetGraphic = (UI.Graphic)go.GetComponent(typeof(UI.Image));
             return c;
         }
 

@@ -128,15 +128,12 @@ namespace UnityEngine
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
         public Component GetComponentInParent(Type type)
         {
-            // one that the object or a parent holds, before a placeholder answers with a blank one
-            for (Transform t = m_Transform; t != null; t = t.parent)
-                foreach (Component held in t.gameObject.GetComponents(type)) return held;
+            // the one it holds or one above it; a placeholder with none in the chain answers as GetComponent does
             for (Transform t = m_Transform; t != null; t = t.parent)
             {
                 Component c = t.gameObject.GetComponents(type).FirstOrDefault();
                 if (c != null) return c;
             }
-            // A placeholder under none answers as GetComponent does, with a blank one on itself.
             return m_IsPlaceholder ? GetComponent(type) : null;
         }
         public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }

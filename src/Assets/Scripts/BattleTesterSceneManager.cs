@@ -35,7 +35,7 @@ public class BattleTesterSceneManager : MonoBehaviour {
 		// Get server_list
 		System.DateTime epochStart = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
 		int cur_time = (int) (System.DateTime.UtcNow - epochStart).TotalSeconds;
-		string urlBuild = "https://assets.example/endpoints/serverlist-v1.json#t="+cur_time.ToString();
+		string urlBuild = Settings.serverListAddress + "#t="+cur_time.ToString();
 		WWW www = new WWW(urlBuild);
 		yield return www;
 		if (www.error != null) {
@@ -74,10 +74,13 @@ public class BattleTesterSceneManager : MonoBehaviour {
 		#region load bindata
 
 		AssetBundleLoadOperation bindataOp = null;
+		bool bindataAnswered = false;
 		AssetBundleManager.GetAssetBundle("bindata", delegate(AssetBundleLoadOperation op) {
 			bindataOp = op;
+			bindataAnswered = true;
 		});
-		while (bindataOp == null || !bindataOp.IsDone()) {
+		// no operation: the bundle is loaded already (back from a test battle, which keeps bindata)
+		while (!bindataAnswered || (bindataOp != null && !bindataOp.IsDone())) {
 			yield return null;
 		}
 		#endregion
