@@ -52,6 +52,7 @@ public class DevToolTests : PlayerRunTest
         string account = Path.Combine(root, "level3.json");
         var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
         json["exp"] = 300;
+        json["keys"]["2002"] = json["keys"]["2003"] = 1; // the rewards of levels 2 and 3 claimed
         File.WriteAllText(account, json.ToString());
         string taps = Path.Combine(root, "slot4.taps"), dev = Path.Combine(root, "dev.taps");
         File.WriteAllText(taps, "wait 1500\ntap menu_ShopPackPreview.CloseMenu\nwait 30\n" + ToFight(1, 0).Substring("wait 1500\n".Length)
