@@ -65,6 +65,8 @@ public static class Player
         new[] { "Menu_OutOfCoins", "menu_OutOfCoins" },
         new[] { "Menu_OutOfCrowns", "menu_OutOfCrowns" },
         new[] { "Menu_OutOfKitsuneChips", "menu_OutOfKitsuneChips" },
+        new[] { "Menu_DailyRewards", "menu_DailyRewards" },
+        new[] { "listItem_DailyRewards", "listItem_DailyRewards" },
     };
 
     /// Where a scene's (or a prefab's) objects sit when the placeholders would leave them apart: in a scene, the object that a

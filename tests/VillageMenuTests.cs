@@ -53,10 +53,10 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Contains(k_Shop + "menuConfrmHeroes/txtRankProgress: 4/10", log);
             Assert.Contains(k_Shop + "menuConfrmHeroes/txtAvailableQ: Hero tokens available: <color=#01fe73> x4 </color>", log);
             // the keys tab sorted by order, a key for 1000 coins: the coins drop, the key is added
-            Assert.Equal(new[] { "Key Chest", "Basic Key", "Token Trade" }, log.Where(l => l.StartsWith(k_Shop + "purchasesList/contentBox/listItem_Shop(Clone)/txtName: "))
+            Assert.Equal(new[] { "Key Chest", "Silver Key", "Token Trade" }, log.Where(l => l.StartsWith(k_Shop + "purchasesList/contentBox/listItem_Shop(Clone)/txtName: "))
                 .Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
             Assert.Equal(new[] { "4500", "3500" }, log.Where(l => l.StartsWith(k_Top + "txtCoins: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
-            Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"itemsAdded\":[{\"itemID\":201,\"quantity\":1}]"));
+            Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"itemsAdded\":[{\"itemID\":204,\"quantity\":1}]"));
             // the packs tab's new-buyer pack: its preview with the pack's contents (a Knight token, 100 crowns)
             Assert.Equal("Unicorn Bundle", Text(log, "VillageManager/m_MenuParent/Menu_ShopPackPreview(Clone)/m_TxtItemName"));
             Assert.Contains("VillageManager/m_MenuParent/Menu_ShopPackPreview(Clone)/layoutGroupTop/listitem_SpecialOfferItem(Clone)/quantityText: x100", log);
@@ -172,6 +172,27 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Equal("200", Text(log, k_Top + "txtCrowns"));
             Assert.Equal("6000", Text(log, k_Top + "txtCoins"));
             Assert.Contains("Warning: CLOSE MENU: Menu_ShowRewards", log);
+        }
+    }
+
+    [Fact]
+    public void TheDailyRewardIsClaimedOnceADay()
+    {
+        // day 1 of 3 (100 crowns, a Knight token, 1000 coins as the bonus): claimed and shown; the menu opens again only tomorrow
+        string taps = "tap VillageManager.TryOpenDailyReward\nwait 20\ntexts\nwait 80\ntap menu_DailyRewards.CloseMenu\nwait 30\n"
+            + "tap VillageManager.TryOpenDailyReward\nwait 30\ntexts\n";
+        string list = "VillageManager/m_MenuParent/Menu_DailyRewards(Clone)/rewardList/contentBox/listItem_DailyRewards(Clone)/";
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = Run(server, endpoints, taps);
+            Assert.Equal(new[] { "x100", "x1", "x1000" }, log.Where(l => l.StartsWith(list + "txtQ: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Take(3));
+            Assert.Equal(new[] { "TODAY", "DAY 2", "DAY 3" }, log.Where(l => l.StartsWith(list + "txtDay: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Take(3));
+            Assert.Equal("1 / 3", Text(log, "VillageManager/m_DailyRewardsHeroWindow/m_ProgressText"));
+            Assert.Equal("KNIGHT", Text(log, "VillageManager/m_DailyRewardsHeroWindow/m_HeroNameText"));
+            Assert.Contains("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: x100", log);
+            Assert.Equal("200", Text(log, k_Top + "txtCrowns"));
+            Assert.Equal(1, Commands(server.Lines).Count(c => c == "village.getDailyRewardTest"));
+            Assert.DoesNotContain(log.SkipWhile(l => l != "Warning: CLOSE MENU: Menu_DailyRewards"), l => l.Contains("Menu_DailyRewards(Clone)"));
         }
     }
 }

@@ -348,18 +348,18 @@ public class Commands
 		return data;
 	}
 
-	// village.getDailyRewardTest: the next day's reward once the last one is a day old (the first at once)
+	// village.getDailyRewardTest: the next day's reward of ItemDB_DailyItemRewards once the last one is a day old (the first at once)
 	void DailyReward(JObject reply)
 	{
 		JObject state = (JObject)acc["dailyReward"];
 		long start = (long)state["startTs"];
 		int day = (int)state["dayClaimed"];
-		JArray days = (JArray)state["dayItems"];
+		List<JToken> days = Table("ItemDB_DailyItemRewards").Where(d => (int)d["dailyRewardID"] == (int)state["dailyRewardID"]).OrderBy(d => (int)d["day"]).ToList();
 		if ((start == 0 || start + day * DAY <= Now) && day < days.Count)
 		{
 			if (start == 0) state["startTs"] = start = Now;
 			state["dayClaimed"] = ++day;
-			Grant(reply, new JArray(days[day - 1]));
+			Grant(reply, new[] { Row("itemID", (int)days[day - 1]["itemID"], "quantity", 1) });
 		}
 		reply["dailyRewardJson"] = new JObject
 		{

@@ -460,9 +460,9 @@ namespace UnityEngine
                     f.SetValue(target, go.GetComponent(t) ?? go.AddComponent(t));
                     return;
                 }
-                // None: the placeholder that stood in the field's place goes with it
-                GameObject made = f.GetValue(target) as GameObject ?? (f.GetValue(target) as Component)?.gameObject;
-                if (text == "" && made != null && made.m_IsPlaceholder && made.transform.parent != null) made.DestroyNow();
+                // None: the placeholder object made for the empty field is not there either
+                if (text == "" && (f.GetValue(target) as GameObject ?? (f.GetValue(target) as Component)?.gameObject) is GameObject made
+                    && made.m_IsPlaceholder && made.transform.parent == owner.transform) made.DestroyNow();
                 f.SetValue(target, text == "" && !t.IsValueType ? null : t.IsEnum ? Enum.Parse(t, text)
                     : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture));
                 return;
