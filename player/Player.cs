@@ -23,7 +23,7 @@ public static class Player
         new[] { "LoginScene", "LoginManager" },
         new[] { "CustomSettings", "SettingsSceneManager" },
         new[] { "ConnectionScene", "ConnectionSceneManager" },
-        new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]" },
+        new[] { "Village", "VillageManager", "m_MapHeroWindows.m_Windows[4]", "NotificationManager" },
         new[] { "PreBattleClear", "PreBattleClearManager" },
         new[] { "Battle", "BattleManager", "BattleUIManager", "CharTurnManager", "TargetSelectionManager", "CharIndicatorManager",
             "DialogueManager", "IntroManager", "BattleTextManager", "UnityEngine.Canvas", "menu_BattleOptions", "Core.TimeScaleManager",
@@ -67,6 +67,8 @@ public static class Player
         new[] { "Menu_OutOfKitsuneChips", "menu_OutOfKitsuneChips" },
         new[] { "Menu_DailyRewards", "menu_DailyRewards" },
         new[] { "listItem_DailyRewards", "listItem_DailyRewards" },
+        new[] { "Menu_DailyQuests", "menu_DailyQuests" },
+        new[] { "listItem_DailyQuest", "listItem_DailyQuest", "rewards[3]" },
     };
 
     /// Where a scene's (or a prefab's) objects sit when the placeholders would leave them apart: in a scene, the object that a

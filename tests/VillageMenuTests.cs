@@ -195,4 +195,40 @@ public class VillageMenuTests : PlayerRunTest
             Assert.DoesNotContain(log.SkipWhile(l => l != "Warning: CLOSE MENU: Menu_DailyRewards"), l => l.Contains("Menu_DailyRewards(Clone)"));
         }
     }
+
+    [Fact]
+    public void ABattleMovesADailyQuestOnAndAFinishedQuestsRewardIsCollected()
+    {
+        // the battle taps (two slimes defeated) count for the monster hunt; the summoner quest is finished: collected, its Archer token shown
+        string quests = "VillageManager/m_MenuParent/Menu_DailyQuests(Clone)/scrollBox/contentBox/listItem_DailyQuest(Clone)/";
+        string taps = File.ReadAllText(Path.Combine(Player.FindRoot(), "player", "battle.taps"))
+            + "wait 100\ntap VillageManager.ButtonDailyQusts\nwait 30\ntexts\ntap listItem_DailyQuest#1.collectButton\nwait 30\ntexts\nwait 60\ntexts\n";
+        File.WriteAllText(Path.Combine(root, "quest.taps"), taps);
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + Path.Combine(root, "quest.taps"));
+            Assert.Equal(new[] { "SUMMONER", "MONSTER HUNTER", "MONSTER HUNTER" }, log.Where(l => l.StartsWith(quests + "titleText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Take(3));
+            Assert.Equal(new[] { "1/1", "2/10", "2/10" }, log.Where(l => l.StartsWith(quests + "progressBarText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Take(3));
+            Assert.StartsWith("Ends: ", Text(log, quests + "timeRemainingText"));
+            Assert.Contains("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: x1", log);
+            Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"itemsAdded\":[{\"itemID\":2,\"quantity\":1}]"));
+            Assert.Equal(new[] { "quest.setProgress", "quest.claimRewards" }, Commands(server.Lines).Where(c => c == "quest.setProgress" || c == "quest.claimRewards"));
+        }
+    }
+
+    [Fact]
+    public void AnExpiredQuestShowsEndedAndABattleNoLongerCountsForIt()
+    {
+        string account = Account(a => a["activeQuests"][0]["expireTs"] = 1);
+        string quests = "VillageManager/m_MenuParent/Menu_DailyQuests(Clone)/scrollBox/contentBox/listItem_DailyQuest(Clone)/";
+        File.WriteAllText(Path.Combine(root, "quest.taps"), File.ReadAllText(Path.Combine(Player.FindRoot(), "player", "battle.taps"))
+            + "wait 100\ntap VillageManager.ButtonDailyQusts\nwait 30\ntexts\n");
+        using (Program server = StartServer(out string endpoints, "--account=" + account))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + Path.Combine(root, "quest.taps"));
+            Assert.Equal(new[] { "1/1", "0/10" }, log.Where(l => l.StartsWith(quests + "progressBarText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
+            Assert.Equal(new[] { "Ends: ", "ENDED" }, log.Where(l => l.StartsWith(quests + "timeRemainingText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Select(t => t.StartsWith("Ends: ") ? "Ends: " : t));
+            Assert.DoesNotContain("quest.setProgress", Commands(server.Lines));
+        }
+    }
 }

@@ -108,9 +108,11 @@ public class Commands
 					if (quest != null) quest["progress"] = p["progress"];
 				}
 				break;
-			case "quest.claimRewards":
+			case "quest.claimRewards": // a finished quest's reward items (QuestDB rewardItemIDs), and the quest is gone
 				JToken claimed = Quest(Int(msg, "userQuestDailyID"));
 				if (claimed == null) return Fail("no quest " + msg["userQuestDailyID"]);
+				if ((float)claimed["progress"] < 1) return Fail("quest " + claimed["ID"] + " not finished");
+				Grant(reply, Table("QuestDB_DailyQuests")[(string)claimed["questID"]]["rewardItemIDs"].Select(id => Row("itemID", (int)id, "quantity", 1)));
 				claimed.Remove();
 				break;
 			case "village.getResetableTimers":
