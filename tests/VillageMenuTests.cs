@@ -30,6 +30,31 @@ public class VillageMenuTests : PlayerRunTest
         return file;
     }
 
+    /// The taps (after the village is reached and its challenge event closed) run by the player in this process, whose game
+    /// the test may then look into; its printed lines.
+    List<string> RunHere(string endpoints, string taps)
+    {
+        string file = Path.Combine(root, "here.taps");
+        File.WriteAllText(file, "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\n" + taps);
+        Environment.SetEnvironmentVariable(EndpointManager.ENDPOINTS_URL_VARIABLE, endpoints);
+        var output = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            // the game's own full restart clears what an earlier game in this process left; the player loads the first scene
+            StartSceneManager.RestartGame();
+            UnityEngine.Engine.Reset();
+            global::Player.Main(new[] { "--frames=0", "--input=" + file, "--persistent=" + Path.Combine(root, "here") });
+        }
+        finally
+        {
+            Console.SetOut(console);
+            Environment.SetEnvironmentVariable(EndpointManager.ENDPOINTS_URL_VARIABLE, null);
+        }
+        return output.ToString().Split('\n').Select(l => l.TrimEnd('\r')).ToList();
+    }
+
     /// The text of a printed path (the last one printed).
     static string Text(List<string> log, string path)
     {
@@ -89,26 +114,8 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Equal("100", Text(log, k_Top + "txtCrowns"));
 
             // the game run here, the test paying the pack: store.buyIAP grants its contents, which the rewards menu shows
-            string file = Path.Combine(root, "paid.taps");
-            File.WriteAllText(file, "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\ntap VillageManager.ButtonShop\nwait 100\n" + pack + "wait 20\ntexts\nwait 30\ntexts\n");
-            Environment.SetEnvironmentVariable(EndpointManager.ENDPOINTS_URL_VARIABLE, endpoints);
-            var output = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                // the game's own full restart clears what an earlier game in this process left; the player loads the first scene
-                StartSceneManager.RestartGame();
-                UnityEngine.Engine.Reset();
-                UnityEngine.Purchasing.UnityPurchasing.TestPaysNextPurchase("test receipt");
-                global::Player.Main(new[] { "--frames=0", "--input=" + file, "--persistent=" + Path.Combine(root, "paid") });
-            }
-            finally
-            {
-                Console.SetOut(console);
-                Environment.SetEnvironmentVariable(EndpointManager.ENDPOINTS_URL_VARIABLE, null);
-            }
-            List<string> paid = output.ToString().Split('\n').Select(l => l.TrimEnd('\r')).ToList();
+            UnityEngine.Purchasing.UnityPurchasing.TestPaysNextPurchase("test receipt");
+            List<string> paid = RunHere(endpoints, "tap VillageManager.ButtonShop\nwait 100\n" + pack + "wait 20\ntexts\nwait 30\ntexts\n");
             Assert.Contains("store.buyIAP", Commands(server.Lines));
             Assert.Equal("200", Text(paid, k_Top + "txtCrowns"));
             Assert.Equal(new[] { "x100", "x10" }, paid.Where(l => l.StartsWith("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: "))
@@ -229,6 +236,24 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Equal(new[] { "1/1", "0/10" }, log.Where(l => l.StartsWith(quests + "progressBarText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
             Assert.Equal(new[] { "Ends: ", "ENDED" }, log.Where(l => l.StartsWith(quests + "timeRemainingText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Select(t => t.StartsWith("Ends: ") ? "Ends: " : t));
             Assert.DoesNotContain("quest.setProgress", Commands(server.Lines));
+        }
+    }
+
+    [Fact]
+    public void AMailReadMovesToTheReadTabGivesItsItemAndTurnsTheBadgeOff()
+    {
+        string mail = "VillageManager/m_MenuParent/Menu_Mail(Clone)/";
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = RunHere(endpoints, "tap VillageManager.ButtonMail\nwait 60\ntexts\ntap listItem_Mail.ButtonReadPresed\nwait 100\ntexts\n"
+                + "tap menu_Mail.ButtonShowOldMail\nwait 10\ntexts\n");
+            bool badge = ((UnityEngine.UI.Image)typeof(MailCheckImage).GetField("imgNotification", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .GetValue(UnityEngine.Object.FindObjectOfType<MailCheckImage>())).gameObject.activeSelf;
+            Assert.Equal(new[] { "New mail: 1", "New mail: 0", "Old mail: 1" }, log.Where(l => l.StartsWith(mail + "m_TxtMailCount: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
+            Assert.Equal(2, log.Count(l => l == mail + "m_Scrollbox/contentBox/listItem_Mail(Clone)/m_TxtHead: Welcome"));
+            Assert.Equal(2, BlitzHelper.currentUser.items[3]); // the Mage token of the mail
+
+            Assert.False(badge, "the mail badge is on with no mail unread");
         }
     }
 }

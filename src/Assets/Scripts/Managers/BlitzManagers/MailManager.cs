@@ -70,7 +70,7 @@ public class MailManager{
 				m.readTS = ts;
                 NotificationManager.Unnotify(m.mailID, NotificationManager.NotificationType.New, NotificationManager.NotificationCategory.Mail);
                 if (onMailUpdated != null){
-					onMailUpdated(new List<Mail>(){m});
+					onMailUpdated(userMail.Where(x=>x.readTS <= 0).ToList());
 				}
 				break;
 			}
