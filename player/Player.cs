@@ -69,6 +69,7 @@ public static class Player
         new[] { "listItem_DailyRewards", "listItem_DailyRewards" },
         new[] { "Menu_DailyQuests", "menu_DailyQuests" },
         new[] { "listItem_DailyQuest", "listItem_DailyQuest", "rewards[3]" },
+        new[] { "Menu_Options", "dmUI.menu_Options" },
     };
 
     /// Where a scene's (or a prefab's) objects sit when the placeholders would leave them apart: in a scene, the object that a

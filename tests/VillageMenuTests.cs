@@ -274,4 +274,37 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Equal("Ser Ada", Text(log, "VillageManager/topBarMenu/usernameSection/txtUsername"));
         }
     }
+
+    [Fact]
+    public void OptionsKeepTheMusicVolumeAcrossRestartsAndItsDevButtonsDoWhatTheyName()
+    {
+        string options = "VillageManager/m_MenuParent/Menu_Options(Clone)/";
+        string taps = "tap VillageManager.ButtonOptions\nwait 30\ntexts\ntap dmUI.menu_Options.m_ButtonMusic\nwait 10\ntexts\n"
+            + "tap dmUI.menu_Options.ButtonAddCoin 1000\ntap dmUI.menu_Options.ButtonAddCrown 50\nwait 10\ntap dmUI.menu_Options.ButtonEmptyCrown\nwait 10\n"
+            + "tap dmUI.menu_Options.ButtonAddHeroPieces 5\ntap dmUI.menu_Options.ButtonAddExpItem\ntap dmUI.menu_Options.ButtonDevStamina\n"
+            + "tap dmUI.menu_Options.ButtonAdd1PlayerLevel\ntap dmUI.menu_Options.ButtonDevGeneratePVP\ntap dmUI.menu_Options.DevPVPAddTrophies 30\n"
+            + "tap dmUI.menu_Options.ButtonGetNewQuests\ntap dmUI.menu_Options.DevTest1\nwait 30\ntap dmUI.menu_Options.CloseMenu\nwait 30\ntexts\n";
+        using (Program server = StartServer(out string endpoints, "--account=" + Account(a => a["pveStamina"] = 3)))
+        {
+            List<string> log = Run(server, endpoints, taps);
+            Assert.Equal(new[] { "Music On", "Music Off" }, log.Where(l => l.StartsWith(options + "m_ButtonMusic/m_ButtonText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
+            Assert.Equal(new[] { "dev.addCurrency", "dev.addCurrency", "dev.addItems", "dev.addItems", "dev.addTrophies", "dev.emptyCurrency", "dev.forceGetDailyQuests",
+                "dev.refillStamina", "dev.resetCache", "pvp.generateTournaments", "pvp.getCurrentTournament", "quest.getDailyQuests", "village.giveUserExp" },
+                Commands(server.Lines).SkipWhile(c => c != "dev.addCurrency").OrderBy(c => c));
+            Assert.Equal("6000", Text(log, k_Top + "txtCoins"));
+            Assert.Equal("0", Text(log, k_Top + "txtCrowns"));
+            Assert.Equal("2", Text(log, "VillageManager/topBarMenu/usernameSection/txtUserLevel"));
+            Assert.Equal("30/30", Text(log, "VillageManager/topBarMenu/pveStamSection/txtStaminaPVE"));
+            Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"itemsAdded\":[{\"itemID\":1,\"quantity\":5},{\"itemID\":2,\"quantity\":5},{\"itemID\":3,\"quantity\":5},{\"itemID\":4,\"quantity\":5}]"));
+            Assert.Contains(log, l => l.Contains("\"numTrophies\":30"));
+            Assert.Contains(log, l => l.Contains("\"activeQuests\":[{\"ID\":3,\"questID\":1,\"progress\":0,"));
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+
+            // the next start (the new-buyer pack offered first): the music is still off
+            File.WriteAllText(Path.Combine(root, "again.taps"), "wait 1500\ntap menu_ShopPackPreview.CloseMenu\nwait 30\ntap VillageManager.ButtonOptions\nwait 30\ntexts\n");
+            List<string> again = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + Path.Combine(root, "again.taps"));
+            Assert.Contains("Music Volume Level: 0", again);
+            Assert.Equal("Music Off", Text(again, options + "m_ButtonMusic/m_ButtonText"));
+        }
+    }
 }

@@ -247,6 +247,38 @@ public class Commands
 				reply["currency"] = acc["currency"];
 				Stamina(reply);
 				break;
+			case "dev.addCurrency": // the development options' buttons: what each names, on the account
+				string devType = (string)msg["currencyType"];
+				acc["currency"][devType] = ((long?)acc["currency"][devType] ?? 0) + Int(msg, "amount");
+				reply["curAdded"] = new JArray(Row("currencyType", Int(msg, "currencyType"), "amount", Int(msg, "amount")));
+				reply["currency"] = acc["currency"];
+				break;
+			case "dev.emptyCurrency":
+				acc["currency"][(string)msg["currencyType"]] = 0;
+				reply["currency"] = acc["currency"];
+				break;
+			case "dev.addItems":
+				reply["itemsAdded"] = AddItems(msg["items"]);
+				break;
+			case "dev.refillStamina": // stamType 1: PvE stamina, 2: quick loot (kitsune chips)
+				acc[Int(msg, "stamType") == 2 ? "quickLootStamina" : "pveStamina"] = Int(msg, "amount");
+				Stamina(reply);
+				break;
+			case "dev.addTrophies":
+				acc["numTrophies"] = (int)acc["numTrophies"] + Int(msg, "trophies");
+				reply["numTrophies"] = acc["numTrophies"];
+				reply["pvpDayWins"] = acc["pvpDailyWins"];
+				break;
+			case "dev.forceGetDailyQuests": // a new day's quests: one of each QuestDB quest, none done, until next midnight
+				long questsEnd = Now - Now % DAY + DAY;
+				int nextQuestID = acc["activeQuests"].Select(q => (int)q["ID"]).DefaultIfEmpty(0).Max() + 1;
+				acc["activeQuests"] = new JArray(((JObject)Table("QuestDB_DailyQuests")).Properties().Select(p => new JObject
+					{ ["ID"] = nextQuestID++, ["questID"] = p.Value["ID"], ["progress"] = 0, ["expireTs"] = questsEnd }));
+				reply["activeQuests"] = acc["activeQuests"];
+				break;
+			case "dev.resetCache": // the stand-in keeps no cache
+			case "pvp.generateTournaments": // the stand-in's tournament is made from the account when asked for
+				break;
 			default:
 				Console.WriteLine("unknown command: " + cmd);
 				return Fail("unknown command " + cmd);

@@ -415,14 +415,20 @@ public partial class ServerManager : MonoBehaviour
 
     public void SendMSG_dev_addCurrency(int currencyType, int i)
     {
+        string sendString = "{\"cmd\":\"dev.addCurrency\",\"currencyType\":" + currencyType + ",\"amount\":" + i + "}";
+        SendHTTPMessage("json", sendString, "devtool");
     }
 
     public void SendMSG_dev_emptyCurrency(int currencyType)
     {
+        string sendString = "{\"cmd\":\"dev.emptyCurrency\",\"currencyType\":" + currencyType + "}";
+        SendHTTPMessage("json", sendString, "devtool");
     }
 
     public void SendMSG_dev_addTrophies(int t)
     {
+        string sendString = "{\"cmd\":\"dev.addTrophies\",\"trophies\":" + t + "}";
+        SendHTTPMessage("json", sendString, "devtool");
     }
 
     public void SendMSG_storeBuyDailyHero(int classID, int q, Action<ServerObjects.ServerObj_Response> processedCallback = null)
@@ -522,6 +528,10 @@ public partial class ServerManager : MonoBehaviour
 
     public void SendMSG_addItems(List<AddItemObj> additems, Action<ServerObjects.ServerObj_Response> processedCallback = null)
     {
+        var x = JsonConvert.SerializeObject(additems);
+
+        string sendString = "{\"cmd\":\"dev.addItems\",\"items\":" + x + "}";
+        SendHTTPMessage("json", sendString, "devtool", processedCallback);
     }
 
     public void SendMSG_villageCraft(int craftingID, string source, int unitID = -10, Action<ServerObjects.ServerObj_Response> processedCallback = null)
@@ -580,6 +590,8 @@ public partial class ServerManager : MonoBehaviour
 
     public void SendMSG_devRefillStamina(int stamType, int amount)
     {
+        string sendString = "{\"cmd\":\"dev.refillStamina\",\"stamType\":" + stamType + ",\"amount\":" + amount + "}";
+        SendHTTPMessage("json", sendString, "devtool");
     }
 
     public void SendMSG_villageSellPet(int petID, Action<ServerObjects.ServerObj_Response> processedCallback = null)
@@ -810,6 +822,8 @@ public partial class ServerManager : MonoBehaviour
     }
     public void SendMSG_DEV_resetCache()
     {
+        string sendString = "{\"cmd\":\"dev.resetCache\"}";
+        SendHTTPMessage("json", sendString, "devtool");
     }
 
     public void SendMSG_qualifier(string qualifier, System.Object value)
@@ -851,6 +865,8 @@ public partial class ServerManager : MonoBehaviour
 
     public void SendMSG_devForceGetDailyQuests(Action<ServerObjects.ServerObj_Response> processedCallback = null)
     {
+        string sendString = "{\"cmd\":\"dev.forceGetDailyQuests\"}";
+        SendHTTPMessage("json", sendString, "devtool", processedCallback);
     }
 
     public class QuestProgressObj
