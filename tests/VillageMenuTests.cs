@@ -307,4 +307,22 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Equal("Music Off", Text(again, options + "m_ButtonMusic/m_ButtonText"));
         }
     }
+
+    [Fact]
+    public void TheSocialAccountCheckGoesOnWithTheLocalAccountWhenNotSignedInAtStartAndFromOptions()
+    {
+        string taps = "tap VillageManager.ButtonOptions\nwait 30\ntap dmUI.menu_Options.DevSocialLogin\nwait 10\ntap dmUI.menu_Options.DevLinkAccount\nwait 10\n"
+            + "tap dmUI.menu_Options.DevSocialDoAchivement\nwait 10\n";
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = Run(server, endpoints, taps);
+            Assert.Equal(s_ToVillage, Scenes(log));
+            Assert.Contains("Warning: [SOCIAL SCENE TEST]: proceeding with: UseLocalData num: 11", log);
+            Assert.Equal(2, log.Count(l => l == "SocialManager: authentication failed"));
+            Assert.Contains("Authentication failed", log);
+            Assert.Contains("Warning: respTrue", log);
+            Assert.Contains("Warning: achievements success: False", log);
+            Assert.Equal(new[] { "user.checkForlinkedAccount" }, Commands(server.Lines).Where(c => c.StartsWith("user.") && c != "user.create" && c != "user.login"));
+        }
+    }
 }
