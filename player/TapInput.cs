@@ -1,5 +1,5 @@
 // The player's taps: what the scenes' buttons would give, read as lines (see ../shared/ENGINE.md, "Input")
-// and run between frames: wait N; tap TYPE.MEMBER [ARG]; type TYPE.FIELD TEXT; texts.
+// and run between frames: wait N; tap TYPE.MEMBER [ARG]; type TYPE.FIELD TEXT; texts; touch [X Y]; key NAME.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -46,6 +46,10 @@ public class TapInput
                     string[] at = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     Engine.Touch(at.Length > 2 ? new Vector2(float.Parse(at[1], CultureInfo.InvariantCulture), float.Parse(at[2], CultureInfo.InvariantCulture))
                         : new Vector2(Screen.width / 2f, Screen.height / 2f));
+                    break;
+                case "key": // a key pressed and let go, by its KeyCode name (the Android back button: Escape)
+                    if (Enum.TryParse(words.Length > 1 ? words[1] : "", out KeyCode key)) Engine.Key(key);
+                    else Report(line, "no such key");
                     break;
                 default:
                     Report(line, "no such input");
@@ -134,7 +138,10 @@ public class TapInput
         object control = Member(owner, member);
         if (control is GameObject holder) control = holder.GetComponents<Selectable>().FirstOrDefault();
         var selectable = control as Selectable;
-        if (selectable == null)
+        if (selectable == null && (control is IPointerDownHandler || control is IPointerUpHandler || control is IPointerClickHandler)
+            && control is Behaviour handler && handler.isActiveAndEnabled)
+            Touch(control); // a behaviour that takes the touch itself, as a tooltip's button
+        else if (selectable == null)
             Report(line, "no public method or button takes that");
         else if (selectable == null || !selectable.isActiveAndEnabled)
             Report(line, "nothing active");
@@ -145,13 +152,16 @@ public class TapInput
         else if (control is Toggle toggle)
             toggle.isOn = !toggle.isOn;
         else
-        {
-            // the game's own buttons take the touch as the event system gives it: down, up, click
-            var touch = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-            (control as IPointerDownHandler)?.OnPointerDown(touch);
-            (control as IPointerUpHandler)?.OnPointerUp(touch);
-            (control as IPointerClickHandler)?.OnPointerClick(touch);
-        }
+            Touch(control); // the game's own buttons take the touch as the event system gives it
+    }
+
+    /// The touch as the event system gives it: down, up, click.
+    static void Touch(object control)
+    {
+        var touch = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        (control as IPointerDownHandler)?.OnPointerDown(touch);
+        (control as IPointerUpHandler)?.OnPointerUp(touch);
+        (control as IPointerClickHandler)?.OnPointerClick(touch);
     }
 
     /// Numbers and true/false before enum names, and those before plain text.

@@ -325,4 +325,38 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Equal(new[] { "user.checkForlinkedAccount" }, Commands(server.Lines).Where(c => c.StartsWith("user.") && c != "user.create" && c != "user.login"));
         }
     }
+
+    static object Field(object owner, string name)
+    {
+        return owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+    }
+
+    [Fact]
+    public void TheVillagesServicesTooltipBackButtonPopupsBadgesNotificationsAudioAndAnalytics()
+    {
+        using (Program server = StartServer(out string endpoints))
+        {
+            // at start: new quests and a finished one, the quest badge is on
+            RunHere(endpoints, "");
+            var questBadge = (UnityEngine.UI.Image)Field(UnityEngine.Object.FindObjectOfType<QuestCheckImage>(), "imgNotification");
+            Assert.True(questBadge.gameObject.activeSelf);
+
+            // a daily reward's tooltip; the back button closes it and, with nothing else to go back from, asks to leave (no);
+            // the quests seen and the finished one collected: the badge is off (at this second start, the new-buyer pack first)
+            List<string> log = RunHere(endpoints, "tap menu_ShopPackPreview.CloseMenu\nwait 30\ntap VillageManager.TryOpenDailyReward\nwait 100\ntap listItem_DailyRewards#2.tooltip\nwait 10\ntexts\n"
+                + "key Escape\nwait 10\ntexts\ntap GenericPopup.m_NoButton\nwait 10\ntap menu_DailyRewards.CloseMenu\nwait 30\n"
+                + "tap VillageManager.ButtonDailyQusts\nwait 30\ntap listItem_DailyQuest#1.collectButton\nwait 100\ntap menu_DailyQuests.CloseMenu\nwait 30\ntexts\n");
+            Assert.Equal(new[] { "Knight token", "Ranks up the Knight." }, log.Where(l => l.StartsWith("Tooltip/m_MainPanel/")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+            Assert.Single(log.Where(l => l.StartsWith("Tooltip/m_MainPanel/m_SectionalHeaderText: ")));
+            Assert.Contains("Warning: Popup shown.  Title: \"LEAVING SO SOON?\"  Message: \"Are you sure you want to minimize the game?\"", log);
+            Assert.DoesNotContain("AndroidHomeBackButton.SendToBackground: Android home button press.", log);
+            questBadge = (UnityEngine.UI.Image)Field(UnityEngine.Object.FindObjectOfType<QuestCheckImage>(), "imgNotification");
+            Assert.False(questBadge.gameObject.activeSelf);
+            // the local notification of the next daily reward, the village's audio state, analytics logged and sent nowhere
+            Assert.Contains("LocalNotificationManager: queued \"Daily reward\" in 86400 s: Your daily reward is ready to collect!", log);
+            Assert.Equal(AudioManager.GameState.VILLAGE, Field(Singleton<AudioManager>.Instance, "m_gameState"));
+            Assert.Contains(log, l => l.StartsWith("AnalyticsManager event (not sent to ") && l.EndsWith("): load_screen"));
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+        }
+    }
 }

@@ -53,6 +53,13 @@ namespace UnityEngine
             Input.s_TouchPosition = screenPoint;
         }
 
+        /// A key pressed and let go: down on the next frame, up on the one after (the Android back button is Escape).
+        public static void Key(KeyCode key)
+        {
+            Input.s_KeyFrame = Time.frameCount + 1;
+            Input.s_Key = key;
+        }
+
         /// Runs n frames, or fewer if the game quits.
         public static void RunFrames(int n)
         {

@@ -292,9 +292,12 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return button == 0 && Time.frameCount == s_TouchFrame; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && Time.frameCount == s_TouchFrame + 1; }
         public static Vector3 mousePosition { get { return s_TouchPosition; } }
-        public static bool GetKey(KeyCode key) { return false; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetKeyUp(KeyCode key) { return false; }
+        // a key press (Engine.Key) holds the key down for one frame and lets it up on the next
+        internal static int s_KeyFrame = -1;
+        internal static KeyCode s_Key;
+        public static bool GetKey(KeyCode key) { return key == s_Key && Time.frameCount == s_KeyFrame; }
+        public static bool GetKeyDown(KeyCode key) { return key == s_Key && Time.frameCount == s_KeyFrame; }
+        public static bool GetKeyUp(KeyCode key) { return key == s_Key && Time.frameCount == s_KeyFrame + 1; }
         public static bool multiTouchEnabled { get; set; }
     }
 
