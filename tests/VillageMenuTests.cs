@@ -42,9 +42,16 @@ public class VillageMenuTests : PlayerRunTest
         Console.SetOut(output);
         try
         {
-            // the game's own full restart clears what an earlier game in this process left; the player loads the first scene
+            // the game's own full restart clears what an earlier game in this process left, and the static tables that an
+            // earlier test gave it are read anew; the player loads the first scene
             StartSceneManager.RestartGame();
             UnityEngine.Engine.Reset();
+            foreach (Type table in typeof(GSCharacter).Assembly.GetTypes().Where(t => t.BaseType != null && t.BaseType.IsGenericType
+                && t.BaseType.GetGenericTypeDefinition() == typeof(GSStaticData<>)))
+            {
+                table.BaseType.GetField("_data", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+                table.GetMethod("ClearCache").Invoke(System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(table), null);
+            }
             global::Player.Main(new[] { "--frames=0", "--input=" + file, "--persistent=" + Path.Combine(root, "here") });
         }
         finally
@@ -357,6 +364,80 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Equal(AudioManager.GameState.VILLAGE, Field(Singleton<AudioManager>.Instance, "m_gameState"));
             Assert.Contains(log, l => l.StartsWith("AnalyticsManager event (not sent to ") && l.EndsWith("): load_screen"));
             Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+        }
+    }
+
+    static DB.StoreDB.StoreObj Row(int id, int tab, int order, int visible = 1, int reqKey = 0, int hideKey = 0, int isEventItem = 0, int hideStoreItemID = 0)
+    {
+        return new DB.StoreDB.StoreObj { ID = id, tabID = tab, order = order, visible = visible, reqKey = reqKey, hideKey = hideKey, isEventItem = isEventItem,
+            hideStoreItemID = hideStoreItemID, craftingID = id };
+    }
+
+    /// Forgets a static table that a test gave the game, so that a later game in this process reads its own.
+    static void Forget(Type db, string field)
+    {
+        db.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+    }
+
+    static LocalUser User(Dictionary<int, long> currency, Dictionary<int, int> keys, int abGroup)
+    {
+        return new LocalUser(1, "Tester", "s", 0, currency, new Dictionary<int, int>(), new Dictionary<int, Character>(), keys, null, new Dictionary<int, Pet>(),
+            new int[0], 0, 0, 0, null, null, null, null, new[] { abGroup }, 0, null);
+    }
+
+    [Fact]
+    public void TheStoreListsATabsVisibleRowsThatTheKeysAllowAndTheShopSortsThemByOrder()
+    {
+        // tab 2: a plain row; one needing key 7 (held) and one needing key 8 (not held); one hidden by key 9 (held); an invisible one;
+        // an event row that replaces row 206; the new-buyer pack of group A on tab 4 though invisible, not group B's
+        WriteTable("StoreDB", new DB.StoreDB.StoreImport
+        {
+            storeObj = new List<DB.StoreDB.StoreObj> { Row(201, 2, 5), Row(202, 2, 1, reqKey: 7), Row(203, 2, 2, reqKey: 8), Row(204, 2, 3, hideKey: 9),
+                Row(205, 2, 4, visible: 0), Row(206, 2, 6), Row(207, 2, 7, isEventItem: 1, hideStoreItemID: 206),
+                Row(91001, 4, 1, visible: 0), Row(91003, 4, 2, visible: 0) },
+        });
+        LoadBindata();
+        DB.StoreDB.Init();
+        BlitzHelper.currentUser = User(new Dictionary<int, long>(), new Dictionary<int, int> { { 7, 1 }, { 9, 1 } }, 1);
+        try
+        {
+            List<DB.StoreDB.StoreObj> keys = DB.StoreDB.GetStoreItems(2);
+            Assert.Equal(new[] { 201, 202, 207 }, keys.Select(r => r.ID));
+            Assert.Equal(new[] { 202, 201, 207 }, keys.OrderBy(r => r.order).Select(r => r.ID)); // as menu_Shop.SetMenuState sorts them
+            Assert.Equal(new[] { 91001 }, DB.StoreDB.GetStoreItems(4).Select(r => r.ID));
+            BlitzHelper.currentUser = User(new Dictionary<int, long>(), new Dictionary<int, int>(), 2);
+            Assert.Equal(new[] { 91003 }, DB.StoreDB.GetStoreItems(4).Select(r => r.ID));
+        }
+        finally
+        {
+            Forget(typeof(DB.StoreDB), "s_StoreData");
+        }
+    }
+
+    [Fact]
+    public void ARowsCostIsItsCraftingsCurrencyRequirementWhichTheUserAffordsWithEnoughOfThatCurrency()
+    {
+        // crafting 1: 5 tokens (an item requirement, which the shop does not price) and 1000 coins; crafting 2: 20 crowns; crafting 3: free
+        WriteTable("CraftingDB", new DB.CraftingDB.cAll { craftingRequirement = new[] {
+            new DB.CraftingDB.cRequirement { craftingID = 1, craftingReqType = 1, reqKey = 3, reqVal = 5 },
+            new DB.CraftingDB.cRequirement { craftingID = 1, craftingReqType = 3, reqKey = 2, reqVal = 1000 },
+            new DB.CraftingDB.cRequirement { craftingID = 2, craftingReqType = 3, reqKey = 1, reqVal = 20 } } });
+        LoadBindata();
+        DB.CraftingDB.init();
+        BlitzHelper.currentUser = User(new Dictionary<int, long> { { 1, 19 }, { 2, 1000 } }, new Dictionary<int, int>(), 1);
+        try
+        {
+            Assert.Equal(new KeyValuePair<int, int>(2, 1000), DB.StoreDB.GetStoreItemCost(1));
+            Assert.Equal(new KeyValuePair<int, int>(1, 20), DB.StoreDB.GetStoreItemCost(2));
+            Assert.Equal(new KeyValuePair<int, int>(0, 0), DB.StoreDB.GetStoreItemCost(3));
+            Assert.True(BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, 1000));
+            Assert.False(BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, 1001));
+            Assert.False(BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.gold, 20));
+            Assert.True(BlitzHelper.currentUser.UserHasResources(2, 1000)); // by the currency's id, as the buy confirmation checks
+        }
+        finally
+        {
+            Forget(typeof(DB.CraftingDB), "s_CraftingData");
         }
     }
 }
