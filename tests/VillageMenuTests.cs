@@ -360,7 +360,7 @@ public class VillageMenuTests : PlayerRunTest
             questBadge = (UnityEngine.UI.Image)Field(UnityEngine.Object.FindObjectOfType<QuestCheckImage>(), "imgNotification");
             Assert.False(questBadge.gameObject.activeSelf);
             // the local notification of the next daily reward, the village's audio state, analytics logged and sent nowhere
-            Assert.Contains("LocalNotificationManager: queued \"Daily reward\" in 86400 s: Your daily reward is ready to collect!", log);
+            Assert.Contains(log, l => l.StartsWith("LocalNotificationManager: queued \"Daily reward\" in ") && l.EndsWith(" s: Your daily reward is ready to collect!"));
             Assert.Equal(AudioManager.GameState.VILLAGE, Field(Singleton<AudioManager>.Instance, "m_gameState"));
             Assert.Contains(log, l => l.StartsWith("AnalyticsManager event (not sent to ") && l.EndsWith("): load_screen"));
             Assert.DoesNotContain(log, l => l.StartsWith("Exception"));

@@ -1,11 +1,13 @@
 // Stands in for the game server's commands: one account kept in memory (started from account.json, never
 // written back) and a plain answer to each command the client sends at start, on the village's first
-// screen, for the map's battles, the challenge event and the out-of-stamina refill, with the fields its callbacks read
+// screen, for the map's battles, the challenge event, the village's menus (shop, purchases, daily rewards, quests,
+// mail, account, the options' dev commands) and the out-of-stamina refill, with the fields its callbacks read
 // (ServerObjects.ServerObj_Response, LoginManager.LoginObj). A battle's cost and rewards are its row of
 // data/tables/BattleDB.json, rolled in the row's ranges with the crafting rows of CraftingDB.json;
 // a craft's price (currency and items) and its items are its rows there (a currency item of ItemDB adds its currency).
 // The shop's commands read StoreDB.json (daily heroes' prices and day limits, the paid products) and Character.json,
-// the exchanges Properties.json, each read when first needed.
+// the exchanges Properties.json, the daily login rewards ItemDB_DailyItemRewards.json, a quest's reward
+// QuestDB_DailyQuests.json, what an item gives ItemDB_Items.json and ItemDB_ItemAttributes.json, each read when first needed.
 // A command that changes the account does the plain thing its name says; there are no game rules here.
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for what draws, plays sound or animates in Unity (Renderer, Material, Texture, Sprite,
 // Camera, Animator, AudioSource, ParticleSystem...): each keeps the state it is given; nothing is drawn
-// or heard, and an animation counts as finished.
+// or heard, and an animation counts as finished. Input holds the player's touch and key presses (Engine.Touch, Engine.Key).
 using System;
 using System.Collections.Generic;
 
