@@ -1,11 +1,14 @@
 // Stands in for the game server's commands: one account kept in memory (started from account.json, never
 // written back) and a plain answer to each command the client sends at start, on the village's first
-// screen, for the map's battles, the challenge event, the out-of-stamina refill and PvP (and, in HeroCommands.cs, the heroes'), with the fields its callbacks read
+// screen, for the map's battles, the challenge event, the village's menus (shop, purchases, daily rewards, quests,
+// mail, account, the options' dev commands), the out-of-stamina refill and PvP (and, in HeroCommands.cs, the heroes'),
+// with the fields its callbacks read
 // (ServerObjects.ServerObj_Response, LoginManager.LoginObj). A battle's cost and rewards are its row of
 // data/tables/BattleDB.json, rolled in the row's ranges with the crafting rows of CraftingDB.json;
 // a craft's price (currency and items) and its items are its rows there (a currency item of ItemDB adds its currency).
 // The shop's commands read StoreDB.json (daily heroes' prices and day limits, the paid products) and Character.json,
-// the exchanges Properties.json, each read when first needed.
+// the exchanges Properties.json, the daily login rewards ItemDB_DailyItemRewards.json, a quest's reward
+// QuestDB_DailyQuests.json, what an item gives ItemDB_Items.json and ItemDB_ItemAttributes.json, each read when first needed.
 // A command that changes the account does the plain thing its name says; there are no game rules here.
 using System;
 using System.Collections.Generic;
@@ -116,9 +119,11 @@ public partial class Commands
 					if (quest != null) quest["progress"] = p["progress"];
 				}
 				break;
-			case "quest.claimRewards":
+			case "quest.claimRewards": // a finished quest's reward items (QuestDB rewardItemIDs), and the quest is gone
 				JToken claimed = Quest(Int(msg, "userQuestDailyID"));
 				if (claimed == null) return Fail("no quest " + msg["userQuestDailyID"]);
+				if ((float)claimed["progress"] < 1) return Fail("quest " + claimed["ID"] + " not finished");
+				Grant(reply, Table("QuestDB_DailyQuests")[(string)claimed["questID"]]["rewardItemIDs"].Select(id => Row("itemID", (int)id, "quantity", 1)));
 				claimed.Remove();
 				break;
 			case "village.getResetableTimers":
@@ -300,6 +305,38 @@ public partial class Commands
 				return DropEmptyArrays(UpgradePet(msg, reply) ?? reply);
 			case "village.sellPet":
 				return DropEmptyArrays(SellPet(msg, reply) ?? reply);
+			case "dev.addCurrency": // the development options' buttons: what each names, on the account
+				string devType = (string)msg["currencyType"];
+				acc["currency"][devType] = ((long?)acc["currency"][devType] ?? 0) + Int(msg, "amount");
+				reply["curAdded"] = new JArray(Row("currencyType", Int(msg, "currencyType"), "amount", Int(msg, "amount")));
+				reply["currency"] = acc["currency"];
+				break;
+			case "dev.emptyCurrency":
+				acc["currency"][(string)msg["currencyType"]] = 0;
+				reply["currency"] = acc["currency"];
+				break;
+			case "dev.addItems":
+				reply["itemsAdded"] = AddItems(msg["items"]);
+				break;
+			case "dev.refillStamina": // stamType 1: PvE stamina, 2: quick loot (kitsune chips)
+				acc[Int(msg, "stamType") == 2 ? "quickLootStamina" : "pveStamina"] = Int(msg, "amount");
+				Stamina(reply);
+				break;
+			case "dev.addTrophies":
+				acc["numTrophies"] = (int)acc["numTrophies"] + Int(msg, "trophies");
+				reply["numTrophies"] = acc["numTrophies"];
+				reply["pvpDayWins"] = acc["pvpDailyWins"];
+				break;
+			case "dev.forceGetDailyQuests": // a new day's quests: one of each QuestDB quest, none done, until next midnight
+				long questsEnd = Now - Now % DAY + DAY;
+				int nextQuestID = acc["activeQuests"].Select(q => (int)q["ID"]).DefaultIfEmpty(0).Max() + 1;
+				acc["activeQuests"] = new JArray(((JObject)Table("QuestDB_DailyQuests")).Properties().Select(p => new JObject
+					{ ["ID"] = nextQuestID++, ["questID"] = p.Value["ID"], ["progress"] = 0, ["expireTs"] = questsEnd }));
+				reply["activeQuests"] = acc["activeQuests"];
+				break;
+			case "dev.resetCache": // the stand-in keeps no cache
+			case "pvp.generateTournaments": // the stand-in's tournament is made from the account when asked for
+				break;
 			default:
 				Console.WriteLine("unknown command: " + cmd);
 				return Fail("unknown command " + cmd);
@@ -403,18 +440,18 @@ public partial class Commands
 		return data;
 	}
 
-	// village.getDailyRewardTest: the next day's reward once the last one is a day old (the first at once)
+	// village.getDailyRewardTest: the next day's reward of ItemDB_DailyItemRewards once the last one is a day old (the first at once)
 	void DailyReward(JObject reply)
 	{
 		JObject state = (JObject)acc["dailyReward"];
 		long start = (long)state["startTs"];
 		int day = (int)state["dayClaimed"];
-		JArray days = (JArray)state["dayItems"];
+		List<JToken> days = Table("ItemDB_DailyItemRewards").Where(d => (int)d["dailyRewardID"] == (int)state["dailyRewardID"]).OrderBy(d => (int)d["day"]).ToList();
 		if ((start == 0 || start + day * DAY <= Now) && day < days.Count)
 		{
 			if (start == 0) state["startTs"] = start = Now;
 			state["dayClaimed"] = ++day;
-			Grant(reply, new JArray(days[day - 1]));
+			Grant(reply, new[] { Row("itemID", (int)days[day - 1]["itemID"], "quantity", 1) });
 		}
 		reply["dailyRewardJson"] = new JObject
 		{

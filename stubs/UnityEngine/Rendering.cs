@@ -1,6 +1,6 @@
 // Stand-in for what draws, plays sound or animates in Unity (Renderer, Material, Texture, Sprite,
 // Camera, Animator, AudioSource, ParticleSystem...): each keeps the state it is given; nothing is drawn
-// or heard, and an animation counts as finished.
+// or heard, and an animation counts as finished. Input holds the player's touch and key presses (Engine.Touch, Engine.Key).
 using System;
 using System.Collections.Generic;
 
@@ -292,9 +292,12 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return button == 0 && Time.frameCount == s_TouchFrame; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && Time.frameCount == s_TouchFrame + 1; }
         public static Vector3 mousePosition { get { return s_TouchPosition; } }
-        public static bool GetKey(KeyCode key) { return false; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetKeyUp(KeyCode key) { return false; }
+        // a key press (Engine.Key) holds the key down for one frame and lets it up on the next
+        internal static int s_KeyFrame = -1;
+        internal static KeyCode s_Key;
+        public static bool GetKey(KeyCode key) { return key == s_Key && Time.frameCount == s_KeyFrame; }
+        public static bool GetKeyDown(KeyCode key) { return key == s_Key && Time.frameCount == s_KeyFrame; }
+        public static bool GetKeyUp(KeyCode key) { return key == s_Key && Time.frameCount == s_KeyFrame + 1; }
         public static bool multiTouchEnabled { get; set; }
     }
 
