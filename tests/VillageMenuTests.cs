@@ -296,13 +296,13 @@ public class VillageMenuTests : PlayerRunTest
             List<string> log = Run(server, endpoints, taps);
             Assert.Equal(new[] { "Music On", "Music Off" }, log.Where(l => l.StartsWith(options + "m_ButtonMusic/m_ButtonText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
             Assert.Equal(new[] { "dev.addCurrency", "dev.addCurrency", "dev.addItems", "dev.addItems", "dev.addTrophies", "dev.emptyCurrency", "dev.forceGetDailyQuests",
-                "dev.refillStamina", "dev.resetCache", "pvp.generateTournaments", "pvp.getCurrentTournament", "quest.getDailyQuests", "village.giveUserExp" },
+                "dev.refillStamina", "dev.resetCache", "pvp.generateTournaments", "pvp.getBrawl", "pvp.getCurrentTournament", "quest.getDailyQuests", "village.craft", "village.giveUserExp" },
                 Commands(server.Lines).SkipWhile(c => c != "dev.addCurrency").OrderBy(c => c));
             Assert.Equal("6000", Text(log, k_Top + "txtCoins"));
             Assert.Equal("0", Text(log, k_Top + "txtCrowns"));
             Assert.Equal("2", Text(log, "VillageManager/topBarMenu/usernameSection/txtUserLevel"));
             Assert.Equal("30/30", Text(log, "VillageManager/topBarMenu/pveStamSection/txtStaminaPVE"));
-            Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"itemsAdded\":[{\"itemID\":1,\"quantity\":5},{\"itemID\":2,\"quantity\":5},{\"itemID\":3,\"quantity\":5},{\"itemID\":4,\"quantity\":5}]"));
+            Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"itemsAdded\":[{\"itemID\":1,\"quantity\":5},{\"itemID\":2,\"quantity\":5},{\"itemID\":3,\"quantity\":5},{\"itemID\":4,\"quantity\":5}"));
             Assert.Contains(log, l => l.Contains("\"numTrophies\":30"));
             Assert.Contains(log, l => l.Contains("\"activeQuests\":[{\"ID\":3,\"questID\":1,\"progress\":0,"));
             Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
