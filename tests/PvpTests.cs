@@ -207,13 +207,12 @@ public class PvpTests : PlayerRunTest
     public void ANewOpponentCostsMoreWithEachRefreshAndWithThePlayersLevel()
     {
         // ceil((refreshes^2 + 10) * (1 + (level - 1) * 0.1)), as the team select shows it and the server takes it
-        Func<string, JObject> table = name => JObject.Parse(File.ReadAllText(Path.Combine(Player.FindRoot(), "data", "tables", name + ".json")));
+        Func<string, JToken> table = name => JToken.Parse(File.ReadAllText(Path.Combine(Player.FindRoot(), "data", "tables", name + ".json")));
         foreach (var (exp, prices) in new[] { (0L, new[] { 10, 11, 14, 19 }), (1000L, new[] { 14, 16, 20, 27 }) })
         {
             JObject account = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
             account["exp"] = exp;
-            var commands = new Commands(account, table("BattleDB"), table("CraftingDB"));
-            commands.UsePvpTables(table("Properties"), table("AccountLevelDB"), table("PvpDB"));
+            var commands = new Commands(account, (JObject)table("BattleDB"), (JObject)table("CraftingDB"), table);
             Assert.Equal(prices, Enumerable.Range(0, 4).Select(commands.RefreshPrice));
         }
     }

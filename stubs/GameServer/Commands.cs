@@ -30,8 +30,6 @@ public partial class Commands
 	readonly JArray craftingItems, craftingRequirements;
 	readonly Dictionary<string, (int battleID, JToken unitIDs)> started = new Dictionary<string, (int, JToken)>(); // by battleOverKey, from battleStart to battleOver
 	readonly Random random = new Random();
-	JObject properties, pvpDB; // Properties.json, PvpDB.json (UsePvpTables)
-	JToken[] accountLevels; // AccountLevelDB.json's rows by level
 	readonly Dictionary<int, int> matches = new Dictionary<int, int>(); // pvpID → opponent's userID, from pvp.startMatch to pvp.matchOver
 	int lastPvpID;
 	const int WIN_TROPHIES = 30, LOSS_TROPHIES = 20;
@@ -45,7 +43,7 @@ public partial class Commands
 	{
 		acc = account;
 		this.table = table;
-		if (table != null) ReadHeroTables(name => (JObject)table(name), name => (JArray)table(name));
+		if (table != null) ReadHeroTables();
 		battles = battleDB["battles"].ToDictionary(b => (int)b["ID"]);
 		craftingItems = (JArray)craftingDB["craftingItem"];
 		craftingRequirements = (JArray)craftingDB["craftingRequirement"];
@@ -516,24 +514,16 @@ public partial class Commands
 		return battles.TryGetValue(Int(msg, "battleID"), out JToken battle) ? battle : null;
 	}
 
-	/// Properties.json (the refresh price), AccountLevelDB.json (a level from exp), PvpDB.json (the win chests), for the PvP commands.
-	public void UsePvpTables(JObject properties, JObject accountLevelDB, JObject pvpDB)
-	{
-		this.properties = properties;
-		this.pvpDB = pvpDB;
-		accountLevels = accountLevelDB.PropertyValues().OrderBy(l => (int)l["level"]).ToArray();
-	}
-
 	// the account's level: the highest whose exp it has
 	int Level(long exp)
 	{
-		return accountLevels.Where(l => (long)l["exp"] <= exp).Select(l => (int)l["level"]).DefaultIfEmpty(1).Max();
+		return Table("AccountLevelDB").Values().Where(l => (long)l["exp"] <= exp).Select(l => (int)l["level"]).DefaultIfEmpty(1).Max();
 	}
 
 	// the price of a new opponent after this many: ceil((count^exponent + min) * (1 + (level - 1) * multiplier))
 	public int RefreshPrice(int refreshCount)
 	{
-		Func<string, double> property = id => (double)properties[id]["value"];
+		Func<string, double> property = id => (double)Table("Properties")[id]["value"];
 		return (int)Math.Ceiling((Math.Pow(refreshCount, property("pvp refresh cost exponent")) + property("pvp refresh cost min"))
 			* (1 + (Level((long)acc["exp"]) - 1) * property("pvp refresh cost player level multiplier")));
 	}
@@ -604,7 +594,7 @@ public partial class Commands
 		if (win)
 		{
 			acc["pvpDailyWins"] = (int)acc["pvpDailyWins"] + 1;
-			JToken chest = pvpDB["pvpWinRewards"].FirstOrDefault(r => (int)r["pvpTier"] == (int)acc["brawlTier"] && (int)r["wins"] == (int)acc["pvpDailyWins"]);
+			JToken chest = Table("PvpDB")["pvpWinRewards"].FirstOrDefault(r => (int)r["pvpTier"] == (int)acc["brawlTier"] && (int)r["wins"] == (int)acc["pvpDailyWins"]);
 			if (chest != null)
 				reply["itemsAdded"] = AddItems(new JArray(craftingItems.Where(c => (int)c["craftingID"] == (int)chest["craftingID"])
 					.Select(c => Row("itemID", (int)c["itemID"], "quantity", random.Next((int)c["min"], (int)c["max"] + 1)))));

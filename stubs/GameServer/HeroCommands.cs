@@ -18,19 +18,17 @@ public partial class Commands
 
 	JObject characters, unitClasses, summonKeys, summonGroups, pets;
 	JArray itemAttributes, awakenings;
-	JObject accountLevelTable; // AccountLevelDB.json by level
 
-	void ReadHeroTables(Func<string, JObject> table, Func<string, JArray> list)
+	void ReadHeroTables()
 	{
-		characters = table("Character");
-		unitClasses = table("ClassDB_UnitClasses");
-		summonKeys = table("SummonKey");
-		summonGroups = table("SummonGroup");
-		pets = table("Pet");
-		accountLevelTable = table("AccountLevelDB");
-		itemAttributes = list("ItemDB_ItemAttributes");
-		awakenings = list("AwakenDB");
-		GSStaticData<GSProperties>.Fill(table("Properties").ToObject<Dictionary<string, GSProperties>>());
+		characters = (JObject)Table("Character");
+		unitClasses = (JObject)Table("ClassDB_UnitClasses");
+		summonKeys = (JObject)Table("SummonKey");
+		summonGroups = (JObject)Table("SummonGroup");
+		pets = (JObject)Table("Pet");
+		itemAttributes = (JArray)Table("ItemDB_ItemAttributes");
+		awakenings = (JArray)Table("AwakenDB");
+		GSStaticData<GSProperties>.Fill(Table("Properties").ToObject<Dictionary<string, GSProperties>>());
 	}
 
 	// village.consumeUnitEXPItem: one exp item taken, its exp added to the hero
@@ -138,7 +136,7 @@ public partial class Commands
 		var items = craftingRequirements.Where(r => (int)r["craftingID"] == craftingID && (int)r["craftingReqType"] == ITEM_REQUIREMENT)
 			.Select(r => ((int)r["reqKey"], (int)r["reqVal"])).ToArray();
 		if (items.Length > 0) TakeItems(reply, items);
-		JToken level = accountLevelTable.PropertyValues().FirstOrDefault(l => (int)l["craftingID"] == craftingID && (int)l["keyID"] > 0);
+		JToken level = Table("AccountLevelDB").Values().FirstOrDefault(l => (int)l["craftingID"] == craftingID && (int)l["keyID"] > 0);
 		if (level != null) reply["keysAdded"] = AddKeys(new[] { (int)level["keyID"] });
 		JToken awakening = awakenings.FirstOrDefault(a => (int)a["craftingID"] == craftingID);
 		JToken unit = msg["unitID"] != null ? acc["units"][(string)msg["unitID"]] : null;

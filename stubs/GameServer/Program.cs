@@ -25,7 +25,6 @@ public static class Program
 
 		var commands = new Commands(JObject.Parse(File.ReadAllText(accountPath)), table("BattleDB"), table("CraftingDB"),
 			name => JToken.Parse(File.ReadAllText(Path.Combine(data, "tables", name + ".json"))));
-		commands.UsePvpTables(table("Properties"), table("AccountLevelDB"), table("PvpDB"));
 		string root = "http://127.0.0.1:" + port + "/";
 		var listener = new HttpListener();
 		listener.Prefixes.Add(root);
