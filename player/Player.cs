@@ -51,8 +51,7 @@ public static class Player
 
     /// Each prefab that the code instantiates and then expects to hold a behaviour, with the behaviours at
     /// its root, by the name its reference or load goes by ("A|B": prefabs alike), and what its inspector gives their fields
-    /// ("field.path=OTHER": a component field holds that component on the object that the path OTHER names;
-    /// "field.path>OTHER": the object that the field holds sits inside the object that the path OTHER holds).
+    /// ("field.path=OTHER": a component field holds that component on the object that the path OTHER names).
     static readonly string[][] s_Prefabs =
     {
         new[] { "introTutorialPrefab", "IntroTutorialManager" },
@@ -83,8 +82,7 @@ public static class Player
         new[] { "Menu_OutOfCrowns", "menu_OutOfCrowns" },
         new[] { "Menu_OutOfKitsuneChips", "menu_OutOfKitsuneChips" },
         new[] { "Menu_Pvp", "menu_Pvp", "placementMatchMenu.Checkmarks[3]", "submenuPvpTournyRewards=inactive", "subMenuTournamentEnd=inactive",
-            "toolTipTrophies=inactive", "toolTipTourny=inactive", "toolTipArenaChest=inactive", "txtToolTipTourny_CurrentRank>toolTipTourny",
-            "txtToolTipTourny_HighestRank>toolTipTourny", "txtToolTipTourny_CurrentTrophies>toolTipTourny", "txtToolTipTourny_HighestTrophies>toolTipTourny" },
+            "toolTipTrophies=inactive", "toolTipTourny=inactive", "toolTipArenaChest=inactive" },
         new[] { "menu_PvpVersusMenu", "menu_PvpVersusMenu", "m_TeamSelect.m_PlayerUnits[4]", "m_TeamSelect.m_EnemyUnits[4]", "m_TeamSelect.ScaleBounce.m_TargetTransforms[4]" },
         new[] { "Map_Arena", "RailManager", "m_PlayerRail.mSegments[1]", "m_PlayerRail.mSegments.mWaypoints[2]" },
         new[] { "Menu_PvpLeaderboard", "menu_PvpLeaderboard" },
@@ -125,6 +123,10 @@ public static class Player
         new[] { "Village", "Tooltip", "m_SectionalInfoText", "m_MainPanel" },
         new[] { "Menu_Shop", "menu_Shop", "menuPackScroller", "panelDeals" },
         new[] { "Menu_Shop", "menu_Shop", "heroDealItems", "panelDeals" },
+        new[] { "Menu_Pvp", "menu_Pvp", "txtToolTipTourny_CurrentRank", "toolTipTourny" },
+        new[] { "Menu_Pvp", "menu_Pvp", "txtToolTipTourny_HighestRank", "toolTipTourny" },
+        new[] { "Menu_Pvp", "menu_Pvp", "txtToolTipTourny_CurrentTrophies", "toolTipTourny" },
+        new[] { "Menu_Pvp", "menu_Pvp", "txtToolTipTourny_HighestTrophies", "toolTipTourny" },
         new[] { "Village", "VillageManager", "m_PopupParent", "Canvas" },
         new[] { "Village", "VillageManager", "", "Village_03_Material(SummoningStone_01)_LMI(0)" },
     };
@@ -241,7 +243,7 @@ public static class Player
     }
 
     /// A table entry that gives a field its inspector value ("field.path[N]", "field.path=VALUE") rather than naming a behaviour.
-    static bool InInspector(string entry) { return entry.Contains('[') || entry.Contains('=') || entry.Contains('>'); }
+    static bool InInspector(string entry) { return entry.Contains('[') || entry.Contains('='); }
 
     static object Follow(object from, string path)
     {

@@ -423,17 +423,8 @@ namespace UnityEngine
         /// for a GameObject or component field, "path=NAME", the prefab of that name in the prefab table.
         /// A step of the path may name a component type rather than a field: the component of that type beside the one
         /// before it ("m_TeamSelect.ScaleBounce.m_TargetTransforms[4]").
-        /// "path>OTHER": the object that the path holds sits inside the object that the path OTHER holds (a text inside its tooltip).
         public static void SetInInspector(Component root, string spec)
         {
-            int gt = spec.IndexOf('>');
-            if (gt >= 0)
-            {
-                // "path>OTHER": the object that the path holds sits inside the object that the path OTHER holds
-                Transform child = HeldObject(root, spec.Substring(0, gt)), parent = HeldObject(root, spec.Substring(gt + 1));
-                if (child != null && parent != null) child.SetParent(parent, false);
-                return;
-            }
             int eq = spec.IndexOf('=');
             if (eq >= 0)
             {
@@ -444,13 +435,6 @@ namespace UnityEngine
             SetField(root, root, root, names, 0, int.Parse(spec.Substring(spec.IndexOf('[') + 1).TrimEnd(']')), null);
         }
 
-        /// The transform of the object that the behaviour's field path holds; null if the path names no object.
-        static Transform HeldObject(Component root, string path)
-        {
-            object held = root;
-            foreach (string name in path.Split('.')) held = held == null ? null : SerializedFields(held.GetType()).FirstOrDefault(x => x.Name == name)?.GetValue(held);
-            return (held as GameObject)?.transform ?? (held as Component)?.transform;
-        }
 
         static void SetField(Component root, object target, Component owner, string[] names, int index, int count, string text)
         {
