@@ -79,7 +79,9 @@ public class PvpTests : PlayerRunTest
         const string team = "VillageManager/m_MenuParent/menu_PvpVersusMenu(Clone)/m_TeamSelect/";
         List<string> log = Run(PvpAccount(true), s_ToHub + "tap menu_Pvp.StartMatchmaking\nwait 100\ntexts\ntap SubMenu_PvpTeamSelect.ButtonNewOpponent\nwait 60\ntexts\n"
             + "tap MapHeroPanel#1.m_Button\ntap MapHeroPanel#1.m_Button\nwait 10\ntexts\ntap SubMenu_PvpTeamSelect.StartBattle\nwait 400\ntexts\n", out List<string> commands);
-        Assert.Equal(new[] { "pvp.getOpponents", "pvp.refreshOpponents", "pvp.setPVPDefender", "pvp.startMatch" }, commands.Where(c => c.StartsWith("pvp.") && c != "pvp.getBrawl"));
+        // the defenders and the match sent at once, either first
+        Assert.Equal(new[] { "pvp.getOpponents", "pvp.refreshOpponents", "pvp.setPVPDefender", "pvp.startMatch" },
+            commands.Where(c => c.StartsWith("pvp.") && c != "pvp.getBrawl").Take(2).Concat(commands.Where(c => c == "pvp.setPVPDefender" || c == "pvp.startMatch").OrderBy(c => c)));
         // Brunhild, then Osric for 14 coins (at level 5: (0^2 + 10) * 1.4), the next at 16
         Assert.Equal(new[] { "Brunhild", "Osric" }, log.Where(l => l.StartsWith(team + "m_OpponentName: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
         Assert.Equal(new[] { "14", "16" }, log.Where(l => l.StartsWith(team + "m_NewEnemyCost: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
@@ -106,8 +108,10 @@ public class PvpTests : PlayerRunTest
             + "tap menu_BattleOptions.m_AutoBattleButton\nwait 3000\ntap RewardSequencePVP.Button_OpenBox\nwait 300\ntexts\ntap RewardSequencePVP.Button_OpenChest\nwait 300\n" + s_Back,
             out List<string> commands);
         Assert.Equal(s_ToVillage.Concat(Enumerable.Repeat(new[] { "PreBattleClear", "Battle", "PostBattleClear", "Village" }, 2).SelectMany(s => s)), Scenes(log));
-        // the fled match is lost; the won one sends the first placement key with its result
-        Assert.Equal(new[] { "pvp.matchOver", "dev.addKey", "pvp.matchOver" }, commands.Where(c => c == "pvp.matchOver" || c == "dev.addKey"));
+        // the fled match is lost; the won one sends the first placement key with its result (the two requests at once, either first)
+        List<string> ends = commands.Where(c => c == "pvp.matchOver" || c == "dev.addKey").ToList();
+        Assert.Equal("pvp.matchOver", ends[0]);
+        Assert.Equal(new[] { "dev.addKey", "pvp.matchOver" }, ends.Skip(1).OrderBy(c => c));
         Assert.Contains(log, l => l.Contains("\"cmd\":\"dev.addKey\",\"keyID\":11"));
         Assert.Equal(new[] { "Ursus Warcaller", "Natalia", "Lesser Wolf" }, new[] { 4, 5, 6 }.Select(i => Text(log, "BattleUIManager/characterUIHandlers" + i + "/m_NameText")));
         // the reward screen: the trophies before and their change, then the hub's trophies

@@ -288,6 +288,7 @@ public class VillageMenuTests : PlayerRunTest
         string options = "VillageManager/m_MenuParent/Menu_Options(Clone)/";
         string taps = "tap VillageManager.ButtonOptions\nwait 30\ntexts\ntap dmUI.menu_Options.m_ButtonMusic\nwait 10\ntexts\n"
             + "tap dmUI.menu_Options.ButtonAddCoin 1000\ntap dmUI.menu_Options.ButtonAddCrown 50\nwait 10\ntap dmUI.menu_Options.ButtonEmptyCrown\nwait 10\n"
+            + "type dmUI.menu_Options.m_InputDevSummonItemID 201\ntype dmUI.menu_Options.m_InputDevSummonQ 2\ntap dmUI.menu_Options.DevMassSummon\nwait 30\n"
             + "tap dmUI.menu_Options.ButtonAddHeroPieces 5\ntap dmUI.menu_Options.ButtonAddExpItem\ntap dmUI.menu_Options.ButtonDevStamina\n"
             + "tap dmUI.menu_Options.ButtonAdd1PlayerLevel\ntap dmUI.menu_Options.ButtonDevGeneratePVP\ntap dmUI.menu_Options.DevPVPAddTrophies 30\n"
             + "tap dmUI.menu_Options.ButtonGetNewQuests\ntap dmUI.menu_Options.DevTest1\nwait 30\ntap dmUI.menu_Options.CloseMenu\nwait 30\ntexts\n";
@@ -295,8 +296,9 @@ public class VillageMenuTests : PlayerRunTest
         {
             List<string> log = Run(server, endpoints, taps);
             Assert.Equal(new[] { "Music On", "Music Off" }, log.Where(l => l.StartsWith(options + "m_ButtonMusic/m_ButtonText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
-            Assert.Equal(new[] { "dev.addCurrency", "dev.addCurrency", "dev.addItems", "dev.addItems", "dev.addTrophies", "dev.emptyCurrency", "dev.forceGetDailyQuests",
-                "dev.refillStamina", "dev.resetCache", "pvp.generateTournaments", "pvp.getBrawl", "pvp.getCurrentTournament", "quest.getDailyQuests", "village.craft", "village.giveUserExp" },
+            Assert.Equal(new[] { "dev.addCurrency", "dev.addCurrency", "dev.addItem", "dev.addItem", "dev.addItems", "dev.addItems", "dev.addTrophies", "dev.emptyCurrency",
+                "dev.forceGetDailyQuests", "dev.refillStamina", "dev.resetCache", "pvp.generateTournaments", "pvp.getBrawl", "pvp.getCurrentTournament", "quest.getDailyQuests",
+                "village.craft", "village.giveUserExp", "village.summon", "village.summon" },
                 Commands(server.Lines).SkipWhile(c => c != "dev.addCurrency").OrderBy(c => c));
             Assert.Equal("6000", Text(log, k_Top + "txtCoins"));
             Assert.Equal("0", Text(log, k_Top + "txtCrowns"));

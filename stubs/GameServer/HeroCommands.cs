@@ -55,26 +55,33 @@ public partial class Commands
 		return null;
 	}
 
-	// village.summon: the key taken; a hero of its group, weighted: a new one, or the tokens of one owned
+	// village.summon: q keys taken; for each, a hero of the key's group, weighted: a new one, or the tokens of one owned
 	JObject Summon(JObject msg, JObject reply)
 	{
 		JToken key = summonKeys[(string)msg["summonKeyID"]];
 		if (key == null) return Fail("no summon key " + msg["summonKeyID"]);
-		if (!TakeItems(reply, ((int)key["itemID"], 1))) return Fail("no key item " + key["itemID"]);
+		int q = Int(msg, "q");
+		if (!TakeItems(reply, ((int)key["itemID"], q))) return Fail("no key item " + key["itemID"]);
 		List<JToken> group = summonGroups.PropertyValues().Where(g => (string)g["summonGroupID"] == (string)key["summonGroupID"]).ToList();
-		double roll = random.NextDouble() * group.Sum(g => (double)g["chanceWeight"]);
-		JToken drawn = group.SkipWhile(g => (roll -= (double)g["chanceWeight"]) > 0).FirstOrDefault() ?? group.Last();
-		JToken hero = characters[(string)drawn["characterID"]];
-		if (((JObject)acc["units"]).PropertyValues().Any(u => (int)u["classID"] == (int)hero["classID"]))
+		var pieces = new JArray();
+		var units = new JObject();
+		for (int i = 0; i < q; i++)
 		{
-			int pieces = random.Next((int)drawn["heroPiecesMin"], (int)drawn["heroPiecesMax"] + 1);
-			reply["itemsAdded"] = AddItems(new JArray(Row("itemID", (int)hero["tokenItemID"], "quantity", pieces)));
-			return null;
+			double roll = random.NextDouble() * group.Sum(g => (double)g["chanceWeight"]);
+			JToken drawn = group.SkipWhile(g => (roll -= (double)g["chanceWeight"]) > 0).FirstOrDefault() ?? group.Last();
+			JToken hero = characters[(string)drawn["characterID"]];
+			if (((JObject)acc["units"]).PropertyValues().Any(u => (int)u["classID"] == (int)hero["classID"]))
+			{
+				pieces.Add(Row("itemID", (int)hero["tokenItemID"], "quantity", random.Next((int)drawn["heroPiecesMin"], (int)drawn["heroPiecesMax"] + 1)));
+				continue;
+			}
+			int unitID = ((JObject)acc["units"]).Properties().Select(p => int.Parse(p.Name)).DefaultIfEmpty(0).Max() + 1;
+			var unit = new JObject { ["unitID"] = unitID, ["classID"] = hero["classID"], ["level"] = 1, ["exp"] = 0, ["rank"] = 1, ["unitKeys"] = new JObject() };
+			acc["units"][unitID.ToString()] = unit;
+			units[unitID.ToString()] = unit.DeepClone();
 		}
-		int unitID = ((JObject)acc["units"]).Properties().Select(p => int.Parse(p.Name)).DefaultIfEmpty(0).Max() + 1;
-		var unit = new JObject { ["unitID"] = unitID, ["classID"] = hero["classID"], ["level"] = 1, ["exp"] = 0, ["rank"] = 1, ["unitKeys"] = new JObject() };
-		acc["units"][unitID.ToString()] = unit;
-		reply["unitsAdded"] = new JObject { [unitID.ToString()] = unit.DeepClone() };
+		if (pieces.Count > 0) reply["itemsAdded"] = AddItems(pieces);
+		if (units.Count > 0) reply["unitsAdded"] = units;
 		return null;
 	}
 

@@ -113,6 +113,10 @@ namespace dmUI
         }
         public void DevMassSummon()
         {
+            if (!isMassSummoning)
+            {
+                StartCoroutine(massSummon(int.Parse(m_InputDevSummonItemID.text), int.Parse(m_InputDevSummonQ.text)));
+            }
         }
 
         private IEnumerator massSummon(int summonKeyItemID, int q)
