@@ -213,10 +213,12 @@ public class VillageMenuTests : PlayerRunTest
     [Fact]
     public void ABattleMovesADailyQuestOnAndAFinishedQuestsRewardIsCollected()
     {
-        // the battle taps (two slimes defeated) count for the monster hunt; the summoner quest is finished: collected, its Archer token shown
+        // the battle taps (two slimes defeated) count for the monster hunt; the summoner quest is finished: collected, its Archer token shown;
+        // the hunt's Go opens the map
         string quests = "VillageManager/m_MenuParent/Menu_DailyQuests(Clone)/scrollBox/contentBox/listItem_DailyQuest(Clone)/";
         string taps = File.ReadAllText(Path.Combine(Player.FindRoot(), "player", "battle.taps"))
-            + "wait 100\ntap VillageManager.ButtonDailyQusts\nwait 30\ntexts\ntap listItem_DailyQuest#1.collectButton\nwait 30\ntexts\nwait 60\ntexts\n";
+            + "wait 100\ntap VillageManager.ButtonDailyQusts\nwait 30\ntexts\ntap listItem_DailyQuest#1.collectButton\nwait 30\ntexts\nwait 60\ntexts\n"
+            + "tap listItem_DailyQuest#1.goButton\nwait 60\ntexts\n";
         File.WriteAllText(Path.Combine(root, "quest.taps"), taps);
         using (Program server = StartServer(out string endpoints))
         {
@@ -227,6 +229,7 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Contains("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: x1", log);
             Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"itemsAdded\":[{\"itemID\":2,\"quantity\":1}]"));
             Assert.Equal(new[] { "quest.setProgress", "quest.claimRewards" }, Commands(server.Lines).Where(c => c == "quest.setProgress" || c == "quest.claimRewards"));
+            Assert.Contains(log.SkipWhile(l => l != "Warning: CLOSE MENU: Menu_DailyQuests"), l => l.EndsWith("Menu_Map(Clone)/m_ChapterText: CHAPTER ONE"));
         }
     }
 
