@@ -49,11 +49,11 @@ public class DevToolTests : PlayerRunTest
     {
         // A level-3 player (the fourth slot open): the hero picker asks for the slot-4 tutorial, whose story plays while only
         // its allowed UI is enabled (the map's own handler, Village_MenuMap, is not); the same player's next start has none.
-        string account = Path.Combine(root, "level3.json");
-        var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
-        json["exp"] = 300;
-        json["keys"]["2002"] = json["keys"]["2003"] = 1; // the rewards of levels 2 and 3 claimed
-        File.WriteAllText(account, json.ToString());
+        string account = Account(json =>
+        {
+            json["exp"] = 300;
+            json["keys"]["2002"] = json["keys"]["2003"] = 1; // the rewards of levels 2 and 3 claimed
+        });
         string taps = Path.Combine(root, "slot4.taps"), dev = Path.Combine(root, "dev.taps");
         File.WriteAllText(taps, "wait 1500\ntap menu_ShopPackPreview.CloseMenu\nwait 30\n" + ToFight(1, 0).Substring("wait 1500\n".Length)
             .Replace("wait 10\ntap subMenu_HeroPicker.ButtonFight\nwait 400\n", "texts\ntap UITutorialStateHandler.m_TutorialTargetButton\n"
@@ -189,7 +189,7 @@ public class DevToolTests : PlayerRunTest
         File.WriteAllText(taps, "wait 10\ntexts\n" + string.Concat(Enumerable.Range(1, 3).Select(i => "tap UnityEngine.UI.Button#" + i + ".onClick\n"))
             + string.Concat(Enumerable.Repeat("wait 20\ntexts\n", 4)));
         List<string> log = RunPlayer("http://127.0.0.1:1/endpoints", Path.Combine(root, "texts"), "--frames=0 --scene=BattleTextTester --input=" + taps);
-        Assert.Equal(new[] { "damage", "heal", "status" }, log.Where(l => l.StartsWith("BattleTextTester/m_SampleButton(Clone): ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+        Assert.Equal(new[] { "damage", "heal", "status" }, Texts(log, "BattleTextTester/m_SampleButton(Clone)").Distinct());
         Assert.Equal(new[] { "120", "45", "Stunned" }, log.Where(l => l.StartsWith("BattleTextManager/")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
         // The audio tester and the animation replacement tester open and run: their code shows nothing.
         foreach (string scene in new[] { "AudioTestManager", "AnimReplacementTester" })

@@ -21,10 +21,7 @@ public class HeroTests : PlayerRunTest
         File.WriteAllText(file, start + taps);
         if (account != null)
         {
-            JObject changed = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
-            account(changed);
-            more = " --account=" + Path.Combine(root, "account.json");
-            File.WriteAllText(Path.Combine(root, "account.json"), changed.ToString());
+            more = " --account=" + Account(account);
         }
         using (Program server = StartServer(out string endpoints, more))
         {
@@ -36,12 +33,6 @@ public class HeroTests : PlayerRunTest
     }
 
     const string s_Grid = "VillageManager/m_MenuParent/Menu_HeroGrid(Clone)/", s_Profile = "VillageManager/m_MenuParent/Menu_HeroCollection(Clone)/";
-
-    /// The text that a path prints, each time it printed.
-    static List<string> Texts(List<string> log, string path)
-    {
-        return log.Where(l => l.StartsWith(path + ": ")).Select(l => l.Substring(path.Length + 2)).ToList();
-    }
 
     [Fact]
     public void TheHeroGridShowsTheOwnedHeroesThenTheMissingOneFiltersByAffinityAndOpensAHero()

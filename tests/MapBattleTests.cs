@@ -93,10 +93,7 @@ public class MapBattleTests : PlayerRunTest
     [Fact]
     public void AFightWithTooLittleStaminaOpensTheOutOfStaminaMenuWhoseBuyRefillsIt()
     {
-        string account = Path.Combine(root, "account.json"), taps = Path.Combine(root, "stamina.taps");
-        var acc = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
-        acc["pveStamina"] = 2; // battle 101 costs 5
-        File.WriteAllText(account, acc.ToString());
+        string account = Account(acc => acc["pveStamina"] = 2), taps = Path.Combine(root, "stamina.taps"); // battle 101 costs 5
         File.WriteAllText(taps, "wait 1500\ntap VillageManager.ButtonMap\nwait 60\ntap MapMissionPanel#1.m_SelectButton\nwait 10\n"
             + "tap menu_Map.ButtonOpenHeroPicker\nwait 60\ntexts\ntap menu_OutOfPVEStamina.Button_BuyEnergy\nwait 60\ntexts\n");
         using (Program server = StartServer(out string endpoints, " --account=" + account))
@@ -125,7 +122,7 @@ public class MapBattleTests : PlayerRunTest
         {
             List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
             string menu = "VillageManager/m_MenuParent/Menu_EventChallenge(Clone)/";
-            Assert.Equal(new[] { "0/2", "1/2", "1/2", "1/2" }, log.Where(l => l.StartsWith(menu + "progress: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
+            Assert.Equal(new[] { "0/2", "1/2", "1/2", "1/2" }, Texts(log, menu + "progress"));
             Assert.Contains(menu + "checkpointParent/checkpointPrefab(Clone)/tooltipPosition/tooltip/rarity: COMMON TOKEN", log);
             Assert.Contains("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: x1", log);
             Assert.Equal(1, Commands(server.Lines).Count(c => c == "event.collectChallengeEventBattleRewards"));
@@ -136,10 +133,7 @@ public class MapBattleTests : PlayerRunTest
     public void QuickLootOfABeatenBattleShowsItsLootAndTakesItsCosts()
     {
         // Battle 101 counts as beaten with its winKey (1101) on the account.
-        var account = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
-        account["keys"]["1101"] = 1;
-        string accountFile = Path.Combine(root, "account.json"), taps = Path.Combine(root, "loot.taps");
-        File.WriteAllText(accountFile, account.ToString());
+        string accountFile = AccountWithKeys(1101), taps = Path.Combine(root, "loot.taps");
         File.WriteAllText(taps, "wait 1500\ntap VillageManager.ButtonMap\nwait 60\ntap MapMissionPanel.m_SelectButton\nwait 10\ntap menu_Map.ButtonQuickMenu\nwait 30\n"
             + "tap SubMenu_QuickLoot.ButtonGO\nwait 200\ntexts\ntap SubMenu_QuickLoot.ButtonTapToClose\nwait 60\ntap menu_Map.CloseMenu\nwait 60\ntexts\n");
         using (Program server = StartServer(out string endpoints, "--account=" + accountFile))

@@ -95,14 +95,33 @@ public abstract class PlayerRunTest : GameTest
         return log.Where(l => l.StartsWith("cmd: ")).Select(l => l.Substring(5)).ToList();
     }
 
-    /// An account file of the test's folder: the server's, with these keys (a battle's winKey: the battle beaten).
-    protected string AccountWithKeys(params int[] keys)
+    /// An account file of the test's folder: the server's, changed.
+    protected string Account(Action<Newtonsoft.Json.Linq.JObject> change)
     {
         var account = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
-        foreach (int key in keys) account["keys"][key.ToString()] = 1;
+        change(account);
         string file = Path.Combine(root, "account.json");
         File.WriteAllText(file, account.ToString());
         return file;
+    }
+
+    /// An account file of the test's folder: the server's, with these keys (a battle's winKey: the battle beaten).
+    protected string AccountWithKeys(params int[] keys)
+    {
+        return Account(account => { foreach (int key in keys) account["keys"][key.ToString()] = 1; });
+    }
+
+    /// The text of a printed path (the last one printed).
+    protected static string Text(List<string> log, string path)
+    {
+        string line = log.LastOrDefault(l => l.StartsWith(path + ": "));
+        return line?.Substring(path.Length + 2);
+    }
+
+    /// The text that a path prints, each time it printed.
+    protected static List<string> Texts(List<string> log, string path)
+    {
+        return log.Where(l => l.StartsWith(path + ": ")).Select(l => l.Substring(path.Length + 2)).ToList();
     }
 
     /// Back in the village: the challenge event that opens there closed, the screen with the top bar.

@@ -18,18 +18,17 @@ public class PvpTests : PlayerRunTest
     /// three placement matches won (keys 11-13) with 90 trophies.
     string PvpAccount(bool placed, Action<JObject> change = null)
     {
-        var account = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
-        account["exp"] = 1000;
-        foreach (JToken unit in ((JObject)account["units"]).PropertyValues()) unit["exp"] = 1500;
-        if (placed)
+        return Account(account =>
         {
-            foreach (string key in new[] { "11", "12", "13" }) account["keys"][key] = 1;
-            account["numTrophies"] = 90;
-        }
-        change?.Invoke(account);
-        string file = Path.Combine(root, "account.json");
-        File.WriteAllText(file, account.ToString());
-        return file;
+            account["exp"] = 1000;
+            foreach (JToken unit in ((JObject)account["units"]).PropertyValues()) unit["exp"] = 1500;
+            if (placed)
+            {
+                foreach (string key in new[] { "11", "12", "13" }) account["keys"][key] = 1;
+                account["numTrophies"] = 90;
+            }
+            change?.Invoke(account);
+        });
     }
 
     /// Back from a match's reward screen to the village, which opens the hub again.
@@ -49,11 +48,6 @@ public class PvpTests : PlayerRunTest
             Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
             return log;
         }
-    }
-
-    static string Text(List<string> log, string path)
-    {
-        return log.Last(l => l.StartsWith(path + ": ")).Substring(path.Length + 2);
     }
 
     [Fact]
@@ -83,8 +77,8 @@ public class PvpTests : PlayerRunTest
         Assert.Equal(new[] { "pvp.getOpponents", "pvp.refreshOpponents", "pvp.setPVPDefender", "pvp.startMatch" },
             commands.Where(c => c.StartsWith("pvp.") && c != "pvp.getBrawl").Take(2).Concat(commands.Where(c => c == "pvp.setPVPDefender" || c == "pvp.startMatch").OrderBy(c => c)));
         // Brunhild, then Osric for 14 coins (at level 5: (0^2 + 10) * 1.4), the next at 16
-        Assert.Equal(new[] { "Brunhild", "Osric" }, log.Where(l => l.StartsWith(team + "m_OpponentName: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
-        Assert.Equal(new[] { "14", "16" }, log.Where(l => l.StartsWith(team + "m_NewEnemyCost: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+        Assert.Equal(new[] { "Brunhild", "Osric" }, Texts(log, team + "m_OpponentName").Distinct());
+        Assert.Equal(new[] { "14", "16" }, Texts(log, team + "m_NewEnemyCost").Distinct());
         Assert.Equal("4986", Text(log, "VillageManager/topBarMenu/currencySection/txtCoins"));
         Assert.Equal("380", Text(log, team + "m_PlayerPowerTotal"));
         // in the Battle scene: the two heroes against Osric's defenders
@@ -146,7 +140,7 @@ public class PvpTests : PlayerRunTest
         // the player's row on each tab: its rank is the line before its name
         Assert.Equal(new[] { "3.", "149." }, rows.Select((r, i) => i).Where(i => rows[i] == "username: Stand-in Hero").Select(i => rows[i - 1].Split(' ').Last()).Distinct());
         const string rewards = s_Hub + "submenuPvpTournyRewards/";
-        Assert.Equal(new[] { "STRAW LEAGUE", "STONE LEAGUE" }, log.Where(l => l.StartsWith(rewards + "txtTournyName: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+        Assert.Equal(new[] { "STRAW LEAGUE", "STONE LEAGUE" }, Texts(log, rewards + "txtTournyName").Distinct());
         Assert.Equal(new[] { "1", "2-3", "4-10", "1", "2-10" }, log.Where(l => l.StartsWith(rewards + "listRewards/contentBox/listItem_PvpTournyWeekReward(Clone)/txtRankRange: "))
             .Select(l => l.Split(' ').Last()));
         Assert.Equal("MAGE MAGE", Text(log, rewards + "characterName"));

@@ -20,16 +20,6 @@ public class VillageMenuTests : PlayerRunTest
         return RunPlayer(endpoints, Path.Combine(root, save), "--frames=0 --input=" + file);
     }
 
-    /// An account file of the test's folder: the server's, changed.
-    string Account(Action<Newtonsoft.Json.Linq.JObject> change)
-    {
-        var account = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "account.json")));
-        change(account);
-        string file = Path.Combine(root, "account.json");
-        File.WriteAllText(file, account.ToString());
-        return file;
-    }
-
     /// The taps (after the village is reached and its challenge event closed) run by the player in this process, whose game
     /// the test may then look into; its printed lines.
     List<string> RunHere(string endpoints, string taps)
@@ -62,13 +52,6 @@ public class VillageMenuTests : PlayerRunTest
         return output.ToString().Split('\n').Select(l => l.TrimEnd('\r')).ToList();
     }
 
-    /// The text of a printed path (the last one printed).
-    static string Text(List<string> log, string path)
-    {
-        string line = log.LastOrDefault(l => l.StartsWith(path + ": "));
-        return line?.Substring(path.Length + 2);
-    }
-
     [Fact]
     public void TheShopSellsADailyHeroAndAKeyForCoinsShowsItsPacksAndAFailedBuy()
     {
@@ -85,9 +68,8 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Contains(k_Shop + "menuConfrmHeroes/txtRankProgress: 4/10", log);
             Assert.Contains(k_Shop + "menuConfrmHeroes/txtAvailableQ: Hero tokens available: <color=#01fe73> x4 </color>", log);
             // the keys tab sorted by order, a key for 1000 coins: the coins drop, the key is added
-            Assert.Equal(new[] { "Key Chest", "Silver Key", "Token Trade" }, log.Where(l => l.StartsWith(k_Shop + "purchasesList/contentBox/listItem_Shop(Clone)/txtName: "))
-                .Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
-            Assert.Equal(new[] { "4500", "3500" }, log.Where(l => l.StartsWith(k_Top + "txtCoins: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+            Assert.Equal(new[] { "Key Chest", "Silver Key", "Token Trade" }, Texts(log, k_Shop + "purchasesList/contentBox/listItem_Shop(Clone)/txtName").Distinct());
+            Assert.Equal(new[] { "4500", "3500" }, Texts(log, k_Top + "txtCoins").Distinct());
             Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"itemsAdded\":[{\"itemID\":204,\"quantity\":1}]"));
             // the packs tab's new-buyer pack: its preview with the pack's contents (a Knight token, 100 crowns)
             Assert.Equal("Unicorn Bundle", Text(log, "VillageManager/m_MenuParent/Menu_ShopPackPreview(Clone)/m_TxtItemName"));
@@ -125,8 +107,7 @@ public class VillageMenuTests : PlayerRunTest
             List<string> paid = RunHere(endpoints, "tap VillageManager.ButtonShop\nwait 100\n" + pack + "wait 20\ntexts\nwait 30\ntexts\n");
             Assert.Contains("store.buyIAP", Commands(server.Lines));
             Assert.Equal("200", Text(paid, k_Top + "txtCrowns"));
-            Assert.Equal(new[] { "x100", "x10" }, paid.Where(l => l.StartsWith("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: "))
-                .Select(l => l.Substring(l.IndexOf(": ") + 2)));
+            Assert.Equal(new[] { "x100", "x10" }, Texts(paid, "VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity"));
         }
     }
 
@@ -142,8 +123,8 @@ public class VillageMenuTests : PlayerRunTest
             List<string> log = Run(server, endpoints, taps);
             Assert.Contains(coins + "m_MessageText: You are missing <size=40><color=#E5102FFF>1 000</color></size> Coins.", log);
             Assert.Equal("20", Text(log, coins + "m_CrownCostText"));
-            Assert.Equal(new[] { "5000", "6000", "0" }, log.Where(l => l.StartsWith(k_Top + "txtCoins: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
-            Assert.Equal(new[] { "100", "80" }, log.Where(l => l.StartsWith(k_Top + "txtCrowns: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+            Assert.Equal(new[] { "5000", "6000", "0" }, Texts(log, k_Top + "txtCoins").Distinct());
+            Assert.Equal(new[] { "100", "80" }, Texts(log, k_Top + "txtCrowns").Distinct());
             Assert.Equal(new[] { "village.purchaseCustomCoins", "village.craft" }, Commands(server.Lines).Where(c => c.StartsWith("village.purchase") || c == "village.craft"));
         }
         // 5 crowns: the coins cost too many crowns (the out-of-crowns menu leads to the shop's currencies); no kitsune chip for a
@@ -180,8 +161,7 @@ public class VillageMenuTests : PlayerRunTest
         {
             List<string> log = Run(server, endpoints, "tap VillageManager.ButtonMail\nwait 60\ntap listItem_Mail#2.ButtonReadPresed\n"
                 + string.Concat(Enumerable.Repeat("wait 15\ntexts\n", 10)));
-            Assert.Equal(new[] { "x100", "x1000", "x2", "x1" }, log.Where(l => l.StartsWith("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: "))
-                .Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+            Assert.Equal(new[] { "x100", "x1000", "x2", "x1" }, Texts(log, "VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity").Distinct());
             Assert.Contains(log, l => l.Contains("\"unitsAdded\":{\"4\":{\"unitID\":4,\"classID\":4,"));
             Assert.Equal("200", Text(log, k_Top + "txtCrowns"));
             Assert.Equal("6000", Text(log, k_Top + "txtCoins"));
@@ -199,8 +179,8 @@ public class VillageMenuTests : PlayerRunTest
         using (Program server = StartServer(out string endpoints))
         {
             List<string> log = Run(server, endpoints, taps);
-            Assert.Equal(new[] { "x100", "x1", "x1000" }, log.Where(l => l.StartsWith(list + "txtQ: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Take(3));
-            Assert.Equal(new[] { "TODAY", "DAY 2", "DAY 3" }, log.Where(l => l.StartsWith(list + "txtDay: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Take(3));
+            Assert.Equal(new[] { "x100", "x1", "x1000" }, Texts(log, list + "txtQ").Take(3));
+            Assert.Equal(new[] { "TODAY", "DAY 2", "DAY 3" }, Texts(log, list + "txtDay").Take(3));
             Assert.Equal("1 / 3", Text(log, "VillageManager/m_DailyRewardsHeroWindow/m_ProgressText"));
             Assert.Equal("KNIGHT", Text(log, "VillageManager/m_DailyRewardsHeroWindow/m_HeroNameText"));
             Assert.Contains("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: x100", log);
@@ -223,8 +203,8 @@ public class VillageMenuTests : PlayerRunTest
         using (Program server = StartServer(out string endpoints))
         {
             List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + Path.Combine(root, "quest.taps"));
-            Assert.Equal(new[] { "SUMMONER", "MONSTER HUNTER", "MONSTER HUNTER" }, log.Where(l => l.StartsWith(quests + "titleText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Take(3));
-            Assert.Equal(new[] { "1/1", "2/10", "2/10" }, log.Where(l => l.StartsWith(quests + "progressBarText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Take(3));
+            Assert.Equal(new[] { "SUMMONER", "MONSTER HUNTER", "MONSTER HUNTER" }, Texts(log, quests + "titleText").Take(3));
+            Assert.Equal(new[] { "1/1", "2/10", "2/10" }, Texts(log, quests + "progressBarText").Take(3));
             Assert.StartsWith("Ends: ", Text(log, quests + "timeRemainingText"));
             Assert.Contains("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: x1", log);
             Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"itemsAdded\":[{\"itemID\":2,\"quantity\":1}]"));
@@ -243,8 +223,8 @@ public class VillageMenuTests : PlayerRunTest
         using (Program server = StartServer(out string endpoints, "--account=" + account))
         {
             List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + Path.Combine(root, "quest.taps"));
-            Assert.Equal(new[] { "1/1", "0/10" }, log.Where(l => l.StartsWith(quests + "progressBarText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
-            Assert.Equal(new[] { "Ends: ", "ENDED" }, log.Where(l => l.StartsWith(quests + "timeRemainingText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Select(t => t.StartsWith("Ends: ") ? "Ends: " : t));
+            Assert.Equal(new[] { "1/1", "0/10" }, Texts(log, quests + "progressBarText"));
+            Assert.Equal(new[] { "Ends: ", "ENDED" }, Texts(log, quests + "timeRemainingText").Select(t => t.StartsWith("Ends: ") ? "Ends: " : t));
             Assert.DoesNotContain("quest.setProgress", Commands(server.Lines));
         }
     }
@@ -259,7 +239,7 @@ public class VillageMenuTests : PlayerRunTest
                 + "tap menu_Mail.ButtonShowOldMail\nwait 10\ntexts\n");
             bool badge = ((UnityEngine.UI.Image)typeof(MailCheckImage).GetField("imgNotification", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .GetValue(UnityEngine.Object.FindObjectOfType<MailCheckImage>())).gameObject.activeSelf;
-            Assert.Equal(new[] { "New mail: 1", "New mail: 0", "Old mail: 1" }, log.Where(l => l.StartsWith(mail + "m_TxtMailCount: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
+            Assert.Equal(new[] { "New mail: 1", "New mail: 0", "Old mail: 1" }, Texts(log, mail + "m_TxtMailCount"));
             Assert.Equal(2, log.Count(l => l == mail + "m_Scrollbox/contentBox/listItem_Mail(Clone)/m_TxtHead: Welcome"));
             Assert.Equal(2, BlitzHelper.currentUser.items[3]); // the Mage token of the mail
 
@@ -278,7 +258,7 @@ public class VillageMenuTests : PlayerRunTest
         {
             List<string> log = Run(server, endpoints, taps);
             Assert.Equal(new[] { "Name is too short (needs to be 4 characters or longer).", "Name contains profanity." },
-                log.Where(l => l.StartsWith("PopupCanvas(Clone)/m_GenericPopup/m_MessageText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
+                Texts(log, "PopupCanvas(Clone)/m_GenericPopup/m_MessageText").Distinct());
             Assert.Contains("[input] tap menu_AccountName.buttSave: not interactable", log);
             Assert.Equal(new[] { "user.changeName" }, Commands(server.Lines).Where(c => c.StartsWith("user.changeName")));
             Assert.Equal("Ser Ada", Text(log, "VillageManager/topBarMenu/usernameSection/txtUsername"));
@@ -298,7 +278,7 @@ public class VillageMenuTests : PlayerRunTest
         using (Program server = StartServer(out string endpoints, "--account=" + Account(a => a["pveStamina"] = 3)))
         {
             List<string> log = Run(server, endpoints, taps);
-            Assert.Equal(new[] { "Music On", "Music Off" }, log.Where(l => l.StartsWith(options + "m_ButtonMusic/m_ButtonText: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
+            Assert.Equal(new[] { "Music On", "Music Off" }, Texts(log, options + "m_ButtonMusic/m_ButtonText"));
             Assert.Equal(new[] { "dev.addCurrency", "dev.addCurrency", "dev.addItem", "dev.addItem", "dev.addItems", "dev.addItems", "dev.addTrophies", "dev.emptyCurrency",
                 "dev.forceGetDailyQuests", "dev.refillStamina", "dev.resetCache", "pvp.generateTournaments", "pvp.getBrawl", "pvp.getCurrentTournament", "quest.getDailyQuests",
                 "village.craft", "village.giveUserExp", "village.summon", "village.summon" },
