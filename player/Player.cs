@@ -200,13 +200,16 @@ public static class Player
     }
 
     /// "TYPE.FIELD=VALUE": the field is given the value on each behaviour of that type that a scene creates,
-    /// before its Awake; a static field is given it at once.
+    /// before its Awake; a static field is given it at once. A stand-in's field, or a game's field that no inspector shows, is refused.
     static void InspectorValue(string setting)
     {
         int eq = setting.IndexOf('='), dot = setting.LastIndexOf('.', eq);
         Type type = FindType(setting.Substring(0, dot));
         FieldInfo field = TapInput.FindField(type, setting.Substring(dot + 1, eq - dot - 1));
-        if (field == null) throw new MissingFieldException(setting);
+        // only what an inspector gives: a field that Unity serializes on the game's own behaviour, or the game's own public static setting
+        if (field == null || field.DeclaringType.Assembly != typeof(Settings).Assembly
+            || !(field.IsStatic ? field.IsPublic : field.IsPublic || field.IsDefined(typeof(SerializeField))))
+            throw new MissingFieldException(setting);
         if (!TapInput.TryConvert(setting.Substring(eq + 1), field.FieldType, out object value)) throw new FormatException(setting);
         if (field.IsStatic)
         {

@@ -74,6 +74,13 @@ public class StartTests : PlayerRunTest
             // The development build's settings scene instead of the login.
             List<string> custom = RunPlayer(endpoints, Path.Combine(root, "custom"), "--frames=0 --input=" + wait + " --set=Settings.loadCustomSettingsScene=true");
             Assert.Equal(s_ToVillage.Take(4).Append("CustomSettings"), Scenes(custom).Take(5));
+            // What no inspector shows is refused, as an unknown field is: the billing stand-in's test receipt, a private static.
+            foreach (string hidden in new[] { "UnityEngine.Purchasing.UnityPurchasing.s_TestReceipt=PAID", "StartSceneManager.basicReqsDone=true" })
+            {
+                List<string> refused = RunPlayer(endpoints, Path.Combine(root, "refused"), "--frames=0 --input=" + wait + " --set=" + hidden);
+                Assert.Contains(refused, l => l.Contains("MissingFieldException: " + hidden));
+                Assert.Empty(Scenes(refused));
+            }
         }
     }
 
