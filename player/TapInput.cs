@@ -165,30 +165,37 @@ public class TapInput
             return;
         }
         object control = Member(owner, member);
-        if (control is UnityEngine.Events.UnityEvent clicked)
+        try
         {
-            clicked.Invoke(); // a button's own onClick: the click, as on a button that no field holds
-            return;
+            if (control is UnityEngine.Events.UnityEvent clicked)
+            {
+                clicked.Invoke(); // a button's own onClick: the click, as on a button that no field holds
+                return;
+            }
+            if (control is GameObject holder) control = holder.GetComponents<Selectable>().FirstOrDefault();
+            var selectable = control as Selectable;
+            if (selectable == null && (control is IPointerDownHandler || control is IPointerUpHandler || control is IPointerClickHandler)
+                && control is Behaviour handler && handler.isActiveAndEnabled)
+                Touch(control); // a behaviour that takes the touch itself, as a tooltip's button
+            else if (selectable == null)
+                Report(line, "no public method or button takes that");
+            else if (selectable == null || !selectable.isActiveAndEnabled)
+                Report(line, "nothing active");
+            else if (!selectable.interactable)
+                Report(line, "not interactable");
+            else if (control is Button button)
+                button.onClick.Invoke();
+            else if (control is Toggle toggle)
+                toggle.isOn = !toggle.isOn;
+            else if (control is Dropdown dropdown && arg != null && int.TryParse(arg, out int option))
+                dropdown.value = option; // the option picked from its list
+            else
+                Touch(control); // the game's own buttons take the touch as the event system gives it
         }
-        if (control is GameObject holder) control = holder.GetComponents<Selectable>().FirstOrDefault();
-        var selectable = control as Selectable;
-        if (selectable == null && (control is IPointerDownHandler || control is IPointerUpHandler || control is IPointerClickHandler)
-            && control is Behaviour handler && handler.isActiveAndEnabled)
-            Touch(control); // a behaviour that takes the touch itself, as a tooltip's button
-        else if (selectable == null)
-            Report(line, "no public method or button takes that");
-        else if (selectable == null || !selectable.isActiveAndEnabled)
-            Report(line, "nothing active");
-        else if (!selectable.interactable)
-            Report(line, "not interactable");
-        else if (control is Button button)
-            button.onClick.Invoke();
-        else if (control is Toggle toggle)
-            toggle.isOn = !toggle.isOn;
-        else if (control is Dropdown dropdown && arg != null && int.TryParse(arg, out int option))
-            dropdown.value = option; // the option picked from its list
-        else
-            Touch(control); // the game's own buttons take the touch as the event system gives it
+        catch (Exception e)
+        {
+            Debug.LogException(e is TargetInvocationException invoked ? invoked.InnerException : e); // the event system logs what a listener throws
+        }
     }
 
     /// The touch as the event system gives it: down, up, click.

@@ -167,7 +167,8 @@ public class DevToolTests : PlayerRunTest
         File.WriteAllText(taps, "wait 10\ntap ActionTestManager.m_CharacterDropdowns[0] 1\ntap ActionTestManager.m_CharacterDropdowns[1] 2\n"
             + "tap ActionTestManager.m_MapDropdown 1\ntap ActionTestManager.m_BossToggle\ntap ActionTestManager.m_AutoStartToggle\n"
             + "tap ActionTestManager.m_SkillButtons[0]\nwait 200\ntexts\ntap ActionTestManager.m_StatusDropdown 1\ntap ActionTestManager.m_ApplyButton\n"
-            + "tap ActionTestManager.m_PulseButton\nwait 30\ntap ActionTestManager.m_EndButton\nwait 30\ntap ActionTestManager.m_DeathButtons[1]\nwait 5\n");
+            + "tap ActionTestManager.m_PulseButton\nwait 30\ntap ActionTestManager.m_EndButton\nwait 30\ntap ActionTestManager.m_DeathButtons[1]\nwait 5\ntexts\n"
+            + "tap ActionTestManager.m_DeathButtons[1]\nwait 5\ntexts\n");
         List<string> log = RunPlayer("http://127.0.0.1:1/endpoints", Path.Combine(root, "save"), "--frames=0 --scene=ActionTestManager --input=" + taps);
         Assert.Contains("ActionTestManager/m_CharacterDropdowns0/Label: Knight", log);
         Assert.Contains("ActionTestManager/m_CharacterDropdowns1/Label: Slime", log);
@@ -178,6 +179,8 @@ public class DevToolTests : PlayerRunTest
         Assert.Contains("Slash StartActionEvent", log[history + 2]);
         Assert.Contains("Slash HitEvent", log[history + 1]);
         Assert.Contains("Slime(Clone) dead: True", log);
+        // the death button: its death animation played (revive), then undone (kill)
+        Assert.Equal(new[] { "revive", "kill" }, Texts(log, "ActionTestManager/m_DeathButtons1"));
         Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
     }
 

@@ -113,10 +113,11 @@ public class HeroTests : PlayerRunTest
         // the Knight at level 2 (150 exp): the cat (level 1) can go up one level
         List<string> log = Run("tap VillageManager.ButtonHeroCollection\nwait 60\ntap listItem_Character#1.Tapped\nwait 60\ntap menu_HeroCollections.SetMenuState 5\nwait 10\n"
             + "tap listItem_CollectionPet#1.Tapped\nwait 30\ntexts\ntap submenu_PetInfo.EquipPressed\nwait 30\ntap submenu_PetInfo.HidePanel\nwait 30\n"
-            + "tap submenu_PetPreview.Tapped\nwait 30\ntexts\ntap submenu_PetInfo.UpgradePressed\nwait 60\ntexts\ntap submenu_PetInfo.UnequipPressed\nwait 30\ntexts\n"
+            + "tap menu_HeroCollections.SetMenuState 1\nwait 10\ntap submenu_PetPreview.Tapped\nwait 30\ntexts\ntap submenu_PetInfo.UpgradePressed\nwait 60\ntexts\ntap submenu_PetInfo.UnequipPressed\nwait 30\ntexts\n"
             + "tap submenu_PetInfo.SellPressed\nwait 10\ntexts\ntap GenericPopup.m_YesButton\nwait 30\ntexts\n", out List<string> commands,
             account => account["units"]["1"]["exp"] = 150);
-        string info = s_Profile + "m_submenu_Pets/petInfo/";
+        // the pet info opens from the pets tab's list and from the profile tab's pet slot
+        string info = s_Profile + "petInfoPanel/petInfo/";
         Assert.Equal(new[] { "CAT", "CAT", "CAT", "CAT", "CAT" }, Texts(log, info + "petName"));
         Assert.Equal(new[] { "1/60", "1/60", "2/60", "2/60", "2/60" }, Texts(log, info + "level"));
         // equipped: the upgrade costs 150; at level 2 it is at its hero's level; unequipped it sells for 173

@@ -50,6 +50,39 @@ public class MapBattleTests : PlayerRunTest
     }
 
     [Fact]
+    public void AStatusIconsTooltipShowsItsText()
+    {
+        // One hero, the Cleric: its Bless on itself, then a tap on its status icon.
+        string taps = Path.Combine(root, "status.taps");
+        File.WriteAllText(taps, ToFight(1, 1) + "tap SkillSelectionPanelBehaviour.buttonPressed 2\ntap BattleManager.charClicked BattleCharacter#1\n"
+            + "tap BattleManager.charClicked BattleCharacter#1\nwait 300\ntap DMStatusPanel.m_TooltipButton\nwait 10\ntexts\n");
+        using (Program server = StartServer(out string endpoints))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
+            Assert.Equal("ATTACK UP", Text(log, "Tooltip/m_MainPanel/m_SectionalHeaderText"));
+            Assert.Equal("Attack raised by 30%.", Text(log, "Tooltip/m_MainPanel/m_SectionalInfoText"));
+        }
+    }
+
+    [Fact]
+    public void TheEventsBattleWhoseStoryIsUnseenIsFoughtToItsRewards()
+    {
+        // Battle 101 beaten: the event's fight is battle 102, whose story (two steps before the wave, one after) the popup
+        // canvas, first made in the battle, shows.
+        string taps = Path.Combine(root, "story.taps"), next = "tap StoryPopup.m_ContinueScreenwideButton\nwait 5\n";
+        File.WriteAllText(taps, "wait 1500\ntap menu_EventChallenge.FightPressed\nwait 30\ntap MapHeroPanel#1.m_Button\ntap MapHeroPanel#2.m_Button\nwait 30\n"
+            + "tap subMenu_HeroPicker.ButtonFight\nwait 400\n" + next + next + "tap menu_BattleOptions.ChangeGameSpeed 2\n"
+            + "tap menu_BattleOptions.m_AutoBattleButton\nwait 3000\n" + next + "wait 200\ntouch\nwait 600\ntexts\n");
+        using (Program server = StartServer(out string endpoints, " --account=" + AccountWithKeys(1101)))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
+            Assert.Contains(log, l => l.Contains("{\"cmd\":\"battle.battleStart\",\"battleID\":102"));
+            Assert.NotNull(Text(log, "BattleUIManager/rewardSequencePVE/m_TxtXPEarned"));
+            Assert.Contains("battle.battleOver", Commands(server.Lines));
+        }
+    }
+
+    [Fact]
     public void ABossBattleMeetsItsBossAfterTheFirstWaveAndIsWon()
     {
         // Battle 103 (101 and 102 beaten): a wolf and a goblin, then the Wyld Troll, whose intro plays before its wave.

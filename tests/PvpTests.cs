@@ -35,7 +35,7 @@ public class PvpTests : PlayerRunTest
     const string s_Back = "tap RewardSequencePVP.Button_BackToMap\nwait 1500\ntexts\n";
 
     /// The taps from the start to the PvP hub.
-    const string s_ToHub = "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\ntap VillageManager.ButtonPvp\nwait 100\n";
+    const string s_ToHub = "wait 1500\ntap menu_EventChallenge.CloseMenu\nwait 30\ntap VillageManager.m_ButtonArena\nwait 100\n";
 
     List<string> Run(string account, string taps, out List<string> commands)
     {
@@ -48,6 +48,14 @@ public class PvpTests : PlayerRunTest
             Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
             return log;
         }
+    }
+
+    [Fact]
+    public void TheArenaButtonIsLockedBelowPvpsLevel()
+    {
+        List<string> log = Run(Account(a => { }), s_ToHub, out List<string> commands);
+        Assert.Contains("[input] tap VillageManager.m_ButtonArena: not interactable", log);
+        Assert.DoesNotContain(commands, c => c.StartsWith("pvp."));
     }
 
     [Fact]
@@ -127,7 +135,8 @@ public class PvpTests : PlayerRunTest
         // rank 149 behind 146 champions and two rivals), the tournament rewards of the player's league and the next one.
         List<string> log = Run(PvpAccount(true, a => a["brawlEnd"] = -60), s_ToHub + "texts\ntap subMenu_TournamentEnd.ButtonOk\nwait 30\n"
             + "tap menu_Pvp.ShowLeaderboard\nwait 60\ntap ScrollBox2.ScrollToIndex 2\nwait 10\ntexts\ntap menu_PvpLeaderboard.Button_World\nwait 30\n"
-            + "tap ScrollBox2.ScrollToIndex 90\nwait 60\ntap ScrollBox2.ScrollToIndex 148\nwait 10\ntexts\ntap menu_PvpLeaderboard.ButtonOpenRewards\nwait 60\ntexts\n"
+            + "tap ScrollBox2.ScrollToIndex 90\nwait 60\ntap ScrollBox2.ScrollToIndex 148\nwait 10\ntexts\ntap menu_PvpLeaderboard.Button_Brawl\nwait 30\ntexts\n"
+            + "tap menu_PvpLeaderboard.ButtonOpenRewards\nwait 60\ntexts\n"
             + "tap subMenu_PvpTournamentRewards.Button_ShowNextUp\nwait 30\ntexts\n", out List<string> commands);
         Assert.Equal("Straw", Text(log, s_Hub + "subMenuTournamentEnd/txtLeageName"));
         Assert.StartsWith("End of Season (", Text(log, s_Hub + "subMenuTournamentEnd/txtLeagueTimeRange"));
@@ -139,6 +148,8 @@ public class PvpTests : PlayerRunTest
         Assert.Contains("username: Brunhild", rows);
         // the player's row on each tab: its rank is the line before its name
         Assert.Equal(new[] { "3.", "149." }, rows.Select((r, i) => i).Where(i => rows[i] == "username: Stand-in Hero").Select(i => rows[i - 1].Split(' ').Last()).Distinct());
+        // back on the brawl tab: its last players, held inside the view, at once
+        Assert.Equal("username: Maelis", rows.Last(r => r.StartsWith("username: ")));
         const string rewards = s_Hub + "submenuPvpTournyRewards/";
         Assert.Equal(new[] { "STRAW LEAGUE", "STONE LEAGUE" }, Texts(log, rewards + "txtTournyName").Distinct());
         Assert.Equal(new[] { "1", "2-3", "4-10", "1", "2-10" }, log.Where(l => l.StartsWith(rewards + "listRewards/contentBox/listItem_PvpTournyWeekReward(Clone)/txtRankRange: "))

@@ -194,11 +194,11 @@ public class VillageMenuTests : PlayerRunTest
     public void ABattleMovesADailyQuestOnAndAFinishedQuestsRewardIsCollected()
     {
         // the battle taps (two slimes defeated) count for the monster hunt; the summoner quest is finished: collected, its Archer token shown;
-        // the hunt's Go opens the map
+        // the unfinished hunt has no collect button; its Go opens the map
         string quests = "VillageManager/m_MenuParent/Menu_DailyQuests(Clone)/scrollBox/contentBox/listItem_DailyQuest(Clone)/";
         string taps = File.ReadAllText(Path.Combine(Player.FindRoot(), "player", "battle.taps"))
-            + "wait 100\ntap VillageManager.ButtonDailyQusts\nwait 30\ntexts\ntap listItem_DailyQuest#1.collectButton\nwait 30\ntexts\nwait 60\ntexts\n"
-            + "tap listItem_DailyQuest#1.goButton\nwait 60\ntexts\n";
+            + "wait 100\ntap VillageManager.ButtonDailyQusts\nwait 30\ntexts\ntap listItem_DailyQuest#2.collectButton\ntap listItem_DailyQuest#1.collectButton\n"
+            + "wait 30\ntexts\nwait 60\ntexts\ntap listItem_DailyQuest#1.goButton\nwait 60\ntexts\n";
         File.WriteAllText(Path.Combine(root, "quest.taps"), taps);
         using (Program server = StartServer(out string endpoints))
         {
@@ -206,6 +206,7 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Equal(new[] { "SUMMONER", "MONSTER HUNTER", "MONSTER HUNTER" }, Texts(log, quests + "titleText").Take(3));
             Assert.Equal(new[] { "1/1", "2/10", "2/10" }, Texts(log, quests + "progressBarText").Take(3));
             Assert.StartsWith("Ends: ", Text(log, quests + "timeRemainingText"));
+            Assert.Contains("[input] tap listItem_DailyQuest#2.collectButton: nothing active", log);
             Assert.Contains("VillageManager/m_MenuParent/Menu_ShowRewards(Clone)/m_TextQuantity: x1", log);
             Assert.Contains(log, l => l.Contains("response: {\"success\":true,\"itemsAdded\":[{\"itemID\":2,\"quantity\":1}]"));
             Assert.Equal(new[] { "quest.setProgress", "quest.claimRewards" }, Commands(server.Lines).Where(c => c == "quest.setProgress" || c == "quest.claimRewards"));
@@ -337,11 +338,14 @@ public class VillageMenuTests : PlayerRunTest
             // the quests seen and the finished one collected: the badge is off (at this second start, the new-buyer pack first)
             List<string> log = RunHere(endpoints, "tap menu_ShopPackPreview.CloseMenu\nwait 30\ntap VillageManager.TryOpenDailyReward\nwait 100\ntap listItem_DailyRewards#2.tooltip\nwait 10\ntexts\n"
                 + "key Escape\nwait 10\ntexts\ntap GenericPopup.m_NoButton\nwait 10\ntap menu_DailyRewards.CloseMenu\nwait 30\n"
-                + "tap VillageManager.ButtonDailyQusts\nwait 30\ntap listItem_DailyQuest#1.collectButton\nwait 100\ntap menu_DailyQuests.CloseMenu\nwait 30\ntexts\n");
+                + "tap VillageManager.ButtonDailyQusts\nwait 30\ntap listItem_DailyQuest#1.collectButton\nwait 100\ntap menu_DailyQuests.CloseMenu\nwait 30\ntexts\n"
+                + "key Escape\nwait 10\ntap GenericPopup.m_YesButton\nwait 10\n");
             Assert.Equal(new[] { "Knight token", "Ranks up the Knight." }, log.Where(l => l.StartsWith("Tooltip/m_MainPanel/")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Distinct());
             Assert.Single(log.Where(l => l.StartsWith("Tooltip/m_MainPanel/m_SectionalHeaderText: ")));
             Assert.Contains("Warning: Popup shown.  Title: \"LEAVING SO SOON?\"  Message: \"Are you sure you want to minimize the game?\"", log);
-            Assert.DoesNotContain("AndroidHomeBackButton.SendToBackground: Android home button press.", log);
+            // no, then yes: the device sends the game to the background once
+            Assert.Single(log, "AndroidHomeBackButton.SendToBackground: Android home button press.");
+            Assert.Contains("[device] com.unity3d.player.UnityPlayer.currentActivity.moveTaskToBack(True)", log);
             questBadge = (UnityEngine.UI.Image)Field(UnityEngine.Object.FindObjectOfType<QuestCheckImage>(), "imgNotification");
             Assert.False(questBadge.gameObject.activeSelf);
             // the local notification of the next daily reward, the village's audio state, analytics logged and sent nowhere

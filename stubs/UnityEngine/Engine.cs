@@ -157,7 +157,8 @@ namespace UnityEngine
         internal static void Call(Component c, string message, object value)
         {
             MethodInfo m = FindMethod(c.GetType(), message);
-            if (m == null || m.DeclaringType.Assembly == typeof(Engine).Assembly) return;
+            // a stand-in's own message is private (a scroll view's LateUpdate); its public members are not messages
+            if (m == null || m.DeclaringType.Assembly == typeof(Engine).Assembly && m.IsPublic) return;
             try
             {
                 object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
@@ -256,6 +257,7 @@ namespace UnityEngine
             copy.transform.CopyFrom(original.transform);
             copy.m_ActiveSelf = original.m_ActiveSelf;
             copy.m_IsPlaceholder = original.m_IsPlaceholder;
+            copy.m_IsListedPrefab = original.m_IsListedPrefab;
             copy.layer = original.layer;
             copy.tag = original.tag;
             map[original] = copy;
@@ -406,6 +408,7 @@ namespace UnityEngine
             Type[] behaviours;
             if (s_Prefabs.TryGetValue(name, out behaviours))
                 foreach (Type t in behaviours) AddPlaceholderComponent(go, t);
+            go.m_IsListedPrefab = behaviours != null;
             if (s_PrefabInspector.TryGetValue(name, out string[] inspector))
                 foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
                     foreach (string value in inspector) SetInInspector(mb, value);
@@ -421,6 +424,7 @@ namespace UnityEngine
         /// for a component field, "path=OTHER", that component on the object that the behaviour's field path OTHER
         /// names (a reference to a component beside it) or on the scene's root object of that name (the "Main Camera");
         /// for a GameObject or component field, "path=NAME", the prefab of that name in the prefab table.
+        /// For an event, "path=METHOD", the behaviour's public method of that name joined to it (a button's onClick).
         /// A step of the path may name a component type rather than a field: the component of that type beside the one
         /// before it ("m_TeamSelect.ScaleBounce.m_TargetTransforms[4]").
         public static void SetInInspector(Component root, string spec)
@@ -469,6 +473,13 @@ namespace UnityEngine
             if (text != null)
             {
                 Type t = f.FieldType;
+                if (f.GetValue(target) is Events.UnityEvent clicked && text != "")
+                {
+                    // a button's click joined to the behaviour's public method of that name, as the scene joins it
+                    MethodInfo method = root.GetType().GetMethod(text, Type.EmptyTypes);
+                    clicked.AddListener(() => method.Invoke(root, null));
+                    return;
+                }
                 if (s_Prefabs.ContainsKey(text))
                 {
                     // a prefab of the prefab table, by name (a tester's characters and their actions), or one in each element

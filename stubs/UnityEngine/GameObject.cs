@@ -13,6 +13,7 @@ namespace UnityEngine
         internal bool m_DontDestroy;
         internal bool m_IsAsset;
         internal bool m_IsPlaceholder;
+        internal bool m_IsListedPrefab; // a prefab of the player's table, or a copy of one: its entry names the game's behaviours it holds
         Transform m_Transform;
 
         public GameObject() : this("New Game Object") { }
@@ -105,8 +106,10 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            // A placeholder that holds none answers as GetComponent does, with a blank one on itself.
-            return GetComponentsInChildren(type, includeInactive).FirstOrDefault() ?? (m_IsPlaceholder ? GetComponent(type) : null);
+            // A placeholder that holds none answers as GetComponent does, with a blank one on itself; a prefab of the player's
+            // table holds only the game's (Assembly-CSharp) behaviours that its entry names.
+            return GetComponentsInChildren(type, includeInactive).FirstOrDefault()
+                ?? (m_IsPlaceholder && !(m_IsListedPrefab && type.Assembly.GetName().Name == "Assembly-CSharp") ? GetComponent(type) : null);
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)

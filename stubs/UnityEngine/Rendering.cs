@@ -1,6 +1,7 @@
 // Stand-in for what draws, plays sound or animates in Unity (Renderer, Material, Texture, Sprite,
 // Camera, Animator, AudioSource, ParticleSystem...): each keeps the state it is given; nothing is drawn
 // or heard, and an animation counts as finished. Input holds the player's touch and key presses (Engine.Touch, Engine.Key).
+// Android's Java bridge stands in for the device: it logs the calls that it takes.
 using System;
 using System.Collections.Generic;
 
@@ -187,10 +188,20 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public AnimatorControllerParameter[] parameters { get { return new AnimatorControllerParameter[0]; } }
         public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
+        /// The events of the animations that a bool starts, "PARAMETER>MESSAGE", as the controller's clips hold them (the player's
+        /// table gives them): setting the bool sends the message to the object's behaviours, the animation counting as played.
+        [SerializeField] string[] m_Events = new string[0];
         public void SetTrigger(string name) { m_Params[StringToHash(name)] = true; }
         public void SetTrigger(int id) { m_Params[id] = true; }
-        public void SetBool(string name, bool value) { m_Params[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { m_Params[id] = value; }
+        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+        public void SetBool(int id, bool value)
+        {
+            bool started = value && !GetBool(id);
+            m_Params[id] = value;
+            foreach (string e in m_Events)
+                if (started && StringToHash(e.Split('>')[0]) == id)
+                    foreach (MonoBehaviour mb in gameObject.GetComponents<MonoBehaviour>()) Engine.Call(mb, e.Split('>')[1], null);
+        }
         public void SetInteger(int id, int value) { m_Params[id] = value; }
         public bool GetBool(int id) { return m_Params.TryGetValue(id, out object v) && v is bool b && b; }
         public void SetFloat(string name, float value) { m_Params[StringToHash(name)] = value; }
@@ -253,12 +264,22 @@ namespace UnityEngine
 
     public enum PrimitiveType { Cube = 3 }
 
-    /// Android's Java bridge: there is no Java VM here, so creating one fails as off Android.
+    /// Android's Java bridge, standing in for the device: an object is its Java class's name (a static object field, such
+    /// as UnityPlayer's currentActivity, the field's), and a call on it is logged, as the device takes it (the activity's
+    /// moveTaskToBack sends the game to the background), answering the default.
     public class AndroidJavaObject
     {
-        public AndroidJavaObject(string className, params object[] args) { throw new Exception("AndroidJavaObject: Java is only available on Android"); }
-        public T Call<T>(string methodName, params object[] args) { return default(T); }
-        public T GetStatic<T>(string fieldName) { return default(T); }
+        readonly string m_ClassName;
+        public AndroidJavaObject(string className, params object[] args) { m_ClassName = className; }
+        public T Call<T>(string methodName, params object[] args)
+        {
+            Debug.Log("[device] " + m_ClassName + "." + methodName + "(" + string.Join(", ", args) + ")");
+            return default(T);
+        }
+        public T GetStatic<T>(string fieldName)
+        {
+            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(m_ClassName + "." + fieldName) : default(T);
+        }
     }
     public class AndroidJavaClass : AndroidJavaObject
     {

@@ -115,11 +115,27 @@ namespace UnityEngine.UI
         public bool horizontal = true;
         public bool vertical = true;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-        [SerializeField] Vector2 m_Normalized;
+        [SerializeField] Vector2 m_Normalized = new Vector2(0f, 1f); // the content at its start: the left, the top
+        Vector2? m_ContentSize;
         public Vector2 normalizedPosition
         {
             get { return m_Normalized; }
             set { if (m_Normalized == value) return; m_Normalized = value; onValueChanged.Invoke(value); }
+        }
+
+        /// Once the frame's layout is done: where the content's size changed (rows added or taken away), the content keeps
+        /// the distance it was scrolled, held inside the view, and the position is told anew, as Unity's ScrollRect does.
+        void LateUpdate()
+        {
+            if (content == null || content.rect.size == m_ContentSize) return;
+            Vector2 view = (viewport != null ? viewport : (RectTransform)transform).rect.size;
+            Vector2 before = (m_ContentSize ?? content.rect.size) - view, after = content.rect.size - view;
+            m_ContentSize = content.rect.size;
+            if (before == after) return;
+            float x = after.x > 0f ? Mathf.Clamp01(m_Normalized.x * Mathf.Max(before.x, 0f) / after.x) : 0f;
+            float y = after.y > 0f ? 1f - Mathf.Clamp01((1f - m_Normalized.y) * Mathf.Max(before.y, 0f) / after.y) : 1f;
+            m_Normalized = new Vector2(x, y);
+            onValueChanged.Invoke(m_Normalized);
         }
         public float horizontalNormalizedPosition { get { return m_Normalized.x; } set { normalizedPosition = new Vector2(value, m_Normalized.y); } }
         public float verticalNormalizedPosition { get { return m_Normalized.y; } set { normalizedPosition = new Vector2(m_Normalized.x, value); } }
