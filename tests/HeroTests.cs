@@ -164,6 +164,18 @@ public class HeroTests : PlayerRunTest
     }
 
     [Fact]
+    public void TheGoldenKeySummonsARareHero()
+    {
+        List<string> log = Run("tap VillageManager.ButtonSummoner\nwait 60\ntap expandListItem_SummonKey#1.ToggleState\ntouch 0 0\nwait 400\ntexts\n", out List<string> commands,
+            account => { ((JObject)account["items"]).Remove("201"); account["items"]["202"] = 1; });
+        string summoner = "VillageManager/m_MenuParent/Menu_HeroSummoner(Clone)/";
+        Assert.Equal("Golden key", Texts(log, summoner + "m_KeyList/contentBox/ExpandListItem_SummonKey(Clone)/m_TxtName")[0]);
+        Assert.Contains(log, l => l.Contains("{\"cmd\":\"village.summon\",\"summonKeyID\":\"4\",\"q\":1}"));
+        Assert.Equal(new[] { "RANGER" }, Texts(log, summoner + "m_SummonResultMenu/m_TxtName"));
+        Assert.DoesNotContain("Error: itemID 202 was not found!", log);
+    }
+
+    [Fact]
     public void APlayerAtLevelThreeCollectsTheRewardsOfLevelsTwoAndThreeOneStepEach()
     {
         // 300 exp: level 3, the keys of levels 2 and 3 not held; the popup opens over the village by itself
@@ -249,5 +261,7 @@ public class HeroTests : PlayerRunTest
         Assert.Equal((350, 173f), (common.upgradeCost, common.sellPrice));
         common.level = Pet.MAX_PET_LEVEL;
         Assert.Equal(Mathf.RoundToInt(Pet.upgradeTotalForLevelAndRarity(60, "Common") / 2), (int)common.sellPrice);
+        // a crit pet's 50 power is 10 % crit, a fraction as the battle reads it
+        Assert.Equal(0.1f, new Pet.Stat(rare, PetStatSlot.Secondary, PetStatType.Crit).amountForPower(50), 4);
     }
 }

@@ -188,6 +188,18 @@ public class VillageMenuTests : PlayerRunTest
             Assert.Equal(1, Commands(server.Lines).Count(c => c == "village.getDailyRewardTest"));
             Assert.DoesNotContain(log.SkipWhile(l => l != "Warning: CLOSE MENU: Menu_DailyRewards"), l => l.Contains("Menu_DailyRewards(Clone)"));
         }
+        // day 2, day 1 claimed 25 hours ago: the menu counts to day 3 as the notification does, 23 hours on
+        string account = Account(a => a["dailyReward"] = new Newtonsoft.Json.Linq.JObject { ["dailyRewardID"] = 1, ["dayClaimed"] = 1,
+            ["startTs"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 25 * 3600, ["GSSummonKeyID"] = "1" });
+        using (Program server = StartServer(out string endpoints, "--account=" + account))
+        {
+            List<string> log = Run(server, endpoints, "tap VillageManager.TryOpenDailyReward\nwait 20\ntexts\n", "day2");
+            Assert.Equal("2 / 3", Text(log, "VillageManager/m_DailyRewardsHeroWindow/m_ProgressText"));
+            var menu = System.Text.RegularExpressions.Regex.Match(Text(log, "VillageManager/m_DailyRewardsHeroWindow/m_ResetTimeText"), @"RESETS IN: <color=#e66767>(\d+)h (\d+)m");
+            int queued = int.Parse(log.Single(l => l.StartsWith("LocalNotificationManager: queued \"Daily reward\" in ")).Split(' ')[5]);
+            Assert.InRange(queued, 82000, 82800);
+            Assert.InRange(queued - int.Parse(menu.Groups[1].Value) * 3600 - int.Parse(menu.Groups[2].Value) * 60, -5, 60);
+        }
     }
 
     [Fact]

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 public class menu_DailyRewards : GameMenu
 {
 	[SerializeField] private ScrollBox rewardList;
-	private float endTime = 0;
+	private double endTime = 0;
 	private int lastClaimedDay = 0;
 	private bool isCloseable = true;
 
@@ -207,7 +207,7 @@ public class menu_DailyRewards : GameMenu
 	{
 		var dailyReward = JsonConvert.DeserializeObject<ResetTimerManager.DailyRewardJsonObject>(s);
 
-		endTime = dailyReward.startTs + DB.ResetTimeDB.GetResetTime(2).sec;
+		endTime = dailyReward.startTs + dailyReward.dayClaimed * DB.ResetTimeDB.GetResetTime(2).sec;
 		lastClaimedDay = dailyReward.dayClaimed;
 		
 		FillRewardSection(dailyReward.dailyRewardID);
