@@ -5,7 +5,8 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The intro tutorial: its state, read by menus and battles, and the prefab that StartScene hands the
-/// game to once the player is logged in. A player whose tutorial is done goes on to the Village.
+/// game to once the player is logged in. A new player plays the tutorial data's intro first, which finishes the
+/// tutorial; a player whose tutorial is done goes on to the Village.
 /// </summary>
 public class IntroTutorialManager : MonoBehaviour
 {
@@ -103,6 +104,18 @@ public class IntroTutorialManager : MonoBehaviour
 		isTutorial = !BlitzHelper.currentUser.keys.ContainsKey(KEY_TUTORIAL_END_1);
 		Debug.Log("IntroTutorialManager: tutorial " + (isTutorial ? "running, checkpoints cleared: " + checkpointsCleared : "done"));
 
+		if (isTutorial)
+		{
+			yield return TutorialDataReady();
+			if (TutorialData.Instance.introSequence != null)
+			{
+				yield return PlaySequence(TutorialData.Instance.introSequence);
+			}
+			// the server keeps the key that ends the tutorial; the game has left it
+			TutorialProgressManager.tutorialCompleted();
+			isTutorial = false;
+		}
+
 		ELog.startTimer("villageLoad");
 		SceneManager.LoadScene("Village");
 	}
@@ -156,10 +169,9 @@ public class IntroTutorialManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Plays the steps of the type's sequence in the tutorial data: while a step shows its story, only the UI types that
-	/// it allows are enabled and its focus glows.
+	/// Waits for the tutorial data, which loads once.
 	/// </summary>
-	private IEnumerator PlayConditionalTutorial(ConditionalTutType type)
+	private static IEnumerator TutorialDataReady()
 	{
 		if (!TutorialData.Instance.initialized)
 		{
@@ -169,6 +181,14 @@ public class IntroTutorialManager : MonoBehaviour
 		{
 			yield return null;
 		}
+	}
+
+	/// <summary>
+	/// Plays the type's sequence in the tutorial data.
+	/// </summary>
+	private IEnumerator PlayConditionalTutorial(ConditionalTutType type)
+	{
+		yield return TutorialDataReady();
 		TutorialData data = TutorialData.Instance;
 		List<string> sequence = type == ConditionalTutType.HARDMODE ? data.hardmode : type == ConditionalTutType.SLOT4UNLOCK ? data.slot4unlock
 			: type == ConditionalTutType.SUMMONER_REVIEW ? data.summonerReview : type == ConditionalTutType.SKILL_GEM ? data.skillGemSequence : data.preCaerProperties;
@@ -176,6 +196,16 @@ public class IntroTutorialManager : MonoBehaviour
 		{
 			yield break;
 		}
+		yield return PlaySequence(sequence);
+	}
+
+	/// <summary>
+	/// Plays the steps of a sequence of the tutorial data, the player in the tutorial meanwhile: while a step shows its story,
+	/// only the UI types that it allows are enabled and its focus glows.
+	/// </summary>
+	private IEnumerator PlaySequence(List<string> sequence)
+	{
+		TutorialData data = TutorialData.Instance;
 		isTutorial = true;
 		foreach (string stepID in sequence)
 		{

@@ -37,6 +37,27 @@ public class StartTests : PlayerRunTest
         }
     }
 
+    [Fact]
+    public void ANewPlayersIntroPlaysOnceAndEndsTheTutorial()
+    {
+        // An account without the tutorial's keys (900-910): the intro's two story steps, key 900 sent, then the village opens the
+        // challenge event; the next start goes straight on.
+        string account = Account(a => { for (int key = 900; key <= 910; key++) ((Newtonsoft.Json.Linq.JObject)a["keys"]).Remove(key.ToString()); });
+        string persistent = Path.Combine(root, "save"), taps = Path.Combine(root, "intro.taps"), next = "tap StoryPopup.m_ContinueScreenwideButton\nwait 5\n";
+        File.WriteAllText(taps, "wait 300\ntexts\n" + next + "texts\n" + next + "wait 1500\ntexts\n");
+        using (Program server = StartServer(out string endpoints, "--account=" + account))
+        {
+            List<string> first = RunPlayer(endpoints, persistent, "--frames=0 --input=" + taps);
+            Assert.Equal(new[] { "Village Elder", "Knight" }, Texts(first, "PopupCanvas(Clone)/m_StoryPopup/m_SpeakerNameText"));
+            Assert.Contains(first, l => l.Contains("{\"cmd\":\"dev.addKey\",\"keyID\":900}"));
+            Assert.Equal("SLIME CHALLENGE", Text(first, "VillageManager/m_MenuParent/Menu_EventChallenge(Clone)/title"));
+            List<string> second = RunPlayer(endpoints, persistent, "--frames=0 --input=" + taps);
+            Assert.Contains("IntroTutorialManager: tutorial done", second);
+            Assert.Null(Text(second, "PopupCanvas(Clone)/m_StoryPopup/m_MessageText"));
+            Assert.Equal(1, Commands(server.Lines).Count(c => c == "dev.addKey"));
+        }
+    }
+
 
 
 
