@@ -4,6 +4,7 @@
 // Android's Java bridge stands in for the device: it logs the calls that it takes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -198,9 +199,9 @@ namespace UnityEngine
         {
             bool started = value && !GetBool(id);
             m_Params[id] = value;
-            foreach (string e in m_Events)
-                if (started && StringToHash(e.Split('>')[0]) == id)
-                    foreach (MonoBehaviour mb in gameObject.GetComponents<MonoBehaviour>()) Engine.Call(mb, e.Split('>')[1], null);
+            if (!started) return;
+            foreach (string[] e in m_Events.Select(e => e.Split('>')).Where(e => StringToHash(e[0]) == id))
+                foreach (MonoBehaviour mb in gameObject.GetComponents<MonoBehaviour>()) Engine.Call(mb, e[1], null);
         }
         public void SetInteger(int id, int value) { m_Params[id] = value; }
         public bool GetBool(int id) { return m_Params.TryGetValue(id, out object v) && v is bool b && b; }
