@@ -17,19 +17,9 @@ public class HeroTests : PlayerRunTest
     /// From the village (the challenge event closed) to these taps, on the server's account as changed; the texts and the server's commands of the run.
     List<string> Run(string taps, out List<string> commands, Action<JObject> account = null, string start = s_Village)
     {
-        string file = Path.Combine(root, "heroes.taps"), more = "";
-        File.WriteAllText(file, start + taps);
-        if (account != null)
-        {
-            more = " --account=" + Account(account);
-        }
-        using (Program server = StartServer(out string endpoints, more))
-        {
-            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + file);
-            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
-            commands = Commands(server.Lines);
-            return log;
-        }
+        List<string> log = RunTaps(start + taps, out commands, account == null ? "" : " --account=" + Account(account));
+        Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+        return log;
     }
 
     const string s_Grid = "VillageManager/m_MenuParent/Menu_HeroGrid(Clone)/", s_Profile = "VillageManager/m_MenuParent/Menu_HeroCollection(Clone)/";

@@ -36,32 +36,22 @@ public class MapBattleTests : PlayerRunTest
     public void ASkillChosenByHandHitsTheTargetTappedTwice()
     {
         // Two heroes; on the first hero's turn its first skill, then the second slime (BattleCharacter#4) tapped twice.
-        string taps = Path.Combine(root, "hand.taps");
-        File.WriteAllText(taps, ToFight(1, 2) + "tap SkillSelectionPanelBehaviour.buttonPressed 0\ntap BattleManager.charClicked BattleCharacter#4\n"
-            + "tap BattleManager.charClicked BattleCharacter#4\nwait 300\ntexts\n");
-        using (Program server = StartServer(out string endpoints))
-        {
-            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
-            // the slimes' health (333 each) on their overhead bars: one hit, the other only shows the next hero's preview
-            List<int> health = log.Where(l => l.StartsWith("BattleUIManager/characterUIHandlers") && l.EndsWith("/333") && !l.Contains("<color"))
-                .Select(l => int.Parse(l.Substring(l.IndexOf(": ") + 2).Split('/')[0])).ToList();
-            Assert.Single(health, h => h < 333);
-        }
+        List<string> log = RunTaps(ToFight(1, 2) + "tap SkillSelectionPanelBehaviour.buttonPressed 0\ntap BattleManager.charClicked BattleCharacter#4\n"
+            + "tap BattleManager.charClicked BattleCharacter#4\nwait 300\ntexts\n", out _);
+        // the slimes' health (333 each) on their overhead bars: one hit, the other only shows the next hero's preview
+        List<int> health = log.Where(l => l.StartsWith("BattleUIManager/characterUIHandlers") && l.EndsWith("/333") && !l.Contains("<color"))
+            .Select(l => int.Parse(l.Substring(l.IndexOf(": ") + 2).Split('/')[0])).ToList();
+        Assert.Single(health, h => h < 333);
     }
 
     [Fact]
     public void AStatusIconsTooltipShowsItsText()
     {
         // One hero, the Cleric: its Bless on itself, then a tap on its status icon.
-        string taps = Path.Combine(root, "status.taps");
-        File.WriteAllText(taps, ToFight(1, 1) + "tap SkillSelectionPanelBehaviour.buttonPressed 2\ntap BattleManager.charClicked BattleCharacter#1\n"
-            + "tap BattleManager.charClicked BattleCharacter#1\nwait 300\ntap DMStatusPanel.m_TooltipButton\nwait 10\ntexts\n");
-        using (Program server = StartServer(out string endpoints))
-        {
-            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
-            Assert.Equal("ATTACK UP", Text(log, "Tooltip/m_MainPanel/m_SectionalHeaderText"));
-            Assert.Equal("Attack raised by 30%.", Text(log, "Tooltip/m_MainPanel/m_SectionalInfoText"));
-        }
+        List<string> log = RunTaps(ToFight(1, 1) + "tap SkillSelectionPanelBehaviour.buttonPressed 2\ntap BattleManager.charClicked BattleCharacter#1\n"
+            + "tap BattleManager.charClicked BattleCharacter#1\nwait 300\ntap DMStatusPanel.m_TooltipButton\nwait 10\ntexts\n", out _);
+        Assert.Equal("ATTACK UP", Text(log, "Tooltip/m_MainPanel/m_SectionalHeaderText"));
+        Assert.Equal("Attack raised by 30%.", Text(log, "Tooltip/m_MainPanel/m_SectionalInfoText"));
     }
 
     [Fact]
@@ -69,34 +59,26 @@ public class MapBattleTests : PlayerRunTest
     {
         // Battle 101 beaten: the event's fight is battle 102, whose story (two steps before the wave, one after) the popup
         // canvas, first made in the battle, shows.
-        string taps = Path.Combine(root, "story.taps"), next = "tap StoryPopup.m_ContinueScreenwideButton\nwait 5\n";
-        File.WriteAllText(taps, "wait 1500\ntap menu_EventChallenge.FightPressed\nwait 30\ntap MapHeroPanel#1.m_Button\ntap MapHeroPanel#2.m_Button\nwait 30\n"
+        string next = "tap StoryPopup.m_ContinueScreenwideButton\nwait 5\n";
+        List<string> log = RunTaps("wait 1500\ntap menu_EventChallenge.FightPressed\nwait 30\ntap MapHeroPanel#1.m_Button\ntap MapHeroPanel#2.m_Button\nwait 30\n"
             + "tap subMenu_HeroPicker.ButtonFight\nwait 400\n" + next + next + "tap menu_BattleOptions.ChangeGameSpeed 2\n"
-            + "tap menu_BattleOptions.m_AutoBattleButton\nwait 3000\n" + next + "wait 200\ntouch\nwait 600\ntexts\n");
-        using (Program server = StartServer(out string endpoints, " --account=" + AccountWithKeys(1101)))
-        {
-            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
-            Assert.Contains(log, l => l.Contains("{\"cmd\":\"battle.battleStart\",\"battleID\":102"));
-            Assert.NotNull(Text(log, "BattleUIManager/rewardSequencePVE/m_TxtXPEarned"));
-            Assert.Contains("battle.battleOver", Commands(server.Lines));
-        }
+            + "tap menu_BattleOptions.m_AutoBattleButton\nwait 3000\n" + next + "wait 200\ntouch\nwait 600\ntexts\n", out List<string> commands,
+            " --account=" + AccountWithKeys(1101));
+        Assert.Contains(log, l => l.Contains("{\"cmd\":\"battle.battleStart\",\"battleID\":102"));
+        Assert.NotNull(Text(log, "BattleUIManager/rewardSequencePVE/m_TxtXPEarned"));
+        Assert.Contains("battle.battleOver", commands);
     }
 
     [Fact]
     public void ABossBattleMeetsItsBossAfterTheFirstWaveAndIsWon()
     {
         // Battle 103 (101 and 102 beaten): a wolf and a goblin, then the Wyld Troll, whose intro plays before its wave.
-        string taps = Path.Combine(root, "boss.taps");
-        File.WriteAllText(taps, ToFight(3, 3) + "tap menu_BattleOptions.ChangeGameSpeed 2\ntap menu_BattleOptions.m_AutoBattleButton\n"
-            + string.Concat(Enumerable.Repeat("wait 300\ntexts\n", 10)));
-        using (Program server = StartServer(out string endpoints, " --account=" + AccountWithKeys(1101, 1102)))
-        {
-            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + taps);
-            Assert.Contains("char Wolf Wolf dead: True", log);
-            Assert.Contains("BattleUIManager/bossCharacterUIHandler/m_NameText: Wyld Troll", log);
-            Assert.Contains("char Wyld Troll Wyld Troll dead: True", log);
-            Assert.Equal(new[] { "battle.battleStart", "battle.battleOver" }, Commands(server.Lines).Where(c => c.StartsWith("battle.")));
-        }
+        List<string> log = RunTaps(ToFight(3, 3) + "tap menu_BattleOptions.ChangeGameSpeed 2\ntap menu_BattleOptions.m_AutoBattleButton\n"
+            + string.Concat(Enumerable.Repeat("wait 300\ntexts\n", 10)), out List<string> commands, " --account=" + AccountWithKeys(1101, 1102));
+        Assert.Contains("char Wolf Wolf dead: True", log);
+        Assert.Contains("BattleUIManager/bossCharacterUIHandler/m_NameText: Wyld Troll", log);
+        Assert.Contains("char Wyld Troll Wyld Troll dead: True", log);
+        Assert.Equal(new[] { "battle.battleStart", "battle.battleOver" }, commands.Where(c => c.StartsWith("battle.")));
     }
 
     [Fact]

@@ -85,6 +85,20 @@ public abstract class PlayerRunTest : GameTest
         }
     }
 
+    /// The taps, run from the start against a server of their own (serverArgs: its account file, say): the player's log, and
+    /// the commands that the server got.
+    protected List<string> RunTaps(string taps, out List<string> commands, string serverArgs = "")
+    {
+        string file = Path.Combine(root, "run.taps");
+        File.WriteAllText(file, taps);
+        using (Program server = StartServer(out string endpoints, serverArgs))
+        {
+            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + file);
+            commands = Commands(server.Lines);
+            return log;
+        }
+    }
+
     protected static List<string> Scenes(List<string> log)
     {
         return log.Where(l => l.StartsWith("[scene] ")).Select(l => l.Substring(8)).ToList();

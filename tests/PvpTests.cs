@@ -39,15 +39,9 @@ public class PvpTests : PlayerRunTest
 
     List<string> Run(string account, string taps, out List<string> commands)
     {
-        string file = Path.Combine(root, "pvp.taps");
-        File.WriteAllText(file, taps);
-        using (Program server = StartServer(out string endpoints, " --account=" + account))
-        {
-            List<string> log = RunPlayer(endpoints, Path.Combine(root, "save"), "--frames=0 --input=" + file);
-            commands = Commands(server.Lines);
-            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
-            return log;
-        }
+        List<string> log = RunTaps(taps, out commands, " --account=" + account);
+        Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+        return log;
     }
 
     [Fact]
