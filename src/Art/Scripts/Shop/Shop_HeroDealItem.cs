@@ -109,6 +109,8 @@ public class Shop_HeroDealItem : MonoBehaviour
 		this.playIntroAnim = playIntroAnim;
 		skeleAnimNewHero.gameObject.SetActive(false);
 		introAnimTimer = 0f - intoDelay;
+		introAnimDone = false;
+		avatarAnimDone = false;
 		progressBar.SetCurrentFill(0f);
 		
 		myCallBack = aCall;
