@@ -62,6 +62,7 @@ namespace UnityEngine.EventSystems
 
     public class UIBehaviour : MonoBehaviour
     {
+        protected virtual void OnDisable() { }
     }
 
     public struct RaycastResult

@@ -193,12 +193,13 @@ namespace Core.UI
             }
         }
 
-        void OnDisable()
+        protected override void OnDisable()
         {
             if (m_Held || m_Down)
             {
                 ButtonUp();
             }
+            base.OnDisable();
         }
 
         void Update()
