@@ -452,15 +452,20 @@ public class DialogueManager : MonoBehaviour {
     int freshResponseIndex = 0;
     for (int i = m_DialogueHistory[unitID].Count; i > 0; i--)
     {
-      bool gapContainsAvailableOption = true;
+      bool gapContainsAvailableOption = false;
       for (int j = 0; j < dialogueOptions.Count; j++)
       {
+        bool usedInGap = false;
         for (int k = 0; k < i; k++)
         {
           if (dialogueOptions[j].m_IDHash == m_DialogueHistory[unitID][k].m_IDHash)
           {
-            gapContainsAvailableOption = false;
+            usedInGap = true;
           }
+        }
+        if (!usedInGap)
+        {
+          gapContainsAvailableOption = true;
         }
       }
 
