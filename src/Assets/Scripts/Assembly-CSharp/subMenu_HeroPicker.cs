@@ -270,7 +270,7 @@ public class subMenu_HeroPicker : MonoBehaviour
 		{
 			if(o != null)
 			{
-				o.SetActive(true);
+				Destroy(o);
 			}
 		}
 
@@ -421,7 +421,7 @@ public class subMenu_HeroPicker : MonoBehaviour
 		int slotIndex = Array.FindIndex(m_MapHeroWindows.m_Windows, x => x.m_Camera.pixelRect.Contains(Input.mousePosition));
 		
 		if (tutorialFightLock || (tutorialLock && slotIndex != 0))
-			return;
+			slotIndex = -1;
 
 		if (slotIndex >= 0)
 		{
@@ -743,6 +743,7 @@ public class subMenu_HeroPicker : MonoBehaviour
 			UnloadUnit(classID);
 		}
 		m_LoadedUnits.Clear();
+		m_SelectedClassIds.Clear();
 		
 		if(m_MapHeroWindows != null)
 		{

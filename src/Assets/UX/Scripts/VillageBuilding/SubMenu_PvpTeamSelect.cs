@@ -489,7 +489,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour
         int slotIndex = System.Array.FindIndex(m_PlayerUnits, x => Util.ScreenRectForRectTransform(x.transform as RectTransform).Contains(Input.mousePosition));
         int potentialEnemyIndex = System.Array.FindIndex(m_EnemyUnits, x => Util.ScreenRectForRectTransform(x.transform as RectTransform).Contains(Input.mousePosition));
 
-        if (tutorialFightLock || (tutorialLock && slotIndex != 0)) { return; }
+        if (tutorialFightLock || (tutorialLock && slotIndex != 0)) { slotIndex = -1; }
 
         //Load the unit
         if (slotIndex >= 0)
