@@ -289,6 +289,8 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
+        public static int DOKill(this Component target, bool complete = false) { return DOTween.Kill(target, complete); }
+
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
             return TweenerCore<Vector3>.Make(target, () => target.position, v => target.position = v, endValue, duration, Lerps.Vec3);

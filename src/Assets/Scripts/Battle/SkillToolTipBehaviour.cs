@@ -63,6 +63,7 @@ public class SkillToolTipBehaviour : MonoBehaviour {
 		}
 
 		canvasGroup.alpha = 1;
+		boxTransform.DOKill (true);
 		Vector3 originalScale = boxTransform.localScale;
 		boxTransform.localScale *= 0.25f;
 		boxTransform.DOScale (originalScale, bloopDuration).SetEase (bloopEase, bloopOvershoot);
@@ -105,6 +106,7 @@ public class SkillToolTipBehaviour : MonoBehaviour {
 
 		canvasGroup = boxTransform.GetComponentInParent<CanvasGroup> ();
 		canvasGroup.alpha = 1;
+		boxTransform.DOKill (true);
 		Vector3 originalScale = boxTransform.localScale;
 		boxTransform.localScale *= 0.25f;
 		boxTransform.DOScale (originalScale, bloopDuration).SetEase (bloopEase, bloopOvershoot).SetUpdate(true);
