@@ -191,6 +191,8 @@ public class ActionController : MonoBehaviour
 		ActionStateHandler.StartingAction(character, targetChars);
 
 		if(character == null || targetChars == null || targetChars.Count == 0) {
+			cutsceneFinished = true;
+			actionFinished = true;
 			yield break;
 		}
 
@@ -663,7 +665,10 @@ public class ActionController : MonoBehaviour
 		}
 		else
 		{
-			yield return doIndividualAction(0);
+			for(int i = 0; i < targetChars.Count; ++i)
+			{
+				yield return doIndividualAction(i);
+			}
 		}
 	}
 
