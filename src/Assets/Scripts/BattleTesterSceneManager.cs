@@ -35,7 +35,7 @@ public class BattleTesterSceneManager : MonoBehaviour {
 		// Get server_list
 		System.DateTime epochStart = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
 		int cur_time = (int) (System.DateTime.UtcNow - epochStart).TotalSeconds;
-		string urlBuild = Settings.serverListAddress + "#t="+cur_time.ToString();
+		string urlBuild = Settings.serverListAddress + "?t="+cur_time.ToString();
 		WWW www = new WWW(urlBuild);
 		yield return www;
 		if (www.error != null) {
