@@ -207,7 +207,7 @@ public class Effect : GSEffect {
 
   public float healPreviewWithoutSequence {
     get {
-      if (target.character.HasEffectWhere(effect => effect.preventsHealing)) {
+      if (applyTo.character.HasEffectWhere(effect => effect.preventsHealing)) {
         return 0f;
       }
       return baseHeal;
@@ -459,7 +459,7 @@ public class Effect : GSEffect {
       breakdown += $"sequence fraction: {power}\n";
 
       // Take into account caster's skill cooldown
-      if (sourceSkill != statSourceCharacter.character.attackSkill && !sourceSkill.isPassive) {
+      if (sourceSkill != caster.character.attackSkill && !sourceSkill.isPassive) {
         var key = $"cooldown {sourceSkill.cooldown} multiplier";
         if (GSStaticData<GSProperties>.data.ContainsKey(key)) {
           var weight = GSProperties.ByIdAsFloat(key);
@@ -893,7 +893,7 @@ public class Effect : GSEffect {
     // if mark is cast, the next hit is guaranteed to crit
     bool isCrit = IntroTutorialManager.tutorialTrueStrike;
     IntroTutorialManager.tutorialTrueStrike = false;
-    if (applyTo.character.HasEffect(EffectType.Mark)) {
+    if (canCrit && applyTo.character.HasEffect(EffectType.Mark)) {
       applyTo.character.RemoveEffect(EffectType.Mark, 1);
       isCrit = true;
       breakdown += "is crit because of Bullseye\n";
@@ -1072,7 +1072,7 @@ public class Effect : GSEffect {
       return;
     }
 
-    effectFXMaterialID = StatusEffects.ApplyEffect(target.gameObject, material);
+    effectFXMaterialID = StatusEffects.ApplyEffect(applyTo.gameObject, material);
   }
   
   protected void InstantiateEffectFXPrefab() {

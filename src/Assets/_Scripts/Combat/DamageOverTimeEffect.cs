@@ -14,7 +14,7 @@ public class DamageOverTimeEffect : Effect
 		// Weaken animation
 		if (this.DoFX) {
 
-			StatusEffects.PulseEffect(target.gameObject, effectFXMaterialID);
+			StatusEffects.PulseEffect(applyTo.gameObject, effectFXMaterialID);
 
 			// Tick animation
 			this.applyTo.StartCoroutine (this.PlayTickAnimation ());

@@ -25,7 +25,7 @@ public class RegenerateEffect : Effect
 
 		if( DoFX )
 		{
-			StatusEffects.PulseEffect( target.gameObject, effectFXMaterialID );
+			StatusEffects.PulseEffect( applyTo.gameObject, effectFXMaterialID );
 			applyTo.StartCoroutine( PlayTickAnimation() );
 			PlayParticleSystem();
 		}
