@@ -147,7 +147,7 @@ public class FadeBehaviour : MonoBehaviour
 
 		public void CopySetup(FadeTarget target)
 		{
-			if(GetOriginalMaterial() == null)
+			if(target.GetOriginalMaterial() == null)
 			{
 				Setup();
 				return;
