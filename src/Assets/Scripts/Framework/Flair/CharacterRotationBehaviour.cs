@@ -136,7 +136,7 @@ public class CharacterRotationBehaviour : MonoBehaviour {
     }
 
     void Update() {
-        if (m_StartTimer > 0.0f) {
+        if (mObjects.Length == 0) {
             m_StartTimer -= Time.deltaTime;
             if (m_StartTimer > 0.0f) {
                 // Wait until time is done to start cycling
