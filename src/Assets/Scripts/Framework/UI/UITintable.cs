@@ -89,7 +89,7 @@ public class UITintable : MonoBehaviour {
 
     public void SetTint(Color tintColor)
     {
-        m_Fading = false;
+        m_CrossFading = false;
         ApplyTint(tintColor);
     }
 
@@ -151,7 +151,14 @@ public class UITintable : MonoBehaviour {
     public void ImmediatelyFinishFade()
     {
         if (m_Fading)
+        {
+            m_Fading = false;
             SetAlpha(m_DestinationAlpha);
+            UnityAction action = m_FadeCompleteAction;
+            m_FadeCompleteAction = null;
+            if (action != null)
+                action();
+        }
     }
 
     private void ApplyTint(Color tintColor)
@@ -229,12 +236,13 @@ public class UITintable : MonoBehaviour {
             ApplyTint(color);
             if (m_CrossFadeTimer > m_CrossFadeDuration)
             {
-                if (m_CrossFadeCompleteAction != null)
-                {
-                    m_CrossFadeCompleteAction();
-                    m_CrossFadeCompleteAction = null;
-                }
                 m_CrossFading = false;
+                UnityAction action = m_CrossFadeCompleteAction;
+                m_CrossFadeCompleteAction = null;
+                if (action != null)
+                {
+                    action();
+                }
             }
         }
         // Handle fading
@@ -245,12 +253,13 @@ public class UITintable : MonoBehaviour {
             SetAlpha(alpha);
             if (m_FadeTimer > m_FadeDuration)
             {
-                if (m_FadeCompleteAction != null)
-                {
-                    m_FadeCompleteAction();
-                    m_FadeCompleteAction = null;
-                }
                 m_Fading = false;
+                UnityAction action = m_FadeCompleteAction;
+                m_FadeCompleteAction = null;
+                if (action != null)
+                {
+                    action();
+                }
             }
         }
 
