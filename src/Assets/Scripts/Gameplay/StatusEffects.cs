@@ -83,7 +83,10 @@ public class StatusEffects : MonoBehaviour
         for (int i = 0; i < fromStatusEffects.m_StatusEffectStack.Count; i++)
         {
             int fromIndex = fromStatusEffects.m_StatusEffectStack.Count - 1 - i;
-            toStatusEffects.ApplyEffect(fromStatusEffects.m_StatusEffectStack[fromIndex].GetMaterial(), fromStatusEffects.m_StatusEffectStack[fromIndex].GetID());
+            foreach (int handle in fromStatusEffects.m_StatusEffectStack[fromIndex].m_Handles)
+            {
+                toStatusEffects.ApplyEffect(fromStatusEffects.m_StatusEffectStack[fromIndex].GetMaterial(), handle);
+            }
         }
     }
 
