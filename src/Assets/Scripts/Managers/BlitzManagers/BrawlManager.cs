@@ -18,13 +18,15 @@ public class BrawlManager : Singleton<BrawlManager> {
         if (brawl == null || DBTimeHelper.GetCurrentDBTimestamp() > brawlCacheExpireTime || forced) {
             updatingBrawl = true;
             ServerManager.Instance.SendMSG_pvpGetBrawl(delegate (ServerObjects.ServerObj_Response resp) {
-                if (resp.endedBrawls != null) {
+                if (resp != null && resp.endedBrawls != null) {
                     endedBrawls = resp.endedBrawls;
                 }
-                if (resp.brawl != null) {
+                if (resp != null && resp.brawl != null) {
                     brawl = resp.brawl;
                 }
-                brawlCacheExpireTime = DBTimeHelper.GetCurrentDBTimestamp() + brawlCacheDuration;
+                if (resp != null) {
+                    brawlCacheExpireTime = DBTimeHelper.GetCurrentDBTimestamp() + brawlCacheDuration;
+                }
                 updatingBrawl = false;
                 if (this.onComplete != null) {
                     this.onComplete(brawl);
