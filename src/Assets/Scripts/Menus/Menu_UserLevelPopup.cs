@@ -90,6 +90,7 @@ public class menu_UserLevelPopup : GameMenu
 		if (m_IsAnimating)
 		{
 			StopAllCoroutines();
+			m_IsAnimating = false;
 			StartCoroutine(Sequence2());
 		}
 		else
