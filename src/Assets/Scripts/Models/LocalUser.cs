@@ -69,6 +69,7 @@ public class LocalUser {
 		// merge in default keys
 		if (keys == null) {
 			keys = new Dictionary<int, int>();
+			this.keys = keys;
 		}
 		Dictionary<int, int> defaultKeys = NewUserKeyDB.GetDefaultKeys();
 		if (defaultKeys != null) {
