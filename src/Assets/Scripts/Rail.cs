@@ -42,7 +42,7 @@ public class Rail : MonoBehaviour
 
 	public Segment GetActiveSegment(int segmentIndex)
 	{
-		if (mBossRail && mBossSegment != null && segmentIndex == mSegments.Length - 1) {
+		if (mBossRail && mBossSegment != null && segmentIndex == GetSegmentCount() - 1) {
 			return mBossSegment;
 		} else if (0 <= segmentIndex && segmentIndex < mSegments.Length) {
 			return mSegments [segmentIndex];
@@ -203,15 +203,15 @@ public class Rail : MonoBehaviour
 			splineIndex = 0;
 			segmentIndex = 0;
 		}
-		if (segmentIndex >= mSegments.Length) {
-			segmentIndex = mSegments.Length - 1;
+		if (segmentIndex >= GetSegmentCount()) {
+			segmentIndex = GetSegmentCount() - 1;
 			splineIndex = GetActiveSegment(segmentIndex).points.Length - 1;
 		}
 		if (splineIndex < 0 && segmentIndex > 0) {
 			segmentIndex = segmentIndex - 1;
 			splineIndex = splineIndex + GetActiveSegment(segmentIndex).points.Length;
 		}
-		if (splineIndex >= GetActiveSegment(segmentIndex).points.Length && segmentIndex < mSegments.Length - 1) {
+		if (splineIndex >= GetActiveSegment(segmentIndex).points.Length && segmentIndex < GetSegmentCount() - 1) {
 			splineIndex = splineIndex - GetActiveSegment(segmentIndex).points.Length;
 			segmentIndex = segmentIndex + 1;
 		}
