@@ -90,7 +90,7 @@ public partial class RewardSequenceScreen : GameMenu {
         DOTween.Kill(glowImage);
         cg.DOFade(0, 0.5f);
         glowImage.DOColor(new Color(0, 0, 0, 0), 0.5f);
-        yield return new WaitUntil(() => !cg);
+        yield return new WaitUntil(() => cg.alpha <= 0f);
     }
 
     /// <summary>LeanTween callback: moves the card's text area back toward its starting place.</summary>
