@@ -204,12 +204,12 @@ public class Menu_Awakening : GameMenu
 
     void OnDisable()
     {
+        ItemManager.OnItemsUpdate -= ItemsUpdated;
+        UnitManager.OnUnitsUpdate -= UnitsUpdated;
         if (VillageManager.Instance == null)
             return;
         
         VillageManager.Instance.m_assetHandler.SetSceneLightMapsToVillage();
-        ItemManager.OnItemsUpdate -= ItemsUpdated;
-        UnitManager.OnUnitsUpdate -= UnitsUpdated;
 
         foreach (int unitClassID in m_LoadedUnits)
         {
@@ -239,7 +239,7 @@ public class Menu_Awakening : GameMenu
         }
 
         m_AwakeningFX = Instantiate(m_AwakeningFXPrefab) as GameObject;
-        m_AwakeningFX.transform.parent = m_HeroLocator.GetChild(0);
+        m_AwakeningFX.transform.parent = m_HeroLocator;
         m_AwakeningFX.transform.localPosition = Vector3.zero;
         m_AwakeningFX.transform.rotation = Quaternion.LookRotation(-Camera.main.transform.forward, Vector3.up);
 
@@ -371,6 +371,13 @@ public class Menu_Awakening : GameMenu
 
                 if (onHeroesAwakened != null)
                     onHeroesAwakened(1);
+            }
+            else
+            {
+                foreach (GameObject obj in m_HiddenObjects)
+                {
+                    obj.SetActive(true);
+                }
             }
         });
 
