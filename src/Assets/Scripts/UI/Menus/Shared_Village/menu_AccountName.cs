@@ -10,7 +10,7 @@ public class menu_AccountName : GameMenu {
 	private System.Action<bool> nameChangeCallBack;
 
     private bool validate(string name) {
-		Regex patten = new Regex(@"(?!(i)user\ )(?:(?!.*[ ]{2}))^[가-힣A-Za-z0-9 \[\]\.]{4,12}$");
+		Regex patten = new Regex(@"(?!(?i)user\ )(?:(?!.*[ ]{2}))^[가-힣A-Za-z0-9 \[\]\.]{4,12}$");
 		MatchCollection matches = patten.Matches(name);
 
 		return matches.Count > 0;
