@@ -226,6 +226,7 @@ namespace DB
 
 		void OnDisable()
 		{
+			foreach (Transform child in m_ScrollingPanelParent.transform) { Destroy(child.gameObject); }
 			m_ScrollingPanelParent.transform.DetachChildren();
 			m_HeroPieces.Clear();
 			m_MenuMap.m_LocationCarousel.Unlock();
@@ -466,6 +467,7 @@ namespace DB
 
 			m_QuickLootPopUp.SetActive(true);
 
+			foreach (Transform child in m_ScrollingPanelParent.transform) { Destroy(child.gameObject); }
 			m_ScrollingPanelParent.transform.DetachChildren();
 			m_HeroPieces.Clear();
 			Setup();
@@ -480,6 +482,7 @@ namespace DB
 
 			Destroy(mChestInstance);
 
+			foreach (Transform child in m_ItemRewardArea) { Destroy(child.gameObject); }
 			m_ItemRewardArea.DetachChildren();
 
 			m_ItemRewardArea.gameObject.SetActive(false);
