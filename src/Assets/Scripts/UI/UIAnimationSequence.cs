@@ -74,6 +74,7 @@ public class UIAnimationSequence : MonoBehaviour
     {
         m_Playing = true;
         m_Timer = 0;
+        m_CurrentSequence.Clear();
 
         for (int i = 0; i < m_EventSequence.Length; ++i)
         {
@@ -121,10 +122,12 @@ public class UIAnimationSequence : MonoBehaviour
 
         Spine.TrackEntry initial = m_SpineSequence[index].m_Target.AnimationState.GetCurrent(0);
         float timer = m_Timer + (initial.Animation.Duration / m_SpineSequence[index].m_Target.timeScale);
+        float previousDuration = initial.Animation.Duration;
         foreach(SpineSequenceElement.AddedAnimationInfo extra in m_SpineSequence[index].m_AddedAnimations)
         {
-            Spine.TrackEntry added = m_SpineSequence[index].m_Target.AnimationState.AddAnimation(0, extra.m_AnimationName, extra.m_Loop, timer + extra.m_TimingOffest);
+            Spine.TrackEntry added = m_SpineSequence[index].m_Target.AnimationState.AddAnimation(0, extra.m_AnimationName, extra.m_Loop, previousDuration + extra.m_TimingOffest);
             timer += (added.Animation.Duration / m_SpineSequence[index].m_Target.timeScale);
+            previousDuration = added.Animation.Duration;
         }
         m_Duration = Mathf.Max(m_Duration, timer);
     }
