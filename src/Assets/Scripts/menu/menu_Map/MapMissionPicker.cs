@@ -58,7 +58,7 @@ public class MapMissionPicker : MonoBehaviour
             var missionBattleDB = location.m_Difficulties[difficulty].m_Missions[i];
             var missionIndex = missionBattleDB.m_BattleID;
             var missionInfo = DB.BattleDB.s_Battles.ContainsKey(missionIndex) ? DB.BattleDB.s_Battles[missionIndex] : null;
-            if (missionInfo.units.Any(x => x.isBoss == BattleInitChar.BossType.Boss))
+            if (missionInfo != null && missionInfo.units.Any(x => x.isBoss == BattleInitChar.BossType.Boss))
             {
                 m_MissionPanels[i] = Instantiate(m_MissionPanelBossPrefab);
                 contentHeight += missionPanelBossHeight;
