@@ -36,8 +36,8 @@ public class subMenu_TournamentEnd : MonoBehaviour
 
 		txtLeageName.text = pvpTier.name;
 
-		DateTime dtStart = new DateTime(0, DateTimeKind.Utc);
-		DateTime dtEnd = new DateTime(0, DateTimeKind.Utc);
+		DateTime dtStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+		DateTime dtEnd = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 		double dblStart = System.Convert.ToDouble(brawl.start);
 		double dblEnd = System.Convert.ToDouble(brawl.end);
 		TimeSpan spanStart = TimeSpan.FromSeconds(dblStart);
