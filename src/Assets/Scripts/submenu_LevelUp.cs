@@ -34,11 +34,10 @@ public class submenu_LevelUp : GameMenu
 	public void ShowLevelUp(Character c, GameObject model, int startingTotalExp, int endingTotalExp)
     {
         gameObject.SetActive(true);
-        StartCoroutine(LevelUpAnimation(c, model));
-
         okayClicked = false;
         this.startingTotalExp = startingTotalExp;
         this.endingTotalExp = endingTotalExp;
+        StartCoroutine(LevelUpAnimation(c, model));
     }
 
 	//-------------------------------------------------------------------------
@@ -142,7 +141,7 @@ public class submenu_LevelUp : GameMenu
         float slideDuration = 0.4f;
 
         float canvasScale = Util.GetCanvasScale(GetComponent<RectTransform>());
-        float leftDist = (toSlideLeft.Max(t => Util.ScreenRectForRectTransform(t).xMax) - Screen.width) / canvasScale + 50.0f;
+        float leftDist = toSlideLeft.Max(t => Util.ScreenRectForRectTransform(t).xMax) / canvasScale + 50.0f;
         foreach(var t in toSlideLeft)
         {
             StartCoroutine(MoveRectTransform(t, t.anchoredPosition + new Vector2(-leftDist, 0.0f), slideDuration, easeOutBack));
