@@ -116,7 +116,7 @@ public class GSDialogue : GSStaticData<GSDialogue>, IEquatable<GSDialogue>
 	/// </summary>
 	public static bool DialogueIsAvailable(GSDialogue dialogueOption, BattleCharacter speakingCharacter)
 	{
-		if (dialogueOption.m_RequiredHeroLevel > 0 && dialogueOption.m_RequiredHeroLevel <= speakingCharacter.character.level)
+		if (dialogueOption.m_RequiredHeroLevel > 0 && dialogueOption.m_RequiredHeroLevel > speakingCharacter.character.level)
 		{
 			return false;
 		}
@@ -161,7 +161,7 @@ public class GSDialogue : GSStaticData<GSDialogue>, IEquatable<GSDialogue>
 	/// </summary>
 	public static bool DialogueIsAvailable(GSDialogue dialogueOption, BattleCharacter speakingCharacter, BattleCharacter associatedCharacter)
 	{
-		if (dialogueOption.m_RequiredHeroLevel > 0 && dialogueOption.m_RequiredHeroLevel <= speakingCharacter.character.level)
+		if (dialogueOption.m_RequiredHeroLevel > 0 && dialogueOption.m_RequiredHeroLevel > speakingCharacter.character.level)
 		{
 			return false;
 		}
