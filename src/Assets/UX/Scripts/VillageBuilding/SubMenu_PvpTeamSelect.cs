@@ -224,6 +224,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour
         InitHeroes();
 
         int powerTotal = 0;
+        m_SelectedUnitCount = 0;
 
         for (int j = 0; j < m_SelectedUnits.Length; j++)
         {
@@ -242,6 +243,10 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour
     private void UnLoadUnit(int unitIndex, int selectionIndex, int unitId)
     {
         m_LoadingKeys[selectionIndex] = INVALID_ID;
+        if (m_SelectedUnits[selectionIndex] != INVALID_ID)
+        {
+            m_SelectedUnitCount--;
+        }
         m_SelectedUnits[selectionIndex] = INVALID_ID;
         Character character = BlitzHelper.currentUser.units[unitId];
         m_SelectedClassIds.Remove(character.classID);
@@ -537,6 +542,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour
     private void LoadUnit(int unitIndex, int selectionIndex, int unitId)
     {
         m_SelectedUnits[selectionIndex] = unitId;
+        m_SelectedUnitCount = 0;
 
         int powerTotal = 0;
 
@@ -658,6 +664,8 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour
 
             LoadUnit(demoIndex, i, rememberedUnitID);
         }
+
+        m_SelectedUnitCount = 0;
 
         for (int j = 0; j < m_SelectedUnits.Length; j++)
         {
@@ -919,6 +927,10 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour
                 }
 
                 BattleStart.StartMultBattle(teamIn, enemyUnits, respObj.pvpID, opponent, false);
+            }
+            else
+            {
+                matchStarted = false;
             }
         });
     }
