@@ -132,7 +132,8 @@ public class listItem_PvpLeaderboard : MonoBehaviour, ScrollBox2ListItem<Leaderb
         }
 
         //For only the brawl section, fill the rewards of the prefabs.
-        if (GetComponentInParent<menu_PvpLeaderboard>().State == "brawl")
+        menu_PvpLeaderboard parentMenu = GetComponentInParent<menu_PvpLeaderboard>();
+        if (parentMenu != null && parentMenu.State == "brawl")
             FillRewardList(user.rank, tier);
     }
 
