@@ -51,8 +51,8 @@ public class subMenu_ShopPacksScroller : MonoBehaviour
 
 			itemCount++;
 			
-            shopItemPanels[i].Setup(soArr[i], true, FindObjectOfType<menu_Shop>().BuyItem);
-			selectionDots[i].gameObject.SetActive(true);
+            shopItemPanels[itemCount - 1].Setup(soArr[i], true, FindObjectOfType<menu_Shop>().BuyItem);
+			selectionDots[itemCount - 1].gameObject.SetActive(true);
 
         }
 		
