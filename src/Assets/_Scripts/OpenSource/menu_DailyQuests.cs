@@ -299,11 +299,12 @@ public class menu_DailyQuests : GameMenu
 
 	public void CollectRewards(ActiveQuest activeQuest, RectTransform rt)
 	{
-		if (!isCollecting)
+		if (isCollecting)
 		{
-			isCollecting = true;
-			StartCoroutine(CollectRewardSequence(activeQuest, rt));
+			return;
 		}
+		isCollecting = true;
+		StartCoroutine(CollectRewardSequence(activeQuest, rt));
 
 		for (var i = 0; i < scrollBox.GetCount(); ++i)
 		{
