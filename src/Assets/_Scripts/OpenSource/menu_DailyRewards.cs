@@ -54,6 +54,8 @@ public class menu_DailyRewards : GameMenu
 			{
 				if (resp == null)
 				{
+					waitingForResponse = false;
+					isCloseable = true;
 					CloseMenu();
 					return;
 				}
@@ -76,6 +78,8 @@ public class menu_DailyRewards : GameMenu
 				
 				if (resp.dailyRewardJson == null)
 				{
+					waitingForResponse = false;
+					isCloseable = true;
 					CloseMenu();
 					return;
 				}
