@@ -116,8 +116,8 @@ public class RewardSequencePVE : MonoBehaviour
         {
             m_WorldMapButon.gameObject.SetActive(false);
             m_ReplayButton.gameObject.SetActive(false);
-            m_VillageButton.gameObject.SetActive(false);
-            m_NextButton.gameObject.SetActive(true);
+            m_VillageButton.gameObject.SetActive(nextZone == null);
+            m_NextButton.gameObject.SetActive(nextZone != null);
         }
         else if (BattleInitData.GetBattleID() > 0 && DB.BattleDB.BattleIsLastInZone(BattleInitData.GetBattleID()))
         {
