@@ -605,7 +605,7 @@ public class ActionTestManager : MonoBehaviour {
         int childCount = m_TriggerSection.childCount;
         for (int i = 0; i < childCount; ++i)
         {
-            Destroy(m_TriggerSection.GetChild(0).gameObject);
+            Destroy(m_TriggerSection.GetChild(i).gameObject);
         }
 
         Animator animator = m_Testers[m_MainTesterIndex].m_ActiveCharacter.GetComponentInChildren<Animator>();
