@@ -47,7 +47,7 @@ public class Segment : MonoBehaviour
                 list.AddRange(this.InterpolateControlPoints(this.mWaypoints[i], this.mWaypoints[i + 1]));
             }
         }
-        if (this.mWaypoints.Length > 1)
+        if (this.mWaypoints.Length > 1 && this.mWaypoints[this.mWaypoints.Length - 1] != null)
         {
             this.mWaypoints[this.mWaypoints.Length - 1].splineIndex = list.Count;
             this.mSplineMap.Add(list.Count, this.mWaypoints.Length - 1);
