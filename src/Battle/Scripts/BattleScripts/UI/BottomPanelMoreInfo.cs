@@ -63,7 +63,7 @@ public class BottomPanelMoreInfo : MonoBehaviour
 
         for (int i = 0; i < ranks.Count; i++)
         {
-            ranks[i].gameObject.SetActive(battleCharacter.character.rank <= i - 1);
+            ranks[i].gameObject.SetActive(battleCharacter.character.rank > i);
         }
 
         strongArrow.SetActive(isStrong);
