@@ -37,6 +37,7 @@ public class submenu_PetInfo : MonoBehaviour
     public GameObject tutTargetUpgrade;
     public GameObject tutTargetEquip;
     private bool upgradable;
+    private Color? upgradeButtonBaseColor;
 
     public void Setup(Pet pet, Character character)
     {
@@ -81,6 +82,9 @@ public class submenu_PetInfo : MonoBehaviour
         this.upgradeButtonParent.SetActive(flag);
         this.unequipButtonParent.SetActive(flag);
         if (flag) {
+            if (this.upgradeButtonBaseColor == null) {
+                this.upgradeButtonBaseColor = this.upgradeButton.GetComponent<Image>().color;
+            }
             if (pet.level < character.level) {
                 this.upgradeCost.text = pet.upgradeCost.ToString("N0");
                 bool flag2 = BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, pet.upgradeCost, false);
@@ -88,6 +92,8 @@ public class submenu_PetInfo : MonoBehaviour
                 UITintable.SetBaseColor(this.upgradeCost, (!flag2) ? ColorConstants.outOfResources : Color.white);
                 this.upgradeCoinImage.gameObject.SetActive(true);
                 this.upgradeFullText.gameObject.SetActive(false);
+                this.upgradeButton.interactable = true;
+                this.upgradeButton.GetComponent<Image>().color = this.upgradeButtonBaseColor.Value;
                 this.upgradable = true;
             } else {
                 if (pet.level < 60) {
