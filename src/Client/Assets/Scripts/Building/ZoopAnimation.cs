@@ -75,6 +75,11 @@ public class ZoopAnimation : MonoBehaviour {
   public void ZoopEvent( bool active, float zoopScale, AnimationCurve curve, bool forceReAnimate = false ) {
     if ( ( m_IsZooping == true && m_ActiveAfterZoop == active ) ||
       ( forceReAnimate == false && ( m_IsZooping == false && this.gameObject.activeSelf == active ) ) ) {
+      if ( m_IsZooping == false && m_OnComplete != null ) {
+        var onComplete = m_OnComplete;
+        m_OnComplete = null;
+        onComplete();
+      }
       return;
     }
     this.EndCurrentZoop( true );
