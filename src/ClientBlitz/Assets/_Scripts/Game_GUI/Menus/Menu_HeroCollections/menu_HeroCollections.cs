@@ -197,6 +197,7 @@ public class menu_HeroCollections : GameMenu
         {
             StopCoroutine(levelUp);
             levelUp = null;
+            Singleton<LoadingManager>.Instance.DisableInputBlocker();
         }
 
         NotificationManager.Unnotify(character.unitID,
