@@ -370,7 +370,7 @@ public class CharacterMovementController : MonoBehaviour
 			if ( mCharacters[memberIndex].mTransform == null )
 			{
 				/// not sure why, but this is getting hit sometimes. think it might be because we didn't account for zoom in combat?
-				return;
+				continue;
 			}
 
 			Vector3 targetDirection = endPosition - mCharacters[memberIndex].mTransform.position;
