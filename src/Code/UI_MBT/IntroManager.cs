@@ -79,6 +79,11 @@ public class IntroManager : MonoBehaviour
 			m_IntroController = Instantiate( m_IntroTestPrefab );
 		}
 
+		if ( m_IntroController == null )
+		{
+			return;
+		}
+
 		m_IntroController.Setup( m_Boss );
 
 		IdleBreak.s_IdleBreaksOff = true;
