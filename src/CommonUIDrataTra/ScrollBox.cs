@@ -149,10 +149,11 @@ public class ScrollBox : MonoBehaviour
     {
         if (i < 0 || i >= GetCount()) { return; }
 
-        float returnPos = Mathf.Clamp((1.0f - (((float)i / (float)GetCount()))), 0f, 1f);
+        float returnPos = Mathf.Clamp((((float)i / (float)GetCount())), 0f, 1f);
         if (m_ScrollDirection == ScrollDirection.horizontal)
         {
-            returnPos += ((GetComponent<RectTransform>().sizeDelta.x / m_ContentBox.sizeDelta.x) * 0.5f);
+            float scrollableX = m_ContentBox.sizeDelta.x - GetComponent<RectTransform>().rect.width;
+            returnPos = scrollableX > 0f ? Mathf.Clamp01((returnPos * m_ContentBox.sizeDelta.x) / scrollableX) : 0f;
             m_ScrollRect.horizontalNormalizedPosition = returnPos;
         }
         else if (m_ScrollDirection == ScrollDirection.vertical)
