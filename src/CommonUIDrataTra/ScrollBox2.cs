@@ -180,7 +180,8 @@ public class ScrollBox2 : MonoBehaviour
             return;
         }
 
-        scrollRect.verticalNormalizedPosition = 1f - (data[index].yPosition / contentBoxSize.y);
+        float scrollableY = contentBoxSize.y - rectTransform.rect.size.y;
+        scrollRect.verticalNormalizedPosition = scrollableY > 0f ? Mathf.Clamp01(1f - (data[index].yPosition / scrollableY)) : 1f;
 
         UpdateVisible();
     }
@@ -204,6 +205,9 @@ public class ScrollBox2 : MonoBehaviour
             if (cellList != null) {
                 foreach (ListItemInternal cell in cellList) {
                     cell.CleanUp();
+                    if (cell.rectTransform != null) {
+                        Destroy(cell.rectTransform.gameObject);
+                    }
                 }
                 cellList.Clear();
             }
@@ -317,7 +321,7 @@ public class ScrollBox2 : MonoBehaviour
                 DataSourceInternal dataSource = cell.dataSource;
                 if (!dataSource.animated) { continue; }
 
-                int index = data.IndexOf(dataSource);
+                int index = data.IndexOf(dataSource) - data.FindIndex(x => x.timeAdded == dataSource.timeAdded);
 
                 float delayPerElement = (lastCountAdded > 1) ? (float)index / (float)(lastCountAdded - 1) : 0;
 
