@@ -45,7 +45,7 @@ public class HealthBarBehaviour : MonoBehaviour {
     {
         Text healthText = mHealthText.GetComponent<Text>();
         amount = Mathf.Min(mMaximumHealth - mCurrentHealth, amount);
-        mPercentHealthGained = Mathf.Max(amount / mMaximumHealth, (mPercentHealthGained + amount) / mMaximumHealth);
+        mPercentHealthGained = Mathf.Max(amount / mMaximumHealth, mPercentHealthGained + amount / mMaximumHealth);
         if (mPercentHealthLost > 0.0f)
         {
             mPercentHealthGained -= mPercentHealthLost;
@@ -60,7 +60,7 @@ public class HealthBarBehaviour : MonoBehaviour {
     {
         Text healthText = mHealthText.GetComponent<Text>();
         amount = Mathf.Min(mCurrentHealth, amount);
-        mPercentHealthLost = Mathf.Max(amount / mMaximumHealth, (mPercentHealthLost + amount) / mMaximumHealth);
+        mPercentHealthLost = Mathf.Max(amount / mMaximumHealth, mPercentHealthLost + amount / mMaximumHealth);
         if (mPercentHealthGained > 0.0f)
         {
             mPercentHealthLost -= mPercentHealthGained;
