@@ -70,7 +70,10 @@ public class HealthBarGlowBehaviour : MonoBehaviour
             damageGlowImage.gameObject.SetActive(true);
             
             if (isDeathblow)
+            {
                 iconGlowImage.color = damageGlowImage.color;
+                iconGlowImage.gameObject.SetActive(true);
+            }
             else
 				iconGlowImage.gameObject.SetActive(false);
         }
