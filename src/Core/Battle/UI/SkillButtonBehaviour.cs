@@ -51,6 +51,10 @@ public class SkillButtonBehaviour : Selectable
         {
             // Time press initiates long click. Don't send any other kind of up click
             mTimeOfPress = Mathf.Infinity;
+            if (mPressed)
+            {
+                UnPress();
+            }
             onLongPress.Invoke();
         }
     }
@@ -85,6 +89,7 @@ public class SkillButtonBehaviour : Selectable
         // Ignore events that happen when we didn't register a press
         if (!mPressed)
         {
+            base.OnPointerUp(eventData);
             return;
         }
         Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.SELECT_SKILL);
