@@ -72,6 +72,11 @@ public class RewardXPBar : MonoBehaviour {
 	}
 
     public void ShowExp( Character character, int expGained = 0 ) {
+        if (m_Animating && m_Character == character)
+        {
+            EndAnimation();
+        }
+
 		m_Character = character;
 		m_StartingTotalXP = m_Character.exp - expGained;
 		m_FinalTotalXP = Mathf.Min( m_Character.exp, GSLevelExperience.total(m_Character.maxLevel, m_Character.rarity) );
@@ -85,11 +90,6 @@ public class RewardXPBar : MonoBehaviour {
 
 		m_XPBar.fillAmount = xpAmount;
 		m_GainedXPBar.fillAmount = 0;
-
-        if (m_Animating && m_Character == character)
-        {
-            EndAnimation();
-        }
 
         m_Animating = false;
 
