@@ -128,9 +128,9 @@ namespace dmUI
             while (q > 0)
             {
                 isDone = false;
-                ServerManager.Instance.SendMSG_addItem(summonKeyItemID, q, delegate
+                ServerManager.Instance.SendMSG_addItem(summonKeyItemID, 1, delegate
                 {
-                    ServerManager.Instance.SendMSG_villageSummon(GSSummonKey.ByItemID(summonKeyItemID).id, q, delegate (ServerObj_Response resp2)
+                    ServerManager.Instance.SendMSG_villageSummon(GSSummonKey.ByItemID(summonKeyItemID).id, 1, delegate (ServerObj_Response resp2)
                     {
                         Dictionary<string, object> dictionary = new Dictionary<string, object>();
                         if (resp2.itemsAdded != null)
