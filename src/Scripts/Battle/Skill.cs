@@ -74,7 +74,7 @@ public class Skill : GSSkill {
           return 60; // skill 6 is default 60
         }
         _level = 1;
-        for (int i = 2; i < 60; i++) {
+        for (int i = 2; i <= 60; i++) {
             if (character.HasKey(unitkeyIDForLevel(i))) {
                 _level = i;
             }
