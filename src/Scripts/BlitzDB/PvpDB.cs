@@ -381,6 +381,7 @@ namespace DB
 					for(int i=0; i < this.users.Length; i++) {
 						if(this.users[i].ID == userID) {
 							this.users[i].trophyDelta += tChange;
+							_rankings = null;
 							return;
 						}
 					}
