@@ -427,7 +427,7 @@ public class CameraMovementController : MonoBehaviour
 
     public bool IsInTransition()
     {
-        return m_Transition == null;
+        return m_Transition != null;
     }
 
     public void StartPunch( Vector3 punchTarget, float punchDistance, float punchDuration, float holdDuration)
@@ -447,7 +447,7 @@ public class CameraMovementController : MonoBehaviour
 
     public bool IsInPunch()
     {
-        return m_Transition == null;
+        return m_Punch != null;
     }
 
     public void StartLookAt( Transform transform, Vector3 point, float duration, float blendDuration = 0.25f)
@@ -553,6 +553,7 @@ public class CameraMovementController : MonoBehaviour
         if( s_Singleton != null)
         {
             Destroy( this.gameObject);
+            return;
         }
 
         s_Singleton = this;
@@ -566,7 +567,8 @@ public class CameraMovementController : MonoBehaviour
 
     void OnDestroy()
     {
-        s_Singleton = null;
+        if( s_Singleton == this)
+            s_Singleton = null;
     }
 
     void Start()
