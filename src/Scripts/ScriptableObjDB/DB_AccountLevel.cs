@@ -75,6 +75,10 @@ namespace DB
 
         public static long ExpToLevel(int level)
         {
+            if (s_AccountLevelData == null)
+            {
+                init();
+            }
             long currentEXP = BlitzHelper.currentUser != null ? BlitzHelper.currentUser.exp : 0;
             foreach (AccountLevelObj obj in s_AccountLevelData.Values)
             {
