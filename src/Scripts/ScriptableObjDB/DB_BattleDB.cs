@@ -145,6 +145,10 @@ namespace DB
 
         public static BattleDBItem GetBattleByName(string name)
         {
+            if (s_Battles == null)
+            {
+                init();
+            }
             foreach (BattleDBItem dbItem in s_Battles.Values)
             {
                 if (dbItem.name == name)
@@ -311,7 +315,7 @@ namespace DB
             {
                 init();
             }
-            List<BattleDBItem> battlesInZone = GetBattlesInZone(s_Battles[battleID].zoneID);
+            List<BattleDBItem> battlesInZone = GetBattlesInZone(s_Battles[battleID].zoneID, s_Battles[battleID].difficulty);
             List<int> needKeys = new List<int>();
             foreach (BattleDBItem battle in battlesInZone)
             {
@@ -366,7 +370,7 @@ namespace DB
             if (s_Battles.ContainsKey(battleID))
             {
                 int winKey = s_Battles[battleID].winKey;
-                return BlitzHelper.currentUser.keys.ContainsKey(winKey) && BlitzHelper.currentUser.keys[winKey] > 0;
+                return BlitzHelper.currentUser != null && BlitzHelper.currentUser.keys.ContainsKey(winKey) && BlitzHelper.currentUser.keys[winKey] > 0;
             }
             return false;
         }
