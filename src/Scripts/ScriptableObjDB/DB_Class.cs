@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace DB
@@ -139,6 +140,7 @@ namespace DB
                 if (!staticChar.enabled) continue; // skip cheats and test classes
 
                 UnitClass aClass = getUnitClass(staticChar.classID);
+                if (aClass == null) continue;
                 if (GetRankupItem(aClass.ID, 1) != null)
                 {
                     if (!s_RankupItemClasses.ContainsKey(GetRankupItem(aClass.ID, 1).reqKey))
@@ -184,7 +186,7 @@ namespace DB
                 currRank >= 1 &&
                 s_UnitClasses[classID].rankUp[currRank-1] != null)
             {
-                CraftingDB.cRequirement data = CraftingDB.GetCraftingRequirement(s_UnitClasses[classID].rankUp[currRank-1].craftingID)[0];
+                CraftingDB.cRequirement data = CraftingDB.GetCraftingRequirement(s_UnitClasses[classID].rankUp[currRank-1].craftingID).FirstOrDefault();
                 return data;
             }
             return null;
