@@ -47,6 +47,8 @@ public class menu_EventChallenge : GameMenu
         int battlesBeaten = 0;
         bool ready = false;
         checkpointToCollect = null;
+        currentChallengeBattle = null;
+        currentEnergyCost = -1;
         foreach (GSChallengeEventBattle battle in challengeEvent.battles)
         {
             GameObject instance = Instantiate(checkpointPrefab);
