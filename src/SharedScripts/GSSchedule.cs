@@ -167,6 +167,8 @@ public class GSSchedule : GSStaticData<GSSchedule>
                 case ScheduleState.PrePhase:
                     return hudBefore;
                 case ScheduleState.MainPhase:
+                    if (hudDuring == null)
+                        return null;
                     string result = hudDuring.Replace("{timeRemaining}", TimeStringConverter.SecToString((int)timeRemaining.TotalSeconds, TimeStringConverter.timeFormat.dayHourMinSec_Letters));
                     return result;
                 case ScheduleState.PostPhase:
