@@ -269,7 +269,7 @@ public class DMHealthBar : MonoBehaviour
         if(displayShield > Util.EPSILON)
         {
             healthTextFormat = "<color=#00E9FFFF>{0}</color>/{1}";
-            PositionAndFillBar(m_HealthBar, m_Shield / m_MaxHealth, displayHealth / m_MaxHealth);
+            PositionAndFillBar(m_HealthBar, m_Shield / m_MaxHealth, (m_Shield + displayHealth) / m_MaxHealth);
             PositionAndFillBar(m_ShieldBar, 0.0f, displayShield / m_MaxHealth);
         }
         else
