@@ -151,8 +151,9 @@ public class DMStatusBar : MonoBehaviour
         {
             DMStatusPanel statusPanel = m_ActiveStatusPanels[i];
             List<Effect> panelEffects = statusPanel.GetStatusEffects();
+            List<Effect> matchingEffects = combinedEffects.FirstOrDefault(x => x.SequenceEqual(panelEffects));
 
-            if(!combinedEffects.Contains(panelEffects))
+            if(matchingEffects == null)
             {
                 if(gameObject.activeInHierarchy)
                 {
@@ -171,7 +172,8 @@ public class DMStatusBar : MonoBehaviour
             }
             else
             {
-                combinedEffects.Remove(panelEffects);
+                statusPanel.Initialize(matchingEffects);
+                combinedEffects.Remove(matchingEffects);
             }
         }
 
