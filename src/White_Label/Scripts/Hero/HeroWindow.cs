@@ -13,13 +13,14 @@ public class HeroWindow : MonoBehaviour
 
     private GameObject m_HeroObject;
     private int m_CurrentLoadKey = -1;
+    private int m_NextLoadKey = 0;
 
 
     public virtual void LoadHero(GSCharacter character)
     {
         Debug.Log("[HERO WINDOW TEST] loading character: " + character.name + " id: " + character.id);
 
-        ++m_CurrentLoadKey;
+        m_CurrentLoadKey = m_NextLoadKey++;
 
         if (m_HeroObject != null)
         {
@@ -38,6 +39,10 @@ public class HeroWindow : MonoBehaviour
     {
         if (loadKey != m_CurrentLoadKey)
         {
+            if (heroObject != null)
+            {
+                Destroy(heroObject);
+            }
             return;
         }
 
