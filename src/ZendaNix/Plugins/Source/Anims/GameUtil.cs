@@ -51,7 +51,7 @@ public static class GameUtil
         {
             SkeletonGraphic sg = sgArray[i];
             var track = sg.AnimationState.GetCurrent(0);
-            maxLifetime = Mathf.Max(maxLifetime, track.Animation.Duration / (float)sg.timeScale);
+            if (track != null) maxLifetime = Mathf.Max(maxLifetime, track.Animation.Duration / (float)sg.timeScale);
         }
 
         var saArray = gameObject.GetComponentsInChildren<SkeletonAnimation>();
@@ -60,7 +60,7 @@ public static class GameUtil
         {
             SkeletonAnimation sa = saArray[i];
             var track = sa.state.GetCurrent(0);
-            maxLifetime = Mathf.Max(maxLifetime, track.Animation.Duration / (float)sa.timeScale);
+            if (track != null) maxLifetime = Mathf.Max(maxLifetime, track.Animation.Duration / (float)sa.timeScale);
         }
 
         return maxLifetime;
