@@ -31,7 +31,7 @@ public class JSONManager : Singleton<JSONManager> {
         if (!loadedJSONs.ContainsKey(filename))
         {
             Debug.LogWarning("JSON file " + filename + " was not loaded yet! loading local file");
-            loadJSONFile(filename, true, -1);
+            loadJSONFile(filename, true, -1, true);
         }
         return loadedJSONs[filename].json;
     }
@@ -91,7 +91,7 @@ public class JSONManager : Singleton<JSONManager> {
         }
         else
         { // we dont have local file, download new
-            loadJSONFile(filename, false, remoteVersions[filename]);
+            loadJSONFile(filename, false, remoteVersions.ContainsKey(filename) ? remoteVersions[filename] : -1);
         }
     }
 
