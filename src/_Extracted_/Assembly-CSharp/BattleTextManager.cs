@@ -124,7 +124,12 @@ public class BattleTextManager : MonoBehaviour
 
 	public static bool IsTextQueued(int queueID)
 	{
-		return BattleTextManager.s_Singleton != null && BattleTextManager.s_Singleton.FindQueueIndex(queueID, BattleTextManager.s_Singleton.m_ShortTermQueues) >= 0;
+		if (BattleTextManager.s_Singleton == null)
+		{
+			return false;
+		}
+		int num = BattleTextManager.s_Singleton.FindQueueIndex(queueID, BattleTextManager.s_Singleton.m_ShortTermQueues);
+		return num >= 0 && BattleTextManager.s_Singleton.m_ShortTermQueues[num].m_QueuedText.Count > 0;
 	}
 
 	public static void QueueScreenText(Vector2 position, string textType, string text, int queueID)
