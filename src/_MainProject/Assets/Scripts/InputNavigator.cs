@@ -20,6 +20,8 @@ public class InputNavigator : MonoBehaviour
 		if(Input.GetKeyDown(KeyCode.Tab))
 		{
 			Selectable next = null;
+			if (system.currentSelectedGameObject == null)
+				return;
 			
 			if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) 
 			{
