@@ -348,7 +348,7 @@ public class BattleManager : MonoBehaviour
 	{
 		if (battleCharacter.isHeroTeam)
 		{
-			map.GetFormationPosition(0, battleCharacter.teamIndex);
+			return map.GetFormationPosition(0, battleCharacter.teamIndex);
 		}
 		else
 		{
@@ -364,7 +364,7 @@ public class BattleManager : MonoBehaviour
 			if (group >= 0)
 			{
 				// +1 for the hero team
-				map.GetFormationPosition(group + 1, battleCharacter.teamIndex);
+				return map.GetFormationPosition(group + 1, battleCharacter.teamIndex);
 			}
 		}
 
