@@ -119,7 +119,7 @@ public class RewardSequencePVP : MonoBehaviour
 			BattleUIManager.Instance().tapoutsideDetector.SetActive(false);
 		}
 
-		if (brawl != null)
+		if (brawl != null && brawl.UserByID(BlitzHelper.currentUser.ID) != null)
 		{
 			int oldRank = PlayerPrefs.GetInt("lastTournyRank", 0);
 			int newRank = brawl.UserByID(BlitzHelper.currentUser.ID).rank;

@@ -169,7 +169,7 @@ public class menu_Pvp : GameMenu
         subMenuTournamentEnd.gameObject.SetActive(false);
 
         //fill arena rewards tab
-        if (brawl != null && brawl.tier > 0 && brawl.users != null)
+        if (brawl != null && brawl.tier > 0 && brawl.users != null && brawl.UserByID(BlitzHelper.currentUser.ID) != null)
         {
             var player = brawl.UserByID(BlitzHelper.currentUser.ID);
 
@@ -309,6 +309,9 @@ public class menu_Pvp : GameMenu
 
     void FillMiniLeaderboard(Brawl brawl, bool animated)
     {
+        if (brawl == null)
+            return;
+
         LeagueHeaderData data = new LeagueHeaderData();
         data.brawl = brawl;
         leagueHeader.Setup(data);

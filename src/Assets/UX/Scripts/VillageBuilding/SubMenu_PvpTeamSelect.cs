@@ -917,7 +917,8 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour
                 PlayerPrefs.SetInt("lastTrophyCount", BlitzHelper.currentUser.pvpTrophies);
                 Singleton<BrawlManager>.Instance.GetBrawl((brawl) =>
                 {
-                    PlayerPrefs.SetInt("lastTournyRank", brawl.UserByID(BlitzHelper.currentUser.ID).rank);
+                    if (brawl != null && brawl.UserByID(BlitzHelper.currentUser.ID) != null)
+                        PlayerPrefs.SetInt("lastTournyRank", brawl.UserByID(BlitzHelper.currentUser.ID).rank);
                 }, false);
 
                 List<Character> teamIn = new List<Character>();

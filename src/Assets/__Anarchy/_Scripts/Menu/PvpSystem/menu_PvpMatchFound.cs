@@ -161,7 +161,8 @@ public class menu_PvpMatchFound : GameMenu
 
                 PlayerPrefs.SetInt("lastTrophyCount", BlitzHelper.currentUser.pvpTrophies);
                 Singleton<BrawlManager>.Instance.GetBrawl(delegate (Brawl brawl) {
-                    PlayerPrefs.SetInt("lastTournyRank", brawl.UserByID(BlitzHelper.currentUser.ID).rank);
+                    if (brawl != null && brawl.UserByID(BlitzHelper.currentUser.ID) != null)
+                        PlayerPrefs.SetInt("lastTournyRank", brawl.UserByID(BlitzHelper.currentUser.ID).rank);
                 }, false);
                 int[] selected = heroPicker.GetSelectedUnits();
                 List<Character> player_team = BlitzHelper.currentUser.units.Values.Where(x=>selected.Contains(x.unitID)).ToList();

@@ -232,7 +232,8 @@ public class menu_PvpMatchFoundOLD : GameMenu
 
         PlayerPrefs.SetInt("lastTrophyCount", BlitzHelper.currentUser.pvpTrophies);
         Singleton<BrawlManager>.Instance.GetBrawl(delegate (Brawl brawl) {
-            PlayerPrefs.SetInt("lastTournyRank", brawl.UserByID(BlitzHelper.currentUser.ID).rank);
+            if (brawl != null && brawl.UserByID(BlitzHelper.currentUser.ID) != null)
+                PlayerPrefs.SetInt("lastTournyRank", brawl.UserByID(BlitzHelper.currentUser.ID).rank);
         }, false);
         
         List<Character> player_team = new List<Character>();
