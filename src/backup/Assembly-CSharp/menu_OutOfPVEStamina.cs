@@ -96,6 +96,7 @@ public class menu_OutOfPVEStamina : GameMenu
 			if (BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.gold, cost, true))
 			{
 				// buy the stamina item
+				m_RefillButton.interactable = false;
 				ServerManager.Instance.SendMSG_villageCraft(m_StoreObj.craftingID, "OutOfStaminaMenu", -10, delegate (ServerObjects.ServerObj_Response resp)
 				{
 					if (resp.success)
@@ -112,6 +113,10 @@ public class menu_OutOfPVEStamina : GameMenu
 						
 						// start closing timer
 						StartCoroutine(StartClose());
+					}
+					else
+					{
+						m_RefillButton.interactable = true;
 					}
 				});
 			}
