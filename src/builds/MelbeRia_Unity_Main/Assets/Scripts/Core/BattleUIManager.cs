@@ -373,9 +373,10 @@ public class BattleUIManager : MonoBehaviour
                     fri.ToArray(),
                     delegate(ServerObjects.ServerObj_Response resp)
                     {
-                        BattleOverData.AddItemsFromResponse(resp);
+                        if (resp != null)
+                            BattleOverData.AddItemsFromResponse(resp);
 
-                        if (resp.curAdded != null)
+                        if (resp != null && resp.curAdded != null)
                         {
                             BattleOverData.currencyGained = resp.curAdded;
                         }
