@@ -63,7 +63,7 @@ public class UnitManager {
 			// Check to see if it exists first.
 			if (BlitzHelper.currentUser.units.ContainsKey(unit.unitID)) {
 				Debug.LogError("Unit ID " + unit.unitID + " already exists!");
-				return;
+				continue;
 			}
 
 			BlitzHelper.currentUser.units.Add(unit.unitID, unit);
