@@ -15,7 +15,7 @@ public class GSChallengeEvent : GSStaticData<GSChallengeEvent> {
     [Newtonsoft.Json.JsonIgnore]
     public List<GSChallengeEventBattle> battles {
         get {
-            return GSChallengeEventBattle.ByChallengeEventID(id);
+            return GSChallengeEventBattle.ByChallengeEventID(id) ?? new List<GSChallengeEventBattle>();
         }
     }
 
@@ -60,7 +60,7 @@ public class ChallengeEvent : GSChallengeEvent, Schedulable {
 
     public static ChallengeEvent releventEvent {
         get {
-            if (_relevantEvent == null || _relevantEvent.schedule.state != _relevantEventState) {
+            if (_relevantEvent == null || _relevantEvent.schedule.state != _relevantEventState || _relevantEvent.schedule.state != ScheduleState.MainPhase) {
                 ChallengeEvent pastEvent = ChallengeEvent.pastEvent;
                 ChallengeEvent currentEvent = ChallengeEvent.currentEvent;
                 ChallengeEvent futureEvent = ChallengeEvent.futureEvent;
