@@ -274,6 +274,7 @@ public class GSCharacter : GSStaticData<GSCharacter> {
         base.ClearCache();
         _rawSkills = null;
         byClassID = null;
+        byTokenID = null;
     }
 
 }
