@@ -68,7 +68,7 @@ public static class Player
         new[] { "Menu_ShowRewards", "menu_ShowRewards" },
         new[] { "Menu_EventChallenge", "menu_EventChallenge", "heroPicker.m_OpponentProperties[5]", "heroPicker.m_FriendIcons[4]",
             "tooltip.zoop=tooltip" },
-        new[] { "Menu_OutOfPVEStamina", "menu_OutOfPVEStamina" },
+        new[] { "Menu_OutOfPVEStamina", "menu_OutOfPVEStamina", "m_RefillButton.onClick=Button_BuyEnergy" },
         new[] { "PopupCanvas", "PopupManager", "m_StoryPopup.m_Orientations[5]", "m_StoryPopup=inactive", "m_GenericPopup=inactive" },
         new[] { "Knight|Archer|Mage|Cleric|Slime|Goblin|Wolf|WyldTroll", "BattleChar", "DeathEffects2", "Animator.m_Events=dead>StartDeath" },
         new[] { "Knight_Slash|Knight_Bash|Archer_Shot|Archer_Volley|Mage_Bolt|Mage_Fireball|Mage_Hex|Cleric_Smite|Cleric_Mend|Cleric_Bless|"

@@ -332,8 +332,15 @@ namespace UnityEngine
                 foreach (object item in list) copy.Add(CloneValue(item, map, depth + 1));
                 return copy;
             }
-            // listeners added by code are not serialized: a copy's event starts without them, as in Unity
-            if (v is Events.UnityEventBase) return Activator.CreateInstance(v.GetType());
+            // listeners added by code are not serialized: a copy's event starts without them, as in Unity; the inspector's are
+            if (v is Events.UnityEventBase)
+            {
+                object copy = Activator.CreateInstance(v.GetType());
+                if (v is Events.UnityEvent e)
+                    foreach (KeyValuePair<Object, string> p in e.m_PersistentCalls)
+                        ((Events.UnityEvent)copy).m_PersistentCalls.Add(new KeyValuePair<Object, string>(map.TryGetValue(p.Key, out object m) ? (Object)m : p.Key, p.Value));
+                return copy;
+            }
             if (v.GetType().IsValueType || !v.GetType().IsDefined(typeof(SerializableAttribute), false)) return v;
             object clone = typeof(object).GetMethod("MemberwiseClone", k_All).Invoke(v, null);
             foreach (FieldInfo f in SerializedFields(v.GetType())) f.SetValue(clone, CloneValue(f.GetValue(v), map, depth + 1));
@@ -476,8 +483,7 @@ namespace UnityEngine
                 if (f.GetValue(target) is Events.UnityEvent clicked && text != "")
                 {
                     // a button's click joined to the behaviour's public method of that name, as the scene joins it
-                    MethodInfo method = root.GetType().GetMethod(text, Type.EmptyTypes);
-                    clicked.AddListener(() => method.Invoke(root, null));
+                    clicked.m_PersistentCalls.Add(new KeyValuePair<Object, string>(root, text));
                     return;
                 }
                 if (s_Prefabs.ContainsKey(text))

@@ -18,9 +18,15 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> m_Calls = new List<UnityAction>();
+        // what the inspector joins (a behaviour's public method by name): kept by a copy, called first, as in Unity
+        internal readonly List<KeyValuePair<Object, string>> m_PersistentCalls = new List<KeyValuePair<Object, string>>();
         public void AddListener(UnityAction call) { m_Calls.Add(call); }
         public override void RemoveAllListeners() { m_Calls.Clear(); }
-        public void Invoke() { foreach (UnityAction a in m_Calls.ToArray()) a(); }
+        public void Invoke()
+        {
+            foreach (KeyValuePair<Object, string> p in m_PersistentCalls.ToArray()) p.Key.GetType().GetMethod(p.Value, Type.EmptyTypes).Invoke(p.Key, null);
+            foreach (UnityAction a in m_Calls.ToArray()) a();
+        }
     }
 
     [Serializable]
