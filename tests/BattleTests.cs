@@ -149,6 +149,18 @@ public class BattleTests : GameTest
     }
 
     [Fact]
+    public void AnActionLeftWithNoTargetEndsAndItsControllerGoes()
+    {
+        // a skill whose one target could not be targeted: SkillManager waits until the action's controller is gone
+        SetUpKnights(out BattleCharacter hero, out _);
+        ActionController action = new GameObject("action").AddComponent<ActionController>();
+        action.character = hero.gameObject;
+        action.targetChars = new List<GameObject>();
+        Run(action, action.startAction());
+        Assert.True(Engine.RunUntil(() => action == null, 100));
+    }
+
+    [Fact]
     public void TheDeadAreCountedAndAWaveOrTheHeroesAllDeadEndTheBattle()
     {
         SetUpKnights(out BattleCharacter hero, out BattleCharacter foe);

@@ -124,6 +124,25 @@ public class MapBattleTests : PlayerRunTest
     }
 
     [Fact]
+    public void TheRefillTappedTwiceBeforeItsReplyBuysOnce()
+    {
+        List<string> log = RunTaps("wait 1500\ntap VillageManager.ButtonMap\nwait 60\ntap MapMissionPanel#1.m_SelectButton\nwait 10\ntap menu_Map.ButtonOpenHeroPicker\n"
+            + "wait 60\ntap menu_OutOfPVEStamina.m_RefillButton\ntap menu_OutOfPVEStamina.m_RefillButton\nwait 60\n", out List<string> commands,
+            "--account=" + Account(acc => acc["pveStamina"] = 2));
+        Assert.Contains("[input] tap menu_OutOfPVEStamina.m_RefillButton: not interactable", log);
+        Assert.Equal(1, commands.Count(c => c == "village.craft"));
+    }
+
+    [Fact]
+    public void AnEventLeftWithNoBattleStillOpensInTheVillage()
+    {
+        // the server leaves out an event battle that BattleDB lacks: here all of them
+        List<string> log = RunTaps("wait 1500\ntexts\n", out _, "--account=" + Account(acc => acc["eventData"]["challengeEventBattles"] = new Newtonsoft.Json.Linq.JObject()));
+        Assert.Equal("0/0", Text(log, "VillageManager/m_MenuParent/Menu_EventChallenge(Clone)/progress"));
+        Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+    }
+
+    [Fact]
     public void TheChallengeEventsFirstBattleIsFoughtFromTheEventAndItsRewardCollected()
     {
         // The event that opens at start: its fight, an auto battle, back to the event, the beaten checkpoint's

@@ -265,12 +265,14 @@ public class VillageMenuTests : PlayerRunTest
     {
         string taps = "tap VillageManager.ButtonChangeAccountName\nwait 30\ntype menu_AccountName.txtInputName \ntap menu_AccountName.InputDone\nwait 10\ntexts\n"
             + "tap menu_AccountName.buttSave\ntap GenericPopup.m_OkayButton\nwait 10\ntype menu_AccountName.txtInputName Shitlord\ntap menu_AccountName.InputDone\n"
+            + "wait 10\ntexts\ntap GenericPopup.m_OkayButton\nwait 10\ntype menu_AccountName.txtInputName User Bob\ntap menu_AccountName.InputDone\n"
             + "wait 10\ntexts\ntap GenericPopup.m_OkayButton\nwait 10\ntype menu_AccountName.txtInputName Ser Ada\ntap menu_AccountName.InputDone\n"
             + "tap menu_AccountName.ButtonSave\nwait 60\ntexts\n";
         using (Program server = StartServer(out string endpoints))
         {
             List<string> log = Run(server, endpoints, taps);
-            Assert.Equal(new[] { "Name is too short (needs to be 4 characters or longer).", "Name contains profanity." },
+            // a name may not start with "user " in any case
+            Assert.Equal(new[] { "Name is too short (needs to be 4 characters or longer).", "Name contains profanity.", "Name contains invalid characters." },
                 Texts(log, "PopupCanvas(Clone)/m_GenericPopup/m_MessageText").Distinct());
             Assert.Contains("[input] tap menu_AccountName.buttSave: not interactable", log);
             Assert.Equal(new[] { "user.changeName" }, Commands(server.Lines).Where(c => c.StartsWith("user.changeName")));
