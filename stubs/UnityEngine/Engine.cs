@@ -338,7 +338,7 @@ namespace UnityEngine
                 object copy = Activator.CreateInstance(v.GetType());
                 if (v is Events.UnityEvent e)
                     foreach (KeyValuePair<Object, string> p in e.m_PersistentCalls)
-                        ((Events.UnityEvent)copy).m_PersistentCalls.Add(new KeyValuePair<Object, string>(map.TryGetValue(p.Key, out object m) ? (Object)m : p.Key, p.Value));
+                        ((Events.UnityEvent)copy).m_PersistentCalls.Add(new KeyValuePair<Object, string>((Object)CloneValue(p.Key, map, depth + 1), p.Value));
                 return copy;
             }
             if (v.GetType().IsValueType || !v.GetType().IsDefined(typeof(SerializableAttribute), false)) return v;
