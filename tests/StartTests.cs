@@ -19,7 +19,7 @@ public class StartTests : PlayerRunTest
     public void AFirstStartCreatesTheAccountAndASecondOnlyLogsIn()
     {
         string persistent = Path.Combine(root, "save"), wait = Path.Combine(root, "wait.taps");
-        File.WriteAllText(wait, "wait 1500\n");
+        File.WriteAllText(wait, "wait 1500\ntexts\n");
         using (Program server = StartServer(out string endpoints))
         {
             List<string> first = RunPlayer(endpoints, persistent, "--frames=0 --input=" + wait);
@@ -34,6 +34,16 @@ public class StartTests : PlayerRunTest
             List<string> again = Commands(server.Lines).Skip(created.Count).ToList();
             Assert.Equal("user.login", again[0]);
             Assert.DoesNotContain("user.create", again);
+
+            // The inspector's switch to the streaming asset bundles reaches the village the same way.
+            List<string> streamed = RunPlayer(endpoints, persistent, "--frames=0 --input=" + wait + " --set=StartSceneManager.useStreamingAssetBundles=true");
+            Assert.Equal(s_ToVillage, Scenes(streamed));
+
+            // A login that the server refuses (the stored password changed) shows the disconnection's popup.
+            UnityEngine.Application.persistentDataPath = persistent;
+            UnityEngine.PlayerPrefs.SetString("userPassdev", "changed");
+            List<string> refused = RunPlayer(endpoints, persistent, "--frames=0 --input=" + wait);
+            Assert.Equal("Disconnected", Text(refused, "PopupCanvas(Clone)/m_GenericPopup/m_TitleText"));
         }
     }
 

@@ -334,10 +334,10 @@ public class StartSceneManager : MonoBehaviour {
 			{
                 var location = Settings.assetBundleAddress + manager;
                 AssetBundleManager.getInstance(manager).SetSourceAssetBundleURL(location);
-
-                AssetBundleManager.getInstance(manager).GetSizes(() => { sizesComplete++; progress += 0.01f; LoadingManager.Instance.progress = progress; });
-                AssetBundleManager.getInstance(manager).GetPrefabs(() => { prefabsComplete++; progress += 0.01f; LoadingManager.Instance.progress = progress; });
 			}
+
+            AssetBundleManager.getInstance(manager).GetSizes(() => { sizesComplete++; progress += 0.01f; LoadingManager.Instance.progress = progress; });
+            AssetBundleManager.getInstance(manager).GetPrefabs(() => { prefabsComplete++; progress += 0.01f; LoadingManager.Instance.progress = progress; });
 		}
 
 		while (sizesComplete < managers.Length || prefabsComplete < managers.Length)

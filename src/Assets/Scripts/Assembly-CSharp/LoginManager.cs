@@ -134,6 +134,8 @@ public class LoginManager : MonoBehaviour
 	// Token: 0x06000008 RID: 8 RVA: 0x00002418 File Offset: 0x00000618
 	private void Response_Login(string text)
 	{
+		// a failed reply comes as null, and ServerManager shows its own popup
+		if (text == null) { return; }
 		m_ProgressBar.SetCurrentFill(0.8f);
 		string text2 = text;
 		Debug.Log("login response: " + text2);
