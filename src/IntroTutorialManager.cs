@@ -153,7 +153,7 @@ public class IntroTutorialManager : MonoBehaviour
 			StartCoroutine(PlayConditionalTutorial(type));
 			break;
 		}
-		pendingConditionalTutorials.Clear();
+		pendingConditionalTutorials.RemoveWhere(type => BlitzPlayerPrefs.HasKey("CONDITIONAL_TUTORIAL_SEEN_" + type + "_" + BlitzHelper.currentUser.ID));
 	}
 
 	/// <summary>

@@ -79,6 +79,13 @@ public class DevToolTests : PlayerRunTest
             Assert.Equal(3, UnityEngine.PlayerPrefs.GetInt("TUTORIAL_PROGRESS_KEY", 0));
             Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt("devStart_newUser", 1));
         }
+
+        // A player one battle short of level 3: the hero picker asks while the fourth slot is locked; the tutorial waits for the level.
+        File.WriteAllText(taps, ToFight(1, 3) + "tap menu_BattleOptions.m_AutoBattleButton\nwait 3000\ntouch\nwait 600\ntap RewardSequencePVE.ButtonVillage\nwait 300\n");
+        using (Program server = StartServer(out string endpoints, " --account=" + Account(json => { json["exp"] = 295; json["keys"]["2002"] = 1; })))
+        {
+            Assert.Contains("IntroTutorialManager: conditional tutorial SLOT4UNLOCK reached", RunPlayer(endpoints, Path.Combine(root, "later"), "--frames=0 --input=" + taps));
+        }
     }
 
     [Fact]
