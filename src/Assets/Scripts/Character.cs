@@ -27,6 +27,7 @@ public class Character : GSCharacter
 	public bool useSkillsInSequence;
 	private List<Effect> effects;
 	private int effectsHash;
+	private PetManager.AnyUpdated petsUpdatedHandler;
 
 	public BattleInitChar.BossType bossType { get; protected set; }
 
@@ -91,7 +92,10 @@ public class Character : GSCharacter
 		temp.effectsHash = temp.GetEffectsHash();
 		temp.hp = currentHp >= 0f ? Mathf.Round(currentHp) : temp.maxHP;
 
-		PetManager.OnAnyUpdate += temp.PetsUpdated;
+		// held weakly, so that the static event keeps no character alive and the finalizer can unsubscribe it
+		var weakTemp = new WeakReference<Character>(temp);
+		temp.petsUpdatedHandler = (pets, source) => { Character c; if (weakTemp.TryGetTarget(out c)) { c.PetsUpdated(pets, source); } };
+		PetManager.OnAnyUpdate += temp.petsUpdatedHandler;
 
 		return temp;
 	}
@@ -99,7 +103,7 @@ public class Character : GSCharacter
 
 	~Character()
 	{
-		PetManager.OnAnyUpdate -= PetsUpdated;
+		PetManager.OnAnyUpdate -= petsUpdatedHandler;
 	}
 
 	//STATS
