@@ -43,10 +43,6 @@ public class listItem_Unit : MonoBehaviour
 		item.m_iconFriend.gameObject.SetActive(false);
 		item.m_Index = index;
 		item.ShowBorderFX(false);
-		if (hideSubparts)
-		{
-			item.m_RankProgressBar.gameObject.SetActive(false);
-		}
 		item.Setup(unitInfo, vaultItem);
 		if ((object)unitInfo is Character)
 		{
@@ -56,6 +52,10 @@ public class listItem_Unit : MonoBehaviour
 		else
 		{
 			item.SetUnowned();
+		}
+		if (hideSubparts)
+		{
+			item.m_RankProgressBar.gameObject.SetActive(false);
 		}
 		return item;
 	}
@@ -136,7 +136,10 @@ public class listItem_Unit : MonoBehaviour
 		{
 			this.m_RankProgressBar.gameObject.SetActive(false);
 		}
-		this.m_RankProgressBar.gameObject.SetActive(true);
+		if (rankupItem != null)
+		{
+			this.m_RankProgressBar.gameObject.SetActive(true);
+		}
 	}
 
 	public void SetUnowned()
