@@ -173,9 +173,9 @@ public class StoryPopup : MonoBehaviour
             {
                 if (m_Orientations[i].m_RootGameObject.activeSelf)
                 {
+                    m_Orientations[i].m_RootGameObject.SetActive(false);
                     if (m_Orientations[i].m_Avatar != null)
                     {
-                        m_Orientations[i].m_RootGameObject.SetActive(false);
                         m_Orientations[i].m_Avatar.UnloadSprite();
                     }
                 }
