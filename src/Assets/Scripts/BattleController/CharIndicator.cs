@@ -106,7 +106,7 @@ public class CharIndicator : MonoBehaviour
 
     public void SetRotation(float radians)
     {
-        foreach (var particleEmitter in GetComponentsInChildren<ParticleSystem>())
+        foreach (var particleEmitter in GetComponentsInChildren<ParticleSystem>(true))
         {
             particleEmitter.startRotation = radians;
         }
