@@ -28,7 +28,7 @@ public class DamageCanvas : MonoBehaviour {
 			StartCoroutine(playAnimation());
 			yield return new WaitForSeconds(3.0f);
 		}
-		Destroy(gameObject);
+		Destroy(gameObject, 3.0f);
 	}
 
 	IEnumerator playAnimation(){
