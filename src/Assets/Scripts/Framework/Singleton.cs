@@ -27,7 +27,11 @@ public class Singleton<T> : Singleton where T : Singleton<T>
 				{
 					GameObject prefab = Resources.Load<GameObject>(typeof(T).Name);
 					GameObject go = prefab != null ? Instantiate(prefab) : new GameObject("(singleton) " + typeof(T).Name);
-					s_Instance = go.GetComponent<T>() ?? go.AddComponent<T>();
+					s_Instance = go.GetComponent<T>();
+					if (s_Instance == null)
+					{
+						s_Instance = go.AddComponent<T>();
+					}
 					DontDestroyOnLoad(go);
 				}
 			}
