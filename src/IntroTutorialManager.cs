@@ -143,7 +143,7 @@ public class IntroTutorialManager : MonoBehaviour
 		}
 		foreach (ConditionalTutType type in pendingConditionalTutorials)
 		{
-			string seenKey = "CONDITIONAL_TUTORIAL_SEEN_" + type + "_" + BlitzHelper.currentUser.ID;
+			string seenKey = ConditionalTutorialSeenKey(type);
 			if (BlitzPlayerPrefs.HasKey(seenKey) || !ConditionalTutorialOpen(type))
 			{
 				continue;
@@ -153,7 +153,15 @@ public class IntroTutorialManager : MonoBehaviour
 			StartCoroutine(PlayConditionalTutorial(type));
 			break;
 		}
-		pendingConditionalTutorials.RemoveWhere(type => BlitzPlayerPrefs.HasKey("CONDITIONAL_TUTORIAL_SEEN_" + type + "_" + BlitzHelper.currentUser.ID));
+		pendingConditionalTutorials.RemoveWhere(type => BlitzPlayerPrefs.HasKey(ConditionalTutorialSeenKey(type)));
+	}
+
+	/// <summary>
+	/// The player's key that marks the conditional tutorial as seen.
+	/// </summary>
+	private static string ConditionalTutorialSeenKey(ConditionalTutType type)
+	{
+		return "CONDITIONAL_TUTORIAL_SEEN_" + type + "_" + BlitzHelper.currentUser.ID;
 	}
 
 	/// <summary>
